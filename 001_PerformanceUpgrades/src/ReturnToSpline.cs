@@ -1,0 +1,28 @@
+using UnityEngine;
+
+/// <summary>
+/// Trigger that puts a player or AI car back onto a given spline and lane at this trigger's spline
+/// time.
+/// </summary>
+public class ReturnToSpline : MonoBehaviour
+{
+
+	public AiSpline _splineToReturnTo;
+	public int _laneToReturnTo;
+	
+	
+	void OnTriggerEnter(Collider col)
+	{
+		EB.Debug.Log("ENTERING TRIGGER");
+		
+		if (col.transform.root.CompareTag("Player") || col.transform.root.CompareTag("AI"))
+		{
+			// Assumes the collider's own object carries an AiDriver.
+			AiDriver driver = col.gameObject.GetComponent<AiDriver>();
+			driver.InitializeSpline(_splineToReturnTo, _laneToReturnTo);
+			driver.CurrentSplineTime = _splineToReturnTo.GetTimeAtPoint(transform.position, _laneToReturnTo);
+		}
+
+	}
+	
+}

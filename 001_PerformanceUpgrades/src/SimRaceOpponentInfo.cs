@@ -1,0 +1,6 @@
+using EB.Sparx;
+
+// Opponent panel in simultaneous race
+public class SimRaceOpponentInfo : SimRacePlayerInfo
+{
+}

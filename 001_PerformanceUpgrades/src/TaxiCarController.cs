@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour; it can act as a marker component.
+/// </summary>
+public class TaxiCarController : MonoBehaviour {
+}
