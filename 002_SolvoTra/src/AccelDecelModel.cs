@@ -74,7 +74,7 @@ namespace SolvoTra
             DecelEnabled = LocalData.DecelRamp != null && enableDecel;
             if(enableDecel && LocalData.DecelRamp == null)
             {
-                Debug.LogError("Rev Decel is enabled, but no decelRamp data found in the mod file");
+                UnityEngine.Debug.LogError("Rev Decel is enabled, but no decelRamp data found in the mod file");
             }
             if (DecelEnabled)
             {

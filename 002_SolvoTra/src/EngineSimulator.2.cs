@@ -72,7 +72,7 @@ namespace SolvoTra
         /// <summary>
         /// The m engine simulation control data.
         /// </summary>
-        public readonly IO.EngineSimulationControlData mEngineSimulationControlData;
+        public readonly EngineSimulationControlData mEngineSimulationControlData;
         
         float mElapsedTime;
 
