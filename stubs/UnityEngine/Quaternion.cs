@@ -70,7 +70,8 @@ namespace UnityEngine
         static float WrapDegrees(float angle)
         {
             angle %= 360f;
-            return angle < 0f ? angle + 360f : angle;
+            if (angle < 0f) angle += 360f;
+            return angle >= 360f ? 0f : angle + 0f;
         }
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)

@@ -1,0 +1,16 @@
+// Stand-in for the Unity engine (UnityEngine.Rect): 2D rectangle from a corner, width and height.
+namespace UnityEngine
+{
+    public struct Rect
+    {
+        public float x;
+        public float y;
+        public float width;
+        public float height;
+
+        public Rect(float x, float y, float width, float height)
+        {
+            this.x = x; this.y = y; this.width = width; this.height = height;
+        }
+    }
+}
