@@ -1,5 +1,4 @@
 using UnityEngine;
-using Ultimate;
 
 /// <summary>
 /// Applies a recipe's performance upgrade values to the CarEngine on the same GameObject.

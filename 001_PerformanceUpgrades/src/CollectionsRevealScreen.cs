@@ -1,11 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Boomlagoon.JSON;
 using EB;
 using EB.Sparx;
 using System.Linq;
-using FUSE.Weaver;
 using PerformanceUpgrades;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Boomlagoon.JSON;
 using EB;
 using EB.Sparx;
 using System.Collections;

@@ -4,7 +4,6 @@ using EB;
 using EB.Sparx;
 using System.Collections.Generic;
 using System;
-using FRG.Core;
 using Analytics;
 
 public partial class DebugMenu : MonoBehaviour

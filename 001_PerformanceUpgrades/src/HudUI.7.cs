@@ -2,7 +2,6 @@ using UnityEngine;
 using EB;
 using System.Collections;
 using System.Collections.Generic;
-using Midnight;
 
 public partial class HudUI : Window
 {

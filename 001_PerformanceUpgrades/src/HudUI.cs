@@ -4,7 +4,6 @@ using System.Linq;
 using EB;
 using EB.Sparx;
 using UnityEngine;
-using Metaps.Unity;
 using AssetInfo;
 
 public partial class HudUI : Window {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using EB;
-using ExitGames.Client.Photon;
 using UnityEngine;
 using VisualUpgrades;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Fabric;
 using EB;
 using EB.Sparx;
 using Vector4 = UnityEngine.Vector4;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using EB.Sparx;
 using UnityEngine;
 using EB.Localization;
-using Fabric;
 
 namespace PerformanceUpgrades
 {

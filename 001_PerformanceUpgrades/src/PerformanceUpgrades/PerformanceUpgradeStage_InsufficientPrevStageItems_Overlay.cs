@@ -1,7 +1,6 @@
 using UnityEngine;
 using EB.Unicode;
 using System.Collections.Generic;
-using BlinnLib;
 
 namespace PerformanceUpgrades
 {
