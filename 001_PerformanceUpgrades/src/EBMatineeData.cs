@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 
 using EB.Editor;
-using EB.Exceptions;
 using EB.Serialization;
 
 using EBInternal;

@@ -4,7 +4,6 @@ using EB;
 using EB.Sparx;
 using System;
 using System.Collections.Generic;
-using EB.FE;
 
 /// <summary>
 /// Main menu screen with entries for the garage, the car prize screen and the news of the day, plus

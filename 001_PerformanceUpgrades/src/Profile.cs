@@ -405,7 +405,7 @@ public class Profile : MonoBehaviour, ISaveLoadInterface
 		{
 			// A stored flag is reported as false while the player holds no gacha tokens. The raw
 			// field is still what gets saved.
-			return _hasNewGachaToken && Util.GetGachaTokenCount() > 0;
+			return _hasNewGachaToken && Gacha.Util.GetGachaTokenCount() > 0;
 		}
 		set
 		{

@@ -2,10 +2,8 @@ using System.Collections;
 using UnityEngine;
 using EB;
 using EB.Sequence;
-using EB.Notification;
-using EB.IO;
-using EB.RequestLayer;
 using EB.Sequence.Runtime;
+using Component = UnityEngine.Component;
 
 [MenuItem(Path = "Actions/Spawn Car")]
 public class SequenceAction_SpawnCar : EB.Sequence.Runtime.Action
