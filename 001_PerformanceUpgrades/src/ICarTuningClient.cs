@@ -1,0 +1,6 @@
+/// <summary>
+/// An object registered with CarTuningManager.AddReportingClient.
+/// </summary>
+public interface ICarTuningClient
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An object registered with RaceDBManager.AddReportingClient.
+/// </summary>
+public interface IRaceDBClient
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An object registered with FastSparxTutorialManager.AddReportingClient.
+/// </summary>
+public interface ITutorialDBClient
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An object registered with VisualUpgradeTuningManager.AddReportingClient.
+/// </summary>
+public interface IVisualUpgradeTuningClient
+{
+}
