@@ -1,0 +1,4 @@
+namespace EB
+{
+    public delegate TResult Function<TResult>();
+}
