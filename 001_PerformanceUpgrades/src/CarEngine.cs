@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using EB.MiniJSON;
 
 using System.Collections.Generic;
 using System.Linq;

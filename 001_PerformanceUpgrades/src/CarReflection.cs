@@ -3,6 +3,7 @@ using SOLTALIX.Rendering;
 using UnityEngine;
 
 using EB;
+using Time = UnityEngine.Time;
 
 /// <summary>
 /// Scrolls the _SpeedZ property of every car material that has it, so the reflection moves with

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using EB;
+using Time = UnityEngine.Time;
 using UnityEngine;
 
 public class CarSelect_Overlay : Window

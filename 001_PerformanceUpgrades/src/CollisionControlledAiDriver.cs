@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using EB;
+using Time = UnityEngine.Time;
 
 public class CollisionControlledAiDriver : AiDriver
 {

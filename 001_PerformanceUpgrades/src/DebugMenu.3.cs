@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using EB;
+using Debug = EB.Debug;
 using EB.Sparx;
 
 public partial class DebugMenu : MonoBehaviour

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using EB;
+using SerializableAttribute = System.SerializableAttribute;
 
 public class DifficultySlider : UnityEngine.MonoBehaviour
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 
 using EB.Editor;
 using EB.Exceptions;
-using EB.Serialization;
 
 using EBInternal;
 

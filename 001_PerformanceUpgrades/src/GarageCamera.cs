@@ -2,6 +2,8 @@ using UnityEngine;
 using System.Collections;
 using System;
 using EB;
+using SerializableAttribute = System.SerializableAttribute;
+using Time = UnityEngine.Time;
 
 /// <summary>
 /// Orbit rig for the garage: this transform is the pivot placed at the player locator, and the main

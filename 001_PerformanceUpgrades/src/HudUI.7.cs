@@ -1,5 +1,6 @@
 using UnityEngine;
 using EB;
+using Time = UnityEngine.Time;
 using System.Collections;
 using System.Collections.Generic;
 using Midnight;

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using EB.Sparx;
 using Debug = EB.Debug;
+using Action = EB.Action;
 
 
 /// <summary>

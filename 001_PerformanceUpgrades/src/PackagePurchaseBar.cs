@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using EB;
+using Time = UnityEngine.Time;
 using EB.Sparx;
 using UnityEngine;
 

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using EB;
+using SerializableAttribute = System.SerializableAttribute;
+using Time = UnityEngine.Time;
 using RaceDBSparxAPI;
 using Debug = EB.Debug;
 

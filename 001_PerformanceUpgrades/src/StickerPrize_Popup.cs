@@ -1,5 +1,6 @@
 using UnityEngine;
 using EB;
+using Debug = EB.Debug;
 using EB.Sparx;
 using System.Collections;
 using System.Collections.Generic;

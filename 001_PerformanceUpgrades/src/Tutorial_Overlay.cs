@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using EB;
+using Time = UnityEngine.Time;
 
 /// <summary>
 /// Tutorial overlay window. It shows an optional logo, a localized body and left/right tap hints.

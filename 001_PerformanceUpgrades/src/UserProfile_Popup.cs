@@ -1,4 +1,5 @@
 using EB;
+using Debug = EB.Debug;
 using System;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ namespace Gacha
 	using System;
 	using UnityEngine;
 	using EB;
-	using EB.Localization;
 
 	/// <summary>
 	/// A sortable column header. The first click sorts descending, and each later click reverses

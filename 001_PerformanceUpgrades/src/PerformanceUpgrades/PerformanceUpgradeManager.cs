@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using EB.Sparx;
 using UnityEngine;
-using EB.Localization;
 using Fabric;
 
 namespace PerformanceUpgrades

@@ -1,5 +1,4 @@
 using UnityEngine;
-using EB.Unicode;
 using System.Collections.Generic;
 using BlinnLib;
 
