@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using EB.Sparx;
 using Debug = EB.Debug;
 using Version = EB.Version;
+using Action = EB.Action;
 
 
 /// <summary>
