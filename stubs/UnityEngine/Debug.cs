@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Debug): writes the log to the console.
+// Stand-in for the Unity engine (UnityEngine.Debug): writes the log to the console; the debug lines draw nothing.
 using System;
 
 namespace UnityEngine
@@ -6,7 +6,33 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
+
+        public static void Log(object message, Object context) { Log(message); }
+
         public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
+
+        public static void LogError(object message, Object context) { LogError(message); }
+
+        public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
+
+        public static void LogException(Exception exception, Object context) { LogException(exception); }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration, bool depthTest) { }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+
+        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
     }
 }

@@ -1,0 +1,203 @@
+// Stand-in for the Unity engine: builds the object tree a prefab held from a view file (the one parser; used by
+// Resources.Load). One line an object, two spaces of indent a level, '#' starts a comment line:
+//   Name : Component, Component(field=relative/path, other=a/b;c)
+// Component types are found by name (or full name) across the loaded assemblies. A field given in parentheses is
+// set by reflection, after the whole tree is built, to the object at that path below the line's object ("." is the
+// object itself, ".." its parent): the GameObject, its Transform, or its component of the field's type; an array or
+// List field takes several paths separated by ';'.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class ViewFile
+    {
+        const BindingFlags FieldFlags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        static readonly Dictionary<string, Type> _types = new Dictionary<string, Type>();
+
+        sealed class Binding
+        {
+            public Component Target;
+            public string Field;
+            public string Paths;
+            public int Line;
+        }
+
+        internal static GameObject Build(string[] lines, string source)
+        {
+            GameObject root = null;
+            List<GameObject> open = new List<GameObject>();
+            List<Binding> bindings = new List<Binding>();
+            for (int n = 0; n < lines.Length; n++)
+            {
+                string line = lines[n];
+                string text = line.Trim();
+                if (text.Length == 0 || text.StartsWith("#")) continue;
+                int depth = (line.Length - line.TrimStart(' ').Length) / 2;
+                int colon = text.IndexOf(':');
+                string name = (colon < 0 ? text : text.Substring(0, colon)).Trim();
+                GameObject go = new GameObject(name, false);
+                if (depth == 0)
+                {
+                    if (root != null)
+                    {
+                        Debug.LogError(source + ":" + (n + 1) + ": a view has one root object; '" + name + "' is ignored");
+                        continue;
+                    }
+                    root = go;
+                    open.Clear();
+                }
+                else
+                {
+                    if (root == null || depth > open.Count)
+                    {
+                        Debug.LogError(source + ":" + (n + 1) + ": '" + name + "' is indented below no object");
+                        depth = open.Count;
+                        if (root == null) continue;
+                    }
+                    go.transform.SetParent(open[depth - 1].transform, false);
+                    open.RemoveRange(depth, open.Count - depth);
+                }
+                open.Add(go);
+                if (colon >= 0) AddComponents(go, text.Substring(colon + 1), bindings, source, n + 1);
+            }
+            foreach (Binding b in bindings) Bind(b, source);
+            return root;
+        }
+
+        static void AddComponents(GameObject go, string list, List<Binding> bindings, string source, int line)
+        {
+            foreach (string entry in SplitTopLevel(list))
+            {
+                string typeName = entry;
+                string args = null;
+                int paren = entry.IndexOf('(');
+                if (paren >= 0)
+                {
+                    typeName = entry.Substring(0, paren).Trim();
+                    int close = entry.LastIndexOf(')');
+                    args = entry.Substring(paren + 1, (close > paren ? close : entry.Length) - paren - 1);
+                }
+                if (typeName.Length == 0) continue;
+                Type type = FindType(typeName);
+                if (type == null)
+                {
+                    Debug.LogError(source + ":" + line + ": no component type '" + typeName + "'");
+                    continue;
+                }
+                Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
+                if (args == null) continue;
+                foreach (string arg in args.Split(','))
+                {
+                    int eq = arg.IndexOf('=');
+                    if (eq < 0) continue;
+                    bindings.Add(new Binding { Target = c, Field = arg.Substring(0, eq).Trim(), Paths = arg.Substring(eq + 1).Trim(), Line = line });
+                }
+            }
+        }
+
+        static List<string> SplitTopLevel(string list)
+        {
+            List<string> parts = new List<string>();
+            int depth = 0, start = 0;
+            for (int i = 0; i < list.Length; i++)
+            {
+                char ch = list[i];
+                if (ch == '(') depth++;
+                else if (ch == ')') depth--;
+                else if (ch == ',' && depth == 0)
+                {
+                    parts.Add(list.Substring(start, i - start).Trim());
+                    start = i + 1;
+                }
+            }
+            parts.Add(list.Substring(start).Trim());
+            return parts;
+        }
+
+        internal static Type FindType(string name)
+        {
+            Type found;
+            if (_types.TryGetValue(name, out found)) return found;
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type[] types;
+                try
+                {
+                    types = a.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types;
+                }
+                foreach (Type t in types)
+                {
+                    if (t == null || !typeof(Component).IsAssignableFrom(t) || t.IsAbstract) continue;
+                    if (t.FullName == name || t.Name == name)
+                    {
+                        found = t;
+                        break;
+                    }
+                }
+                if (found != null) break;
+            }
+            if (found != null) _types[name] = found;
+            return found;
+        }
+
+        static void Bind(Binding b, string source)
+        {
+            FieldInfo field = null;
+            for (Type t = b.Target.GetType(); t != null && field == null; t = t.BaseType) field = t.GetField(b.Field, FieldFlags);
+            if (field == null)
+            {
+                Debug.LogError(source + ":" + b.Line + ": " + b.Target.GetType().Name + " has no field '" + b.Field + "'");
+                return;
+            }
+            Type fieldType = field.FieldType;
+            Type element = fieldType.IsArray ? fieldType.GetElementType()
+                : fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>) ? fieldType.GetGenericArguments()[0] : null;
+            if (element == null)
+            {
+                field.SetValue(b.Target, Resolve(b, b.Paths, fieldType, source));
+                return;
+            }
+            string[] paths = b.Paths.Split(';');
+            IList list = fieldType.IsArray ? (IList)Array.CreateInstance(element, paths.Length) : (IList)Activator.CreateInstance(fieldType);
+            for (int i = 0; i < paths.Length; i++)
+            {
+                object value = Resolve(b, paths[i].Trim(), element, source);
+                if (fieldType.IsArray) list[i] = value; else list.Add(value);
+            }
+            field.SetValue(b.Target, list);
+        }
+
+        static object Resolve(Binding b, string path, Type type, string source)
+        {
+            Transform t = b.Target.transform;
+            foreach (string part in path.Split('/'))
+            {
+                if (part.Length == 0 || part == ".") continue;
+                t = part == ".." ? t.parent : t.Find(part);
+                if (t == null) break;
+            }
+            if (t == null)
+            {
+                Debug.LogError(source + ":" + b.Line + ": no object at '" + path + "' for " + b.Field);
+                return null;
+            }
+            if (type.IsAssignableFrom(typeof(GameObject))) return t.gameObject;
+            if (typeof(Component).IsAssignableFrom(type) || type.IsInterface)
+            {
+                Component c = t.gameObject.GetComponent(type);
+                if (c == null) Debug.LogError(source + ":" + b.Line + ": '" + path + "' has no " + type.Name + " for " + b.Field);
+                return c;
+            }
+            Debug.LogError(source + ":" + b.Line + ": field " + b.Field + " of type " + type.Name + " takes no object");
+            return null;
+        }
+    }
+}
