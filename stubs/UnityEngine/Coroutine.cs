@@ -15,7 +15,7 @@ namespace UnityEngine
         internal IEnumerator _routine;
         internal string _methodName;
         internal Coroutine _parent;
-        internal Coroutines.Wait _wait;
+        internal CoroutineScheduler.Wait _wait;
         internal float _resumeAt;
         internal object _waitingOn;
         internal int _lastFrame;

@@ -28,7 +28,8 @@ namespace UnityEngine
                 try
                 {
                     CallAll("FixedUpdate");
-                    Coroutines.Run(Coroutines.Wait.FixedUpdate);
+                    Physics.Simulate(Time.fixedDeltaTime);
+                    CoroutineScheduler.Run(CoroutineScheduler.Wait.FixedUpdate);
                 }
                 finally
                 {
@@ -37,14 +38,14 @@ namespace UnityEngine
             }
             RunStarts();
             CallAll("Update");
-            Invokes.Run();
-            Coroutines.Run(Coroutines.Wait.NextFrame);
+            InvokeScheduler.Run();
+            CoroutineScheduler.Run(CoroutineScheduler.Wait.NextFrame);
             CallAll("LateUpdate");
             CallAll("OnGUI");
             _inEndOfFrame = true;
             try
             {
-                Coroutines.Run(Coroutines.Wait.EndOfFrame);
+                CoroutineScheduler.Run(CoroutineScheduler.Wait.EndOfFrame);
             }
             finally
             {
@@ -71,9 +72,10 @@ namespace UnityEngine
             _destroyQueue.Clear();
             _destroying.Clear();
             _pressedButtons.Clear();
-            Coroutines.Reset();
-            Invokes.Reset();
+            CoroutineScheduler.Reset();
+            InvokeScheduler.Reset();
             Resources.ClearCache();
+            Physics.Reset();
             Time.Reset();
         }
 
@@ -94,7 +96,7 @@ namespace UnityEngine
                     if (mb == null || mb._started || mb._destroyed || !mb._awoken || !mb.isActiveAndEnabled) continue;
                     mb._started = true;
                     again = true;
-                    Messages.Call(mb, "Start", null);
+                    ScriptMessages.Call(mb, "Start", null);
                 }
             }
         }
@@ -105,8 +107,8 @@ namespace UnityEngine
             {
                 MonoBehaviour mb = c as MonoBehaviour;
                 if (mb == null || !mb._started || mb._destroyed || !mb.isActiveAndEnabled) continue;
-                MethodInfo m = Messages.Find(mb.GetType(), message, 0);
-                if (m != null) Messages.Invoke(mb, m, null);
+                MethodInfo m = ScriptMessages.Find(mb.GetType(), message, 0);
+                if (m != null) ScriptMessages.Invoke(mb, m, null);
             }
         }
 
@@ -185,7 +187,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in Tree(root))
             {
-                if (!go.activeInHierarchy) Coroutines.StopAllOn(go);
+                if (!go.activeInHierarchy) CoroutineScheduler.StopAllOn(go);
                 foreach (Component c in go._components.ToArray()) RefreshComponent(c);
             }
         }
@@ -197,19 +199,19 @@ namespace UnityEngine
             if (!mb._awoken && mb._gameObject.activeInHierarchy)
             {
                 mb._awoken = true;
-                Messages.Call(mb, "Awake", null);
+                ScriptMessages.Call(mb, "Awake", null);
                 if (mb._destroyed) return;
             }
             bool live = mb._awoken && mb.isActiveAndEnabled;
             if (live && !mb._onEnableCalled)
             {
                 mb._onEnableCalled = true;
-                Messages.Call(mb, "OnEnable", null);
+                ScriptMessages.Call(mb, "OnEnable", null);
             }
             else if (!live && mb._onEnableCalled)
             {
                 mb._onEnableCalled = false;
-                Messages.Call(mb, "OnDisable", null);
+                ScriptMessages.Call(mb, "OnDisable", null);
             }
         }
 
@@ -223,8 +225,8 @@ namespace UnityEngine
                 MonoBehaviour mb = c as MonoBehaviour;
                 if (mb == null || mb._destroyed) continue;
                 Type t = mb.GetType();
-                MethodInfo m = value != null ? Messages.Find(t, methodName, 1) ?? Messages.Find(t, methodName, 0)
-                                             : Messages.Find(t, methodName, 0) ?? Messages.Find(t, methodName, 1);
+                MethodInfo m = value != null ? ScriptMessages.Find(t, methodName, 1) ?? ScriptMessages.Find(t, methodName, 0)
+                                             : ScriptMessages.Find(t, methodName, 0) ?? ScriptMessages.Find(t, methodName, 1);
                 if (m == null) continue;
                 received = true;
                 object[] args = null;
@@ -233,7 +235,7 @@ namespace UnityEngine
                     Type p = m.GetParameters()[0].ParameterType;
                     args = new[] { value ?? (p.IsValueType ? Activator.CreateInstance(p) : null) };
                 }
-                Messages.Invoke(mb, m, args);
+                ScriptMessages.Invoke(mb, m, args);
             }
             return received;
         }
@@ -281,7 +283,7 @@ namespace UnityEngine
                     go.transform._parent = null;
                     foreach (GameObject g in tree)
                     {
-                        Coroutines.StopAllOn(g);
+                        CoroutineScheduler.StopAllOn(g);
                         foreach (Component c in g._components) c._destroyed = true;
                         g._destroyed = true;
                         _objects.Remove(g);
@@ -292,7 +294,7 @@ namespace UnityEngine
                 {
                     EndScript(comp);
                     MonoBehaviour mb = comp as MonoBehaviour;
-                    if (mb != null) Coroutines.StopAll(mb);
+                    if (mb != null) CoroutineScheduler.StopAll(mb);
                     comp._destroyed = true;
                     if (comp._gameObject != null) comp._gameObject._components.Remove(comp);
                     _components.Remove(comp);
@@ -315,9 +317,9 @@ namespace UnityEngine
             if (mb._onEnableCalled)
             {
                 mb._onEnableCalled = false;
-                Messages.Call(mb, "OnDisable", null);
+                ScriptMessages.Call(mb, "OnDisable", null);
             }
-            if (mb._awoken) Messages.Call(mb, "OnDestroy", null);
+            if (mb._awoken) ScriptMessages.Call(mb, "OnDestroy", null);
         }
     }
 }

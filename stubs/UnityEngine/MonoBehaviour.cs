@@ -15,30 +15,30 @@ namespace UnityEngine
 
         public static void print(object message) { Debug.Log(message); }
 
-        public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine, null); }
+        public Coroutine StartCoroutine(IEnumerator routine) { return CoroutineScheduler.Start(this, routine, null); }
 
-        public Coroutine StartCoroutine(string methodName, object value) { return Coroutines.StartByName(this, methodName, value); }
+        public Coroutine StartCoroutine(string methodName, object value) { return CoroutineScheduler.StartByName(this, methodName, value); }
 
-        public Coroutine StartCoroutine(string methodName) { return Coroutines.StartByName(this, methodName, null); }
+        public Coroutine StartCoroutine(string methodName) { return CoroutineScheduler.StartByName(this, methodName, null); }
 
-        public void StopCoroutine(IEnumerator routine) { Coroutines.Stop(this, routine); }
+        public void StopCoroutine(IEnumerator routine) { CoroutineScheduler.Stop(this, routine); }
 
-        public void StopCoroutine(Coroutine routine) { Coroutines.Stop(this, routine); }
+        public void StopCoroutine(Coroutine routine) { CoroutineScheduler.Stop(this, routine); }
 
-        public void StopCoroutine(string methodName) { Coroutines.StopByName(this, methodName); }
+        public void StopCoroutine(string methodName) { CoroutineScheduler.StopByName(this, methodName); }
 
-        public void StopAllCoroutines() { Coroutines.StopAll(this); }
+        public void StopAllCoroutines() { CoroutineScheduler.StopAll(this); }
 
-        public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
+        public void Invoke(string methodName, float time) { InvokeScheduler.Add(this, methodName, time, -1f); }
 
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Invokes.Add(this, methodName, time, repeatRate); }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { InvokeScheduler.Add(this, methodName, time, repeatRate); }
 
-        public void CancelInvoke() { Invokes.Cancel(this, null); }
+        public void CancelInvoke() { InvokeScheduler.Cancel(this, null); }
 
-        public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
+        public void CancelInvoke(string methodName) { InvokeScheduler.Cancel(this, methodName); }
 
-        public bool IsInvoking() { return Invokes.IsInvoking(this, null); }
+        public bool IsInvoking() { return InvokeScheduler.IsInvoking(this, null); }
 
-        public bool IsInvoking(string methodName) { return Invokes.IsInvoking(this, methodName); }
+        public bool IsInvoking(string methodName) { return InvokeScheduler.IsInvoking(this, methodName); }
     }
 }

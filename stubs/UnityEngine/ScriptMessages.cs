@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    internal static class Messages
+    internal static class ScriptMessages
     {
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
@@ -50,7 +50,7 @@ namespace UnityEngine
             {
                 object result = m.Invoke(target, args);
                 IEnumerator routine = result as IEnumerator;
-                if (routine != null && target._gameObject.activeInHierarchy) Coroutines.Start(target, routine, null);
+                if (routine != null && target._gameObject.activeInHierarchy) CoroutineScheduler.Start(target, routine, null);
             }
             catch (TargetInvocationException e)
             {
@@ -60,7 +60,7 @@ namespace UnityEngine
     }
 
     // Invoke/InvokeRepeating: a script method called by name after a delay of game time.
-    internal static class Invokes
+    internal static class InvokeScheduler
     {
         sealed class Pending
         {
@@ -103,13 +103,13 @@ namespace UnityEngine
                 if (Time.time < p.Due || p.Frame >= Time.frameCount) continue;
                 if (p.Repeat > 0f) p.Due += p.Repeat; else _pending.Remove(p);
                 if (!p.Owner._gameObject.activeInHierarchy) continue;
-                MethodInfo m = Messages.Find(p.Owner.GetType(), p.Method, 0);
+                MethodInfo m = ScriptMessages.Find(p.Owner.GetType(), p.Method, 0);
                 if (m == null)
                 {
                     Debug.LogError("Trying to Invoke method: " + p.Owner.GetType().Name + "." + p.Method + " couldn't be called.");
                     continue;
                 }
-                Messages.Invoke(p.Owner, m, null);
+                ScriptMessages.Invoke(p.Owner, m, null);
             }
         }
     }

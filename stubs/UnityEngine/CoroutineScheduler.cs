@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    internal static class Coroutines
+    internal static class CoroutineScheduler
     {
         internal enum Wait { NextFrame, Seconds, EndOfFrame, FixedUpdate, Nested, Async }
 
@@ -33,8 +33,8 @@ namespace UnityEngine
 
         internal static Coroutine StartByName(MonoBehaviour owner, string methodName, object value)
         {
-            MethodInfo m = Messages.Find(owner.GetType(), methodName, value != null ? 1 : 0)
-                ?? Messages.Find(owner.GetType(), methodName, value != null ? 0 : 1);
+            MethodInfo m = ScriptMessages.Find(owner.GetType(), methodName, value != null ? 1 : 0)
+                ?? ScriptMessages.Find(owner.GetType(), methodName, value != null ? 0 : 1);
             if (m == null)
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
