@@ -53,6 +53,7 @@ namespace UnityEngine
             }
             RunDestroyQueue();
             _pressedButtons.Clear();
+            Input.EndFrame();
         }
 
         public static void Run(int frames, float deltaTime)

@@ -74,6 +74,13 @@ namespace UnityEngine
             FrameLoop.RefreshTree(this);
         }
 
+        public Animation animation { get { return GetComponent<Animation>(); } }
+
+        public void SampleAnimation(AnimationClip clip, float time)
+        {
+            if (clip != null) clip.SampleAnimation(this, time);
+        }
+
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
         public Component AddComponent(Type componentType)

@@ -1,0 +1,17 @@
+// Stand-in for the Unity engine: UnityEngine.Gizmos, the editor's debug drawing. It holds its colour and matrix and
+// draws nothing.
+namespace UnityEngine
+{
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+
+        public static void DrawSphere(Vector3 center, float radius) { }
+
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+    }
+}
