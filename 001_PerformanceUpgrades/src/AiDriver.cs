@@ -364,7 +364,7 @@ public class AiDriver : MonoBehaviour
 	
 	public void SetDifficulty( float skillLevel )
 	{
-		if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DEFAULT || 
+		if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG || 
 		RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRIFT) {
 			// Skill runs in 0..1 and is split into fifths: below 0.2 is novice, and 0.8 or above
 			// is expert. All other race types always use expert.
@@ -500,7 +500,7 @@ public class AiDriver : MonoBehaviour
 	private void UpdateOtherCarSpecs()
 	{
 		//return if the race hasn't been loaded yet
-		if(_playerController.RaceState == RaceManager.RACE_STATE.LOADING){ return; }
+		if(_playerController.RaceState == RaceManager.RACE_STATE.NOT_STARTED){ return; }
 		
 		if(_playerController.RaceState == RaceManager.RACE_STATE.FINISHED || (RaceManager.Instance.HasPlayerWon && !_isAI)){
 			// Once the race is over the car is made kinematic only after it has nearly stopped, so
@@ -694,8 +694,8 @@ public class AiDriver : MonoBehaviour
 				_carEngine.ShiftDown();
 			}
 			else {
-				// In default races, first gear compares rev RPM instead of RPM.
-				float compareRPM = _carEngine.Gear == 1 && RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DEFAULT ? _carEngine.RevRPM : _carEngine.RPM;
+				// In drag races, first gear compares rev RPM instead of RPM.
+				float compareRPM = _carEngine.Gear == 1 && RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG ? _carEngine.RevRPM : _carEngine.RPM;
 				
 				if(_isAI){
 					switch(RaceManager.Instance.RaceData.RaceType){
@@ -784,7 +784,7 @@ public class AiDriver : MonoBehaviour
 	#region LaneChange
 	private bool CanChangeLane {
 		get {
-			return (RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.DEFAULT &&
+			return (RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.DRAG &&
 			RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.DRIFT && !_steeringLocked);
 		}
 	}

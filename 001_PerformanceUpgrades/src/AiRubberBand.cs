@@ -149,7 +149,7 @@ public class AiRubberBand : MonoBehaviour
 			return;
         }
         
-        if (_raceType == RaceDB.RACE_TYPE.STREET || _raceType == RaceDB.RACE_TYPE.STREET_TO_GETAWAY && RaceManager.Instance.ModeState == RaceManager.MODE_STATE.PURSUIT_RACING)
+        if (_raceType == RaceDB.RACE_TYPE.STREET || _raceType == RaceDB.RACE_TYPE.STREET_TO_GETAWAY && RaceManager.Instance.ModeState == RaceManager.MODE_STATE.FIRST_MODE)
         {
             UpdateStreetRubberbanding();
             return;

@@ -1484,7 +1484,7 @@ public class AiTrafficVehicle : UnityEngine.MonoBehaviour
     /// </summary>
     private void OnCollisionEnter(UnityEngine.Collision col)
     {
-        if (col.gameObject == null || RaceManager.Instance.RaceState == RaceManager.RACE_STATE.FINISHED || RaceManager.Instance.RaceState == RaceManager.RACE_STATE.NONE)
+        if (col.gameObject == null || RaceManager.Instance.RaceState == RaceManager.RACE_STATE.FINISHED || RaceManager.Instance.RaceState == RaceManager.RACE_STATE.NOT_STARTED)
             return;
 
         // Only the root object's tag counts, so a hit on any child collider of a racer is still

@@ -1669,7 +1669,7 @@ public class CarController : MonoBehaviour
 				}
 				break;
 			case RaceDB.RACE_TYPE.DRIFT:
-				if( _carEngine.TiresSkidding || ( Mathf.Abs( _driftAiDriver.DriftAngle ) > GameplayTuning.Instance.DRIFT_ANGLE_FOR_SMOKE && _driftAiDriver._currentDriftAngleStatus != DriftAiDriver.DRIFT_ANGLE_STATUS.IN_THE_WRONG_DIRECTION ) )
+				if( _carEngine.TiresSkidding || ( Mathf.Abs( _driftAiDriver.DriftAngle ) > GameplayTuning.Instance.DRIFT_ANGLE_FOR_SMOKE && _driftAiDriver._currentDriftAngleStatus != DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY ) )
 				{
 					_skidmarksOn = true;
 				}

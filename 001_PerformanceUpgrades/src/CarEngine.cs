@@ -1136,7 +1136,7 @@ public class CarEngine : MonoBehaviour
             
             _revEngineSound.Load = normalizedRPM == 0f ? 0f : _engineSoundLoad;
         }
-        if (!_isAI && _carAudio != null && RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.STANDARD)
+        if (!_isAI && _carAudio != null && RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG)
         {
             _carAudio.NormalizedRPM = normalizedRPM;
             _carAudio.ToggleLoopingAudio(CarAudio.LoopingAudioType.kRevLimiter, RPM > RPMRedZone && RaceManager.Instance.RaceState == RaceManager.RACE_STATE.STARTED);

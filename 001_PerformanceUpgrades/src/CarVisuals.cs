@@ -480,8 +480,8 @@ public class CarVisuals : MonoBehaviour {
 				steerAngle += 180f;
 			}
 			// Roll uses the garage tuning angles only for the front wheels, and only while the
-			// game state is DEFAULT.
-			if(RaceManager.Instance.GameState == RaceManager.GAME_STATE.DEFAULT) {
+			// game state is IN_GARAGE.
+			if(RaceManager.Instance.GameState == RaceManager.GAME_STATE.IN_GARAGE) {
 				switch(partSpot) {
 				case CarEngine.PART_SPOT.FRONT_LEFT:
 					wheelData.wheelPivot.localEulerAngles = new Vector3(wheelData.wheelPivot.localEulerAngles.x, wheelData.carWheelCollider.transform.localEulerAngles.y + steerAngle, Tuning.Instance.GarageFLWheelRollAngle);
@@ -530,7 +530,7 @@ public class CarVisuals : MonoBehaviour {
 		}
 
 		if(RaceManager.Instance.PlayingFlyThroughAnimation) {
-			if(RaceManager.Instance.RaceState == RaceManager.RACE_STATE.DEFAULT) {
+			if(RaceManager.Instance.RaceState == RaceManager.RACE_STATE.NOT_STARTED) {
 				SetBodyPosition();
 			} else {
 				if(( RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP

@@ -85,7 +85,7 @@ public class CollisionControlledAiDriver : AiDriver
     public override void Start()
     {
         base.Start();
-        if (RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.NORMAL)
+        if (RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.DRAG)
         {
             _collisionController = GetComponent<CollisionController>();
             _collisionController.OnCollideWithOpponentCar += OnCollideWithOpponentCar;
@@ -102,8 +102,8 @@ public class CollisionControlledAiDriver : AiDriver
         }
 
         // The lane-lock list is picked up lazily, because the track generator may not have built
-        // it when Start runs. Normal and drift races never use lane locks.
-        if (_laneLocksList == null && TrackGenerator.Instance.LaneLockList != null && (RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.NORMAL && RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.DRIFT))
+        // it when Start runs. Drag and drift races never use lane locks.
+        if (_laneLocksList == null && TrackGenerator.Instance.LaneLockList != null && (RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.DRAG && RaceManager.Instance.RaceData.RaceType != RaceDB.RACE_TYPE.DRIFT))
         {
             _laneLocksList = TrackGenerator.Instance.LaneLockList;
         }
@@ -111,8 +111,8 @@ public class CollisionControlledAiDriver : AiDriver
         UpdateLaneLocks();
 
         // Lane locks are still advanced before this state check, so they keep applying while the
-        // race is invalid.
-        if (RaceManager.Instance.RaceState == RaceManager.RACE_STATE.INVALID)
+        // race has not started.
+        if (RaceManager.Instance.RaceState == RaceManager.RACE_STATE.NOT_STARTED)
         {
             return;
         }
@@ -998,12 +998,12 @@ public class CollisionControlledAiDriver : AiDriver
             return;
         }
         
-        if (_playerController.RaceState == RaceManager.RACE_STATE.INVALID || _playerController.RaceState == RaceManager.RACE_STATE.FINISHED)
+        if (_playerController.RaceState == RaceManager.RACE_STATE.NOT_STARTED || _playerController.RaceState == RaceManager.RACE_STATE.FINISHED)
         {
             return;
         }
 
-        if (_playerController.RaceState == RaceManager.RACE_STATE.INVALID && !RaceManager.Instance.IsRollingStart)
+        if (_playerController.RaceState == RaceManager.RACE_STATE.NOT_STARTED && !RaceManager.Instance.IsRollingStart)
         {
             return;
         }

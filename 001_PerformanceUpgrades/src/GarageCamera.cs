@@ -280,7 +280,7 @@ public class GarageCamera : MonoBehaviour
         }
     }
 
-    public void SetCameraPosition(GARAGE_CAMERA_POSITION cameraPosition, CarDB.VISUAL_UPGRADE_CATEGORY visualUpgradeCategory = CarDB.VISUAL_UPGRADE_CATEGORY.BodyKitFront, EB.Action completeCallback = null)
+    public void SetCameraPosition(GARAGE_CAMERA_POSITION cameraPosition, CarDB.VISUAL_UPGRADE_CATEGORY visualUpgradeCategory = CarDB.VISUAL_UPGRADE_CATEGORY.BODYKIT, EB.Action completeCallback = null)
     {
         StartCoroutine(SetCameraPositionInternal(cameraPosition, visualUpgradeCategory, completeCallback));
     }
@@ -290,7 +290,7 @@ public class GarageCamera : MonoBehaviour
     /// input back on. Callers re-enable input, for example in the completion callback. Waits until
     /// SetUpCamera has run so the rig and the initial rotation are valid.
     /// </summary>
-    private IEnumerator SetCameraPositionInternal(GARAGE_CAMERA_POSITION cameraPosition, CarDB.VISUAL_UPGRADE_CATEGORY visualUpgradeCategory = CarDB.VISUAL_UPGRADE_CATEGORY.BodyKitFront, EB.Action completeCallback = null)
+    private IEnumerator SetCameraPositionInternal(GARAGE_CAMERA_POSITION cameraPosition, CarDB.VISUAL_UPGRADE_CATEGORY visualUpgradeCategory = CarDB.VISUAL_UPGRADE_CATEGORY.BODYKIT, EB.Action completeCallback = null)
     {
         EB.Debug.Log("Setting camera position to: " + cameraPosition + " = " + _isInitializing);
         InputEnabled = false;
@@ -579,7 +579,7 @@ public class GarageCamera : MonoBehaviour
             // case; its renderer's bounds centre is used, so that child needs a Renderer.
             foreach (CarPartCategory cpc in car.GetComponentsInChildren<CarPartCategory>())
             {
-                if (cpc.Category == CarDB.VISUAL_UPGRADE_CATEGORY.BodyKitFront)
+                if (cpc.Category == CarDB.VISUAL_UPGRADE_CATEGORY.BODYKIT)
                 {
                     foreach (Transform childTransform in cpc.transform)
                         if (childTransform.name.ToLower().Contains("hood"))

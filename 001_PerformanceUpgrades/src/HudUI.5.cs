@@ -290,7 +290,7 @@ public partial class HudUI : Window
         _targetTimeLabel.isRendering = false;
 
         _shifter.SetEnabled(false);
-        for (int i=0; i<_nitrous.Length; i++)
+        for (int i=0; i<_nitrous.Count; i++)
             _nitrous[i].SetEnabled(false);
         // Panels marked for a single-frame update redraw once, so the hidden state shows even
         // though the panel is not updating every frame.
@@ -324,7 +324,7 @@ public partial class HudUI : Window
 
         // Widgets are destroyed only during the race intro. Hiding at any other time, for example
         // when pausing, keeps them so they can be shown again.
-        if (RaceManager.Instance.RaceState == RaceManager.State.RACE_INTRO)   
+        if (RaceManager.Instance.RaceState == RaceManager.RACE_STATE.NOT_STARTED)   
             DestroyUnusedObjects();
     }
 
@@ -815,7 +815,7 @@ public partial class HudUI : Window
 
         _progression.SetEnabled(true);
 
-        for (int i=0; i<_nitrous.Length; i++)
+        for (int i=0; i<_nitrous.Count; i++)
             _nitrous[i].SetEnabled(true);
 
         _tachSmall.SetEnabled(true);
@@ -850,7 +850,7 @@ public partial class HudUI : Window
         _progression.SetEnabled(true);
 
 
-        for (int i = 0; i < _nitrous.Length; i++)
+        for (int i = 0; i < _nitrous.Count; i++)
             _nitrous[i].SetEnabled(true);
 
         _tachSmall.SetEnabled(true);
@@ -884,7 +884,7 @@ public partial class HudUI : Window
         _shifter.SetEnabled(false);
         // The Statham layout hides the launch button and shifter explicitly, and shows the nitrous
         // widgets and the target time.
-        for (int i = 0; i < _nitrous.Length; i++)
+        for (int i = 0; i < _nitrous.Count; i++)
             _nitrous[i].SetEnabled(true);
         _tachSmall.SetEnabled(true);
         _speedPanel.singleFrameUpdate = true;

@@ -107,7 +107,7 @@ public partial class HudUI : Window
 
 		// Timing does not start until loading ends, so the skid checks are not counted against the
 		// maximum display time while the race loads.
-		while (RaceManager.Instance.RaceState == RaceManager.RACE_STATE.LOADING)
+		while (RaceManager.Instance.RaceState == RaceManager.RACE_STATE.NOT_STARTED)
 			yield return null;
 
 		float timer = 0;

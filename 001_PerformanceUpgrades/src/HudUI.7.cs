@@ -330,9 +330,9 @@ public partial class HudUI : Window
             return;
         }
 
-        // Speed races reuse the position widget as a percent readout. _lastPosition then holds the
+        // Street-to-getaway races reuse the position widget as a percent readout. _lastPosition then holds the
         // percent, not a place.
-        if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.SPEED)
+        if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.STREET_TO_GETAWAY)
         {
             if(_positionSuffixLabel.text != "%")
             {
@@ -806,11 +806,11 @@ public partial class HudUI : Window
         if (_driftArrowRenderers.Count == 0)
             return;
 
-        if (RaceManager.Instance.RaceState == RaceManager.RACE_STATE.FINISHED || RaceManager.Instance.RaceState == RaceManager.RACE_STATE.FORCE_WARP)
+        if (RaceManager.Instance.RaceState == RaceManager.RACE_STATE.FINISHED || RaceManager.Instance.RaceState == RaceManager.RACE_STATE.NOT_STARTED)
         {
             if (_driftArrowRenderers != null && _driftArrowRenderers.Count > 0 && _driftArrowRenderers[0] != null)
             {
-                // On finish or warp, all arrows are cleared, but only if the first one is not
+                // On finish or before the start, all arrows are cleared, but only if the first one is not
                 // already clear.
                 if (_driftArrowRenderers[0].material.GetColor("_TintColor") != Color.clear)
                 {

@@ -420,7 +420,7 @@ public partial class HudUI : Window
 
         _top_Info_IN.Play(EB.SafeAction.Wrap(this, () =>
         {
-            if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAGRACE)
+            if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG)
             {
                 DragRaceControlsAnimationComplete(false);
             }

@@ -151,7 +151,7 @@ public partial class HudUI : Window {
     /// </summary>
     private float _countdownRemainingTime = 3.2f;
     private int _countdownLastIndex = 2;
-    private COUNTDOWN_STATE _countdownState = COUNTDOWN_STATE.NORMAL;
+    private COUNTDOWN_STATE _countdownState = COUNTDOWN_STATE.NOT_STARTED;
     private UILabel _tapToStartLabel;
 
     private UILabel _locationLabel;
@@ -198,9 +198,9 @@ public partial class HudUI : Window {
     private float _circularNoRewardTimer = 0.0f;
     private float _circulatNoRewardMsgTime = 1.0f;
 
-    private FEEDBACK_STATE _feedbackState = FEEDBACK_STATE.NONE;
-    private FEEDBACK_TYPE _feedbackType = FEEDBACK_TYPE.NONE;
-    private FEEDBACK_CONTEXT _feedbackContext = FEEDBACK_CONTEXT.NITROUS;
+    private FEEDBACK_STATE _feedbackState = FEEDBACK_STATE.OUT;
+    private FEEDBACK_TYPE _feedbackType = FEEDBACK_TYPE.DISCRETE;
+    private FEEDBACK_CONTEXT _feedbackContext = FEEDBACK_CONTEXT.COUNT;
 
     private float _animateOutDelayTimer = 0.0f;
     private float _delayBeforeAnimateOut = 0.8f;

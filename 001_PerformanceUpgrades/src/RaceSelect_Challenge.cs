@@ -177,7 +177,7 @@ public class RaceSelect_Challenge : RaceSelect_Banner
 				
 				// With no current race city, the city of a comp-ladder race is preferred, but only
 				// when a grind race for that city appeared earlier in the list.
-				if (raceData.RaceCategory == RaceDB.RACE_CATEGORY.COMP_LADDER && _cities.Contains(raceData.RaceCity) && string.IsNullOrEmpty(activeCity))
+				if (raceData.RaceCategory == RaceDB.RACE_CATEGORY.LADDER && _cities.Contains(raceData.RaceCity) && string.IsNullOrEmpty(activeCity))
 				{
 					_raceCity = raceData.RaceCity;
 				}

@@ -85,7 +85,7 @@ public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
         WindowManager.WindowInitInfo windowInitInfo = new WindowManager.WindowInitInfo();
         TagMultiplier_ExpandedDetails_Popup.InitInfo initInfo =
             new TagMultiplier_ExpandedDetails_Popup.InitInfo(
-                showCrewLeaderboard ? TagMultiplier_ExpandedDetails_Popup.LeaderboardStates.CLAN : TagMultiplier_ExpandedDetails_Popup.LeaderboardStates.PERSONAL,
+                showCrewLeaderboard ? TagMultiplier_ExpandedDetails_Popup.LeaderboardStates.LEADERBOARD : TagMultiplier_ExpandedDetails_Popup.LeaderboardStates.LEADERBOARD,
                 CurrentEvent);
 
         windowInitInfo.data = initInfo;

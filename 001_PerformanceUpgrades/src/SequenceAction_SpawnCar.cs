@@ -52,7 +52,7 @@ public class SequenceAction_SpawnCar : EB.Sequence.Runtime.Action
 	private Object _carObj = null;
 	private CarDB.Recipe _carRecipe = null;
 	private CarDB.EngineCarPartParameter _engineCarPartParameter = null;
-	private CarDB.ENGINE_TYPE _engineType = CarDB.ENGINE_TYPE.NULL;
+	private CarDB.ENGINE_TYPE _engineType = CarDB.ENGINE_TYPE.V4;
 
 	[Entry]
 	public virtual void Spawn()
@@ -146,7 +146,7 @@ public class SequenceAction_SpawnCar : EB.Sequence.Runtime.Action
 		}
 		else if (!string.IsNullOrEmpty(Profile.Instance.CurrentRaceId))
 		{
-			if (raceData.RaceType == RaceDB.RACE_TYPE.CIRCUIT ||
+			if (raceData.RaceType == RaceDB.RACE_TYPE.DRAG ||
 				raceData.RaceType == RaceDB.RACE_TYPE.DRIFT ||
 				raceData.RaceType == RaceDB.RACE_TYPE.STREET ||
 				raceData.RaceType == RaceDB.RACE_TYPE.STREET_TO_GETAWAY)
@@ -170,7 +170,7 @@ public class SequenceAction_SpawnCar : EB.Sequence.Runtime.Action
 		if (carCreator)
 		{
 			carCreator.Initialize(carMetaData);
-			bool hideCarExtraVisualParts = envType != CarDB.ENVIRONMENT_TYPE.GARAGE && raceData.RaceType != RaceDB.RACE_TYPE.CIRCUIT
+			bool hideCarExtraVisualParts = envType != CarDB.ENVIRONMENT_TYPE.GARAGE && raceData.RaceType != RaceDB.RACE_TYPE.DRAG
 									&& PerformanceManager.Instance.SlowDevice;
 
 			// Build Car

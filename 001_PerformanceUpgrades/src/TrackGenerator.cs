@@ -60,7 +60,7 @@ public class TrackGenerator : MonoBehaviour
 		if(_trackPieces != null && _trackPieces.Count > 0 && _trackPieces[0].name.Contains("garage"))
 			return;
 		
-		RaceData = RaceDB.RaceDB.GetRaceData(Profile.Instance.CurrentRaceId);
+		RaceData = RaceDB.GetRaceData(Profile.Instance.CurrentRaceId);
 
 		if(RaceData == null)
 			return;
