@@ -242,9 +242,9 @@ public class SimRaceResults_Screen : Window
 		
 		_simOpponentInfo = _opponentInfoContainer.FindComponent<SimRaceOpponentInfo>();
 		_simPlayerInfo = _playerInfoContainer.FindComponent<SimRacePlayerInfo>();
-		_simPlayerInfo.SetPlayerData();
+		SimRaceUtils.SetPlayerData(_simPlayerInfo);
 		// Setup players
-		_simOpponentInfo.SetupOpponentData( _raceData, _initInfo.OpponentInfo );
+		SimRaceUtils.SetupOpponentData(_simOpponentInfo, _raceData, _initInfo.OpponentInfo );
 			
 		// Exactly one side is marked as the winner.
 		_simPlayerInfo.SetWonRace( _initInfo.won );

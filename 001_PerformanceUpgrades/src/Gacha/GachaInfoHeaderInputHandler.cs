@@ -40,7 +40,7 @@ namespace Gacha
 		public UIEventListener eventListener {
 			get {
 				if (_eventListener == null) {
-					_eventListener = Util.FindComponent<UIEventListener>(this.gameObject);
+					_eventListener = EB.Util.FindComponent<UIEventListener>(this.gameObject);
 				}
 				return _eventListener;
 			}
@@ -125,7 +125,7 @@ namespace Gacha
 		protected virtual void Awake()
 		{
 			// Handlers are added in Awake and removed in OnDestroy, and the two must stay paired.
-			eventListener = Util.FindComponent<UIEventListener>(this.gameObject);
+			eventListener = EB.Util.FindComponent<UIEventListener>(this.gameObject);
 			eventListener.onPress += OnPress;
 			eventListener.onClick += OnClicked;
 			enabledGameObject = EB.Util.GetObjectExactMatch(this.gameObject, "Enabled");

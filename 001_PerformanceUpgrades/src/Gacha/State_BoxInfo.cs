@@ -79,27 +79,27 @@ namespace Gacha
 		{
 			// Start runs before Initialize uses these references, so every lookup here must
 			// succeed or Initialize will fail on a null reference.
-			GameObject containerObj = Util.GetObjectExactMatch(gameObject, "DynamicScrollView");	
-			dynamicScrollView = Util.FindComponent<DynamicScrollView>(containerObj);
+			GameObject containerObj = EB.Util.GetObjectExactMatch(gameObject, "DynamicScrollView");	
+			dynamicScrollView = EB.Util.FindComponent<DynamicScrollView>(containerObj);
 			// The wrap ties the callback to this component, so a scroll view that outlives the
 			// screen does not call into a destroyed state.
 			dynamicScrollView.assignItemData = SafeAction.Wrap<GameObjectItemPool.Item>(this, HandleDataAssignment);
 			
-			scrollViewPanel = Util.FindComponent<UIPanel>(containerObj);
+			scrollViewPanel = EB.Util.FindComponent<UIPanel>(containerObj);
 			// Cache reference to scroll item
-			selectedBox = Util.FindComponentUnder<GachaScrollItem>(this.gameObject, "SelectedBox");
+			selectedBox = EB.Util.FindComponentUnder<GachaScrollItem>(this.gameObject, "SelectedBox");
 			// Cache align element
-			hardCurrencyCostAlign = Util.FindComponentUnder<AlignUIElements>(this.gameObject, "HardCostAlign");
+			hardCurrencyCostAlign = EB.Util.FindComponentUnder<AlignUIElements>(this.gameObject, "HardCostAlign");
 			// Cache label
-			hardCostLabel = Util.FindComponentUnder<UILabel>(this.gameObject, "HardCostLabel");
+			hardCostLabel = EB.Util.FindComponentUnder<UILabel>(this.gameObject, "HardCostLabel");
 			// Cache preview texture
-			selectedItemPreview = Util.FindComponentUnder<UITextureRef>(this.gameObject, "SelectedItemPreview");
+			selectedItemPreview = EB.Util.FindComponentUnder<UITextureRef>(this.gameObject, "SelectedItemPreview");
 			
 			// Display the vehicle information box
-			vehicleInfo = Util.FindComponentUnder<PerformanceUpgrades.VehicleInfo>(this.gameObject, "VehicleInfoContainer");
+			vehicleInfo = EB.Util.FindComponentUnder<PerformanceUpgrades.VehicleInfo>(this.gameObject, "VehicleInfoContainer");
 			
-			leftArrowBtn = Util.FindComponentUnder<SharedComponentButtonInputHandler>(this.gameObject, "ArrowLeft");
-			rightArrowBtn = Util.FindComponentUnder<SharedComponentButtonInputHandler>(this.gameObject, "ArrowRight");
+			leftArrowBtn = EB.Util.FindComponentUnder<SharedComponentButtonInputHandler>(this.gameObject, "ArrowLeft");
+			rightArrowBtn = EB.Util.FindComponentUnder<SharedComponentButtonInputHandler>(this.gameObject, "ArrowRight");
 		}
 
 		
@@ -134,14 +134,14 @@ namespace Gacha
 			// Display the first vehicle
 			vehicleInfo.SetBaseCarData(null);
 			
-			GameObject menuHolder = Util.GetObjectExactMatch(gameObject, "SelectedItemContainer");
-			titleLabel = Util.FindComponentUnder<UILabel>(menuHolder, "TitleLabel");
+			GameObject menuHolder = EB.Util.GetObjectExactMatch(gameObject, "SelectedItemContainer");
+			titleLabel = EB.Util.FindComponentUnder<UILabel>(menuHolder, "TitleLabel");
 			// The title stays visible until a prize is clicked; HandleScrollItemClick hides it.
 			titleLabel.isRendering = true;
 			
 			// Bind header events
-			GameObject headerContainer = Util.GetObjectExactMatch(gameObject, "GachaInfoTitle");
-			GachaInfoHeaderInputHandler[] headers = Util.FindAllComponents<GachaInfoHeaderInputHandler>(headerContainer);
+			GameObject headerContainer = EB.Util.GetObjectExactMatch(gameObject, "GachaInfoTitle");
+			GachaInfoHeaderInputHandler[] headers = EB.Util.FindAllComponents<GachaInfoHeaderInputHandler>(headerContainer);
 			foreach (GachaInfoHeaderInputHandler header in headers)
 			{
 				// Assigning rather than adding means a repeated Initialize replaces the sort
@@ -162,7 +162,7 @@ namespace Gacha
 		/// </summary>
 		public void Shutdown()
 		{
-			SharedComponentButtonInputHandler purchaseButtonHandler = Util.FindComponentUnder<SharedComponentButtonInputHandler>(gameObject, "PurchaseButton");
+			SharedComponentButtonInputHandler purchaseButtonHandler = EB.Util.FindComponentUnder<SharedComponentButtonInputHandler>(gameObject, "PurchaseButton");
 			
 			leftArrowBtn.onClick -= OnLeftArrowClick;
 			rightArrowBtn.onClick -= OnRightArrowClick;
@@ -221,8 +221,8 @@ namespace Gacha
 			yield return null;
 			
 			// Sort the buttons for later!
-			GameObject purchaseButton = Util.GetObjectExactMatch(this.gameObject, "PurchaseButton");
-			UIPanel[] panels = Util.FindAllComponents<UIPanel>(purchaseButton);
+			GameObject purchaseButton = EB.Util.GetObjectExactMatch(this.gameObject, "PurchaseButton");
+			UIPanel[] panels = EB.Util.FindAllComponents<UIPanel>(purchaseButton);
 			List<UIPanel> buttonPanels = ArrayUtils.ToList<UIPanel>(panels);
 			buttonPanels.Sort ((x, y) => 
 			                   {
@@ -275,7 +275,7 @@ namespace Gacha
 			}
 			else
 			{
-				scrollItem = Util.FindComponent<GachaInfoScrollItem>(item.gameObject);
+				scrollItem = EB.Util.FindComponent<GachaInfoScrollItem>(item.gameObject);
 				itemCache[item.gameObject] = scrollItem;
 			}
 			

@@ -66,37 +66,37 @@ namespace Gacha
 			itemCache = new Dictionary<GameObject, GachaScrollItem>();
 
 			// Cache the treasure box elements
-			hardCurrencyCostContainer = Util.GetObjectExactMatch(gameObject, "HardCurrencyCostContainer");
-			hardCurrencyCostLabel = Util.FindComponentUnder<UILabel>(hardCurrencyCostContainer, "CostValueLabel");
-			hardCurrencyAlign = Util.FindComponentUnder<AlignUIElements>(hardCurrencyCostContainer, "AlignCost");
+			hardCurrencyCostContainer = EB.Util.GetObjectExactMatch(gameObject, "HardCurrencyCostContainer");
+			hardCurrencyCostLabel = EB.Util.FindComponentUnder<UILabel>(hardCurrencyCostContainer, "CostValueLabel");
+			hardCurrencyAlign = EB.Util.FindComponentUnder<AlignUIElements>(hardCurrencyCostContainer, "AlignCost");
 			
-			softCurrencyCostContainer = Util.GetObjectExactMatch(gameObject, "SoftCurrencyCostContainer");
-			softCurrencyCostLabel = Util.FindComponentUnder<UILabel>(softCurrencyCostContainer, "CostValueLabel");
-			softCurrencyAlign = Util.FindComponentUnder<AlignUIElements>(softCurrencyCostContainer, "AlignCost");
+			softCurrencyCostContainer = EB.Util.GetObjectExactMatch(gameObject, "SoftCurrencyCostContainer");
+			softCurrencyCostLabel = EB.Util.FindComponentUnder<UILabel>(softCurrencyCostContainer, "CostValueLabel");
+			softCurrencyAlign = EB.Util.FindComponentUnder<AlignUIElements>(softCurrencyCostContainer, "AlignCost");
 
 			
-			tokenCostContainer = Util.GetObjectExactMatch(gameObject, "TokenCostContainer");
-			tokenCostLabel = Util.FindComponentUnder<UILabel>(tokenCostContainer, "CostValueLabel");
-			tokenAlign = Util.FindComponentUnder<AlignUIElements>(tokenCostContainer, "AlignCost");
-			tokenTexture = Util.FindComponentUnder<UITextureRef>(tokenCostContainer, "TokenTexture");
+			tokenCostContainer = EB.Util.GetObjectExactMatch(gameObject, "TokenCostContainer");
+			tokenCostLabel = EB.Util.FindComponentUnder<UILabel>(tokenCostContainer, "CostValueLabel");
+			tokenAlign = EB.Util.FindComponentUnder<AlignUIElements>(tokenCostContainer, "AlignCost");
+			tokenTexture = EB.Util.FindComponentUnder<UITextureRef>(tokenCostContainer, "TokenTexture");
 
-			GameObject buttonObj = Util.GetObjectExactMatch(gameObject, "ButtonBuy");
-			buyButtonHandler = Util.FindComponent<SharedComponentButtonInputHandler>(buttonObj);
+			GameObject buttonObj = EB.Util.GetObjectExactMatch(gameObject, "ButtonBuy");
+			buyButtonHandler = EB.Util.FindComponent<SharedComponentButtonInputHandler>(buttonObj);
 			
 			// claim all button
-			GameObject claimAllButtonObj = Util.GetObjectExactMatch(this.gameObject, "ClaimAllButton");
-			claimAllButtonHandler = Util.FindComponent<SharedComponentButtonInputHandler>(claimAllButtonObj);
+			GameObject claimAllButtonObj = EB.Util.GetObjectExactMatch(this.gameObject, "ClaimAllButton");
+			claimAllButtonHandler = EB.Util.FindComponent<SharedComponentButtonInputHandler>(claimAllButtonObj);
 			NGUITools.SetActive(claimAllButtonHandler.gameObject, false);
 			
-			GameObject scrollViewObject = Util.GetObjectExactMatch(this.gameObject, "DynamicScrollView");
-			dynamicScrollView = Util.FindComponent<DynamicScrollView>(scrollViewObject);
-			scrollViewPanel = Util.FindComponent<UIPanel>(scrollViewObject);
+			GameObject scrollViewObject = EB.Util.GetObjectExactMatch(this.gameObject, "DynamicScrollView");
+			dynamicScrollView = EB.Util.FindComponent<DynamicScrollView>(scrollViewObject);
+			scrollViewPanel = EB.Util.FindComponent<UIPanel>(scrollViewObject);
 
 			// Box data
 			allItemsData = GetGachaData ();
 
 			// Hook up the "buy" button
-			GameObject buyButtonCollider = Util.FindComponentUnder<BoxCollider>(this.gameObject, "ButtonBuy").gameObject;
+			GameObject buyButtonCollider = EB.Util.FindComponentUnder<BoxCollider>(this.gameObject, "ButtonBuy").gameObject;
 			// The click passes the stored selection and its pooled object, which can be null if
 			// nothing is selected yet; false marks a single buy.
 			UIEventListener.Get(buyButtonCollider).onClick += SafeAction.Wrap(this, (GameObject obj) =>
@@ -108,7 +108,7 @@ namespace Gacha
 			});
 			
 			// Hook up the "claim all" button
-			buyButtonCollider = Util.FindComponentUnder<BoxCollider>(this.gameObject, "ClaimAllButton").gameObject;
+			buyButtonCollider = EB.Util.FindComponentUnder<BoxCollider>(this.gameObject, "ClaimAllButton").gameObject;
 			UIEventListener.Get(buyButtonCollider).onClick += SafeAction.Wrap(this, (GameObject obj) =>
 			{
 				if (onClaimAllCallback != null)
@@ -119,7 +119,7 @@ namespace Gacha
 				}
 			});
 			
-			UIRoot anchor = Util.FindComponentUpwards<UIRoot>(this.gameObject);
+			UIRoot anchor = EB.Util.FindComponentUpwards<UIRoot>(this.gameObject);
 			if (anchor != null)
 			{
 				// The clip width is set to the full screen width in UI units; with aspect 1.78 and
@@ -173,8 +173,8 @@ namespace Gacha
 
 		private void AdjustPivot()
 		{
-			GameObject scrollViewObject = Util.GetObjectExactMatch(this.gameObject, "DynamicScrollView");
-			UIScrollView uiScrollView = Util.FindComponent<UIScrollView>(scrollViewObject);
+			GameObject scrollViewObject = EB.Util.GetObjectExactMatch(this.gameObject, "DynamicScrollView");
+			UIScrollView uiScrollView = EB.Util.FindComponent<UIScrollView>(scrollViewObject);
 			int totalWidth = dynamicScrollView.scrollViewAlignmentInfo.itemWidth * allItemsData.Count;
 			if (uiScrollView != null) 
 			{
@@ -422,7 +422,7 @@ namespace Gacha
 			}
 			else
 			{
-				scrollItem = Util.FindComponent<GachaScrollItem>(item.gameObject);
+				scrollItem = EB.Util.FindComponent<GachaScrollItem>(item.gameObject);
 				itemCache[item.gameObject] = scrollItem;
 			}
 			
@@ -478,7 +478,7 @@ namespace Gacha
 				return;
 			}
 			
-			GameObject buttonObj = Util.GetObjectExactMatch(this.gameObject, "ButtonBuy");
+			GameObject buttonObj = EB.Util.GetObjectExactMatch(this.gameObject, "ButtonBuy");
 			int hcCost = Util.GetHcCost (selectedItem.gachaBox);
 			int scCost = Util.GetScCost (selectedItem.gachaBox);
 			
@@ -490,16 +490,16 @@ namespace Gacha
 				UILabel disabledButtonLabel = null;
 				if (buttonObj != null)
 				{
-					GameObject primaryButtonObj = Util.GetObjectExactMatch(buttonObj, "PrimaryButtonLabel");
+					GameObject primaryButtonObj = EB.Util.GetObjectExactMatch(buttonObj, "PrimaryButtonLabel");
 					if (primaryButtonObj != null)
 					{
-						buyButtonLabel = Util.FindComponent<UILabel>(primaryButtonObj);
+						buyButtonLabel = EB.Util.FindComponent<UILabel>(primaryButtonObj);
 					}
 					
-					GameObject disabledButtonObj = Util.GetObjectExactMatch(buttonObj, "DisabledButtonLabel");
+					GameObject disabledButtonObj = EB.Util.GetObjectExactMatch(buttonObj, "DisabledButtonLabel");
 					if (disabledButtonObj != null)
 					{
-						disabledButtonLabel = Util.FindComponent<UILabel>(disabledButtonObj);
+						disabledButtonLabel = EB.Util.FindComponent<UILabel>(disabledButtonObj);
 					}
 				}
 
@@ -511,10 +511,10 @@ namespace Gacha
 				{
 					claimAllButtonHandler.gameObject.SetActive(true);
 					UILabel claimButtonLabel = null;
-					GameObject claimPrimaryButtonObj = Util.GetObjectExactMatch(claimAllButtonHandler.gameObject, "PrimaryButtonLabel");
+					GameObject claimPrimaryButtonObj = EB.Util.GetObjectExactMatch(claimAllButtonHandler.gameObject, "PrimaryButtonLabel");
 					if (claimPrimaryButtonObj != null)
 					{
-						claimButtonLabel = Util.FindComponent<UILabel>(claimPrimaryButtonObj);
+						claimButtonLabel = EB.Util.FindComponent<UILabel>(claimPrimaryButtonObj);
 						if (tokenCount >= 10)
 						{
 							claimButtonLabel.text = EB.Localizer.Format("ID_UI_GACHA_CLAIMCOUNT", 10);
@@ -634,7 +634,7 @@ namespace Gacha
 			}
 			
 			// The highlight ready to purchase - whether it's hardcurrency, softcurrency or token
-			GameObject highlightObj = Util.GetObjectExactMatch(buttonObj, "Highlight");
+			GameObject highlightObj = EB.Util.GetObjectExactMatch(buttonObj, "Highlight");
 			// This runs even with price updates off, lighting the button for any positive cost or
 			// free ad box, but not for a token-only box.
 			highlightObj.SetActive (hcCost > 0 || scCost > 0 || selectedItem.gachaBox.FreeState == GachaBox.Free.WatchAd);
