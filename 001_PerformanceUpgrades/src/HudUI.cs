@@ -90,7 +90,6 @@ public partial class HudUI : Window {
     private float _chaseCarIconTimer = 0.0f;
     private bool _animatingIn = true;
     private bool _animatingFeedback = false;
-    private bool _hudFlickering = false;
 
     public PanelManager _topCenterPanelManager;
     public PanelManager _centerPanelManager;
@@ -428,7 +427,6 @@ public partial class HudUI : Window {
     private bool _waitToShowNitrous;
     private bool _nitrousDisabled;
     private bool _waitForGripToHideTachometer;
-    private bool _flickerHUD;
     private bool _updateHealthBarFillSmooth;
     private Color _updateHealthBarTargetColor;
     private float _updateHealthBarTargetFill;
