@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SparxHub = SOLTALIX.Sparx.Hub;
-using AlliancesManager = SOLTALIX.Sparx.AlliancesManager;
+using SparxHub = EB.Sparx.Hub;
+using AlliancesManager = EB.Sparx.AlliancesManager;
 
 /// <summary>
 /// Join screen for a crew the player is not in. Expects an InitInfo as init data; every step in
@@ -12,7 +12,7 @@ public class AllianceJoinDetails : Window
     public class InitInfo
     {
         public AllianceCardItem.ItemData    selectedAllianceData;
-        public SOLTALIX.Action                    allianceCallback;
+        public EB.Action                    allianceCallback;
     }
 
     #region Private vars
@@ -73,7 +73,7 @@ public class AllianceJoinDetails : Window
         #region Card -- extension of AllianceListItem without the buttons
 
         // Alliance Card
-        _detailsAllianceCardItem = SOLTALIX.Util.FindComponent<AllianceCardItem>( gameObject );
+        _detailsAllianceCardItem = EB.Util.FindComponent<AllianceCardItem>( gameObject );
         // A null card or null data skips only the card fill; later steps still read
         // selectedAllianceData.alliance directly.
         if( _detailsAllianceCardItem != null && _initInfo.selectedAllianceData != null )
@@ -83,9 +83,9 @@ public class AllianceJoinDetails : Window
 
 
         // Join Details (moved from Alliance list screen)
-        GameObject joinButton = SOLTALIX.Util.GetObjectExactMatch(gameObject, "Join_Button");
-        SharedComponentButtonInputHandler controllerInputHandler = SOLTALIX.Util.FindComponent<SharedComponentButtonInputHandler>(joinButton);
-        var boxCollider = SOLTALIX.Util.FindComponent<BoxCollider>(joinButton);
+        GameObject joinButton = EB.Util.GetObjectExactMatch(gameObject, "Join_Button");
+        SharedComponentButtonInputHandler controllerInputHandler = EB.Util.FindComponent<SharedComponentButtonInputHandler>(joinButton);
+        var boxCollider = EB.Util.FindComponent<BoxCollider>(joinButton);
         GameObject go = boxCollider.gameObject;
         // The click goes to the object holding the BoxCollider, which may be a child of
         // Join_Button, because that collider is what receives NGUI clicks.
@@ -95,7 +95,7 @@ public class AllianceJoinDetails : Window
                 // request, which needs no confirm.
                 if( _initInfo.selectedAllianceData.alliance.IsPublic() )
                 {
-                    Generic_Popup.Open( "ID_UI_CREW_JOIN", "ID_UI_CREW_JOIN_CONFIRM", true, new string[] {"ID_UI_YES", "ID_UI_NO"}, SOLTALIX.SafeAction.Wrap(this, (int btnIdx) => {
+                    Generic_Popup.Open( "ID_UI_CREW_JOIN", "ID_UI_CREW_JOIN_CONFIRM", true, new string[] {"ID_UI_YES", "ID_UI_NO"}, EB.SafeAction.Wrap(this, (int btnIdx) => {
                             // Index 0 is the first button label, "ID_UI_YES"; any other index
                             // leaves the player out of the crew.
                             if( btnIdx == 0 ) {
@@ -107,23 +107,23 @@ public class AllianceJoinDetails : Window
                 else
                 {
                     //  Attempt to REQUEST to join (is private)
-                    SparxHub.Instance.AlliancesManager.RequestJoinAlliance(_initInfo.selectedAllianceData.alliance.aid, SOLTALIX.SafeAction.Wrap<string, string, SOLTALIX.Sparx.AlliancesDB>(this, this.OnRequest));
+                    SparxHub.Instance.AlliancesManager.RequestJoinAlliance(_initInfo.selectedAllianceData.alliance.aid, EB.SafeAction.Wrap<string, string, EB.Sparx.AlliancesDB>(this, this.OnRequest));
                 }
             };
 
         // Gameobject containing all of season details
-        GameObject seasonDetails = SOLTALIX.Util.GetObjectExactMatch(gameObject, "SeasonDetails");
+        GameObject seasonDetails = EB.Util.GetObjectExactMatch(gameObject, "SeasonDetails");
 
-        SOLTALIX.UIUtils.SetLabelContents(gameObject, "TagLabel" , _initInfo.selectedAllianceData.alliance.tag, true);
+        EB.UIUtils.SetLabelContents(gameObject, "TagLabel" , _initInfo.selectedAllianceData.alliance.tag, true);
 
         //  Last week results :  data doesn't currently exist so fill with dummy data
-        SOLTALIX.UIUtils.SetLabelContents(seasonDetails, "FinishedLabel" , UnityEngine.Random.Range(1, 1000).ToString(), true);
-        SOLTALIX.UIUtils.SetLabelContents(seasonDetails, "RateLabel" , UnityEngine.Random.Range(0, 10000).ToString(), true);
+        EB.UIUtils.SetLabelContents(seasonDetails, "FinishedLabel" , UnityEngine.Random.Range(1, 1000).ToString(), true);
+        EB.UIUtils.SetLabelContents(seasonDetails, "RateLabel" , UnityEngine.Random.Range(0, 10000).ToString(), true);
         //  Country Region
-        SOLTALIX.UIUtils.SetLabelContents(gameObject, "Region" , _initInfo.selectedAllianceData.alliance.localizedCountry, true);
+        EB.UIUtils.SetLabelContents(gameObject, "Region" , _initInfo.selectedAllianceData.alliance.localizedCountry, true);
 
         // Setup Emblem
-        _emblem = SOLTALIX.Util.FindComponent<AllianceEmblem>(gameObject);
+        _emblem = EB.Util.FindComponent<AllianceEmblem>(gameObject);
         // The emblem is rebuilt from the crew's stored data rather than from an image, so it
         // matches whatever emblem recipe the crew has saved.
         AllianceEmblemHelper.Recipe recipe = new AllianceEmblemHelper.Recipe( _initInfo.selectedAllianceData.alliance.data );
@@ -137,7 +137,7 @@ public class AllianceJoinDetails : Window
         // or the screen stays blocked.
         BusyBlockerManager.Instance.AddBlocker(FastBlockerFlag.ServerTransaction, null);
         // The member list is built only after this reply; until then the scroll view stays empty.
-        SparxHub.Instance.AlliancesManager.GetAllianceDetails( _initInfo.selectedAllianceData.alliance.aid, SOLTALIX.SafeAction.Wrap<string, SOLTALIX.Sparx.AlliancesDB>(this, this.OnAllianceDetails) );
+        SparxHub.Instance.AlliancesManager.GetAllianceDetails( _initInfo.selectedAllianceData.alliance.aid, EB.SafeAction.Wrap<string, EB.Sparx.AlliancesDB>(this, this.OnAllianceDetails) );
         #endregion
     }
 
@@ -146,7 +146,7 @@ public class AllianceJoinDetails : Window
     /// </summary>
     /// <param name="err"></param>
     /// <param name="db"></param>
-    private void OnAllianceDetails( string err, SOLTALIX.Sparx.AlliancesDB db )
+    private void OnAllianceDetails( string err, EB.Sparx.AlliancesDB db )
     {
         // Removed first so an error dialog shown below is not hidden behind the blocker.
         BusyBlockerManager.Instance.RemoveBlocker(FastBlockerFlag.ServerTransaction, null);
@@ -169,7 +169,7 @@ public class AllianceJoinDetails : Window
     /// <param name="err">server error</param>
     /// <param name="locErr">the localized version of the error</param>
     /// <param name="db"></param>
-    private void OnRequest( string err, string locErr, SOLTALIX.Sparx.AlliancesDB db )
+    private void OnRequest( string err, string locErr, EB.Sparx.AlliancesDB db )
     {
         // Success only when both errors are empty; on failure the localized text is preferred and
         // the raw server error is the fallback.
@@ -188,12 +188,12 @@ public class AllianceJoinDetails : Window
     /// </summary>
     private void InitializeMembers()
     {
-        var go = SOLTALIX.Util.GetObjectExactMatch(gameObject, "DynamicScrollView");
-        var _dynamicScrollView = SOLTALIX.Util.FindComponent<DynamicScrollView>(go);
-        _memberListScrollViewPanel = SOLTALIX.Util.FindComponent<UIPanel>(go);
+        var go = EB.Util.GetObjectExactMatch(gameObject, "DynamicScrollView");
+        var _dynamicScrollView = EB.Util.FindComponent<DynamicScrollView>(go);
+        _memberListScrollViewPanel = EB.Util.FindComponent<UIPanel>(go);
         // Item data must be set before Initialize so the scroll view sizes from the full list.
         _dynamicScrollView.itemData = GetAllianceMemberData();
-        _dynamicScrollView.assignItemData = SOLTALIX.SafeAction.Wrap<GameObjectItemPool.Item>(this, this.HandleMemberItemDataAssignment);
+        _dynamicScrollView.assignItemData = EB.SafeAction.Wrap<GameObjectItemPool.Item>(this, this.HandleMemberItemDataAssignment);
         _dynamicScrollView.Initialize();
     }
 
@@ -205,8 +205,8 @@ public class AllianceJoinDetails : Window
     {
         List<AllianceMemberListItem.ItemData> retList = new List<AllianceMemberListItem.ItemData>();
 
-        List<SOLTALIX.Sparx.AllianceMember> allianceMembers   = _initInfo.selectedAllianceData.alliance.members;
-        List<SOLTALIX.Sparx.AllianceRank> ranks               = SparxHub.Instance.AlliancesManager.DB.config.ranks;
+        List<EB.Sparx.AllianceMember> allianceMembers   = _initInfo.selectedAllianceData.alliance.members;
+        List<EB.Sparx.AllianceRank> ranks               = SparxHub.Instance.AlliancesManager.DB.config.ranks;
 
         // Sort such that admin is first in list
         ranks.Sort( AllianceMembers.SortRank );
@@ -214,7 +214,7 @@ public class AllianceJoinDetails : Window
         // Output is one header per rank followed by that rank's members, e.g. ranks [admin,
         // member] with 3 members gives header, 1 row, header, 2 rows. Every rank gets a header
         // even when it has no members, and members whose rank matches none are left out.
-        foreach( SOLTALIX.Sparx.AllianceRank alliRank in ranks )
+        foreach( EB.Sparx.AllianceRank alliRank in ranks )
         {
             //  Seperator (label) entry for the rank
             AllianceMemberListItem.ItemData rankHeader;
@@ -223,7 +223,7 @@ public class AllianceJoinDetails : Window
             rankHeader.RankName     = alliRank.name;
             retList.Add( rankHeader );
             //  Player Entries for the rank
-            foreach( SOLTALIX.Sparx.AllianceMember alliMember in allianceMembers )
+            foreach( EB.Sparx.AllianceMember alliMember in allianceMembers )
             {
                 if( alliMember.rank == alliRank.name )
                 {
@@ -233,7 +233,7 @@ public class AllianceJoinDetails : Window
                     membersEntry.PointRate                                      = UnityEngine.Random.Range( 10, 1000 );                         // Consider moving (changes constantly)
                     // Seconds since the member last logged in; the row turns this into "online" or
                     // a short duration.
-                    membersEntry.LastTime                                       = SOLTALIX.Time.Now - alliMember.lastLogin;
+                    membersEntry.LastTime                                       = EB.Time.Now - alliMember.lastLogin;
                     // Join details is a read-only view, so rows are never editable here.
                     membersEntry.CanEdit                                        = false;
                     membersEntry.IsEditing                                      = false;
@@ -247,10 +247,10 @@ public class AllianceJoinDetails : Window
 
     private void HandleMemberItemDataAssignment( GameObjectItemPool.Item item )
     {
-        var itemComponent = SOLTALIX.Util.FindComponent<AllianceMemberListItem>(item.gameObject);
+        var itemComponent = EB.Util.FindComponent<AllianceMemberListItem>(item.gameObject);
         var memberData = item.data as AllianceMemberListItem.ItemData;
         itemComponent.SetData(memberData);
-        itemComponent.OnClickCallback = SOLTALIX.SafeAction.Wrap(this, () =>
+        itemComponent.OnClickCallback = EB.SafeAction.Wrap(this, () =>
             {
                 Debug.LogWarning("Clicking doesn't do anything right now");
             });
@@ -280,7 +280,7 @@ public class AllianceJoinDetails : Window
         BusyBlockerManager.Instance.AddBlocker(FastBlockerFlag.ServerTransaction, null);
 
         //  Server side aid 
-        SparxHub.Instance.AlliancesManager.JoinAlliance( _initInfo.selectedAllianceData.alliance.aid, SOLTALIX.SafeAction.Wrap(this, (string err, SOLTALIX.Sparx.AlliancesDB db) => {
+        SparxHub.Instance.AlliancesManager.JoinAlliance( _initInfo.selectedAllianceData.alliance.aid, EB.SafeAction.Wrap(this, (string err, EB.Sparx.AlliancesDB db) => {
 
             BusyBlockerManager.Instance.RemoveBlocker(FastBlockerFlag.ServerTransaction, null);
 
@@ -308,7 +308,7 @@ public class AllianceJoinDetails : Window
                 else
                 {
                     var lookupstring = "ID_ERROR_ALLIANCE_" + err.ToUpper();
-                    if (!SOLTALIX.Localizer.GetString(lookupstring, out locError))
+                    if (!EB.Localizer.GetString(lookupstring, out locError))
                     {
                         locError = err;
                     }

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SparxHub = SOLTALIX.Sparx.Hub;
+using SparxHub = EB.Sparx.Hub;
 
 using UnityEngine;
 
@@ -24,10 +24,10 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
         public int                                      LastTime;
         public bool                                     CanEdit;
         public bool                                     IsEditing;
-        public SOLTALIX.Sparx.AllianceMember                  AllianceMember;
-        public SOLTALIX.Action<string, string, SOLTALIX.Sparx.AlliancesDB>          OnPromote;
-        public SOLTALIX.Action<string, string, SOLTALIX.Sparx.AlliancesDB>          OnDemote;
-        public SOLTALIX.Action<string, string, SOLTALIX.Sparx.AlliancesDB>          OnKick;
+        public EB.Sparx.AllianceMember                  AllianceMember;
+        public EB.Action<string, string, EB.Sparx.AlliancesDB>          OnPromote;
+        public EB.Action<string, string, EB.Sparx.AlliancesDB>          OnDemote;
+        public EB.Action<string, string, EB.Sparx.AlliancesDB>          OnKick;
 
         public override string ToString()
         {
@@ -37,8 +37,8 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
 
     public List<UIDependency>                   _dependencies;           // Used for waiting for fonts, textures etc to be assigned
 
-    public SOLTALIX.Action                            OnClickCallback;
-    public SOLTALIX.Action<ItemData, Transform>       OnOptionsCallback;
+    public EB.Action                            OnClickCallback;
+    public EB.Action<ItemData, Transform>       OnOptionsCallback;
 
     protected ItemData                          _itemData;
 
@@ -57,8 +57,8 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
     /// </summary>
     void Awake()
     {
-        _dependencies = SOLTALIX.UIUtils.GetUIDependencies( this );
-        SOLTALIX.UIUtils.WaitForUIDependencies( SOLTALIX.SafeAction.Wrap(this, this.OnUIDependenciesReady), _dependencies);
+        _dependencies = EB.UIUtils.GetUIDependencies( this );
+        EB.UIUtils.WaitForUIDependencies( EB.SafeAction.Wrap(this, this.OnUIDependenciesReady), _dependencies);
     }
 
     #endregion
@@ -70,10 +70,10 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
 
     protected virtual void Init()
     {
-        _highlight          = SOLTALIX.Util.GetObjectExactMatch( this.gameObject, "Highlight" );
-        _selected           = SOLTALIX.Util.GetObjectExactMatch( this.gameObject, "Selected" );
+        _highlight          = EB.Util.GetObjectExactMatch( this.gameObject, "Highlight" );
+        _selected           = EB.Util.GetObjectExactMatch( this.gameObject, "Selected" );
 
-        UIEventListener button = SOLTALIX.Util.FindComponentUnder<UIEventListener>( this.gameObject, "InputHandler" );
+        UIEventListener button = EB.Util.FindComponentUnder<UIEventListener>( this.gameObject, "InputHandler" );
         if( button != null ) {
             button.onClick += this.OnClick;
         }
@@ -89,7 +89,7 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
         if (itemData.AllianceMember != null)
         {
             //  Player FriendName
-            SOLTALIX.UIUtils.SetLabelContents(this.gameObject, "PlayerNameLabel", itemData.AllianceMember.name, true);
+            EB.UIUtils.SetLabelContents(this.gameObject, "PlayerNameLabel", itemData.AllianceMember.name, true);
 
             //  Player StreetCred
             int streetCred = 0;
@@ -99,17 +99,17 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
             {
                 streetCred = itemData.AllianceMember.stats[StreetCred].intValue;
             }
-            SOLTALIX.UIUtils.SetLabelContents(this.gameObject, "StreetCredLabel", streetCred, true);
+            EB.UIUtils.SetLabelContents(this.gameObject, "StreetCredLabel", streetCred, true);
         }
 
         //  Player Title
         string tagLine = string.Empty;
-        SOLTALIX.UIUtils.SetLabelContents(this.gameObject, "tag", tagLine, true);
+        EB.UIUtils.SetLabelContents(this.gameObject, "tag", tagLine, true);
 
-        GameObject titleArea = SOLTALIX.Util.GetObjectExactMatch(this.gameObject, "Title");
+        GameObject titleArea = EB.Util.GetObjectExactMatch(this.gameObject, "Title");
         NGUITools.SetActive(titleArea, false); // tag now shows up in player info
         //  turn off depending on tagline
-        GameObject divider = SOLTALIX.Util.GetObjectExactMatch(this.gameObject, "dot_divider");
+        GameObject divider = EB.Util.GetObjectExactMatch(this.gameObject, "dot_divider");
         if (divider != null) //  to be safe
         {
             // tagLine is always empty here, so the divider is always hidden.
@@ -120,36 +120,36 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
         //  Player rank text
         if( !string.IsNullOrEmpty(itemData.RankName) )
         {
-            SOLTALIX.UIUtils.SetLabelContents(this.gameObject, "PlayerRankLabel", "ID_UI_CREW_RANK_" + itemData.RankName.ToUpper(), true);
+            EB.UIUtils.SetLabelContents(this.gameObject, "PlayerRankLabel", "ID_UI_CREW_RANK_" + itemData.RankName.ToUpper(), true);
         }
         //  Player rate text
-        SOLTALIX.UIUtils.SetLabelContents(this.gameObject, "RateLabel", itemData.PointRate, true);
+        EB.UIUtils.SetLabelContents(this.gameObject, "RateLabel", itemData.PointRate, true);
 
         // Player last online
         int timeInSeconds = itemData.LastTime;
         // Formatted first, then replaced below one minute and wrapped in the minutes string below
         // one hour; an hour or more uses the formatted time as is.
-        string lastOnlineString = SOLTALIX.Localizer.FormatTime(timeInSeconds, false, true);
+        string lastOnlineString = EB.Localizer.FormatTime(timeInSeconds, false, true);
         if (timeInSeconds < 60)
         {
             lastOnlineString = "ID_UI_CREW_ONLINE";
         }
         else if (timeInSeconds < 3600)
         {
-            lastOnlineString = SOLTALIX.Localizer.Format("ID_UI_DURATION_MINUTES_SHORT", lastOnlineString);
+            lastOnlineString = EB.Localizer.Format("ID_UI_DURATION_MINUTES_SHORT", lastOnlineString);
         }
-        SOLTALIX.UIUtils.SetLabelContents(this.gameObject, "LastOnlineLabel", lastOnlineString, true);
+        EB.UIUtils.SetLabelContents(this.gameObject, "LastOnlineLabel", lastOnlineString, true);
 
-        var playerInfo = SOLTALIX.Util.GetObjectExactMatch(gameObject, "PlayerInfo");
+        var playerInfo = EB.Util.GetObjectExactMatch(gameObject, "PlayerInfo");
         NGUITools.SetActive(playerInfo, _itemData.IsPlayer);
 
-        var playerRank = SOLTALIX.Util.GetObjectExactMatch(gameObject, "PlayerRank");
+        var playerRank = EB.Util.GetObjectExactMatch(gameObject, "PlayerRank");
 		NGUITools.SetActive(playerRank, !_itemData.IsPlayer);
 
-        var options = SOLTALIX.Util.GetObjectExactMatch(gameObject, "OptionsCollider");
+        var options = EB.Util.GetObjectExactMatch(gameObject, "OptionsCollider");
         if( options != null )
         {
-            var go = SOLTALIX.Util.FindComponent<BoxCollider>(options).gameObject;
+            var go = EB.Util.FindComponent<BoxCollider>(options).gameObject;
             // Assigned rather than added, so repeated SetData calls on a pooled row do not stack
             // handlers.
             UIEventListener.Get(go).onClick = go2 =>
@@ -165,12 +165,12 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
         // a non-null RankName.
         if( !itemData.IsPlayer )
         {
-            _toolTip = SOLTALIX.Util.FindComponent<ToolTip_Widget>(playerRank);
+            _toolTip = EB.Util.FindComponent<ToolTip_Widget>(playerRank);
             _toolTip._titleText = "ID_UI_CREW_RANK_" + itemData.RankName.ToUpper();
             string permissionString = string.Empty;
 
-            List<SOLTALIX.Sparx.AllianceRank> ranks = SparxHub.Instance.AlliancesManager.DB.config.ranks;
-            foreach( SOLTALIX.Sparx.AllianceRank alliRank in ranks )
+            List<EB.Sparx.AllianceRank> ranks = SparxHub.Instance.AlliancesManager.DB.config.ranks;
+            foreach( EB.Sparx.AllianceRank alliRank in ranks )
             {
                 if( alliRank.name == itemData.RankName )
                 {
@@ -180,11 +180,11 @@ public class AllianceMemberListItem : MonoBehaviour, ControllerInputHandler
                     foreach( string entitlement in alliRank.entitlements  )
                     {
                         string entitlement_locstring = "ID_UI_ENTITLEMENT_" + entitlement.ToUpper();
-                        if (SOLTALIX.Localizer.HasString(entitlement_locstring))
+                        if (EB.Localizer.HasString(entitlement_locstring))
                         {
                             if (!string.IsNullOrEmpty(entitlementString))
                                 entitlementString += "\n";
-                            entitlementString += SOLTALIX.Localizer.Format(entitlement_locstring, new object[] { });
+                            entitlementString += EB.Localizer.Format(entitlement_locstring, new object[] { });
                         }
                         else
                         {

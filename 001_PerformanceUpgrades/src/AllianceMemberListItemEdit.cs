@@ -1,5 +1,5 @@
 using UnityEngine;
-using SparxHub = SOLTALIX.Sparx.Hub;
+using SparxHub = EB.Sparx.Hub;
 
 /// <summary>
 /// This is an extensable class for two reasons
@@ -11,7 +11,7 @@ using SparxHub = SOLTALIX.Sparx.Hub;
 /// </summary>
 public class AllianceMemberListItemEdit : AllianceMemberListItem
 {
-    private SOLTALIX.Sparx.AlliancesManager _alliancesManager;
+    private EB.Sparx.AlliancesManager _alliancesManager;
     private AlignUIElements           _alignLeft;
     private AlignUIElements           _alignRight;
 
@@ -29,22 +29,22 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
         InitEditLists();
 
         //  Hook up edit option buttons callbacks
-        _alignLeft = SOLTALIX.Util.FindComponent<AlignUIElements>(this.gameObject, "AlignLeft");
-        _alignRight = SOLTALIX.Util.FindComponent<AlignUIElements>(this.gameObject, "AlignRight");
+        _alignLeft = EB.Util.FindComponent<AlignUIElements>(this.gameObject, "AlignLeft");
+        _alignRight = EB.Util.FindComponent<AlignUIElements>(this.gameObject, "AlignRight");
 
-        UIEventListener button = SOLTALIX.Util.FindComponentUnder<UIEventListener>( this.gameObject, "Remove_Button" );
+        UIEventListener button = EB.Util.FindComponentUnder<UIEventListener>( this.gameObject, "Remove_Button" );
         if( button != null )
         {
             button.onClick += this.Kick;
         }
 
-        button = SOLTALIX.Util.FindComponentUnder<UIEventListener>(this.gameObject, "Promote_Button");
+        button = EB.Util.FindComponentUnder<UIEventListener>(this.gameObject, "Promote_Button");
         if (button != null)
         {
             button.onClick += this.Promote;
         }
 
-        button = SOLTALIX.Util.FindComponentUnder<UIEventListener>(this.gameObject, "Demote_Button");
+        button = EB.Util.FindComponentUnder<UIEventListener>(this.gameObject, "Demote_Button");
         if (button != null)
         {
             button.onClick += this.Demote;
@@ -61,22 +61,22 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
         // Rank headers have no member, so the button checks would fail on them.
         if (itemData.AllianceMember != null)
         {
-            GameObject promoteGO = SOLTALIX.Util.GetObjectExactMatch(this.gameObject, "Promote_Button");
-            SharedComponentButtonInputHandler promoteButton = SOLTALIX.Util.FindComponent<SharedComponentButtonInputHandler>(promoteGO);
+            GameObject promoteGO = EB.Util.GetObjectExactMatch(this.gameObject, "Promote_Button");
+            SharedComponentButtonInputHandler promoteButton = EB.Util.FindComponent<SharedComponentButtonInputHandler>(promoteGO);
             if (promoteButton != null)
             {
                 promoteButton.SetEnabled(CanPromote());
             }
 
-            GameObject demoteGO = SOLTALIX.Util.GetObjectExactMatch(this.gameObject, "Demote_Button");
-            SharedComponentButtonInputHandler demoteButton = SOLTALIX.Util.FindComponent<SharedComponentButtonInputHandler>(demoteGO);
+            GameObject demoteGO = EB.Util.GetObjectExactMatch(this.gameObject, "Demote_Button");
+            SharedComponentButtonInputHandler demoteButton = EB.Util.FindComponent<SharedComponentButtonInputHandler>(demoteGO);
             if (demoteButton != null)
             {
                 demoteButton.SetEnabled(CanDemote());
             }
 
-            GameObject kickGO = SOLTALIX.Util.GetObjectExactMatch(this.gameObject, "Remove_Button");
-            SharedComponentButtonInputHandler kickButton = SOLTALIX.Util.FindComponent<SharedComponentButtonInputHandler>(kickGO);
+            GameObject kickGO = EB.Util.GetObjectExactMatch(this.gameObject, "Remove_Button");
+            SharedComponentButtonInputHandler kickButton = EB.Util.FindComponent<SharedComponentButtonInputHandler>(kickGO);
             if (kickButton != null)
             {
                 kickButton.SetEnabled(CanKick());
@@ -95,53 +95,53 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
     /// </summary>
     private void InitEditLists()
     {
-        GameObject go = SOLTALIX.Util.GetObjectExactMatch(this.gameObject, "Remove_Button");
+        GameObject go = EB.Util.GetObjectExactMatch(this.gameObject, "Remove_Button");
         _showOnEdit.Add(go);
 
-        go = SOLTALIX.Util.GetObjectExactMatch(this.gameObject, "Promote_Button");
+        go = EB.Util.GetObjectExactMatch(this.gameObject, "Promote_Button");
         _showOnEdit.Add(go);
 
-        go = SOLTALIX.Util.GetObjectExactMatch(this.gameObject, "Demote_Button");
+        go = EB.Util.GetObjectExactMatch(this.gameObject, "Demote_Button");
         _showOnEdit.Add(go);
     }
 
     private void Kick(GameObject go)
     {
-        string body = SOLTALIX.Localizer.Format("ID_UI_CREW_KICK_CONFIRM_BODY", _itemData.AllianceMember.name);
-        Generic_Popup.Open("ID_UI_CREW_KICK_CONFIRM_TITLE", body, false, new string[] { "ID_UI_YES", "ID_UI_NO" }, SOLTALIX.SafeAction.Wrap(this, (int btnIdx) =>
+        string body = EB.Localizer.Format("ID_UI_CREW_KICK_CONFIRM_BODY", _itemData.AllianceMember.name);
+        Generic_Popup.Open("ID_UI_CREW_KICK_CONFIRM_TITLE", body, false, new string[] { "ID_UI_YES", "ID_UI_NO" }, EB.SafeAction.Wrap(this, (int btnIdx) =>
         {
             if (btnIdx == 0)
             {
-                SparxHub.Instance.AlliancesManager.KickMember(_itemData.AllianceMember.uid, BlockingUiAction.Wrap<string, string, SOLTALIX.Sparx.AlliancesDB>(this, FastBlockerFlag.ServerCommunication, _itemData.OnKick));
+                SparxHub.Instance.AlliancesManager.KickMember(_itemData.AllianceMember.uid, BlockingUiAction.Wrap<string, string, EB.Sparx.AlliancesDB>(this, FastBlockerFlag.ServerCommunication, _itemData.OnKick));
             }
         }));
     }
 
     private void Promote(GameObject go)
     {
-        SOLTALIX.Sparx.AllianceRank rank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
-        SOLTALIX.Sparx.AllianceRank newRank = _alliancesManager.DB.GetNextRank(rank); 
+        EB.Sparx.AllianceRank rank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
+        EB.Sparx.AllianceRank newRank = _alliancesManager.DB.GetNextRank(rank); 
         if (newRank != null)
         {
-            SparxHub.Instance.AlliancesManager.PromoteMember(_itemData.AllianceMember.uid, newRank.name, BlockingUiAction.Wrap<string, string, SOLTALIX.Sparx.AlliancesDB>(this, FastBlockerFlag.ServerCommunication, _itemData.OnPromote));
+            SparxHub.Instance.AlliancesManager.PromoteMember(_itemData.AllianceMember.uid, newRank.name, BlockingUiAction.Wrap<string, string, EB.Sparx.AlliancesDB>(this, FastBlockerFlag.ServerCommunication, _itemData.OnPromote));
         }
         else
         {
-            SOLTALIX.Debug.LogError("Invalid new rank! Cannot promote");
+            EB.Debug.LogError("Invalid new rank! Cannot promote");
         }
     }
 
     private void Demote(GameObject go)
     {
-        SOLTALIX.Sparx.AllianceRank rank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
-        SOLTALIX.Sparx.AllianceRank newRank = _alliancesManager.DB.GetPreviousRank(rank);
+        EB.Sparx.AllianceRank rank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
+        EB.Sparx.AllianceRank newRank = _alliancesManager.DB.GetPreviousRank(rank);
         if (newRank != null)
         {
-            SparxHub.Instance.AlliancesManager.DemoteMember(_itemData.AllianceMember.uid, newRank.name, BlockingUiAction.Wrap<string, string, SOLTALIX.Sparx.AlliancesDB>(this, FastBlockerFlag.ServerCommunication, _itemData.OnDemote));
+            SparxHub.Instance.AlliancesManager.DemoteMember(_itemData.AllianceMember.uid, newRank.name, BlockingUiAction.Wrap<string, string, EB.Sparx.AlliancesDB>(this, FastBlockerFlag.ServerCommunication, _itemData.OnDemote));
         }
         else
         {
-            SOLTALIX.Debug.LogError("Invalid new rank! Cannot Demote");
+            EB.Debug.LogError("Invalid new rank! Cannot Demote");
         }
     }
 
@@ -168,7 +168,7 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
 
         // Waits a frame so newly activated buttons have sizes before the align groups lay them
         // out.
-        SOLTALIX.Coroutines.NextFrame( SOLTALIX.SafeAction.Wrap(this, this.RefreshAlign) );
+        EB.Coroutines.NextFrame( EB.SafeAction.Wrap(this, this.RefreshAlign) );
     }
 
     private void RefreshAlign()
@@ -177,7 +177,7 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
         _alignRight.Reposition();
 
         //  Return the widgets into visibility, which they had while edit was not pressed
-        UIWidget[] widgets = SOLTALIX.Util.FindAllComponents<UIWidget>(_alignLeft.gameObject);
+        UIWidget[] widgets = EB.Util.FindAllComponents<UIWidget>(_alignLeft.gameObject);
         foreach( UIWidget widget in widgets )
         {
             // Toggling off and on forces NGUI to redraw widgets that went stale after
@@ -186,7 +186,7 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
             widget.isRendering = true;
         }
 
-        widgets = SOLTALIX.Util.FindAllComponents<UIWidget>(_alignRight.gameObject);
+        widgets = EB.Util.FindAllComponents<UIWidget>(_alignRight.gameObject);
         foreach( UIWidget widget in widgets )
         {
             widget.isRendering = false;
@@ -194,9 +194,9 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
         }
 
         // A further frame so the matchers read positions after the align groups have settled.
-        SOLTALIX.Coroutines.NextFrame(SOLTALIX.SafeAction.Wrap(this, () =>
+        EB.Coroutines.NextFrame(EB.SafeAction.Wrap(this, () =>
         {
-            MatchWidgetPosition[] match = SOLTALIX.Util.FindAllComponents<MatchWidgetPosition>(_alignLeft.gameObject);
+            MatchWidgetPosition[] match = EB.Util.FindAllComponents<MatchWidgetPosition>(_alignLeft.gameObject);
             foreach( MatchWidgetPosition matcher in match)
             {
                 matcher.Reposition();
@@ -206,10 +206,10 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
 
     private bool CanPromote()
     {
-        SOLTALIX.Sparx.AllianceRank memeberRank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
-        SOLTALIX.Sparx.AllianceMember localMember = _alliancesManager.DB.currentAlliance.GetLocalMember();
-        SOLTALIX.Sparx.AllianceRank localRank = _alliancesManager.DB.GetRank(localMember.rank);
-        SOLTALIX.Sparx.AllianceRank newRank = _alliancesManager.DB.GetNextRank(memeberRank);
+        EB.Sparx.AllianceRank memeberRank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
+        EB.Sparx.AllianceMember localMember = _alliancesManager.DB.currentAlliance.GetLocalMember();
+        EB.Sparx.AllianceRank localRank = _alliancesManager.DB.GetRank(localMember.rank);
+        EB.Sparx.AllianceRank newRank = _alliancesManager.DB.GetNextRank(memeberRank);
 
         if (newRank != null)
         {
@@ -220,7 +220,7 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
             if (allowed)
             {
                 int count = 0;
-                foreach (SOLTALIX.Sparx.AllianceMember member in _alliancesManager.DB.currentAlliance.members)
+                foreach (EB.Sparx.AllianceMember member in _alliancesManager.DB.currentAlliance.members)
                 {
                     if (member.rank == newRank.name)
                         count++;
@@ -238,9 +238,9 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
 
     private bool CanDemote()
     {
-        SOLTALIX.Sparx.AllianceRank memeberRank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
-        SOLTALIX.Sparx.AllianceMember localMember = _alliancesManager.DB.currentAlliance.GetLocalMember();
-        SOLTALIX.Sparx.AllianceRank localRank = _alliancesManager.DB.GetRank(localMember.rank);
+        EB.Sparx.AllianceRank memeberRank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
+        EB.Sparx.AllianceMember localMember = _alliancesManager.DB.currentAlliance.GetLocalMember();
+        EB.Sparx.AllianceRank localRank = _alliancesManager.DB.GetRank(localMember.rank);
 
         // The local rank must be strictly above the member's, and there must be a lower rank to
         // move to.
@@ -248,7 +248,7 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
 
         if (allowed)
         {
-            SOLTALIX.Sparx.AllianceRank newRank = _alliancesManager.DB.GetPreviousRank(memeberRank);
+            EB.Sparx.AllianceRank newRank = _alliancesManager.DB.GetPreviousRank(memeberRank);
             allowed = (newRank != null);
             return allowed;                                                 //  Handles both cases of in bounds and not OR null and valid
         }
@@ -258,9 +258,9 @@ public class AllianceMemberListItemEdit : AllianceMemberListItem
 
     private bool CanKick()
     {
-        SOLTALIX.Sparx.AllianceRank memeberRank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
-        SOLTALIX.Sparx.AllianceMember localMember = _alliancesManager.DB.currentAlliance.GetLocalMember();
-        SOLTALIX.Sparx.AllianceRank localRank = _alliancesManager.DB.GetRank(localMember.rank);
+        EB.Sparx.AllianceRank memeberRank = _alliancesManager.DB.GetRank(_itemData.AllianceMember.rank);
+        EB.Sparx.AllianceMember localMember = _alliancesManager.DB.currentAlliance.GetLocalMember();
+        EB.Sparx.AllianceRank localRank = _alliancesManager.DB.GetRank(localMember.rank);
 
         // Strictly higher rank is required, so members of equal rank cannot remove each other.
         return localMember.HasEntitlement("kick") && localRank.value > memeberRank.value;

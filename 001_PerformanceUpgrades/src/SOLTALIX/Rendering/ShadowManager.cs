@@ -114,7 +114,7 @@ namespace SOLTALIX.Rendering
 					{
 						return true;
 					}
-					SOLTALIX.Debug.LogWarning("ShadowLight (" + position.ToString() + ") unable to add to partition");
+					EB.Debug.LogWarning("ShadowLight (" + position.ToString() + ") unable to add to partition");
 					return false;
 				}
 
@@ -453,26 +453,26 @@ namespace SOLTALIX.Rendering
 			// are kept.
 			if(_Config.Quality == Quality && _Config.NumShadows == NumShadows)
 			{
-				SOLTALIX.Debug.Log("ShadowManager: No quality or shadow count change " + Quality + "," + NumShadows);
+				EB.Debug.Log("ShadowManager: No quality or shadow count change " + Quality + "," + NumShadows);
 				FindShadowLights(false);
 				return;
 			}
 			if(Quality != eSHADOW_QUALITY.Off)
 			{
-				SOLTALIX.Debug.Log("ShadowManager: DeInit " + Quality);
+				EB.Debug.Log("ShadowManager: DeInit " + Quality);
 				DeInit();
 			}
 			if(_Config.Quality != eSHADOW_QUALITY.Off && _Config.NumShadows > 0)
 			{
 				if(!SystemInfo.SupportsRenderTextureFormat(RenderTextureFormat.ARGB32))
 				{
-					SOLTALIX.Debug.Log("ShadowManager: DeInit ARGB32 is not supported");
+					EB.Debug.Log("ShadowManager: DeInit ARGB32 is not supported");
 					DeInit();
 					return;
 				}
 				Quality = _Config.Quality;
 				NumShadows = _Config.NumShadows;
-				SOLTALIX.Debug.Log("ShadowManager::Init with " + _Config.NumShadows + " shadows");
+				EB.Debug.Log("ShadowManager::Init with " + _Config.NumShadows + " shadows");
 				FindShadowLights(false);
 
 				EBShadowMap.Config shadowMapConfig = new EBShadowMap.Config();
@@ -529,7 +529,7 @@ namespace SOLTALIX.Rendering
 			}
 			else
 			{
-				SOLTALIX.Debug.Log("ShadowManager: Off");
+				EB.Debug.Log("ShadowManager: Off");
 				Quality = eSHADOW_QUALITY.Off;
 				NumShadows = 0;
 			}
@@ -546,14 +546,14 @@ namespace SOLTALIX.Rendering
 
 		private void DeInit()
 		{
-			SOLTALIX.Debug.Log("ShadowManager::DeInit");
+			EB.Debug.Log("ShadowManager::DeInit");
 			if(_ShadowMap)
 			{
 				_ShadowMap.DeInit();
 			}
 			// Textures are released at the end of the frame so any render already queued this
 			// frame can still read them.
-			SOLTALIX.Coroutines.EndOfFrame(SOLTALIX.SafeAction.Wrap(this, new SOLTALIX.Action(() =>
+			EB.Coroutines.EndOfFrame(EB.SafeAction.Wrap(this, new EB.Action(() =>
 			{
 				if(_ScratchTexture != null)
 				{
@@ -599,7 +599,7 @@ namespace SOLTALIX.Rendering
 					float amount = 1f - Mathf.Clamp01((distance - _DistanceFallOffStart) / (_DistanceFallOffEnd - _DistanceFallOffStart));
 					// Eases toward the target amount at ten times the frame time per frame, so a
 					// newly tracked light fades in from 0 rather than popping.
-					amount = Mathf.Lerp(activeLights[i].amount, amount, SOLTALIX.Time.deltaTime * 10f);
+					amount = Mathf.Lerp(activeLights[i].amount, amount, EB.Time.deltaTime * 10f);
 					// A slot is freed only while it is fading out, so a light that has just been
 					// assigned at 0 and is rising is not dropped on its first frame.
 					if(amount <= _ShadowFadeThreshold && amount <= activeLights[i].amount)
