@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using FF7;
 using EB.Sparx;
-using Net;
 using Chat;
 
 //  AllianceInfo

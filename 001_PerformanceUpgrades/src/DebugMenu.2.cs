@@ -5,7 +5,6 @@ using EB.Sparx;
 using System.Collections.Generic;
 using System;
 using FRG.Core;
-using Analytics;
 
 public partial class DebugMenu : MonoBehaviour
 {

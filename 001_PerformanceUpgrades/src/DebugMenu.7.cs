@@ -4,7 +4,6 @@ using System.Linq;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
-using Player;
 using EB;
 using PerformanceUpgrades;
 

@@ -1,8 +1,6 @@
 using UnityEngine;
-using EA.TwoD;
 using System.Collections;
 using System.Collections.Generic;
-using EA.FX;
 using System.Linq;
 using System;
 

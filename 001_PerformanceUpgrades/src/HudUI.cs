@@ -5,7 +5,6 @@ using EB;
 using EB.Sparx;
 using UnityEngine;
 using Metaps.Unity;
-using AssetInfo;
 
 public partial class HudUI : Window {
 

@@ -7,7 +7,6 @@ using EB.Sparx;
 
 using PerformanceUpgrades;
 
-using Language;
 
 public class Inventory_Screen : Window
 {

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using FF7;
 using EB.Sparx;
 using Gacha;
-using SPARX;
 
 public class Profile : MonoBehaviour, ISaveLoadInterface
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using EB.Sparx;
 
-using EventsUIExtensions;
 
 using UnityEngine;
 

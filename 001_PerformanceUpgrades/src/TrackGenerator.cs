@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using RaceDB;
+using static RaceDB;
 
 public class TrackGenerator : MonoBehaviour
 {	

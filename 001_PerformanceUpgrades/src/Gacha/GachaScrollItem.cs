@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using EB.Sparx;
-using GameEnums;
 
 namespace Gacha
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using EB;
-using FastBuild;
 using UnityEngine;
 using FastConstants = Fast.src.Constants;
 
