@@ -110,6 +110,19 @@ public partial class DebugMenu : MonoBehaviour
     private Texture2D _uiGreyBgTexture;
     private Texture2D _uiBlackBgTexture;
 
+    // A width x height texture of one colour, used as a GUIStyle background.
+    public static Texture2D MakeTex(int width, int height, Color col)
+    {
+        Color[] pix = new Color[width * height];
+        for (int i = 0; i < pix.Length; i++)
+        {
+            pix[i] = col;
+        }
+        Texture2D result = new Texture2D(width, height);
+        result.SetPixels(pix);
+        result.Apply();
+        return result;
+    }
 
     private DebugMenuMode _currentMode = DebugMenuMode.Main;
     private string _uiLogCache = string.Empty;
