@@ -497,7 +497,7 @@ public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
                         WindowManager.WindowInitInfo windowInitInfo = new WindowManager.WindowInitInfo();
                         SecondaryReward_Popup.RewardType rewardType =
                             (CurrentEvent.CompType == EB.Sparx.EventsEvent.CompetitionType.Individual) ?
-                            SecondaryReward_Popup.RewardType.Mission_Multiplied_Mission : SecondaryReward_Popup.RewardType.Clan_Multiplied_Mission;
+                            SecondaryReward_Popup.RewardType.Mission : SecondaryReward_Popup.RewardType.CrewMission;
                         SecondaryReward_Popup.InitInfo mfw =
                             new SecondaryReward_Popup.InitInfo(rewardsArray, rewardType, string.Empty,
                                                                SecondaryReward_Popup.BackgroundType.Texture, 0, 0, 0, false);
@@ -581,7 +581,7 @@ public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
                                 WindowManager.WindowInitInfo windowInitInfo = new WindowManager.WindowInitInfo();
                                 SecondaryReward_Popup.RewardType rewardType =
                                     (CurrentEvent.CompType == EB.Sparx.EventsEvent.CompetitionType.Individual) ?
-                                    SecondaryReward_Popup.RewardType.Mission_Multiplied_Mission : SecondaryReward_Popup.RewardType.Clan_Multiplied_Mission;
+                                    SecondaryReward_Popup.RewardType.Mission : SecondaryReward_Popup.RewardType.CrewMission;
                                 SecondaryReward_Popup.InitInfo mfw =
                                     new SecondaryReward_Popup.InitInfo(rewardsArray, rewardType, string.Empty,
                                                                        SecondaryReward_Popup.BackgroundType.Texture, 0, 0, 0, false);
