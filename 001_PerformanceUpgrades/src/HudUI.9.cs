@@ -1,8 +1,6 @@
 using UnityEngine;
-using EA.TwoD;
 using System.Collections;
 using System.Collections.Generic;
-using EA.FX;
 using System.Linq;
 using System;
 
@@ -420,7 +418,7 @@ public partial class HudUI : Window
 
         _top_Info_IN.Play(EB.SafeAction.Wrap(this, () =>
         {
-            if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAGRACE)
+            if(RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG)
             {
                 DragRaceControlsAnimationComplete(false);
             }
