@@ -1,8 +1,8 @@
 using UnityEngine;
 using EB;
+using Time = UnityEngine.Time;
 using System.Collections;
 using System.Collections.Generic;
-using Midnight;
 
 public partial class HudUI : Window
 {

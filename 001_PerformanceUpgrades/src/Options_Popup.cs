@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using EB.Sparx;
 using Debug = EB.Debug;
+using Version = EB.Version;
+using Action = EB.Action;
 
 
 /// <summary>

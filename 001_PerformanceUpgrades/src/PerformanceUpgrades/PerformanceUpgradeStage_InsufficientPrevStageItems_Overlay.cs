@@ -1,7 +1,5 @@
 using UnityEngine;
-using EB.Unicode;
 using System.Collections.Generic;
-using BlinnLib;
 
 namespace PerformanceUpgrades
 {
