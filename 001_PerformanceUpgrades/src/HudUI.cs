@@ -4,7 +4,6 @@ using System.Linq;
 using EB;
 using EB.Sparx;
 using UnityEngine;
-using AssetInfo;
 
 public partial class HudUI : Window {
 
@@ -89,7 +88,6 @@ public partial class HudUI : Window {
     private float _chaseCarIconTimer = 0.0f;
     private bool _animatingIn = true;
     private bool _animatingFeedback = false;
-    private bool _hudFlickering = false;
 
     public PanelManager _topCenterPanelManager;
     public PanelManager _centerPanelManager;
@@ -150,7 +148,7 @@ public partial class HudUI : Window {
     /// </summary>
     private float _countdownRemainingTime = 3.2f;
     private int _countdownLastIndex = 2;
-    private COUNTDOWN_STATE _countdownState = COUNTDOWN_STATE.NORMAL;
+    private COUNTDOWN_STATE _countdownState = COUNTDOWN_STATE.NOT_STARTED;
     private UILabel _tapToStartLabel;
 
     private UILabel _locationLabel;
@@ -197,9 +195,9 @@ public partial class HudUI : Window {
     private float _circularNoRewardTimer = 0.0f;
     private float _circulatNoRewardMsgTime = 1.0f;
 
-    private FEEDBACK_STATE _feedbackState = FEEDBACK_STATE.NONE;
-    private FEEDBACK_TYPE _feedbackType = FEEDBACK_TYPE.NONE;
-    private FEEDBACK_CONTEXT _feedbackContext = FEEDBACK_CONTEXT.NITROUS;
+    private FEEDBACK_STATE _feedbackState = FEEDBACK_STATE.OUT;
+    private FEEDBACK_TYPE _feedbackType = FEEDBACK_TYPE.DISCRETE;
+    private FEEDBACK_CONTEXT _feedbackContext = FEEDBACK_CONTEXT.COUNT;
 
     private float _animateOutDelayTimer = 0.0f;
     private float _delayBeforeAnimateOut = 0.8f;
@@ -427,7 +425,6 @@ public partial class HudUI : Window {
     private bool _waitToShowNitrous;
     private bool _nitrousDisabled;
     private bool _waitForGripToHideTachometer;
-    private bool _flickerHUD;
     private bool _updateHealthBarFillSmooth;
     private Color _updateHealthBarTargetColor;
     private float _updateHealthBarTargetFill;
