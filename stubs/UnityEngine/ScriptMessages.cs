@@ -56,6 +56,10 @@ namespace UnityEngine
             {
                 Debug.LogException(e.InnerException ?? e);
             }
+            catch (ArgumentException)
+            {
+                Debug.LogError("Failed to call function " + m.Name + " of class " + target.GetType().Name + ": the argument does not fit its parameter");
+            }
         }
     }
 
