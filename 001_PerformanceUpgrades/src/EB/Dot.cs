@@ -154,6 +154,29 @@ namespace EB
             return result;
         }
 
+        /// <summary>The text at the path in the current language (Localizer.GetString of it).</summary>
+        public static string Loc(string path, object obj, string defaultVal)
+        {
+            string id = String(path, obj, null);
+            return id != null ? Localizer.GetString(id) : defaultVal;
+        }
+
+        /// <summary>A colour written "#RRGGBB" or "#RRGGBBAA" (the '#' may be left out).</summary>
+        public static UnityEngine.Color Colour(string path, object obj, UnityEngine.Color defaultVal)
+        {
+            string hex = String(path, obj, string.Empty).TrimStart('#');
+            uint rgba;
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgba))
+            {
+                return defaultVal;
+            }
+            if (hex.Length == 6)
+            {
+                rgba = (rgba << 8) | 0xff;
+            }
+            return new UnityEngine.Color((rgba >> 24) / 255f, ((rgba >> 16) & 0xff) / 255f, ((rgba >> 8) & 0xff) / 255f, (rgba & 0xff) / 255f);
+        }
+
         /// <summary>An enum value given by name (any case) or by number.</summary>
         public static T Enum<T>(string path, object obj, T defaultVal) where T : struct
         {
