@@ -119,7 +119,7 @@ public class AllianceCreate : Window
 				initData.Division = -1;
 				WindowManager.WindowInitInfo winInitData = new WindowManager.WindowInitInfo();
 				winInitData.data = initData;
-				WindowManager.Instance.Open(FastWindowLayer.Popup, "AllianceEmblemEdit_Popup", winInitData, EB.SafeAction.Wrap(this, OnEmblemEdited));
+				WindowManager.Instance.Open(FastWindowLayer.Popup, "AllianceEmblemEdit_Popup", winInitData, EB.SafeAction.Wrap<WindowManager.WindowInfo>(this, OnEmblemEdited));
 			};
 		
 		_nameCross = EB.Util.GetObjectExactMatch(nameObj, "Cross");

@@ -163,7 +163,7 @@ public class CrewBattleRace_ExpandedDetailsMarkTwo_Popup : Window
 
 					string title      = (_initInfo.cityIndex == -1) ? "ID_UI_CREW_BATTLE_OVERALL_REWARDS_TITLE" : "ID_UI_CREW_BATTLE_CITY_REWARDS_TITLE";
 					var    initInfo   = new CrewBattleReward_OverPopup.InitInfo(rankedRanges, title);
-					WindowManager.Instance.Open(FastWindowLayer.OverPopup, "CrewBattleReward_OverPopup", initInfo, SafeAction.Wrap(WindowManager.Instance, (info) =>
+					WindowManager.Instance.Open(FastWindowLayer.OverPopup, "CrewBattleReward_OverPopup", initInfo, SafeAction.Wrap<WindowManager.WindowInfo>(WindowManager.Instance, (info) =>
 					{
 						if (info.closingData != null)
 						{

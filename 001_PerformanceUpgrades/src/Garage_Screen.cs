@@ -466,7 +466,7 @@ public class Garage_Screen : LevelCheckWindow
 		_buttonCars.SetBadge(0);
 		SetNextTransitionName(CustomTransitionWindow.TransitionDirection.Out, "OutToBottom");
 		SetNextTransitionName(CustomTransitionWindow.TransitionDirection.In, "InFromBottom");
-		WindowManager.Instance.Open(FastWindowLayer.Screen, "SalvageCars_Screen", EB.SafeAction.Wrap(this, OnCarSelectClosed));
+		WindowManager.Instance.Open(FastWindowLayer.Screen, "SalvageCars_Screen", EB.SafeAction.Wrap<WindowManager.WindowInfo>(this, OnCarSelectClosed));
 	}
 
 	void OnCarSelectClosed(WindowManager.WindowInfo carSelectInfo)

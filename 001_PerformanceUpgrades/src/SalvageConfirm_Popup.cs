@@ -168,7 +168,7 @@ public class SalvageConfirm_Popup : Window
             _carListScrollView.itemData = _initInfo.carIds;
             // Wrapped with this popup so the row callback is tied to this window's lifetime while
             // the list can still call it.
-            _carListScrollView.assignItemData = EB.SafeAction.Wrap(this, HandleDataAssignment);
+            _carListScrollView.assignItemData = EB.SafeAction.Wrap<GameObjectItemPool.Item>(this, HandleDataAssignment);
             _carListScrollView.Initialize();
         }
     }

@@ -384,7 +384,7 @@ public class TopBar_Overlay : Window, Topbar_Toggles {
 			windowInitInfo.sourceName = "TopBar_Overlay.OnChat";
 			windowInitInfo.data = initInfo;
 
-			WindowManager.Instance.Open(FastWindowLayer.Popup, "Chat_Popup", windowInitInfo, SafeAction.Wrap(this, (obj) => { UpdateNotifications(); }));
+			WindowManager.Instance.Open(FastWindowLayer.Popup, "Chat_Popup", windowInitInfo, SafeAction.Wrap<WindowManager.WindowInfo>(this, (obj) => { UpdateNotifications(); }));
 		}));
 	}
 	#endregion

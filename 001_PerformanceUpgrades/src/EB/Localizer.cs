@@ -44,6 +44,13 @@ namespace EB
             return Strings.TryGetValue(id, out text) ? text : id;
         }
 
+        /// <summary>Whether id is in the table; text is its string, or null when it is not.</summary>
+        public static bool GetString(string id, out string text)
+        {
+            text = null;
+            return id != null && Strings.TryGetValue(id, out text);
+        }
+
         /// <summary>
         /// The string of id with the arguments put in. For an id that is not in the table the
         /// arguments follow the id, so their values still show.
