@@ -435,7 +435,7 @@ public class StickerUtils : MonoBehaviour
                 bool processingData = true;
                 // All reward items are sent in one request, so a single error message covers them
                 // all.
-                Hub.Instance.GameStoreManager.UseItems(stickerSetInventoryRewardItems.ToArray(), null, this.SafeAction((string error, List<RedeemerItem> redeemers) =>
+                Hub.Instance.GameStoreManager.UseItems(stickerSetInventoryRewardItems.ToArray(), null, EB.SafeAction.Wrap(this, (string error, List<RedeemerItem> redeemers) =>
                 {
                     if (string.IsNullOrEmpty(error))
                     {
@@ -802,7 +802,7 @@ public class StickerUtils : MonoBehaviour
 
             // The flag is cleared only in the callback. OnLoggedIn also resets it in case a
             // callback never arrives.
-            Instance.BuyStickerSet(buyList, this, this.SafeAction((bool response, string error, List<RedeemerItem> redeemers) =>
+            Instance.BuyStickerSet(buyList, this, EB.SafeAction.Wrap(this, (bool response, string error, List<RedeemerItem> redeemers) =>
             {
                 _waitingForServer = false;
             }));
