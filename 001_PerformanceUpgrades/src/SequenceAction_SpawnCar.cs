@@ -4,6 +4,7 @@ using EB;
 using EB.Sequence;
 using EB.Sequence.Runtime;
 using Component = UnityEngine.Component;
+using PropertyAttribute = EB.Sequence.Runtime.PropertyAttribute;
 
 [MenuItem(Path = "Actions/Spawn Car")]
 public class SequenceAction_SpawnCar : EB.Sequence.Runtime.Action
