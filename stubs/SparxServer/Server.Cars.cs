@@ -1,0 +1,97 @@
+// Stand-in for the game's server: the player's cars. A new player starts with the seed's "startCars"; a car record
+// is {carId, r: the recipe (n: the car's name, vu, vuso, tid), pi, cond: {cur, tot}, vuInv, parts, busyUntil}, its
+// power index and condition taken from the car's tuning row when the car is added.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace SparxServer
+{
+    public sealed partial class Player
+    {
+        public readonly List<JsonObject> Cars = new List<JsonObject>();
+        public int LastCarId;
+        public bool StartCarsGiven;
+    }
+
+    public sealed partial class Server
+    {
+        [LoginData("cars")]
+        JsonNode CarsLoginData(Player player)
+        {
+            if (!player.StartCarsGiven)
+            {
+                player.StartCarsGiven = true;
+                foreach (JsonNode name in Seed["startCars"].AsArray())
+                {
+                    AddCar(player, new JsonObject { ["n"] = (string)name });
+                }
+            }
+            return new JsonArray(player.Cars.ConvertAll(car => car.DeepClone()).ToArray());
+        }
+
+        // {car: {carId, r}} → {car: the record kept}. A car without an id is added in a free slot (maxcars); a known
+        // car takes the new recipe, keeping its car.
+        [Route("POST", "/cars/save")]
+        JsonNode SaveCar(Call call)
+        {
+            JsonObject car = call.Data["car"] as JsonObject;
+            JsonObject recipe = car == null ? null : car["r"] as JsonObject;
+            if (recipe == null) throw new Refusal("missing car");
+            string carId = car["carId"] == null ? null : (string)car["carId"];
+            JsonObject kept;
+            if (string.IsNullOrEmpty(carId))
+            {
+                if (call.Player.Cars.Count >= call.Player.Resource("maxcars")) throw new Refusal("garage full");
+                kept = AddCar(call.Player, recipe.DeepClone().AsObject());
+            }
+            else
+            {
+                kept = FindCar(call.Player, carId);
+                JsonObject newRecipe = recipe.DeepClone().AsObject();
+                newRecipe["n"] = kept["r"]["n"].DeepClone();
+                kept["r"] = newRecipe;
+            }
+            return new JsonObject { ["car"] = kept.DeepClone() };
+        }
+
+        // {carId} → {car}: a quarter of the car's total condition off (not below 0), also pushed to the client.
+        [Route("POST", "/performance_upgrades/unittest-damagecar")]
+        JsonNode UnitTestDamageCar(Call call)
+        {
+            JsonObject car = FindCar(call.Player, call.Required("carId"));
+            long total = (long)car["cond"]["tot"];
+            long current = (long)car["cond"]["cur"];
+            car["cond"]["cur"] = System.Math.Max(0, current - total / 4);
+            call.Player.Push("OwnedCarsManager", "car-updated", new JsonObject { ["car"] = car.DeepClone() });
+            return new JsonObject { ["car"] = car.DeepClone() };
+        }
+
+        JsonObject AddCar(Player player, JsonObject recipe)
+        {
+            string name = (string)recipe["n"];
+            JsonObject tuning = Seed["carTuning"].AsArray().ToList().Find(row => (string)row["id"] == "car_attribute_" + name) as JsonObject;
+            if (tuning == null) throw new Refusal("no car " + name);
+            long condition = (long)tuning["tcc"];
+            JsonObject car = new JsonObject
+            {
+                ["carId"] = "car" + ++player.LastCarId,
+                ["r"] = recipe,
+                ["pi"] = tuning["pi"].DeepClone(),
+                ["cond"] = new JsonObject { ["cur"] = condition, ["tot"] = condition },
+                ["vuInv"] = new JsonArray(),
+                ["parts"] = new JsonObject(),
+                ["busyUntil"] = 0,
+            };
+            player.Cars.Add(car);
+            return car;
+        }
+
+        static JsonObject FindCar(Player player, string carId)
+        {
+            JsonObject car = player.Cars.Find(c => (string)c["carId"] == carId);
+            if (car == null) throw new Refusal("no car " + carId);
+            return car;
+        }
+    }
+}
