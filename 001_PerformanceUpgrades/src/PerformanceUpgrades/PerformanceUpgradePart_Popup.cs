@@ -99,7 +99,7 @@ namespace PerformanceUpgrades
             });
 
             GameObject scrim = base.gameObject.GetObjectExactMatch("Scrim");
-            UnityEngine.UIEventListener.Get(scrim).onClick += SafeAction.Wrap<UnityEngine.GameObject>(this, (obj) => 
+            UIEventListener.Get(scrim).onClick += SafeAction.Wrap<UnityEngine.GameObject>(this, (obj) => 
             {
                 UIAudioManager.Instance.PlayAudio("ff7_ui_button_back", AudioEmitter.PlayMode.OneShot);
                 CloseWindow();
