@@ -1,0 +1,9 @@
+namespace EB.Sparx
+{
+    public enum HubState
+    {
+        Disconnected,
+        Connecting,
+        Connected
+    }
+}

@@ -1,0 +1,9 @@
+namespace EB.Sparx
+{
+    public enum SubSystemState
+    {
+        Disconnected,
+        Connecting,
+        Connected
+    }
+}

@@ -1,0 +1,133 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+namespace SparxTests
+{
+    /// <summary>The Hub against the server stand-in on a free loopback port, driven by the frame loop.</summary>
+    [Collection("FrameLoop")]
+    public class HubTests : IDisposable
+    {
+        // The seven subsystems of the first commit don't compile yet; these stand in for them here.
+        public class RacesProbe : SubSystem
+        {
+            public ArrayList Races;
+            public readonly List<string> Pushes = new List<string>();
+
+            public override void Connect()
+            {
+                Races = EB.Dot.Array("nextRaces.raceData", Hub.LoginManager.LoginData, null);
+                State = SubSystemState.Connected;
+            }
+
+            public override void Disconnect(bool isLogout) { State = SubSystemState.Disconnected; }
+
+            public override void Async(string message, object payload)
+            {
+                Pushes.Add(message + " " + EB.Dot.String("raceId", payload, null));
+            }
+        }
+
+        public class TutorialProbe : AutoRefreshingManager
+        {
+            public Hashtable Data;
+
+            public TutorialProbe() : base("tutorialdata", 1) { }
+
+            public override void OnData(Hashtable data, EB.Action<bool> callback)
+            {
+                Data = data;
+                callback(true);
+            }
+
+            public override void Disconnect(bool isLogout) { }
+
+            public override void Async(string message, object payload) { }
+        }
+
+        readonly SparxServer.Server _server = new SparxServer.Server(0);
+        readonly Hub _hub;
+
+        public HubTests()
+        {
+            FrameLoop.Reset();
+            Config config = new Config { ApiUrl = _server.Url, AsyncPollSeconds = 0f };
+            config.SubSystems.Add(typeof(RacesProbe));
+            config.SubSystems.Add(typeof(TutorialProbe));
+            _hub = new GameObject("Setup").AddComponent<Hub>();
+            _hub.Initialize(config);
+            _hub.Connect();
+            RunUntil(() => _hub.State == HubState.Connected);
+        }
+
+        public void Dispose()
+        {
+            FrameLoop.Reset();
+            _server.Dispose();
+        }
+
+        static void RunUntil(Func<bool> done)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
+                FrameLoop.Step(0.02f);
+                Thread.Sleep(1);
+            }
+        }
+
+        [Fact]
+        public void LogsInAsGuestAndConnectsEverySubsystemWithTheLoginData()
+        {
+            Assert.Equal(SubSystemState.Connected, _hub.LoginManager.State);
+            Assert.True(_hub.LoginManager.LocalUserId.Value > 0);
+            Assert.Same(_hub, Hub.Instance);
+            // Story races open one at a time; the others are always open.
+            Assert.Equal(new[] { "story_1_1", "grind_1", "ranked_1" }, ((IEnumerable)_hub.GetManager<RacesProbe>().Races).Cast<Hashtable>().Select(r => (string)r["ri"]));
+            Assert.Single(EB.Dot.Array("tutorialData", _hub.GetManager<TutorialProbe>().Data, null));
+
+            // The first commit's API class, over the hub's end point: the rows, then none once the hash is known.
+            Hashtable tuning = null;
+            new CarTuningSparxAPI(_hub.ApiEndPoint).FetchCarTuningDB(string.Empty, t => tuning = t);
+            RunUntil(() => tuning != null);
+            Assert.Equal(3, EB.Dot.Array("tuningData", tuning, null).Count);
+            string hash = EB.Dot.String("dbHash", tuning, null);
+            tuning = null;
+            new CarTuningSparxAPI(_hub.ApiEndPoint).FetchCarTuningDB(hash, t => tuning = t);
+            RunUntil(() => tuning != null);
+            Assert.Empty(EB.Dot.Array("tuningData", tuning, null));
+
+            _hub.Disconnect(true);
+            Assert.Equal(SubSystemState.Disconnected, _hub.GetManager<RacesProbe>().State);
+            Assert.Null(_hub.LoginManager.LocalUser);
+        }
+
+        [Fact]
+        public void AServerPushReachesTheSubsystemItNames()
+        {
+            RacesProbe races = _hub.GetManager<RacesProbe>();
+            _server.Push(_hub.LoginManager.LocalUserId.Value, "RacesProbe", "opponent-updated", new JsonObject { ["raceId"] = "grind_1" });
+            RunUntil(() => races.Pushes.Count > 0);
+            Assert.Equal(new[] { "opponent-updated grind_1" }, races.Pushes);
+        }
+
+        [Fact]
+        public void ARefusedCallReachesItsCallbackWithTheError()
+        {
+            string error = null;
+            Hashtable opponent = new Hashtable();
+            new RankedRacesAPI(_hub.ApiEndPoint).GetOpponent("car_attribute_vireo_gt", "no_such_race", (err, data) => { error = err; opponent = data; });
+            RunUntil(() => error != null);
+            Assert.Equal("no race no_such_race", error);
+            Assert.Null(opponent);
+        }
+    }
+}
