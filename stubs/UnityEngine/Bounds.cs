@@ -18,6 +18,15 @@ namespace UnityEngine
         public Vector3 min { get { return _center - _extents; } }
         public Vector3 max { get { return _center + _extents; } }
 
+        // Points on the surface count as inside.
+        public bool Contains(Vector3 point)
+        {
+            Vector3 aMin = min, aMax = max;
+            return point.x >= aMin.x && point.x <= aMax.x
+                && point.y >= aMin.y && point.y <= aMax.y
+                && point.z >= aMin.z && point.z <= aMax.z;
+        }
+
         // Touching boxes count as intersecting.
         public bool Intersects(Bounds other)
         {
