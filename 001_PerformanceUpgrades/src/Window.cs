@@ -155,7 +155,7 @@ public class Window : MonoBehaviour
 
     /// <summary>
     /// Plays the intro (intro true) or outro and calls done when it has finished. The base plays
-    /// introTransition/outroTransition if set, else the window's UITransition In/Out if it has one.
+    /// introTransition/outroTransition if set, else the window's own In/Out transition.
     /// </summary>
     protected virtual void PlayTransition(bool intro, EB.Action done)
     {
@@ -165,16 +165,24 @@ public class Window : MonoBehaviour
             custom(windowInfo, done);
             return;
         }
-        done();
+        PlayNamedTransition(intro ? "In" : "Out", done);
     }
 
     /// <summary>
-    /// Plays the window's transition of that name and calls done when it has finished (at once
-    /// when the window has none).
+    /// Plays the transition of that name of the UITransition on the window's object and calls done
+    /// when it has finished (at once when there is none).
     /// </summary>
     protected void PlayNamedTransition(string transitionName, EB.Action done)
     {
-        done();
+        UITransition transition = GetComponent<UITransition>();
+        if (transition != null)
+        {
+            transition.PlayTransitionByName(transitionName, done);
+        }
+        else
+        {
+            done();
+        }
     }
 
     #region Driven by the WindowManager

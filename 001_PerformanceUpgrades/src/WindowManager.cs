@@ -170,8 +170,13 @@ public class WindowManager : MonoBehaviour
     void Awake()
     {
         Instance = this;
+        // The UI root: NGUI's root and camera, and the UI-wide managers.
         _uiRoot = new GameObject("UI Root");
         _uiRoot.transform.SetParent(transform, false);
+        _uiRoot.AddComponent<UIRoot>();
+        _uiRoot.AddComponent<Camera>();
+        _uiRoot.AddComponent<UICamera>();
+        _uiRoot.AddComponent<UIResolutionManager>();
         _windowInputBlocker = _uiRoot.AddComponent<WindowInputBlocker>();
         _uiRoot.AddComponent<BusyBlockerManager>();
     }

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+/// <summary>
+/// A tappable element: its click target is the object with the BoxCollider at or below it.
+/// Disabled, the collider is off and taps do not reach it.
+/// </summary>
+public class BasicInputHandler : MonoBehaviour
+{
+    BoxCollider _collider;
+
+    protected BoxCollider ClickCollider
+    {
+        get
+        {
+            if (_collider == null)
+            {
+                _collider = GetComponentInChildren<BoxCollider>();
+            }
+            return _collider;
+        }
+    }
+
+    /// <summary>
+    /// The event listener of the click target (null when there is no collider).
+    /// </summary>
+    public UIEventListener EventListener
+    {
+        get { return ClickCollider != null ? UIEventListener.Get(ClickCollider.gameObject) : null; }
+    }
+
+    public virtual void SetEnabled(bool isEnabled)
+    {
+        if (ClickCollider != null)
+        {
+            ClickCollider.enabled = isEnabled;
+        }
+    }
+}

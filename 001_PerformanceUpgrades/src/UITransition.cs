@@ -1,0 +1,259 @@
+using System;
+using UnityEngine;
+
+/// <summary>
+/// Named UI animations of one object tree. A Transition is a set of Tracks played together; each
+/// track moves one value of its target (local position or scale, widget alpha or size, sprite
+/// fill) from its start to its end value after a delay, with easing. Transitions advance in the
+/// frame loop on unscaled time. The window transitions are the ones named "In" and "Out".
+/// </summary>
+public class UITransition : MonoBehaviour
+{
+    [Serializable]
+    public class Track
+    {
+        public enum TYPE
+        {
+            POSITION,
+            SCALE,
+            ALPHA,
+            SIZE,
+            FILL
+        }
+
+        public string Name;
+        public TYPE Type;
+        public GameObject Target;
+        public Vector3 StartVector3;
+        public Vector3 EndVector3;
+        public float StartFloat;
+        public float EndFloat;
+        public float Delay;
+        public float Duration;
+        public EZAnimation.EASING_TYPE Easing;
+
+        internal float End
+        {
+            get { return Delay + Duration; }
+        }
+
+        // Sets the target's value at this time into the transition.
+        internal void Apply(float time)
+        {
+            if (Target == null)
+            {
+                return;
+            }
+            float t = Mathf.Clamp(time - Delay, 0f, Duration);
+            float eased = EZAnimation.GetInterpolator(Easing)(t, 0f, 1f, Duration);
+            Vector3 vector = StartVector3 + (EndVector3 - StartVector3) * eased;
+            float value = StartFloat + (EndFloat - StartFloat) * eased;
+            switch (Type)
+            {
+                case TYPE.POSITION:
+                    Target.transform.localPosition = vector;
+                    break;
+                case TYPE.SCALE:
+                    Target.transform.localScale = vector;
+                    break;
+                case TYPE.ALPHA:
+                    UIWidget widget = Target.GetComponent<UIWidget>();
+                    if (widget != null)
+                    {
+                        widget.alpha = value;
+                    }
+                    break;
+                case TYPE.SIZE:
+                    UIWidget sized = Target.GetComponent<UIWidget>();
+                    if (sized != null)
+                    {
+                        sized.SetDimensions(Mathf.RoundToInt(vector.x), Mathf.RoundToInt(vector.y));
+                    }
+                    break;
+                case TYPE.FILL:
+                    UIBasicSprite sprite = Target.GetComponent<UIBasicSprite>();
+                    if (sprite != null)
+                    {
+                        sprite.fillAmount = value;
+                    }
+                    break;
+            }
+        }
+    }
+
+    [Serializable]
+    public class Transition
+    {
+        public string Name;
+        public Track[] Tracks = new Track[0];
+
+        float _time;
+        bool _playing;
+        EB.Action _onComplete;
+
+        public bool IsPlaying
+        {
+            get { return _playing; }
+        }
+
+        float Length
+        {
+            get
+            {
+                float length = 0f;
+                foreach (Track track in Tracks)
+                {
+                    length = Mathf.Max(length, track.End);
+                }
+                return length;
+            }
+        }
+
+        public Track GetTrackWithName(string trackName)
+        {
+            return Array.Find(Tracks, t => t.Name == trackName);
+        }
+
+        /// <summary>
+        /// Plays to the end (from the start, or on from where it is) and then calls onComplete.
+        /// </summary>
+        public void Play(EB.Action onComplete = null, bool fromStart = true)
+        {
+            if (fromStart)
+            {
+                _time = 0f;
+            }
+            _onComplete = onComplete;
+            _playing = true;
+            Apply();
+            Advance(0f);
+        }
+
+        public void Pause()
+        {
+            _playing = false;
+        }
+
+        public void JumpToStart()
+        {
+            _playing = false;
+            _onComplete = null;
+            _time = 0f;
+            Apply();
+        }
+
+        /// <summary>
+        /// Sets the end pose; a playing transition stops there, calling its callback if asked to.
+        /// </summary>
+        public void JumpToEnd(bool callOnComplete)
+        {
+            EB.Action onComplete = _onComplete;
+            _playing = false;
+            _onComplete = null;
+            _time = Length;
+            Apply();
+            if (callOnComplete && onComplete != null)
+            {
+                onComplete();
+            }
+        }
+
+        /// <summary>
+        /// Sets the pose at a fraction (0 to 1) of the transition, then plays on from there if asked.
+        /// </summary>
+        public void JumpToProgressSafe(float progress, bool play, EB.Action onComplete)
+        {
+            _time = Mathf.Clamp01(progress) * Length;
+            Apply();
+            if (play)
+            {
+                Play(onComplete, false);
+            }
+        }
+
+        internal void Advance(float deltaTime)
+        {
+            if (!_playing)
+            {
+                return;
+            }
+            _time = Mathf.Min(_time + deltaTime, Length);
+            Apply();
+            if (_time >= Length)
+            {
+                JumpToEnd(true);
+            }
+        }
+
+        void Apply()
+        {
+            foreach (Track track in Tracks)
+            {
+                track.Apply(_time);
+            }
+        }
+    }
+
+    public Transition[] Transitions = new Transition[0];
+
+    public Transition In
+    {
+        get { return GetTransition("In"); }
+    }
+
+    public Transition Out
+    {
+        get { return GetTransition("Out"); }
+    }
+
+    public Transition GetTransition(string transitionName)
+    {
+        return Array.Find(Transitions, t => t.Name == transitionName);
+    }
+
+    /// <summary>
+    /// Plays the named transition, stopping the others first unless told not to. With no such
+    /// transition onComplete runs at once.
+    /// </summary>
+    public void PlayTransitionByName(string transitionName, EB.Action onComplete, bool stopOthers = true)
+    {
+        Transition transition = GetTransition(transitionName);
+        if (transition == null)
+        {
+            if (onComplete != null)
+            {
+                onComplete();
+            }
+            return;
+        }
+        if (stopOthers)
+        {
+            foreach (Transition other in Transitions)
+            {
+                if (other != transition)
+                {
+                    other.Pause();
+                }
+            }
+        }
+        transition.Play(onComplete);
+    }
+
+    public void TransitionIn(EB.Action onComplete)
+    {
+        PlayTransitionByName("In", onComplete);
+    }
+
+    public void TransitionOut(EB.Action onComplete)
+    {
+        PlayTransitionByName("Out", onComplete);
+    }
+
+    void Update()
+    {
+        foreach (Transition transition in Transitions)
+        {
+            transition.Advance(Time.unscaledDeltaTime);
+        }
+    }
+}
