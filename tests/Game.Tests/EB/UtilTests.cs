@@ -59,6 +59,22 @@ namespace EBTests
         }
 
         [Fact]
+        public void UserStatItemFillsTheLabelsNamedExactly()
+        {
+            GameObject row = new GameObject("Stat");
+            UILabel titleShadow = Child(row, "StatTitleShadow").AddComponent<UILabel>();
+            UILabel title = Child(row, "StatTitle").AddComponent<UILabel>();
+            UILabel value = Child(Child(row, "StatValue"), "Text").AddComponent<UILabel>();
+            UserStatItem item = row.AddComponent<UserStatItem>();
+
+            item.SetData(new UserStatItem.ItemData("Races won", "12"));
+
+            Assert.Equal("Races won", title.text);
+            Assert.Equal("12", value.text);
+            Assert.NotEqual("Races won", titleShadow.text);
+        }
+
+        [Fact]
         public void ShiftButtonFiresItsSceneEventToListenersOnlyOnShiftUp()
         {
             List<string> heard = new List<string>();
