@@ -329,7 +329,7 @@ public class WindowManager : MonoBehaviour
     Window Build(WindowLayer layer, string name)
     {
         GameObject go = null;
-        GameObject view = Resources.Load(name, typeof(GameObject)) as GameObject;
+        GameObject view = EB.Assets.Load<GameObject>(name);
         if (view != null)
         {
             go = (GameObject)Instantiate(view);
