@@ -52,7 +52,7 @@ public class Generic_Popup : Window
 	/// <summary>
 	/// Builds one button entry per label, in order; the callback gets the pressed index, or -1.
 	/// </summary>
-	public static WindowManager.WindowInfo Open(string title, string body, bool showCloseButton, string[] buttonLabels, EB.Action<int> callback)
+	public static WindowManager.WindowInfo Open(string title, string body, bool showCloseButton, string[] buttonLabels, EB.Action<int> callback = null)
 	{
 		InitInfo initInfo = new InitInfo();
 		initInfo.title = title;

@@ -1,0 +1,37 @@
+using UnityEngine;
+
+/// <summary>
+/// Asks the player to rate the game. Show is called each time the main menu or the garage is set
+/// up; the popup opens once a session, on the VisitsBeforeAsking-th of those visits. Any of its
+/// buttons ("ButtonRate", "ButtonLater") closes it; the game has no store page to send the player to.
+/// </summary>
+public class RateMyAppPopup : Window
+{
+    const string WindowName = "RateMyAppPopup";
+    const int VisitsBeforeAsking = 10;
+
+    static int _visits;
+
+    public static void Show()
+    {
+        _visits++;
+        if (_visits == VisitsBeforeAsking && WindowManager.Instance != null)
+        {
+            WindowManager.Instance.Open(FastWindowLayer.Popup, WindowName);
+        }
+    }
+
+    protected override void SetupWindow()
+    {
+        foreach (string buttonName in new string[] { "ButtonRate", "ButtonLater" })
+        {
+            Transform button = transform.Find(buttonName);
+            BoxCollider box = button != null ? button.GetComponentInChildren<BoxCollider>() : null;
+            if (box != null)
+            {
+                UIEventListener.Get(box.gameObject).onClick += delegate(GameObject go) { CloseWindow(); };
+            }
+        }
+        base.SetupWindow();
+    }
+}
