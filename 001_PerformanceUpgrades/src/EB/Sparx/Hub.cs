@@ -15,7 +15,7 @@ namespace EB.Sparx
     /// </summary>
     public class Hub : MonoBehaviour
     {
-        static readonly Type[] Managers = { typeof(LoginManager) };
+        static readonly Type[] Managers = { typeof(LoginManager), typeof(SaveLoadManager), typeof(TuningManager), typeof(StatsManager), typeof(PerformanceManager), typeof(MOTDManager), typeof(URLManager), typeof(GooglePlayGamesManager) };
 
         readonly List<SubSystem> _subSystems = new List<SubSystem>();
         float _nextAsyncPoll;
@@ -27,6 +27,13 @@ namespace EB.Sparx
         public EndPoint ApiEndPoint { get; private set; }
 
         public LoginManager LoginManager { get { return GetManager<LoginManager>(); } }
+        public SaveLoadManager SaveLoadManager { get { return GetManager<SaveLoadManager>(); } }
+        public TuningManager TuningManager { get { return GetManager<TuningManager>(); } }
+        public StatsManager StatsManager { get { return GetManager<StatsManager>(); } }
+        public PerformanceManager PerformanceManager { get { return GetManager<PerformanceManager>(); } }
+        public MOTDManager MOTDManager { get { return GetManager<MOTDManager>(); } }
+        public URLManager URLManager { get { return GetManager<URLManager>(); } }
+        public GooglePlayGamesManager GooglePlayGamesManager { get { return GetManager<GooglePlayGamesManager>(); } }
 
         void Awake()
         {
