@@ -1,0 +1,26 @@
+using UnityEngine;
+using Xunit;
+
+namespace ProgressionTests
+{
+    [Collection("FrameLoop")]
+    public class TuningTests
+    {
+        [Fact]
+        public void LoadTuningDataSetsAFieldFromTheServersTuningAndLeavesTheOthers()
+        {
+            using (ProgressionHub hub = new ProgressionHub())
+            {
+                DriftTuning tuning = new GameObject("Tuning").AddComponent<DriftTuning>();
+                tuning.AngleRange = 1f;
+                tuning.DecayValue = 7f;
+
+                tuning.LoadTuningData();
+
+                // The seed's tuning has "tuning.AngleRange" only.
+                Assert.Equal(40f, tuning.AngleRange);
+                Assert.Equal(7f, tuning.DecayValue);
+            }
+        }
+    }
+}
