@@ -1,0 +1,44 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+namespace SystemsTests
+{
+    /// <summary>A logged-in Hub with the given subsystems, against the server stand-in on a free loopback port.</summary>
+    public sealed class Session : IDisposable
+    {
+        public readonly SparxServer.Server Server = new SparxServer.Server(0);
+        public readonly Hub Hub;
+
+        public Session(params Type[] subSystems)
+        {
+            FrameLoop.Reset();
+            Config config = new Config { ApiUrl = Server.Url, AsyncPollSeconds = 0f };
+            config.SubSystems.AddRange(subSystems);
+            Hub = new GameObject("Setup").AddComponent<Hub>();
+            Hub.Initialize(config);
+            Hub.Connect();
+            RunUntil(() => Hub.State == HubState.Connected);
+        }
+
+        public void Dispose()
+        {
+            FrameLoop.Reset();
+            Server.Dispose();
+        }
+
+        public static void RunUntil(Func<bool> done)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
+                FrameLoop.Step(0.02f);
+                Thread.Sleep(1);
+            }
+        }
+    }
+}
