@@ -159,7 +159,7 @@ namespace Gacha
 				                                        {
 					WindowManager.Instance.Close(FastWindowLayer.Screen, "Gacha_Screen");
 				}));
-				EB.Coroutines.NextFrame(SafeAction.Wrap(this,OnComplete));
+				EB.Coroutines.NextFrame(SafeAction.Wrap(this,bar));
 			}
 			
 			tokensChangedListener = SafeAction.Wrap<Dictionary<string,int>>(this, delegate(Dictionary<string, int> obj) {
@@ -318,9 +318,9 @@ namespace Gacha
 			}
 			yield return null;
 
-			if (OnComplete != null)
+			if (bar != null)
 			{
-				OnComplete();
+				bar();
 			}
 		}
 		
