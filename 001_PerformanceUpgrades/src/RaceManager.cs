@@ -5,7 +5,7 @@ using System.Collections;
 using EB;
 using SerializableAttribute = System.SerializableAttribute;
 using Time = UnityEngine.Time;
-using RaceDBSparxAPI;
+using static RaceDBSparxAPI;
 using Debug = EB.Debug;
 
 public class RaceManager : MonoBehaviour {
