@@ -100,4 +100,18 @@ public static partial class FastUtils
         string text;
         return EB.Localizer.GetString("ID_ERROR_" + error.ToUpper(), out text) ? text : error;
     }
+
+    /// <summary>
+    /// One of the string table's ids prefix + 1, prefix + 2 … (numbered without gaps), picked at
+    /// random; null when the table has none.
+    /// </summary>
+    public static string GetRandomNumberedStringID(string prefix)
+    {
+        int count = 0;
+        while (EB.Localizer.HasString(prefix + (count + 1)))
+        {
+            count++;
+        }
+        return count > 0 ? prefix + Random.Range(1, count + 1) : null;
+    }
 }
