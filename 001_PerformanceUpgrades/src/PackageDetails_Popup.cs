@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using EB.Sparx;
-using EB.IAP;
+using static EB.IAP;
 using EB;
 
 /// <summary>

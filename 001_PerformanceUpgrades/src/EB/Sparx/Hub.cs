@@ -15,7 +15,7 @@ namespace EB.Sparx
     /// </summary>
     public class Hub : MonoBehaviour
     {
-        static readonly Type[] Managers = { typeof(LoginManager) };
+        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager) };
 
         readonly List<SubSystem> _subSystems = new List<SubSystem>();
         float _nextAsyncPoll;
@@ -27,6 +27,15 @@ namespace EB.Sparx
         public EndPoint ApiEndPoint { get; private set; }
 
         public LoginManager LoginManager { get { return GetManager<LoginManager>(); } }
+        public ResourcesManager ResourcesManager { get { return GetManager<ResourcesManager>(); } }
+        public InventoryManager InventoryManager { get { return GetManager<InventoryManager>(); } }
+        public GameStoreManager GameStoreManager { get { return GetManager<GameStoreManager>(); } }
+        public GachaManager GachaManager { get { return GetManager<GachaManager>(); } }
+        public PrizesManager PrizesManager { get { return GetManager<PrizesManager>(); } }
+        public OffersManager OffersManager { get { return GetManager<OffersManager>(); } }
+        public PaymentsManager PaymentsManager { get { return GetManager<PaymentsManager>(); } }
+        public RedeemerManager RedeemerManager { get { return GetManager<RedeemerManager>(); } }
+        public RedeemablesManager RedeemablesManager { get { return GetManager<RedeemablesManager>(); } }
 
         void Awake()
         {
