@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using EB;
 using UnityEngine;
-using FastConstants = Fast.src.Constants;
 
 namespace PerformanceUpgrades
 {

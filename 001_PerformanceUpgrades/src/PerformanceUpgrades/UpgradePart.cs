@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
-using FastBuild;
-using FastConstants = Fast.src.Constants;
 using EB;
 namespace PerformanceUpgrades
 {
