@@ -5,7 +5,9 @@
 // in soft currency and upgrade points a mechanic works on it for a while ("mixed" tops up what is missing with hard
 // currency); paid in hard currency it is done at once. The tuning is the seed's "performanceUpgrades".
 // Pushes: PerformanceUpgradeManager "upgradesUpdated" (a car's upgrade state) and "refresh_mechanics" (the work
-// queue), OwnedCarsManager "car-updated" (the car's record with its new pi, pu and condition).
+// queue), OwnedCarsManager "car-updated" (the car's record with its new pi, pu and condition), ResourcesManager and
+// InventoryManager "update" (the amounts spent, the parts used or gained). The inventory (Player.Inventory) is the
+// player's one inventory of items by name.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -175,7 +177,12 @@ namespace SparxServer
             player.Resources["sc"] = player.Resource("sc") - sc;
             player.Resources["up"] = player.Resource("up") - up;
             player.Resources["hc"] = player.Resource("hc") - hc;
-            if (part != null) player.Inventory[part] = player.Count(part) - 1;
+            ResourcesChanged(player, "sc", "up", "hc");
+            if (part != null)
+            {
+                player.Inventory[part] = player.Count(part) - 1;
+                InventoryChanged(player, part);
+            }
             string type = stage ? "stage" : "level";
             if (byMechanic)
             {
@@ -218,6 +225,7 @@ namespace SparxServer
             long cost = (long)Math.Ceiling((double)tuning["trc"] * lost / total);
             if (player.Resource("sc") < cost) return Failed(answer, InsufficientSoftCurrency);
             player.Resources["sc"] = player.Resource("sc") - cost;
+            ResourcesChanged(player, "sc");
             long end = Now + (long)Math.Ceiling((double)tuning["rts"] * lost / total);
             car["busyUntil"] = end;
             StartTask(player, new MechanicTask { CarId = (string)car["carId"], Type = "repair", End = end });
@@ -239,6 +247,7 @@ namespace SparxServer
             long cost = (long)CarTuning(car)["rsuc"];
             if (player.Resource("hc") < cost) return Failed(answer, InsufficientHardCurrency);
             player.Resources["hc"] = player.Resource("hc") - cost;
+            ResourcesChanged(player, "hc");
             Finish(player, task);
             answer["transactionComplete"] = true;
             answer["car"] = car.DeepClone();
@@ -264,6 +273,7 @@ namespace SparxServer
             if (player.Count(source) < needed) return Failed(answer, InsufficientParts);
             player.Inventory[source] = player.Count(source) - needed;
             player.Inventory[partId] = player.Count(partId) + 1;
+            InventoryChanged(player, source, partId);
             PushUpgradeStates(player);
             answer["transactionComplete"] = true;
             answer["count"] = player.Count(partId);
@@ -292,6 +302,7 @@ namespace SparxServer
             long quantity = (long)call.Number("quantity", 1);
             if (quantity <= 0) throw new Refusal("bad quantity");
             call.Player.Inventory[item] = call.Player.Count(item) + quantity;
+            InventoryChanged(call.Player, item);
             PushUpgradeStates(call.Player);
             return new JsonObject { ["item"] = item, ["count"] = call.Player.Count(item) };
         }
@@ -500,6 +511,21 @@ namespace SparxServer
             player.Push("PerformanceUpgradeManager", "upgradesUpdated", CarUpgradesLoginData(player));
         }
 
+        // The client's ResourcesManager and InventoryManager take the new amounts from these pushes.
+        static void ResourcesChanged(Player player, params string[] types)
+        {
+            JsonObject resources = new JsonObject();
+            foreach (string type in types) resources[type] = new JsonObject { ["amount"] = player.Resource(type) };
+            player.Push("ResourcesManager", "update", new JsonObject { ["resources"] = resources });
+        }
+
+        static void InventoryChanged(Player player, params string[] items)
+        {
+            JsonObject counts = new JsonObject();
+            foreach (string item in items) counts[item] = player.Count(item);
+            player.Push("InventoryManager", "update", new JsonObject { ["items"] = counts });
+        }
+
         static JsonArray MechanicsData(Player player)
         {
             return new JsonArray(player.MechanicTasks.Select(task =>
@@ -534,6 +560,7 @@ namespace SparxServer
         void Hurry(Player player, MechanicTask task)
         {
             player.Resources["hc"] = player.Resource("hc") - HurryCost(task);
+            ResourcesChanged(player, "hc");
             Finish(player, task);
         }
 
@@ -591,6 +618,7 @@ namespace SparxServer
                 player.Inventory[part.Key] = player.Count(part.Key) + part.Value;
                 redeemers.Add(new JsonObject { ["t"] = "inv", ["n"] = part.Key, ["q"] = part.Value });
             }
+            InventoryChanged(player, parts.Keys.ToArray());
             return new JsonObject { ["transactionComplete"] = true, ["storeResult"] = new JsonObject { ["redeemers"] = redeemers } };
         }
     }
