@@ -178,7 +178,7 @@ namespace PerformanceUpgrades
         {
             int stage = (int)initInfo.UpgradePartData.CurrentStage;
             CarDB.CAR_CLASS carClass = CarRecord.recipe.CarClass;
-            string upgradeCategory = initInfo.UpgradeCategory;
+            var upgradeCategory = initInfo.UpgradeCategory;
             return FastUtils.GetUpgradePartInventoryName(carClass, stage, upgradeCategory);
         }
         private string GetNextInventoryPartName()
@@ -187,7 +187,7 @@ namespace PerformanceUpgrades
             // CurrentStage 2 gives the stage 3 part name.
             int stage = (int)(initInfo.UpgradePartData.CurrentStage + 1);
             CarDB.CAR_CLASS carClass = CarRecord.recipe.CarClass;
-            string upgradeCategory = initInfo.UpgradeCategory;
+            var upgradeCategory = initInfo.UpgradeCategory;
             return FastUtils.GetUpgradePartInventoryName(carClass, stage, upgradeCategory);
         }
     }
