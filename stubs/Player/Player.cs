@@ -1,0 +1,175 @@
+// Stand-in for the Unity player: the host's part of a run, no more. It starts the game's server stand-in on a free
+// loopback port and hands its URL to the game through the setting Setup reads, sets the folder for saved data,
+// creates the boot object (Setup) as the boot scene did, and runs the frame loop at 30 frames a second. The log goes
+// to the console, and so does each window as it opens and closes (what the screen would show). Lines typed on
+// standard input stand for the player's touches:
+//   click <Window>/<name>[/<name>…]  click the named object of the open window (or the collider below it)
+//   type <Window>/<name>… <text>     set the text of the UIInput there
+//   back                             press the device's back button
+//   gui <label>                      press the debug GUI button with that label
+//   frames <N>                       let N frames pass before the next command
+//   quit                             end the run
+// Usage: Player [--data <folder>] [--frames <N>]. With --frames the run ends after N frames; without it, it ends
+// on quit, at the end of the input, or when the game quits.
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+
+static class Player
+{
+    const float FrameSeconds = 1f / 30f;
+    // A click or a typed text waits this many frames for its window to be open.
+    const int WaitFrames = 300;
+
+    static readonly BlockingCollection<string> _input = new BlockingCollection<string>();
+    static int _frame;
+    static int _pauseUntil;
+    static string _waiting;
+    static int _waitingSince;
+    static bool _quit;
+
+    static int Main(string[] args)
+    {
+        string data = null;
+        int frames = -1;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--data") data = args[i + 1];
+            else if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+            else
+            {
+                Console.Error.WriteLine("usage: Player [--data <folder>] [--frames <N>]");
+                return 2;
+            }
+        }
+        Application.persistentDataPath = data ?? Directory.CreateTempSubdirectory("PerformanceUpgrades-").FullName;
+        Directory.CreateDirectory(Application.persistentDataPath);
+
+        using (SparxServer.Server server = new SparxServer.Server(0))
+        {
+            Console.WriteLine("SparxServer listening on " + server.Url);
+            Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, server.Url);
+            new Thread(ReadInput) { IsBackground = true }.Start();
+
+            new GameObject("Setup").AddComponent<Setup>();
+            WindowManager.Instance.WindowOpenNotification += ShowWindow;
+
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!_quit && !Application.quitRequested && (frames < 0 || _frame < frames))
+            {
+                RunCommands(frames < 0);
+                FrameLoop.Step(FrameSeconds);
+                _frame++;
+                int ahead = (int)(_frame * FrameSeconds * 1000 - clock.ElapsedMilliseconds);
+                if (ahead > 0) Thread.Sleep(ahead);
+            }
+        }
+        return 0;
+    }
+
+    static void ReadInput()
+    {
+        string line;
+        while ((line = Console.ReadLine()) != null) _input.Add(line);
+        _input.CompleteAdding();
+    }
+
+    static void ShowWindow(WindowManager.WindowInfo info)
+    {
+        Console.WriteLine("[screen] " + info.name + " opening on " + info.layer);
+        info.AddListenerOnce(WindowManager.WindowInfo.Event.OPENED, i => Console.WriteLine("[screen] " + i.name + " open"));
+        info.AddListenerOnce(WindowManager.WindowInfo.Event.CLOSED, i => Console.WriteLine("[screen] " + i.name + " closed"));
+    }
+
+    // Runs the typed commands that are due before this frame.
+    static void RunCommands(bool endOnEndOfInput)
+    {
+        while (!_quit && _frame >= _pauseUntil)
+        {
+            if (_waiting != null)
+            {
+                if (!Touch(_waiting, _frame - _waitingSince >= WaitFrames)) return;
+                _waiting = null;
+                continue;
+            }
+            string line;
+            if (!_input.TryTake(out line))
+            {
+                if (_input.IsCompleted && endOnEndOfInput) _quit = true;
+                return;
+            }
+            line = line.Trim();
+            if (line.Length == 0) continue;
+            string[] words = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            string rest = words.Length > 1 ? words[1].Trim() : string.Empty;
+            switch (words[0])
+            {
+                case "click":
+                case "type":
+                    _waiting = line;
+                    _waitingSince = _frame;
+                    break;
+                case "back":
+                    WindowManager.Instance.HandleBackButton();
+                    break;
+                case "gui":
+                    FrameLoop.PressGuiButton(rest);
+                    break;
+                case "frames":
+                    _pauseUntil = _frame + int.Parse(rest);
+                    break;
+                case "quit":
+                    _quit = true;
+                    break;
+                default:
+                    Console.WriteLine("[input] unknown command: " + line);
+                    break;
+            }
+        }
+    }
+
+    // A click or a typed text: done (true) once its window is open and the object is there; given up when late.
+    static bool Touch(string line, bool late)
+    {
+        string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        GameObject target = words.Length > 1 ? FindInOpenWindow(words[1]) : null;
+        if (target == null)
+        {
+            if (late) Console.WriteLine("[input] nothing open at " + (words.Length > 1 ? words[1] : "?") + ": " + line);
+            return late;
+        }
+        if (words[0] == "click")
+        {
+            BoxCollider collider = target.GetComponent<BoxCollider>() ?? target.GetComponentInChildren<BoxCollider>();
+            UICamera.Click(collider != null ? collider.gameObject : target);
+        }
+        else
+        {
+            UIInput input = target.GetComponentInChildren<UIInput>();
+            if (input == null)
+            {
+                Console.WriteLine("[input] no text field at " + words[1]);
+                return true;
+            }
+            input.value = words.Length > 2 ? words[2] : string.Empty;
+        }
+        return true;
+    }
+
+    // "Window/a/b": the object named b below the object named a in the open window of that name.
+    static GameObject FindInOpenWindow(string path)
+    {
+        string[] names = path.Split('/');
+        foreach (Window window in UnityEngine.Object.FindObjectsOfType<Window>())
+        {
+            if (window.name != names[0] || window.state != Window.State.Open) continue;
+            GameObject found = window.gameObject;
+            for (int i = 1; i < names.Length && found != null; i++) found = EB.Util.GetObjectExactMatch(found, names[i]);
+            if (found != null) return found;
+        }
+        return null;
+    }
+}
