@@ -175,7 +175,7 @@ public class LoadingScreenManager : MonoBehaviour
         _loadingScreen.SetLoadingContext(newContext, true);
     }
 
-    public void HideLoadingScreen(string reason, EB.Action<WindowManager.WindowInfo> onCloseCallback)
+    public void HideLoadingScreen(string reason, EB.Action<WindowManager.WindowInfo> onCloseCallback = null)
     {
         List<string> reasonList = WindowManager.Instance.GetLoadingScreenReasons();
         // When other reasons still hold the screen open, this reason is released at once without
