@@ -35,10 +35,10 @@ static class Player
     {
         string data = null;
         int frames = -1;
-        for (int i = 0; i + 1 < args.Length; i += 2)
+        for (int i = 0; i < args.Length; i += 2)
         {
-            if (args[i] == "--data") data = args[i + 1];
-            else if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+            if (args[i] == "--data" && i + 1 < args.Length) data = args[i + 1];
+            else if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[i + 1]);
             else
             {
                 Console.Error.WriteLine("usage: Player [--data <folder>] [--frames <N>]");
