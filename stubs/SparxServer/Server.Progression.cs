@@ -1,5 +1,7 @@
-// Stand-in for the game's server: the player's counters, the server's tuning, the messages of the day, device
-// performance profiles and bug reports (kept in memory with the player).
+// Stand-in for the game's server: levels and level rewards, the player's counters, the server's tuning, the
+// messages of the day, device performance profiles and bug reports (kept in memory with the player).
+// A levelled resource's level is the number of the seed's thresholds ("levels") its amount has reached; a level's
+// rewards are the seed's milestones of that category and level, granted when the level is first reported.
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
@@ -9,10 +11,69 @@ namespace SparxServer
     {
         public readonly Dictionary<string, long> Stats = new Dictionary<string, long>();
         public readonly List<JsonObject> BugReports = new List<JsonObject>();
+        public readonly Dictionary<string, int> LevelsReported = new Dictionary<string, int>();
     }
 
     public sealed partial class Server
     {
+        [LoginData("levelrewards")]
+        JsonNode LevelRewardsStatusLoginData(Player player)
+        {
+            return LevelRewardsStatus(player);
+        }
+
+        // → {types: [{name, level, prev, next}], milestones: [{category, level, redeemer}], levelups: [{category,
+        // level, rewards}] (the levels reached since the last answer, their resource rewards granted)}
+        [Route("GET", "/levelrewards/status")]
+        JsonNode LevelRewardsStatusRoute(Call call)
+        {
+            return LevelRewardsStatus(call.Player);
+        }
+
+        JsonObject LevelRewardsStatus(Player player)
+        {
+            JsonArray types = new JsonArray();
+            JsonArray levelUps = new JsonArray();
+            JsonArray milestones = Seed["levelMilestones"].AsArray();
+            List<string> granted = new List<string>();
+            foreach (KeyValuePair<string, JsonNode> category in Seed["levels"].AsObject())
+            {
+                JsonArray thresholds = category.Value.AsArray();
+                int level = 0;
+                while (level < thresholds.Count && player.Resource(category.Key) >= thresholds[level].GetValue<long>()) level++;
+                types.Add(new JsonObject
+                {
+                    ["name"] = category.Key,
+                    ["level"] = level,
+                    ["prev"] = level > 0 ? thresholds[level - 1].GetValue<long>() : 0,
+                    ["next"] = thresholds[level < thresholds.Count ? level : thresholds.Count - 1].GetValue<long>(),
+                });
+
+                int reported;
+                if (!player.LevelsReported.TryGetValue(category.Key, out reported)) reported = level;
+                for (int reached = reported + 1; reached <= level; reached++)
+                {
+                    JsonArray rewards = new JsonArray();
+                    foreach (JsonNode milestone in milestones)
+                    {
+                        if ((string)milestone["category"] != category.Key || (int)milestone["level"] != reached) continue;
+                        JsonObject redeemer = milestone["redeemer"].AsObject();
+                        rewards.Add(redeemer.DeepClone());
+                        if ((string)redeemer["t"] == "res")
+                        {
+                            string resource = (string)redeemer["n"];
+                            player.Resources[resource] = player.Resource(resource) + (long)redeemer["q"];
+                            granted.Add(resource);
+                        }
+                    }
+                    levelUps.Add(new JsonObject { ["category"] = category.Key, ["level"] = reached, ["rewards"] = rewards });
+                }
+                player.LevelsReported[category.Key] = level;
+            }
+            if (granted.Count > 0) ResourcesChanged(player, granted.ToArray());
+            return new JsonObject { ["types"] = types, ["milestones"] = milestones.DeepClone(), ["levelups"] = levelUps };
+        }
+
         [LoginData("stats")]
         JsonNode StatsLoginData(Player player)
         {

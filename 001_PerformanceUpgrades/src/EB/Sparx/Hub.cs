@@ -15,7 +15,7 @@ namespace EB.Sparx
     /// </summary>
     public class Hub : MonoBehaviour
     {
-        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(SaveLoadManager), typeof(TuningManager), typeof(StatsManager), typeof(PerformanceManager), typeof(MOTDManager), typeof(URLManager), typeof(GooglePlayGamesManager) };
+        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(SaveLoadManager), typeof(TuningManager), typeof(StatsManager), typeof(PerformanceManager), typeof(MOTDManager), typeof(URLManager), typeof(GooglePlayGamesManager), typeof(LevelRewardsManager) };
 
         readonly List<SubSystem> _subSystems = new List<SubSystem>();
         float _nextAsyncPoll;
@@ -43,6 +43,7 @@ namespace EB.Sparx
         public MOTDManager MOTDManager { get { return GetManager<MOTDManager>(); } }
         public URLManager URLManager { get { return GetManager<URLManager>(); } }
         public GooglePlayGamesManager GooglePlayGamesManager { get { return GetManager<GooglePlayGamesManager>(); } }
+        public LevelRewardsManager LevelRewardsManager { get { return GetManager<LevelRewardsManager>(); } }
 
         void Awake()
         {
