@@ -1,4 +1,4 @@
-// Stand-in for the game's server: levels and level rewards, the player's counters, the server's tuning, the
+// Stand-in for the game's server: tutorial progress, levels and level rewards, the player's counters, the server's tuning, the
 // messages of the day, device performance profiles and bug reports (kept in memory with the player).
 // A levelled resource's level is the number of the seed's thresholds ("levels") its amount has reached; a level's
 // rewards are the seed's milestones of that category and level, granted when the level is first reported.
@@ -12,10 +12,70 @@ namespace SparxServer
         public readonly Dictionary<string, long> Stats = new Dictionary<string, long>();
         public readonly List<JsonObject> BugReports = new List<JsonObject>();
         public readonly Dictionary<string, int> LevelsReported = new Dictionary<string, int>();
+        // Tutorial id → state (0 not started, 1 running, 2 completed); a branch is "id/branch".
+        public readonly Dictionary<string, int> Tutorials = new Dictionary<string, int>();
     }
 
     public sealed partial class Server
     {
+        const int TutorialRunning = 1;
+        const int TutorialCompleted = 2;
+
+        [LoginData("tutorials")]
+        JsonNode TutorialsLoginData(Player player)
+        {
+            JsonObject tutorials = new JsonObject();
+            foreach (KeyValuePair<string, int> tutorial in player.Tutorials)
+            {
+                if (!tutorial.Key.Contains('/')) tutorials[tutorial.Key] = new JsonObject { ["state"] = tutorial.Value };
+            }
+            return tutorials;
+        }
+
+        // {id} → {id, state}: running, unless it was completed before.
+        [Route("POST", "/tutorial/start")]
+        JsonNode StartTutorial(Call call)
+        {
+            string id = call.Required("id");
+            return Tutorial(id, StartTutorial(call.Player, id));
+        }
+
+        // {id, branch} → {id: branch, state}; the tutorial must have been started.
+        [Route("POST", "/tutorial/branch")]
+        JsonNode StartTutorialBranch(Call call)
+        {
+            string id = call.Required("id");
+            string branch = call.Required("branch");
+            if (!call.Player.Tutorials.ContainsKey(id)) throw new Refusal("tutorial " + id + " not started");
+            return Tutorial(branch, StartTutorial(call.Player, id + "/" + branch));
+        }
+
+        // {id} → {id, state: completed}; its branches are completed with it.
+        [Route("POST", "/tutorial/complete")]
+        JsonNode CompleteTutorial(Call call)
+        {
+            string id = call.Required("id");
+            foreach (string key in new List<string>(call.Player.Tutorials.Keys))
+            {
+                if (key.StartsWith(id + "/")) call.Player.Tutorials[key] = TutorialCompleted;
+            }
+            call.Player.Tutorials[id] = TutorialCompleted;
+            return Tutorial(id, TutorialCompleted);
+        }
+
+        static int StartTutorial(Player player, string key)
+        {
+            int state;
+            if (!player.Tutorials.TryGetValue(key, out state) || state != TutorialCompleted) state = TutorialRunning;
+            player.Tutorials[key] = state;
+            return state;
+        }
+
+        static JsonObject Tutorial(string id, int state)
+        {
+            return new JsonObject { ["id"] = id, ["state"] = state };
+        }
+
         [LoginData("levelrewards")]
         JsonNode LevelRewardsStatusLoginData(Player player)
         {
