@@ -4,7 +4,6 @@ using UnityEngine;
 
 using EB.Editor;
 
-using EBInternal;
 
 #region Matinee Event Base
 
