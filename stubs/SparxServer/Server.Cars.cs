@@ -11,22 +11,22 @@ namespace SparxServer
     {
         public readonly List<JsonObject> Cars = new List<JsonObject>();
         public int LastCarId;
-        public bool StartCarsGiven;
     }
 
     public sealed partial class Server
     {
+        // A new player's cars.
+        void GiveStartCars(Player player)
+        {
+            foreach (JsonNode name in Seed["startCars"].AsArray())
+            {
+                AddCar(player, new JsonObject { ["n"] = (string)name });
+            }
+        }
+
         [LoginData("cars")]
         JsonNode CarsLoginData(Player player)
         {
-            if (!player.StartCarsGiven)
-            {
-                player.StartCarsGiven = true;
-                foreach (JsonNode name in Seed["startCars"].AsArray())
-                {
-                    AddCar(player, new JsonObject { ["n"] = (string)name });
-                }
-            }
             return new JsonArray(player.Cars.ConvertAll(car => car.DeepClone()).ToArray());
         }
 

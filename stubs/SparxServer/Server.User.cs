@@ -25,6 +25,7 @@ namespace SparxServer
                     player.Resources[entry.Key] = entry.Value.GetValue<long>();
                 }
                 player.RankedStarted = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                GiveStartCars(player);
                 _players.Add(player);
             }
             player.Token = Guid.NewGuid().ToString("N");
