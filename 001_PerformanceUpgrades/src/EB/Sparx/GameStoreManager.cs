@@ -52,23 +52,24 @@ namespace EB.Sparx
         }
 
         /// <summary>
-        /// With sync the inventory is read again from the server before the callback; with use the
-        /// bought item is used at once (its redeemers are applied with the order's context).
+        /// With sync the inventory is read again from the server before the callback; unless silent,
+        /// a refused purchase is also logged.
         /// </summary>
-        public void BuyItem(GameStoreBuyOrder order, EB.Action<string, List<RedeemerItem>> callback, bool sync = false, bool use = false)
+        public void BuyItem(GameStoreBuyOrder order, EB.Action<string, List<RedeemerItem>> callback, bool sync = false, bool silent = false)
         {
-            Buy(new[] { order }, use, sync, callback);
+            Buy(new[] { order }, sync, silent, callback);
         }
 
         /// <summary>All orders or none.</summary>
         public void BuyItems(GameStoreBuyOrder[] orders, EB.Action<string, List<RedeemerItem>> callback, bool sync = false)
         {
-            Buy(orders, false, sync, callback);
+            Buy(orders, sync, false, callback);
         }
 
+        /// <summary>Buys one and uses it at once: the item's redeemers apply to the order's context (e.g. {timerId}).</summary>
         public void BuyAndUseItem(GameStoreBuyOrder order, EB.Action<string, List<RedeemerItem>> callback)
         {
-            Buy(new[] { order }, true, false, callback);
+            Buy(new[] { order }, false, false, callback);
         }
 
         /// <summary>Uses one of the item from the inventory; data goes to the server as the context (e.g. {carId}).</summary>
@@ -87,7 +88,7 @@ namespace EB.Sparx
             Request request = Hub.ApiEndPoint.Post("/store/use");
             request.AddData("items", names);
             request.AddData("context", context);
-            Send(request, false, callback);
+            Send(request, false, null, callback);
         }
 
         public void SellItems(GameStoreSellOrder[] orders, EB.Action<string, List<RedeemerItem>> callback)
@@ -99,10 +100,10 @@ namespace EB.Sparx
             }
             Request request = Hub.ApiEndPoint.Post("/store/sell");
             request.AddData("orders", list);
-            Send(request, false, callback);
+            Send(request, false, null, callback);
         }
 
-        void Buy(GameStoreBuyOrder[] orders, bool use, bool sync, EB.Action<string, List<RedeemerItem>> callback)
+        void Buy(GameStoreBuyOrder[] orders, bool sync, bool silent, EB.Action<string, List<RedeemerItem>> callback)
         {
             ArrayList list = new ArrayList();
             foreach (GameStoreBuyOrder order in orders)
@@ -111,17 +112,21 @@ namespace EB.Sparx
             }
             Request request = Hub.ApiEndPoint.Post("/store/buy");
             request.AddData("orders", list);
-            request.AddData("use", use);
-            Send(request, sync, callback);
+            Send(request, sync, silent ? null : "Store purchase", callback);
         }
 
-        void Send(Request request, bool sync, EB.Action<string, List<RedeemerItem>> callback)
+        /// <summary>A refusal is logged as a warning when what is given.</summary>
+        void Send(Request request, bool sync, string what, EB.Action<string, List<RedeemerItem>> callback)
         {
             request.AddData("nonce", Nonce.Generate());
             Hub.ApiEndPoint.Service(request, response =>
             {
                 if (!response.sucessful)
                 {
+                    if (what != null)
+                    {
+                        EB.Debug.LogWarning("{0} refused: {1}", what, response.error);
+                    }
                     callback(response.error.ToString(), new List<RedeemerItem>());
                     return;
                 }
