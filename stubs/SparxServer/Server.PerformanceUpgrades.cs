@@ -18,8 +18,6 @@ namespace SparxServer
 {
     public sealed partial class Player
     {
-        // The player's inventory items by name: upgrade parts ("<class>_<part>_<rank>"), tokens, …
-        public readonly Dictionary<string, long> Inventory = new Dictionary<string, long>();
         public readonly Dictionary<string, CarUpgrades> Upgrades = new Dictionary<string, CarUpgrades>();
         public readonly List<MechanicTask> MechanicTasks = new List<MechanicTask>();
         public int LastTaskId;
@@ -65,8 +63,6 @@ namespace SparxServer
         const int PartNotFound = 2;
 
         static readonly string[] Categories = { "balance", "control", "nos", "shifting", "topspeed", "weight" };
-
-        static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
         JsonObject UpgradeTuning(string key) { return Seed["performanceUpgrades"][key].AsObject(); }
         int Setting(string key) { return (int)Seed["performanceUpgrades"][key]; }
