@@ -15,7 +15,7 @@ namespace EB.Sparx
     /// </summary>
     public class Hub : MonoBehaviour
     {
-        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(SaveLoadManager), typeof(TuningManager), typeof(StatsManager), typeof(PerformanceManager), typeof(MOTDManager), typeof(URLManager), typeof(GooglePlayGamesManager), typeof(LevelRewardsManager) };
+        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(SaveLoadManager), typeof(TuningManager), typeof(StatsManager), typeof(PerformanceManager), typeof(MOTDManager), typeof(URLManager), typeof(GooglePlayGamesManager), typeof(LevelRewardsManager), typeof(TutorialManager) };
 
         readonly List<SubSystem> _subSystems = new List<SubSystem>();
         float _nextAsyncPoll;
