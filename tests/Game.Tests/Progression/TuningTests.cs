@@ -9,7 +9,7 @@ namespace ProgressionTests
         [Fact]
         public void LoadTuningDataSetsAFieldFromTheServersTuningAndLeavesTheOthers()
         {
-            using (ProgressionHub hub = new ProgressionHub())
+            using (SystemsTests.Session session = new SystemsTests.Session())
             {
                 DriftTuning tuning = new GameObject("Tuning").AddComponent<DriftTuning>();
                 tuning.AngleRange = 1f;

@@ -11,7 +11,7 @@ namespace ProgressionTests
         [Fact]
         public void AFinishedContextualTutorialCompletesItsGroupOnTheServer()
         {
-            using (ProgressionHub hub = new ProgressionHub())
+            using (SystemsTests.Session session = new SystemsTests.Session())
             {
                 global::TutorialManager tutorials = new GameObject("TutorialManager").AddComponent<global::TutorialManager>();
                 tutorials.MergeTutorialDB(EB.JSON.Parse("{\"data\": {\"CONTEXTUAL\": [{\"gn\": \"Garage\", \"gi\": 1, \"t\": [{\"tn\": \"Intro\", \"ti\": 1, \"tgi\": 1}]}]}}"));
@@ -19,13 +19,13 @@ namespace ProgressionTests
 
                 bool? started = null;
                 tutorials.RunContextualTutorial(1, ok => started = ok);
-                ProgressionHub.RunUntil(() => started != null);
+                SystemsTests.Session.RunUntil(() => started != null);
                 Assert.Equal(global::TutorialManager.TUTORIAL_STATUS.RUNNING, group.Status);
                 Assert.NotEqual(TutorialState.Completed, EB.Sparx.TutorialManager.Instance.UserData["G1"].State);
 
                 bool? completed = null;
                 tutorials.CompleteTutorial(group.Tutorials[0], ok => completed = ok);
-                ProgressionHub.RunUntil(() => completed != null);
+                SystemsTests.Session.RunUntil(() => completed != null);
 
                 Assert.True(completed);
                 Assert.Equal(global::TutorialManager.TUTORIAL_STATUS.COMPLETED, group.Status);
