@@ -68,7 +68,7 @@ public class MainMenu_Screen : LevelCheckWindow
 		// updates.
 		Hub.Instance.MOTDManager.DataChanged += UpdateMOTDData;
 
-		Sequence.Component.Activate(gameObject, "OnFeGarageStart", typeof(SequenceEvent_GameEvent));
+		EB.Sequence.Component.Activate(gameObject, "OnFeGarageStart", typeof(SequenceEvent_GameEvent));
 
 		GameObject buttonGarage = Util.GetObjectExactMatch(gameObject, "ButtonGarage");
 		GameObject clickTarget = Util.FindComponent<BoxCollider>(buttonGarage).gameObject;
