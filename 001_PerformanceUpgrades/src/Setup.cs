@@ -83,6 +83,8 @@ public class Setup : MonoBehaviour
         hub.Initialize(config);
 
         gameObject.AddComponent<WindowManager>();
+        gameObject.AddComponent<GameplayTuning>();
+        gameObject.AddComponent<DriftTuning>();
         gameObject.AddComponent<AudioTuning>();
         gameObject.AddComponent<CameraTuning>();
         gameObject.AddComponent<UIAudioManager>();
@@ -113,7 +115,7 @@ public class Setup : MonoBehaviour
         hub.Connect();
         List<Type> connecting = new List<Type>(SubSystems);
         bool loggedIn = false;
-        while (hub.State != HubState.Connected)
+        while (true)
         {
             if (!loggedIn && hub.LoginManager.State == SubSystemState.Connected)
             {
@@ -129,10 +131,18 @@ public class Setup : MonoBehaviour
                     EB.Debug.Log("Setup: {0} connected", type.Name);
                 }
             }
+            if (hub.State == HubState.Connected)
+            {
+                break;
+            }
             yield return null;
         }
 
         BroadcastMessage("OnLoggedIn", SendMessageOptions.DontRequireReceiver);
+        foreach (TuningBase tuning in GetComponents<TuningBase>())
+        {
+            tuning.LoadTuningData();
+        }
         _isReady = true;
         LoadMainScene();
     }
