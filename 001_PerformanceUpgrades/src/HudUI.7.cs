@@ -674,7 +674,7 @@ public partial class HudUI : Window
                 {
                     SetPanelUpdating(ref _centerPanelManager, CENTER_PANEL.DRIFT_CIRCULAR_LABEL, false);
                 }
-                SetPanelUpdating(ref _topCenterPanelManager, TOP_CENTER_PANEL.NOS, false);
+                SetPanelUpdating(ref _topCenterPanelManager, TOP_CENTER_PANELS.NOS, false);
                 LootDriftNitrous(quality);
             }));
         }));
