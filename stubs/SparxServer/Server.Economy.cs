@@ -16,7 +16,6 @@ namespace SparxServer
     public sealed partial class Player
     {
         public bool EconomyStarted;
-        public readonly Dictionary<string, long> Inventory = new Dictionary<string, long>();
         // one-time item → {pricing, ts}
         public readonly Dictionary<string, JsonObject> Receipts = new Dictionary<string, JsonObject>();
         // gacha box → posix time its next free token may be claimed
@@ -26,19 +25,11 @@ namespace SparxServer
         public long UserLevel = 1;
         // race id → the highest step redeemed
         public readonly Dictionary<string, long> RaceSteps = new Dictionary<string, long>();
-
-        public long Item(string name)
-        {
-            long count;
-            return Inventory.TryGetValue(name, out count) ? count : 0;
-        }
     }
 
     public sealed partial class Server
     {
         readonly Random _random = new Random();
-
-        static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
         // A new player's start inventory and prize boxes.
         void StartEconomy(Player player)
@@ -62,7 +53,8 @@ namespace SparxServer
             {
                 Player player = _players.Find(p => p.Id == playerId);
                 if (player == null) throw new ArgumentException("no player " + playerId);
-                player.Push("PrizesManager", "added", new JsonObject { ["box"] = NewPrizeBox(player, box).DeepClone() });
+                JsonObject kept = NewPrizeBox(player, JsonNode.Parse(box.ToJsonString()).AsObject());
+                player.Push("PrizesManager", "added", new JsonObject { ["box"] = kept.DeepClone() });
             }
         }
 
@@ -200,7 +192,7 @@ namespace SparxServer
             {
                 foreach (KeyValuePair<string, JsonNode> change in changes)
                 {
-                    long count = call.Player.Item(change.Key) + change.Value.GetValue<long>();
+                    long count = call.Player.Count(change.Key) + change.Value.GetValue<long>();
                     if (count < 0) throw new Refusal("not enough " + change.Key);
                     call.Player.Inventory[change.Key] = count;
                 }
@@ -250,7 +242,7 @@ namespace SparxServer
             if (call.Player.FreeBoxAt.TryGetValue(name, out freeAt) && freeAt > Now) throw new Refusal("free box not ready");
             Transact(call.Player, granted =>
             {
-                Grant(call.Player, new JsonObject { ["t"] = "inv", ["n"] = (string)box["token"], ["q"] = 1 }, 1, granted);
+                Grant(call.Player, new JsonObject { ["t"] = "inv", ["n"] = (string)box["token"], ["q"] = 1L }, 1, granted);
                 return new JsonObject();
             });
             call.Player.FreeBoxAt[name] = Now + period;
@@ -366,8 +358,8 @@ namespace SparxServer
             else if (type == "inv" || type == "gs" || type == "stc")
             {
                 string name = ItemName(cost);
-                if (player.Item(name) < amount) throw new Refusal("not enough " + name);
-                player.Inventory[name] = player.Item(name) - amount;
+                if (player.Count(name) < amount) throw new Refusal("not enough " + name);
+                player.Inventory[name] = player.Count(name) - amount;
             }
             else
             {
@@ -390,7 +382,7 @@ namespace SparxServer
             }
             else if (type == "inv" || type == "gs" || type == "stc")
             {
-                player.Inventory[ItemName(redeemer)] = player.Item(ItemName(redeemer)) + amount;
+                player.Inventory[ItemName(redeemer)] = player.Count(ItemName(redeemer)) + amount;
             }
             else if (type == "car")
             {
@@ -488,7 +480,7 @@ namespace SparxServer
         static JsonObject ItemCounts(Player player, IEnumerable<string> names)
         {
             JsonObject counts = new JsonObject();
-            foreach (string name in names.ToList()) counts[name] = player.Item(name);
+            foreach (string name in names.ToList()) counts[name] = player.Count(name);
             return counts;
         }
     }

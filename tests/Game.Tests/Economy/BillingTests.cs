@@ -1,0 +1,68 @@
+using System.Linq;
+using EB.Sparx;
+using UnityEngine;
+using Xunit;
+
+namespace EconomyTests
+{
+    /// <summary>Real-money packs bought from the first commit's PackagePurchaseBar: the billing stand-in answers unpaid.</summary>
+    [Collection("FrameLoop")]
+    public class BillingTests : EconomyFixture
+    {
+        readonly GameObject _bar;
+        readonly GameObject _buyButton;
+
+        // No idle polling, so a call in flight is the purchase.
+        public BillingTests() : base(1000f)
+        {
+            _bar = new GameObject("PackagePurchaseBar");
+            new GameObject("UIAudio").AddComponent<UIAudioManager>();
+            new GameObject("Blockers").AddComponent<BusyBlockerManager>();
+            foreach (string label in new[] { "ProductCostLabel", "CostTextLabel", "SalesDescriptionLabel", "RegularPriceLabel", "TimerLabel" })
+            {
+                Child(label).AddComponent<UILabel>();
+            }
+            Child("ClockContainer");
+            Child("BackgroundSprite").AddComponent<UISprite>();
+            _buyButton = Child("BuyButton");
+            _buyButton.AddComponent<BoxCollider>();
+            _bar.AddComponent<PackagePurchaseBar>().SetData(Hub.PaymentsManager.Payouts.First(p => p.show && p.valid));
+            RunUntil(() => Hub.ApiEndPoint.InFlight == 0);
+        }
+
+        GameObject Child(string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(_bar.transform, false);
+            return child;
+        }
+
+        void Buy()
+        {
+            UIEventListener.Get(_buyButton).onClick(_buyButton);
+            Assert.True(BusyBlockerManager.Instance.CheckBlocker(FastBlockerFlag.ServerTransaction));
+            Assert.Equal(1, Hub.ApiEndPoint.InFlight);
+            RunUntil(() => Hub.ApiEndPoint.InFlight == 0);
+        }
+
+        [Fact]
+        public void BuyingAPackIsAnsweredUnpaidAndGrantsNothing()
+        {
+            Assert.Equal("0.99", EB.Util.FindComponent<UILabel>(_bar, "ProductCostLabel").text);
+
+            Buy();
+
+            Assert.Equal(50, Hub.ResourcesManager.GetAmount("hc"));
+        }
+
+        [Fact]
+        public void APackIsPaidOnlyWhenTheTestSaysSo()
+        {
+            Server.BillingPays = true;
+
+            Buy();
+
+            Assert.Equal(150, Hub.ResourcesManager.GetAmount("hc"));
+        }
+    }
+}
