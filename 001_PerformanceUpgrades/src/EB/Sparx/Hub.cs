@@ -15,7 +15,7 @@ namespace EB.Sparx
     /// </summary>
     public class Hub : MonoBehaviour
     {
-        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager) };
+        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(SaveLoadManager), typeof(TuningManager), typeof(StatsManager), typeof(PerformanceManager), typeof(MOTDManager), typeof(URLManager), typeof(GooglePlayGamesManager) };
 
         readonly List<SubSystem> _subSystems = new List<SubSystem>();
         float _nextAsyncPoll;
@@ -36,6 +36,13 @@ namespace EB.Sparx
         public PaymentsManager PaymentsManager { get { return GetManager<PaymentsManager>(); } }
         public RedeemerManager RedeemerManager { get { return GetManager<RedeemerManager>(); } }
         public RedeemablesManager RedeemablesManager { get { return GetManager<RedeemablesManager>(); } }
+        public SaveLoadManager SaveLoadManager { get { return GetManager<SaveLoadManager>(); } }
+        public TuningManager TuningManager { get { return GetManager<TuningManager>(); } }
+        public StatsManager StatsManager { get { return GetManager<StatsManager>(); } }
+        public PerformanceManager PerformanceManager { get { return GetManager<PerformanceManager>(); } }
+        public MOTDManager MOTDManager { get { return GetManager<MOTDManager>(); } }
+        public URLManager URLManager { get { return GetManager<URLManager>(); } }
+        public GooglePlayGamesManager GooglePlayGamesManager { get { return GetManager<GooglePlayGamesManager>(); } }
 
         void Awake()
         {
