@@ -16,6 +16,8 @@ namespace SparxServer
     public sealed partial class Player
     {
         public bool EconomyStarted;
+        // item name → count: upgrade parts, gacha tokens, stickers ("stc_<car>"), store items …
+        public readonly Dictionary<string, long> Inventory = new Dictionary<string, long>();
         // one-time item → {pricing, ts}
         public readonly Dictionary<string, JsonObject> Receipts = new Dictionary<string, JsonObject>();
         // gacha box → posix time its next free token may be claimed
@@ -30,6 +32,8 @@ namespace SparxServer
     public sealed partial class Server
     {
         readonly Random _random = new Random();
+
+        static long Now { get { return DateTimeOffset.UtcNow.ToUnixTimeSeconds(); } }
 
         // A new player's start inventory and prize boxes.
         void StartEconomy(Player player)

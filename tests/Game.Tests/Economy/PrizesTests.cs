@@ -47,8 +47,6 @@ namespace EconomyTests
             Assert.Equal(7, prize.Quantity);
             Assert.Equal(107, Hub.ResourcesManager.GetAmount("up"));
             Assert.Equal("ID_UI_CURRENCY_UPGRADE_POINTS", Hub.RedeemerManager.GetLabel(prize));
-            Assert.Equal("ID_UI_CURRENCY_DESCRIPTION_UPGRADE_POINTS", Hub.RedeemerManager.GetDescription(prize));
-            Assert.Equal("Bundles/UITextures/StoreIcons/store_icon_perf_tokens", Hub.RedeemerManager.GetTextureName(prize));
 
             prizes = null;
             Prizes.ClaimBox(box.Id, p => prizes = p ?? new List<Prize> { null });

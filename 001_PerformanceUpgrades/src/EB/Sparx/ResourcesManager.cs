@@ -6,8 +6,8 @@ namespace EB.Sparx
 {
     /// <summary>
     /// The player's resources and buffs: from the login data ("resources": {name: {amount, max}},
-    /// "buffs": [..]), then kept current by the server's "update" pushes ({resources: same shape}),
-    /// each of which raises OnResourceChange with the resources it touched.
+    /// "buffs": [..]), then kept current by the server's "update" pushes ({resources: same shape, max
+    /// left out when it stays}), each of which raises OnResourceChange with the resources it touched.
     /// </summary>
     public class ResourcesManager : SubSystem
     {
@@ -72,7 +72,7 @@ namespace EB.Sparx
                     _resources[name] = resource;
                 }
                 resource.Amount = Convert.ToInt64(Dot.Find("amount", entry.Value) ?? 0L);
-                resource.Max = Convert.ToInt64(Dot.Find("max", entry.Value) ?? 0L);
+                resource.Max = Convert.ToInt64(Dot.Find("max", entry.Value) ?? resource.Max);
                 changed.Add(resource);
             }
             return changed;
