@@ -18,7 +18,7 @@ namespace Chat
 			public bool				unreadHeader;
 			public bool				read;
 			public Id				otherPlayerId;
-			public ChatItem			data;
+			public EB.Sparx.ChatItem			data;
 			public Action<Transform> headerAction;
 		}
 		

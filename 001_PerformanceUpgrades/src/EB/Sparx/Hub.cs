@@ -15,7 +15,7 @@ namespace EB.Sparx
     /// </summary>
     public class Hub : MonoBehaviour
     {
-        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager) };
+        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(AlliancesManager), typeof(ChatManager), typeof(InvitesManager), typeof(MessageManager), typeof(UserProfileManager) };
 
         readonly List<SubSystem> _subSystems = new List<SubSystem>();
         float _nextAsyncPoll;
@@ -36,6 +36,11 @@ namespace EB.Sparx
         public PaymentsManager PaymentsManager { get { return GetManager<PaymentsManager>(); } }
         public RedeemerManager RedeemerManager { get { return GetManager<RedeemerManager>(); } }
         public RedeemablesManager RedeemablesManager { get { return GetManager<RedeemablesManager>(); } }
+        public AlliancesManager AlliancesManager { get { return GetManager<AlliancesManager>(); } }
+        public ChatManager ChatManager { get { return GetManager<ChatManager>(); } }
+        public InvitesManager InvitesManager { get { return GetManager<InvitesManager>(); } }
+        public MessageManager MessageManager { get { return GetManager<MessageManager>(); } }
+        public UserProfileManager UserProfileManager { get { return GetManager<UserProfileManager>(); } }
 
         void Awake()
         {
