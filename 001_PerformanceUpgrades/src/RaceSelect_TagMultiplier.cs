@@ -79,7 +79,7 @@ public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
             return;
         }
 
-        bool showCrewLeaderboard = (CurrentEvent.CompType == EB.Sparx.EventsEvent.CompetitionType.Clan);
+        bool showCrewLeaderboard = (CurrentEvent.CompType == EB.Sparx.EventsEvent.CompetitionType.CREW);
 
         Debug.Log("SpawnLeaderboardPopup: EB.Time.Now: " + EB.Time.Now + " currentEvent.End: " + CurrentEvent.End);
         WindowManager.WindowInitInfo windowInitInfo = new WindowManager.WindowInitInfo();

@@ -281,9 +281,9 @@ public class TagMultiplier_ExpandedDetails_Popup : Window
 		bool isCompletedState	= false;
 		if (_initInfo.Event != null)
 		{
-			isCompletedState	= _initInfo.Event.State == EventsEvent.EventState.COMPLETE
+			isCompletedState	= _initInfo.Event.State == EventsEvent.EventState.Complete
 									|| _initInfo.Event.State == EventsEvent.EventState.COMPLETE_PENDING
-									|| _initInfo.Event.State == EventsEvent.EventState.FINALIZED;
+									|| _initInfo.Event.State == EventsEvent.EventState.Finalized;
 		}
 
 		GameObject tcButtonOn		= Util.GetObjectExactMatch(_tcButton, "GlassButtonOn");

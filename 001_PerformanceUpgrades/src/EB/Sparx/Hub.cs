@@ -15,7 +15,7 @@ namespace EB.Sparx
     /// </summary>
     public class Hub : MonoBehaviour
     {
-        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(AlliancesManager), typeof(ChatManager), typeof(InvitesManager), typeof(MessageManager), typeof(UserProfileManager) };
+        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(AlliancesManager), typeof(ChatManager), typeof(InvitesManager), typeof(MessageManager), typeof(UserProfileManager), typeof(EventsManager) };
 
         readonly List<SubSystem> _subSystems = new List<SubSystem>();
         float _nextAsyncPoll;
@@ -41,6 +41,7 @@ namespace EB.Sparx
         public InvitesManager InvitesManager { get { return GetManager<InvitesManager>(); } }
         public MessageManager MessageManager { get { return GetManager<MessageManager>(); } }
         public UserProfileManager UserProfileManager { get { return GetManager<UserProfileManager>(); } }
+        public EventsManager EventsManager { get { return GetManager<EventsManager>(); } }
 
         void Awake()
         {

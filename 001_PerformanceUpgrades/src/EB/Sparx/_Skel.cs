@@ -1,0 +1,1 @@
+namespace Chat { public class Chat_Popup : Window { public enum ChatState {} public class InitInfo {} } }
