@@ -1,1 +1,0 @@
-namespace Chat { public class Chat_Popup : Window { public enum ChatState {} public class InitInfo {} } }
