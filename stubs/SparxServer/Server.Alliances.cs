@@ -118,12 +118,13 @@ namespace SparxServer
             string name = CheckedName(call, null);
             string tag = CheckedTag(call, null);
             string pubType = CheckedPubType(call);
-            JsonArray cost = CrewConfig["createCost"].AsArray();
-            CheckFunds(player, cost);
-            Pay(player, cost);
-            Crew crew = NewCrew(name, tag, call.String("msg") ?? string.Empty, pubType, (call.Data["data"] as JsonObject ?? new JsonObject()).DeepClone().AsObject());
-            Join(crew, player, Ranks.First()["name"].GetValue<string>());
-            return Current(player);
+            return Transact(player, granted =>
+            {
+                foreach (JsonNode cost in CrewConfig["createCost"].AsArray()) Take(player, cost.AsObject(), 1);
+                Crew crew = NewCrew(name, tag, call.String("msg") ?? string.Empty, pubType, (call.Data["data"] as JsonObject ?? new JsonObject()).DeepClone().AsObject());
+                Join(crew, player, Ranks.First()["name"].GetValue<string>());
+                return Current(player);
+            });
         }
 
         // {name, tag, msg, pubType} → {current}: each field that differs needs its change_ entitlement.
@@ -160,11 +161,12 @@ namespace SparxServer
             if (call.Player.Crew != null) throw new Refusal("alreadyInAlliance");
             if (!IsOpen(crew)) throw new Refusal("private");
             if (crew.Members.Count >= MembershipMax) throw new Refusal("full");
-            JsonArray cost = CrewConfig["joinCost"].AsArray();
-            CheckFunds(call.Player, cost);
-            Pay(call.Player, cost);
-            Join(crew, call.Player, Ranks.Last()["name"].GetValue<string>());
-            return Current(call.Player);
+            return Transact(call.Player, granted =>
+            {
+                foreach (JsonNode cost in CrewConfig["joinCost"].AsArray()) Take(call.Player, cost.AsObject(), 1);
+                Join(crew, call.Player, Ranks.Last()["name"].GetValue<string>());
+                return Current(call.Player);
+            });
         }
 
         // {aid} → {}: an "alliance_join" request to the crew's members who may accept one ("kick" entitlement).
@@ -433,34 +435,6 @@ namespace SparxServer
             string pubType = call.String("pubType") ?? string.Empty;
             if (CrewConfig["pubTypes"][pubType] == null) throw new Refusal("invalid_pub_type");
             return pubType;
-        }
-
-        // Costs and rewards are redeemer items {t, n, q}; only resources ("res") are paid or granted here.
-        static void CheckFunds(Player player, JsonArray items)
-        {
-            foreach (JsonNode item in items)
-            {
-                if ((string)item["t"] != "res") throw new Refusal("cannot pay " + (string)item["t"]);
-                if (player.Resource((string)item["n"]) < (long)item["q"]) throw new Refusal("not enough " + (string)item["n"]);
-            }
-        }
-
-        static void Pay(Player player, JsonArray items)
-        {
-            ChangeResources(player, items, -1);
-        }
-
-        // Adds (sign 1) or takes (-1) the resources and pushes their new amounts to ResourcesManager.
-        static void ChangeResources(Player player, JsonArray items, int sign)
-        {
-            JsonObject changed = new JsonObject();
-            foreach (JsonNode item in items.Where(i => (string)i["t"] == "res"))
-            {
-                string name = (string)item["n"];
-                player.Resources[name] = player.Resource(name) + sign * (long)item["q"];
-                changed[name] = new JsonObject { ["amount"] = player.Resources[name] };
-            }
-            player.Push("ResourcesManager", "update", new JsonObject { ["resources"] = changed });
         }
     }
 }

@@ -2,7 +2,7 @@
 // the server first hands them out. An event's state follows the clock (Pending before its start, Ongoing until its end,
 // Complete after). Points are kept per player and event (the unit-test route adds them); a crew event ranks crews by
 // their members' points, an individual one ranks players. A milestone reached and not yet claimed has the claim path;
-// claiming it grants its resources. Each event is read by the client as the class its "type" names.
+// claiming it grants its prizes. Each event is read by the client as the class its "type" names.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -44,9 +44,12 @@ namespace SparxServer
             string key = id + ":" + points;
             if (call.Player.ClaimedMilestones.Contains(key)) throw new Refusal("claimed");
             if (Points(call.Player, id) < points) throw new Refusal("not_reached");
-            call.Player.ClaimedMilestones.Add(key);
-            ChangeResources(call.Player, milestone["prizes"].AsArray(), 1);
-            return new JsonObject { ["events"] = Events(call.Player) };
+            return Transact(call.Player, granted =>
+            {
+                foreach (JsonNode prize in milestone["prizes"].AsArray()) Grant(call.Player, prize.AsObject(), 1, granted);
+                call.Player.ClaimedMilestones.Add(key);
+                return new JsonObject { ["events"] = Events(call.Player) };
+            });
         }
 
         // {event, score} → {events}: points for the player in that event (or city).

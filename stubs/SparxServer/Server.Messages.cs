@@ -1,6 +1,6 @@
 // Stand-in for the game's server: the player's inbox. A message is {id, title, subject, shortSubject, body, prefab
 // (the popup it opens, e.g. "BasicMessage"), image, cta, ctaLabel, ctaButton, ts, exp (0 for never), read, gift};
-// a gift is a box of redeemer items {id, from, items, claimed} whose resources the player gets on claiming it. A new
+// a gift is a box of redeemer items {id, from, items, claimed} the player gets on claiming it. A new
 // player finds the seed's "messages". Push: MessageManager "added" {message}.
 using System.Collections.Generic;
 using System.Linq;
@@ -53,9 +53,12 @@ namespace SparxServer
             if (message == null) throw new Refusal("no_gift");
             JsonObject gift = message["gift"].AsObject();
             if ((bool)gift["claimed"]) throw new Refusal("claimed");
-            ChangeResources(call.Player, gift["items"].AsArray(), 1);
-            gift["claimed"] = true;
-            return new JsonObject { ["message"] = message.DeepClone() };
+            return Transact(call.Player, granted =>
+            {
+                foreach (JsonNode item in gift["items"].AsArray()) Grant(call.Player, item.AsObject(), 1, granted);
+                gift["claimed"] = true;
+                return new JsonObject { ["message"] = message.DeepClone() };
+            });
         }
 
         void SendMessage(Player player, JsonObject message, JsonArray giftItems)
