@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.Json.Nodes;
 using EB.Sparx;
 using SystemsTests;
@@ -26,20 +27,17 @@ namespace SocialTests
                 InvitesManager invites = session.Hub.InvitesManager;
                 Session.RunUntil(() => invites.requests.Count == 1);
 
-                // The row of the crew's help screen, with the parts it finds by name.
-                GameObject row = new GameObject("Row");
-                new GameObject("HelpButton").transform.SetParent(row.transform);
-                GameObject collider = new GameObject("Collider");
-                collider.transform.SetParent(row.transform.Find("HelpButton"));
-                collider.AddComponent<BoxCollider>();
-                row.AddComponent<BusyBlockerManager>();
-                AllianceHelpRequestItem item = row.AddComponent<AllianceHelpRequestItem>();
-                item.SetData(new AllianceHelpRequestItem.ItemData { Invite = invites.requests[0] });
-                bool answered = false;
-                item.OnClickCallback = () => answered = true;
+                // The crew's help screen lists the request with a help button.
+                WindowManager windows = new GameObject("Windows").AddComponent<WindowManager>();
+                WindowManager.WindowInfo screen = windows.Open(FastWindowLayer.Screen, "AllianceHelpRequests");
+                FrameLoop.Step(0.02f);
+                AllianceHelpRequestItem row = screen.window.GetComponentsInChildren<AllianceHelpRequestItem>().Single(r => r.gameObject.activeInHierarchy);
+                GameObject noRequests = EB.Util.GetObjectExactMatch(screen.window.gameObject, "NoRequestLabel");
+                Assert.False(noRequests.activeSelf);
 
-                UIEventListener.Get(collider).onClick(collider);
-                Session.RunUntil(() => answered);
+                GameObject help = EB.Util.FindComponent<BoxCollider>(EB.Util.GetObjectExactMatch(row.gameObject, "HelpButton")).gameObject;
+                UIEventListener.Get(help).onClick(help);
+                Session.RunUntil(() => noRequests.activeSelf);
 
                 Assert.Empty(invites.requests);
                 // Every crew mate it went to has answered, so it is done for the one who asked too.

@@ -6,7 +6,7 @@ namespace EB.Sparx
 {
     /// <summary>
     /// A timed event as the server describes it: {id, type (the class it is read as), serverName,
-    /// state, start, end (posix seconds), description {name, short, long}, compType, unlocked,
+    /// state, start, end (posix seconds), description {name, short, long, banner, cdn}, compType, unlocked,
     /// report (the player's own standing), topContenders, localContenders, totalContenders,
     /// rankedRanges (prizes by final rank), milestones (prizes by points), allianceJoinedBy (the
     /// latest a crew member may have joined to take part), subEvents}. The classes it is read as
@@ -40,18 +40,25 @@ namespace EB.Sparx
             CREW,
         }
 
-        /// <summary>The event's texts, in the player's language.</summary>
+        /// <summary>
+        /// The event's texts, in the player's language, and its banner picture {banner, cdn}: a
+        /// texture path, which is a full address when cdn names where it is served from.
+        /// </summary>
         public class DescriptionInfo
         {
             public string Name { get; private set; }
             public string ShortDescription { get; private set; }
             public string LongDescription { get; private set; }
+            public string Banner { get; private set; }
+            public string CDN { get; private set; }
 
             public DescriptionInfo(Hashtable data)
             {
                 Name = Dot.Loc("name", data, string.Empty);
                 ShortDescription = Dot.Loc("short", data, string.Empty);
                 LongDescription = Dot.Loc("long", data, string.Empty);
+                Banner = Dot.String("banner", data, string.Empty);
+                CDN = Dot.String("cdn", data, string.Empty);
             }
         }
 
