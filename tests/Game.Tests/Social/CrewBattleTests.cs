@@ -15,12 +15,7 @@ namespace SocialTests
         {
             using (Session session = new Session())
             {
-                AlliancesManager crews = session.Hub.AlliancesManager;
-                string error = "none yet";
-                crews.CreateAlliance(new AllianceCreateData { name = "Pit Crew", tag = "PIT", msg = string.Empty, pubType = "o" }, (err, db) => error = err);
-                Session.RunUntil(() => error != "none yet");
-                OtherPlayer mate = new OtherPlayer(session.Server, "mate-device", "Mate");
-                mate.Call("POST", "/alliances/join", new JsonObject { ["aid"] = crews.DB.currentAlliance.aid.Value });
+                OtherPlayer mate = OtherPlayer.MateInNewCrew(session);
                 mate.Call("POST", "/events/unittest-add-score", new JsonObject { ["event"] = "crewbattle_1_victoria", ["score"] = 40 });
 
                 bool? refreshed = null;

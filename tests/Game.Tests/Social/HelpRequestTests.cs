@@ -15,14 +15,7 @@ namespace SocialTests
         {
             using (Session session = new Session())
             {
-                AlliancesManager crews = session.Hub.AlliancesManager;
-                string error = "none yet";
-                crews.CreateAlliance(new AllianceCreateData { name = "Pit Crew", tag = "PIT", msg = string.Empty, pubType = "o" }, (err, db) => error = err);
-                Session.RunUntil(() => error != "none yet");
-                Assert.Null(error);
-
-                OtherPlayer mate = new OtherPlayer(session.Server, "mate-device", "Mate");
-                mate.Call("POST", "/alliances/join", new JsonObject { ["aid"] = crews.DB.currentAlliance.aid.Value });
+                OtherPlayer mate = OtherPlayer.MateInNewCrew(session);
                 mate.Call("POST", "/alliances/requestMembers", new JsonObject { ["category"] = "help", ["data"] = new JsonObject { ["tid"] = "task1", ["ut"] = "repair" } });
                 InvitesManager invites = session.Hub.InvitesManager;
                 Session.RunUntil(() => invites.requests.Count == 1);

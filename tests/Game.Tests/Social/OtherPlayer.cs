@@ -24,6 +24,19 @@ namespace SocialTests
             Call("POST", "/user/setName", new JsonObject { ["name"] = name, ["unique"] = false });
         }
 
+        /// <summary>The local player (of the session) makes a crew and a second player, Mate, joins it.</summary>
+        public static OtherPlayer MateInNewCrew(SystemsTests.Session session)
+        {
+            string error = "none yet";
+            EB.Sparx.AllianceCreateData crew = new EB.Sparx.AllianceCreateData { name = "Pit Crew", tag = "PIT", msg = string.Empty, pubType = "o" };
+            session.Hub.AlliancesManager.CreateAlliance(crew, (err, db) => error = err);
+            SystemsTests.Session.RunUntil(() => error != "none yet");
+            Assert.Null(error);
+            OtherPlayer mate = new OtherPlayer(session.Server, "mate-device", "Mate");
+            mate.Call("POST", "/alliances/join", new JsonObject { ["aid"] = session.Hub.AlliancesManager.DB.currentAlliance.aid.Value });
+            return mate;
+        }
+
         /// <summary>The reply's result; the call must succeed.</summary>
         public JsonNode Call(string method, string path, JsonObject data)
         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace EB.Sparx
 {
@@ -296,16 +297,7 @@ namespace EB.Sparx
 
         public List<T> GetSubEvents<T>() where T : EventsEvent
         {
-            List<T> result = new List<T>();
-            foreach (EventsEvent subEvent in _subEvents)
-            {
-                T typed = subEvent as T;
-                if (typed != null)
-                {
-                    result.Add(typed);
-                }
-            }
-            return result;
+            return _subEvents.OfType<T>().ToList();
         }
 
         /// <summary>The event as the class its type names (an EventsEvent subclass made from the table); null for a type the game has no class for.</summary>

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace EB.Sparx
 {
@@ -37,16 +38,7 @@ namespace EB.Sparx
 
         public List<T> GetAllEvents<T>() where T : EventsEvent
         {
-            List<T> result = new List<T>();
-            foreach (EventsEvent ev in _events)
-            {
-                T typed = ev as T;
-                if (typed != null)
-                {
-                    result.Add(typed);
-                }
-            }
-            return result;
+            return _events.OfType<T>().ToList();
         }
 
         /// <summary>Reads the events anew; the callback gets whether that worked.</summary>
