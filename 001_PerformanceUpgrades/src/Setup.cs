@@ -67,7 +67,7 @@ public class Setup : MonoBehaviour
     }
 
     // The game's subsystems, created by the Hub after its own managers.
-    static readonly Type[] SubSystems = { };
+    static readonly Type[] SubSystems = { typeof(FastSparxTutorialManager) };
 
     readonly Dictionary<string, EB.Action<GameObject, object>> _sceneEvents = new Dictionary<string, EB.Action<GameObject, object>>();
 
@@ -76,6 +76,8 @@ public class Setup : MonoBehaviour
         Instance = this;
         DontDestroyOnLoad(gameObject);
 
+        // The tutorial subsystem hands its data to the TutorialManager when it connects.
+        gameObject.AddComponent<TutorialManager>();
         Hub hub = gameObject.AddComponent<Hub>();
         Config config = new Config();
         config.ApiUrl = Environment.GetEnvironmentVariable(ApiUrlSetting);
