@@ -15,7 +15,7 @@ namespace EB.Sparx
     /// </summary>
     public class Hub : MonoBehaviour
     {
-        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(SaveLoadManager), typeof(TuningManager), typeof(StatsManager), typeof(PerformanceManager), typeof(MOTDManager), typeof(URLManager), typeof(GooglePlayGamesManager), typeof(LevelRewardsManager) };
+        static readonly Type[] Managers = { typeof(LoginManager), typeof(ResourcesManager), typeof(InventoryManager), typeof(GameStoreManager), typeof(GachaManager), typeof(PrizesManager), typeof(OffersManager), typeof(PaymentsManager), typeof(RedeemerManager), typeof(RedeemablesManager), typeof(SaveLoadManager), typeof(TuningManager), typeof(StatsManager), typeof(PerformanceManager), typeof(MOTDManager), typeof(URLManager), typeof(GooglePlayGamesManager), typeof(LevelRewardsManager), typeof(AlliancesManager), typeof(ChatManager), typeof(InvitesManager), typeof(MessageManager), typeof(UserProfileManager), typeof(EventsManager), typeof(TutorialManager) };
 
         readonly List<SubSystem> _subSystems = new List<SubSystem>();
         float _nextAsyncPoll;
@@ -44,6 +44,12 @@ namespace EB.Sparx
         public URLManager URLManager { get { return GetManager<URLManager>(); } }
         public GooglePlayGamesManager GooglePlayGamesManager { get { return GetManager<GooglePlayGamesManager>(); } }
         public LevelRewardsManager LevelRewardsManager { get { return GetManager<LevelRewardsManager>(); } }
+        public AlliancesManager AlliancesManager { get { return GetManager<AlliancesManager>(); } }
+        public ChatManager ChatManager { get { return GetManager<ChatManager>(); } }
+        public InvitesManager InvitesManager { get { return GetManager<InvitesManager>(); } }
+        public MessageManager MessageManager { get { return GetManager<MessageManager>(); } }
+        public UserProfileManager UserProfileManager { get { return GetManager<UserProfileManager>(); } }
+        public EventsManager EventsManager { get { return GetManager<EventsManager>(); } }
 
         void Awake()
         {
