@@ -42,13 +42,13 @@ public class AllianceInfo : Window, EB.Sparx.ChatListener
     protected override void SetupWindow( )
     {
         // extact init info
-        if( windowInfo != null && 
-            windowInfo.initData != null &&
-            windowInfo.initData.data != null )
+        if( this.windowInfo != null && 
+            this.windowInfo.initData != null &&
+            this.windowInfo.initData.data != null )
         {
             // Without init data the window opens the top bar and closes itself, yet the rest of
             // the setup below still runs.
-            _initInfo = windowInfo.initData.data as InitInfo;
+            _initInfo = this.windowInfo.initData.data as InitInfo;
         }
         else
         {

@@ -32,7 +32,7 @@ public class AllianceJoin : Window
     {
         // The caller must supply AllianceJoin.InitInfo; the select button calls its callback
         // without a null check.
-        _initInfo = windowInfo.initData.data as AllianceJoin.InitInfo;
+        _initInfo = this.windowInfo.initData.data as AllianceJoin.InitInfo;
 
         // Get parent
         WindowManager.WindowInfo windowInfo = WindowManager.Instance.GetWindow(FastWindowLayer.Overlay, "Alliance_NonMember_Overlay");

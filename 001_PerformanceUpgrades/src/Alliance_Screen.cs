@@ -144,7 +144,7 @@ public class Alliance_Screen : Window
 		if (alliance != null)
 		{
 			string bodyText = EB.Localizer.Format("ID_UI_CREW_JOIN_NOTIFICATION_BODY", alliance.name);
-			Generic_Popup.Open("ID_UI_CREW_JOIN_NOTIFICATION_TITLE", bodyText, isLongPopUp: false, new string[1]
+			Generic_Popup.Open("ID_UI_CREW_JOIN_NOTIFICATION_TITLE", bodyText, showCloseButton: false, new string[1]
 			{
 				"ID_UI_COMMON_OK"
 			}, EB.SafeAction.Wrap<int>(this, delegate
@@ -161,7 +161,7 @@ public class Alliance_Screen : Window
 		if (alliance != null)
 		{
 			string bodyText = EB.Localizer.Format("ID_UI_CREW_KICK_NOTIFICATION_BODY", alliance.name);
-			Generic_Popup.Open("ID_UI_CREW_KICK_NOTIFICATION_TITLE", bodyText, isLongPopUp: false, new string[1]
+			Generic_Popup.Open("ID_UI_CREW_KICK_NOTIFICATION_TITLE", bodyText, showCloseButton: false, new string[1]
 			{
 				"ID_UI_COMMON_OK"
 			}, EB.SafeAction.Wrap<int>(this, delegate

@@ -384,7 +384,7 @@ public class CarSelectItem : MonoBehaviour, ControllerInputHandler
 
         public bool isEnabled = true;
 
-        public ItemData(OwnedCarsManager.CarRecord carRecord, bool isInUse, bool isLocked)
+        public ItemData(OwnedCarsManager.CarRecord carRecord = null, bool isInUse = false, bool isLocked = false)
         {
             this.carRecord = carRecord;
             this.isInUse = isInUse;

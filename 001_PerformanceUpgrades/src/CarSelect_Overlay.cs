@@ -382,7 +382,7 @@ public class CarSelect_Overlay : Window
 		{
 			_carData.Add(new CarSelectItem.ItemData());
 		}
-		_carData.Add(new CarSelectItem.ItemData(null, isOriginallySelectedCar: false, isLocked: true));
+		_carData.Add(new CarSelectItem.ItemData(null, isInUse: false, isLocked: true));
 		_dynamicScrollView.itemData = _carData;
 	}
 
@@ -811,7 +811,7 @@ public class CarSelect_Overlay : Window
 		if (Profile.Instance != null && _pendingCarAssignment != null && (ignoreDelay || _pendingCarAssignment.selectTimestamp <= Time.realtimeSinceStartup))
 		{
 			BusyBlockerManager.Instance.AddBlocker(FastBlockerFlag.SpawnCar);
-			Profile.Instance.SetActiveCarId(_pendingCarAssignment.carId, automaticallyEquipCar: false);
+			Profile.Instance.SetActiveCarId(_pendingCarAssignment.carId, skipSequenceActivate: false);
 			_pendingCarAssignment = null;
 		}
 	}

@@ -94,7 +94,7 @@ public class CarSelect_Screen : Window
 			_tradeupButton = EB.Util.FindComponentUnder<SharedComponentButtonInputHandler>(base.gameObject, "ButtonCollections");
 			if (_tradeupButton != null)
 			{
-				_tradeupButton.SetEnabled(enabled: true);
+				_tradeupButton.SetEnabled(isEnabled: true);
 			}
 			GameObject gameObject2 = EB.Util.FindComponent<BoxCollider>(objectExactMatch3).gameObject;
 			// Assigned with '=' rather than '+=', replacing any click handler already on this

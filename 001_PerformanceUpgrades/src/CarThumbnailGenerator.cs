@@ -44,7 +44,7 @@ public class CarThumbnailGenerator : MonoBehaviour
 		StartCoroutine(DoBuildCustomCarThumbnail(carId, onComplete));
 	}
 	
-	public void BuildCustomCarThumbnailForActiveCar(string overrideCarId, GameObject targetCar, EB.Action<Texture2D> onComplete)
+	public void BuildCustomCarThumbnailForActiveCar(string overrideCarId, GameObject targetCar, EB.Action<Texture2D> onComplete = null)
 	{
 		StartCoroutine(DoBuildCustomCarThumbnailForActiveCar(overrideCarId, targetCar, onComplete));	
 	}

@@ -555,7 +555,7 @@ public class CollisionControlledAiDriver : AiDriver
 
                 _getawayFailAutoDriving = true;
                 _getawayFailIsSetUp = true;
-                Sequence.Component.Activate( null, "OnGetawayFail", typeof( SequenceEvent_GameEvent ) );
+                EB.Sequence.Component.Activate( null, "OnGetawayFail", typeof( SequenceEvent_GameEvent ) );
             }
 
             else if (_getawayFailAutoDriving)
@@ -802,7 +802,7 @@ public class CollisionControlledAiDriver : AiDriver
                     RaceManager.Instance.CameraManager.transform.parent = null;
                 }
 
-                Sequence.Component.Activate(gameObject, "OnPlayerCarReset", typeof(SequenceEvent_GameEvent));
+                EB.Sequence.Component.Activate(gameObject, "OnPlayerCarReset", typeof(SequenceEvent_GameEvent));
             }
 
             else

@@ -330,7 +330,7 @@ public class CurrencyPackageSaleToast : Toast
 					UIAudioManager.Instance.PlayAudio("ff7_ui_button_next", AudioEmitter.PlayMode.Restart);
 					if (_recommendationData.offerType == UserGuide.CurrencyStoreRecommendationData.CurrencyRecommendationType.OFFER)
 					{
-						((_currentRec.Action as ShowOfferAction)).displayOffer = _displayOffer;	
+						((_currentRec.Action as UserGuide.ShowOfferAction)).displayOffer = _displayOffer;	
 					}
 					_currentRec.InvokeAction();
 				}

@@ -441,7 +441,7 @@ public partial class DebugMenu : MonoBehaviour
 		// Always true here, so every redeemCB call runs inline and the SafeExec branches are never
 		// taken.
 		bool bypassCBs = true;
-		int userLevel = Progression.Instance.UserLevel;
+		int userLevel = Profile.Instance.Level;
 
 		string nonce0 = EB.Sparx.Nonce.Generate();
 		string nonce4 = EB.Sparx.Nonce.Generate();
@@ -450,13 +450,13 @@ public partial class DebugMenu : MonoBehaviour
 		
 		// The lambda reads the captured userLevel at call time, so it picks up the value after
 		// each increment in the loop below.
-		EB.Action<string, Dictionary<string, object>> GetUserLevelRewardData = delegate(string rewardType, Dictionary<string, object> redeemableData)
+		EB.Action<string, Dictionary<string, object>> GetUserLevelRewardData = delegate(string rewardType, Dictionary<string, object> rewardData)
 		{
-			redeemableData.Clear();
-			redeemableData["nonce"] = nonce0;
-			redeemableData["type"] = rewardType;
-			redeemableData["userLevel"] = userLevel;
-			redeemableData["multiplier"] = 1;
+			rewardData.Clear();
+			rewardData["nonce"] = nonce0;
+			rewardData["type"] = rewardType;
+			rewardData["userLevel"] = userLevel;
+			rewardData["multiplier"] = 1;
 		};
 		
 		EB.Sparx.Redeemable.RedeemerCopyData redeemableData = new EB.Sparx.Redeemable.RedeemerCopyData();

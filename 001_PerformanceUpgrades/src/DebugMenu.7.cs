@@ -397,13 +397,13 @@ public partial class DebugMenu : MonoBehaviour
             if (_raceCompleteRequestInProgress == false && 
                 GUILayout.Button("Damage"))
             {
-                var api = Sparx.Hub.Instance.ApiEndPoint;
+                var api = EB.Sparx.Hub.Instance.ApiEndPoint;
                 var request = api.Post("/performance_upgrades/unittest-damagecar");
                 request.AddData("api", (int)1);
                 request.AddData("carId", carId);
-                request.AddData("nonce", (string)Sparx.Nonce.Generate());
+                request.AddData("nonce", (string)EB.Sparx.Nonce.Generate());
                 request.numRetries = 0;
-                api.Service(request, BlockingUiAction.Wrap(this, FastBlockerFlag.ServerTransaction, (Sparx.Response result) =>
+                api.Service(request, BlockingUiAction.Wrap(this, FastBlockerFlag.ServerTransaction, (EB.Sparx.Response result) =>
                 {
                 }));
             }
@@ -565,7 +565,7 @@ public partial class DebugMenu : MonoBehaviour
     }
 
     //-----------------------------------
-    private void DrawUserProfile(Sparx.UserProfile cachedProfile)
+    private void DrawUserProfile(EB.Sparx.UserProfile cachedProfile)
     {
         if (cachedProfile != null)
         {

@@ -375,7 +375,7 @@ public partial class DebugMenu : MonoBehaviour {
                     if (GUILayout.Button("Profile"))
                     {
                         bool allowStale = false;
-                        EB.Sparx.Hub.Instance.UserProfileManager.GetProfile(list[i].uid, allowStale, (err, profile) =>
+                        EB.Sparx.Hub.Instance.UserProfileManager.GetProfile(list[i].uid, allowStale, (err, p) =>
                                                                             {
                         });
                     }

@@ -581,7 +581,7 @@ public class GarageCamera : MonoBehaviour
             // case; its renderer's bounds centre is used, so that child needs a Renderer.
             foreach (CarPartCategory cpc in car.GetComponentsInChildren<CarPartCategory>())
             {
-                if (cpc.Category == CarDB.VISUAL_UPGRADE_CATEGORY.BODYKIT)
+                if (cpc.Category == CarDB.PART_CATEGORY.BODYKIT)
                 {
                     foreach (Transform childTransform in cpc.transform)
                         if (childTransform.name.ToLower().Contains("hood"))

@@ -82,7 +82,7 @@ public class PauseUI : Window
 	{
 		GameObject go = Util.GetObjectExactMatch(gameObject, "fader");
 		go.transform.localPosition = new Vector3(0f, 0f, 0f);
-		Sequence.Component.Activate(gameObject, "OnPauseMenuOpened", typeof(SequenceEvent_GameEvent));
+		EB.Sequence.Component.Activate(gameObject, "OnPauseMenuOpened", typeof(SequenceEvent_GameEvent));
 		// Audio is muted while paused. The slider handlers still store new levels through
 		// AudioControl.
 		AudioControl.Mute(true);

@@ -1113,7 +1113,7 @@ public class RaceManager : MonoBehaviour {
                             PlayerCarGameObject.transform.forward = LocalAiDriver.CurrentAiSpline.GetForward(LocalAiDriver.ActualMainSplineTime);
                         }
 
-                        Sequence.Component.Activate(null, "OnStreetToGetawayModeSwap", typeof(SequenceEvent_GameEvent));
+                        EB.Sequence.Component.Activate(null, "OnStreetToGetawayModeSwap", typeof(SequenceEvent_GameEvent));
                     }
                     break;
                 }
@@ -1485,12 +1485,12 @@ public class RaceManager : MonoBehaviour {
 
                     if (_playerWon == true)
                     {
-                        Sequence.Component.Activate(null, "OnObjectiveSuccess", typeof(SequenceEvent_GameEvent));
+                        EB.Sequence.Component.Activate(null, "OnObjectiveSuccess", typeof(SequenceEvent_GameEvent));
                         Debug.Log("YOU WIN!");
                     }                    
                     else
                     {                        
-                        Sequence.Component.Activate(null, "OnObjectiveFail", typeof(SequenceEvent_GameEvent));
+                        EB.Sequence.Component.Activate(null, "OnObjectiveFail", typeof(SequenceEvent_GameEvent));
                         Debug.Log("YOU LOSE!");
                     }
                 }
@@ -1501,12 +1501,12 @@ public class RaceManager : MonoBehaviour {
                 // by ForceRaceWin, ForceRaceLoss or OnBeChasedCaught before EndRace runs.
                 if (_playerWon == true)
                 {
-                    Sequence.Component.Activate(null, "OnObjectiveSuccess", typeof(SequenceEvent_GameEvent));
+                    EB.Sequence.Component.Activate(null, "OnObjectiveSuccess", typeof(SequenceEvent_GameEvent));
                     Debug.Log("YOU WIN!");
                 }                    
                 else
                 {                        
-                    Sequence.Component.Activate(null, "OnObjectiveFail", typeof(SequenceEvent_GameEvent));
+                    EB.Sequence.Component.Activate(null, "OnObjectiveFail", typeof(SequenceEvent_GameEvent));
                     Debug.Log("YOU LOSE!");
                 }
                 break;
@@ -1524,12 +1524,12 @@ public class RaceManager : MonoBehaviour {
 
                     if (_playerWon == true)
                     {
-                        Sequence.Component.Activate(null, "OnObjectiveSuccess", typeof(SequenceEvent_GameEvent));
+                        EB.Sequence.Component.Activate(null, "OnObjectiveSuccess", typeof(SequenceEvent_GameEvent));
                         Debug.Log("YOU WIN!");
                     }                    
                     else
                     {                        
-                        Sequence.Component.Activate(null, "OnObjectiveFail", typeof(SequenceEvent_GameEvent));
+                        EB.Sequence.Component.Activate(null, "OnObjectiveFail", typeof(SequenceEvent_GameEvent));
                         Debug.Log("YOU LOSE!");
                     }
                 }
@@ -1554,22 +1554,22 @@ public class RaceManager : MonoBehaviour {
 
                 if (_playerWon)
                 {
-                    Sequence.Component.Activate(gameObject, "PlayerWonRaceAndResultsReported", typeof(SequenceEvent_GameEvent));
+                    EB.Sequence.Component.Activate(gameObject, "PlayerWonRaceAndResultsReported", typeof(SequenceEvent_GameEvent));
                 }
                 else
                 {
-                    Sequence.Component.Activate(gameObject, "PlayerLostRaceAndResultsReported", typeof(SequenceEvent_GameEvent));
+                    EB.Sequence.Component.Activate(gameObject, "PlayerLostRaceAndResultsReported", typeof(SequenceEvent_GameEvent));
                 }
             }));
 
             // Run a Sequence to do other stuff the player back/whatever
             if (_playerWon)
             {
-                Sequence.Component.Activate(gameObject, "OnPlayerWon", typeof(SequenceEvent_GameEvent));
+                EB.Sequence.Component.Activate(gameObject, "OnPlayerWon", typeof(SequenceEvent_GameEvent));
             }
             else
             {
-                Sequence.Component.Activate(gameObject, "OnPlayerLost", typeof(SequenceEvent_GameEvent));
+                EB.Sequence.Component.Activate(gameObject, "OnPlayerLost", typeof(SequenceEvent_GameEvent));
             }
         }
         else
@@ -1799,7 +1799,7 @@ public class RaceManager : MonoBehaviour {
             yield return null;
         }
                 
-        Sequence.Component.Activate(gameObject, "OnExitRace", typeof(SequenceEvent_GameEvent));
+        EB.Sequence.Component.Activate(gameObject, "OnExitRace", typeof(SequenceEvent_GameEvent));
 
         _gameState = GAME_STATE.IN_GARAGE;
 		
@@ -1809,7 +1809,7 @@ public class RaceManager : MonoBehaviour {
     {
         Setup.Instance.LoadingSceneType = Setup.LOADING_SCENE_TYPE.RACE;
         Setup.Instance.Restarting = false;
-        Sequence.Component.Activate(gameObject, "OnLoadRaceTrack", typeof(SequenceEvent_GameEvent));
+        EB.Sequence.Component.Activate(gameObject, "OnLoadRaceTrack", typeof(SequenceEvent_GameEvent));
     }
 
     public bool HasPlayerWon { get { return _playerWon; } }
@@ -1938,7 +1938,7 @@ public class RaceManager : MonoBehaviour {
                 {
                     _playerWon = false;
                 }
-                Sequence.Component.Activate(PlayerCarGameObject, "PlayerFinishedRace", typeof(SequenceEvent_GameEvent));
+                EB.Sequence.Component.Activate(PlayerCarGameObject, "PlayerFinishedRace", typeof(SequenceEvent_GameEvent));
             }
             break;
         }

@@ -248,7 +248,7 @@ public class Results_Screen : Window
 				_uiTransition.PlayTransitionByName("RewardsTransition", BlockingUiAction.Wrap(this, FastBlockerFlag.UiAnimation, () =>
 				{
 					_canProgressToNextState = true;
-					Sequence.Component.Activate(null, "Results_Screen_ShowRewards", typeof(SequenceEvent_GameEvent));									
+					EB.Sequence.Component.Activate(null, "Results_Screen_ShowRewards", typeof(SequenceEvent_GameEvent));									
 					MissionPointHelper.Instance.SetParams(MissionPointPosition, MissionPointDelay, gameObject);
                     MissionPointHelper.Instance.PlayMissionPoints();
 				}), false);
@@ -1124,7 +1124,7 @@ public class Results_Screen : Window
 				{
 					// Only a RANDOM_GRIND win gets a new race id; a loss reloads the same race so
 					// the player can retry it.
-					Profile.Instance.CurrentRaceId = RaceManager.Instance.GetRandomGrindRaceId();
+					Profile.Instance.CurrentRaceId = RaceManager.Instance.GetRandomGrindRaceId(true);
 				}
 					
 				RaceManager.Instance.QuitAndReloadRace();

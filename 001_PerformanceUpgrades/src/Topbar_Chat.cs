@@ -4,6 +4,7 @@ using UnityEngine;
 using EB;
 using EB.Sparx;
 using Chat;
+using ChatItem = EB.Sparx.ChatItem;
 
 /// <summary>
 /// Top-bar chat ticker that shows the newest unmuted lines of one room, one per found label (up to

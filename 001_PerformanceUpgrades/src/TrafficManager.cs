@@ -180,7 +180,7 @@ public class TrafficManager : MonoBehaviour
 		//Check to see if theres any particles currently playing of this type.  If so, return false.
 		for(int i = 0; i < _aiTrafficVehicles.Count; i++)
 		{
-			if(_aiTrafficVehicles[i].OneTimeParticleStatus == objectTypeUsingParticle)
+			if((int)_aiTrafficVehicles[i].OneTimeParticleStatus == (int)objectTypeUsingParticle)
 			{
 				return false;
 			}
@@ -213,7 +213,7 @@ public class TrafficManager : MonoBehaviour
 		int totalPlayingNow = 0;
 		for(int i = 0; i < _aiTrafficVehicles.Count; i++)
 		{
-			if(_aiTrafficVehicles[i].ContinuousParticleStatus == objectTypeUsingParticle)
+			if((int)_aiTrafficVehicles[i].ContinuousParticleStatus == (int)objectTypeUsingParticle)
 			{
 				totalPlayingNow++;
 				// Returns as soon as the cap is reached, so with a cap of 1 any single playing

@@ -664,7 +664,7 @@ public class VisualUpgrades_Screen : Window
             // are removed from the recipe, and all others take the previewed part.
             foreach (CarDB.VISUAL_UPGRADE_CATEGORY category in Util.GetEnumValues<CarDB.VISUAL_UPGRADE_CATEGORY>())
             {
-                CarDB.VisualUpgradeMetaData metaData = _visualUpgradeCarHelper.GetCategoryMetaData(category);
+                CarDB.VisualUpgradeMetaData metaData = _visualUpgradeCarHelper.GetCategoryMetaData(category, false);
                 if (metaData == null || metaData.Hash == -1)
                     carRecord.recipe.RemoveVisualUpgrade (category);
                 else
@@ -2437,7 +2437,7 @@ public class VisualUpgrades_Screen : Window
 
         if (!string.IsNullOrEmpty(vuLocalizationKey))
         {
-            _vuTitleController.Push(vuTextureName, vuLocalizationKey);
+            _vuTitleController.Push(vuTextureName, vuLocalizationKey, null);
         }
     }
     
@@ -2446,7 +2446,7 @@ public class VisualUpgrades_Screen : Window
         // The root title always stays on the stack.
         if (_vuTitleController.GetActiveItemCount() > 1)
         {
-            _vuTitleController.Pop();
+            _vuTitleController.Pop(null);
         }
     }        
     

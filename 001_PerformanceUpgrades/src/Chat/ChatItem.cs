@@ -91,7 +91,7 @@ namespace Chat
 						}
 					});
 					// Senders without a valid naid get a name label that ignores taps.
-					playerInfo.SetData(itemData.data.name, tag, auth, !itemData.data.naid.Valid, onClick);
+					playerInfo.SetData(itemData.data.name, tag, auth, !itemData.data.naid.IsValid, onClick);
 				}
 				else
 				{

@@ -103,7 +103,7 @@ namespace Chat
 						if (playerInfo != null)
 						{
 							// The sender is flagged when the message's naid is not valid.
-							playerInfo.SetData(profile.name, profile.tag, localizedTitle, !itemData.data.naid.Valid, EB.SafeAction.Wrap(this, delegate() 
+							playerInfo.SetData(profile.name, profile.tag, localizedTitle, !itemData.data.naid.IsValid, EB.SafeAction.Wrap(this, delegate() 
 							{ 
 								ChatPlayerActions.Open(itemData.otherPlayerId, playerInfo.TooltipLocation, null); 
 							}));

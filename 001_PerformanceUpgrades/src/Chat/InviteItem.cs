@@ -67,7 +67,7 @@ namespace Chat
 				if (_playerInfo != null)
 				{
 					// The sender is drawn greyed out when their id is not valid.
-					_playerInfo.SetData(itemData.data.senderName, string.Empty, string.Empty, !itemData.data.sender.Valid,
+					_playerInfo.SetData(itemData.data.senderName, string.Empty, string.Empty, !itemData.data.sender.IsValid,
 						EB.SafeAction.Wrap(this, ()=>{
 							if (OnOptionsCallback != null)
 							{

@@ -109,7 +109,7 @@ namespace PerformanceUpgrades
             // CarUpgradeState. Both ids have to point to an owned car.
             OwnedCarsManager.CarRecord car = OwnedCarsManager.Instance.GetCar(initInfo.UpgradePartData.CarId);
             CarDB.CAR_CLASS carClass = car.recipe.CarClass;
-            string upgradeCategory = initInfo.UpgradeCategory;
+            var upgradeCategory = initInfo.UpgradeCategory;
             return FastUtils.GetUpgradePartInventoryName(carClass, stage, upgradeCategory);
         }
     }

@@ -144,7 +144,7 @@ namespace PerformanceUpgrades
             // These are localization keys built from the category name in upper case. For example,
             // "engine" gives ID_UI_UPGRADE_CATEGORY_ENGINE and
             // ID_UI_UPGRADE_CATEGORY_ENGINE_DESC_FULL.
-            string text = "ID_UI_UPGRADE_CATEGORY_" + initInfo.UpgradeCategory.ToUpper();
+            string text = "ID_UI_UPGRADE_CATEGORY_" + initInfo.UpgradeCategory.ToString().ToUpper();
             EB.UIUtils.SetLabelContents(gameObject, "SubTitleLabel", text, true);
             string bodyText = text + "_DESC_FULL";
             EB.UIUtils.SetLabelContents(gameObject, "BodyLabel", bodyText, true);

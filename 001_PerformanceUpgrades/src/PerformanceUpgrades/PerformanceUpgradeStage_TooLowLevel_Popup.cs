@@ -110,7 +110,7 @@ namespace PerformanceUpgrades
             // that id must point to an owned car.
             OwnedCarsManager.CarRecord car = OwnedCarsManager.Instance.GetCar(initInfo.UpgradePartData.CarId);
             CarDB.CAR_CLASS carClass = car.recipe.CarClass;
-            string upgradeCategory = initInfo.UpgradeCategory;
+            var upgradeCategory = initInfo.UpgradeCategory;
             return FastUtils.GetUpgradePartInventoryName(carClass, stage, upgradeCategory);
         }
     }

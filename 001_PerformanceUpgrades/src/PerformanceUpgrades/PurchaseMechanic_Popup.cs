@@ -125,7 +125,7 @@ namespace PerformanceUpgrades
                 {
                     // The sequence event is fired while the window is still open, before
                     // CloseWindow runs.
-                    Sequence.Component.Activate(gameObject, "OnMechanicPurchased", typeof(SequenceEvent_GameEvent));
+                    EB.Sequence.Component.Activate(gameObject, "OnMechanicPurchased", typeof(SequenceEvent_GameEvent));
                     CloseWindow();
                     UIAudioManager.Instance.PlayAudio("ff7_ui_buy_hard_currency", AudioEmitter.PlayMode.All);
                 }

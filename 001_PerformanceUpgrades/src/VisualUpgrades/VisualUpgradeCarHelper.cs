@@ -169,7 +169,7 @@ namespace VisualUpgrades
 		/// Rim changes resize the wheel in place rather than rebuilding the whole recipe. Every
 		/// other category writes the new VU string into the named recipe and queues a rebuild.
 		/// </summary>
-		public void ChangeVisualUpgrade(CarDB.VISUAL_UPGRADE_CATEGORY category, int hash, Action completeCallback)
+		public void ChangeVisualUpgrade(CarDB.VISUAL_UPGRADE_CATEGORY category, int hash, Action completeCallback = null)
 		{
 			ValidateReferences();
 
@@ -403,7 +403,7 @@ namespace VisualUpgrades
 			return rimDiameter;
 		}
 
-		public void RevertRimSize(CarDB.VISUAL_UPGRADE_CATEGORY category, Action completeCallback)
+		public void RevertRimSize(CarDB.VISUAL_UPGRADE_CATEGORY category, Action completeCallback = null)
 		{
 			ValidateReferences();
 			if(category != CarDB.VISUAL_UPGRADE_CATEGORY.RIM_FRONT && category != CarDB.VISUAL_UPGRADE_CATEGORY.RIM_REAR)
