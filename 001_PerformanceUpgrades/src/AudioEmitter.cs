@@ -96,6 +96,11 @@ public class AudioEmitter : MonoBehaviour
         Stop();
     }
 
+    public bool GetIsPlaying()
+    {
+        return _playing != null;
+    }
+
     public bool GetIsPlaying(AudioEvent audioEvent)
     {
         return audioEvent != null && _playing == audioEvent;

@@ -10,4 +10,9 @@ public class AudioEvent : MonoBehaviour
     /// A looping event plays until its emitter stops it; any other ends as soon as it has played.
     /// </summary>
     public bool m_Loop;
+
+    /// <summary>
+    /// The event's own pitch in semitones, which the game may shift from.
+    /// </summary>
+    public float m_PitchST;
 }

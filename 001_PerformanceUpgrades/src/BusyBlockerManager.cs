@@ -41,14 +41,15 @@ public class BusyBlockerManager : MonoBehaviour
         }
     }
 
-    public void AddBlocker(BlockerFlag flag)
+    // owner: the object the blocker is for; the callers pass none, and blockers are counted per flag.
+    public void AddBlocker(BlockerFlag flag, object owner = null)
     {
         int count;
         _counts.TryGetValue(flag, out count);
         _counts[flag] = count + 1;
     }
 
-    public void RemoveBlocker(BlockerFlag flag)
+    public void RemoveBlocker(BlockerFlag flag, object owner = null)
     {
         int count;
         if (!_counts.TryGetValue(flag, out count))

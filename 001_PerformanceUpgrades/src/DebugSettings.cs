@@ -4,7 +4,7 @@
 /// part salvage, opponent engine audio, HUD label updates) on. They are plain static fields, so the
 /// debug menu can hand them out by ref.
 /// </summary>
-public static class DebugSettings
+public static partial class DebugSettings
 {
     public enum DRIFT_BALANCE_METER_STYLE
     {

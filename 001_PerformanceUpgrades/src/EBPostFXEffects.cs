@@ -5,10 +5,16 @@ public class EBPostFXBloom : EBPostFX
     private float _ramp;
     private Color _color;
     private Color _colorAdd;
+    private float _intensity = 1f;
 
     public override ePOSTFX Kind
     {
         get { return ePOSTFX.BLOOM; }
+    }
+
+    public void SetBloomIntensity(float intensity)
+    {
+        _intensity = intensity;
     }
 
     public void SetBloomRamp(float ramp)

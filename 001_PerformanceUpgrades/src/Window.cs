@@ -15,9 +15,11 @@ public class Window : MonoBehaviour
         Closed,
         Initializing,
         Setup,
+        Loading = Setup,
         Open,
         Ready = Open,
         READY_FOR_USE = Open,
+        Active = Open,
         Closing
     }
 
@@ -151,6 +153,14 @@ public class Window : MonoBehaviour
             windowInfo.closingData = closingData;
         }
         CloseWindow();
+    }
+
+    /// <summary>
+    /// The callback, dropped once this window is destroyed (as EB.SafeAction.Wrap).
+    /// </summary>
+    protected EB.Action<T> Wrap<T>(EB.Action<T> action)
+    {
+        return EB.SafeAction.Wrap(this, action);
     }
 
     /// <summary>

@@ -4,6 +4,8 @@ using UnityEngine;
 public class UITexture : UIBasicSprite
 {
     public Texture mainTexture;
+    // The material the texture is drawn with (a shader's parameters, e.g. desaturation).
+    public Material material;
 
     public override void MakePixelPerfect()
     {

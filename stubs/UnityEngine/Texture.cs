@@ -191,9 +191,10 @@ namespace UnityEngine
 
         public Color[] GetPixels(CubemapFace face) { return (Color[])_faces[(int)face].Clone(); }
 
-        public void SetPixels(Color[] colors, CubemapFace face)
+        // Only the top mip level is kept.
+        public void SetPixels(Color[] colors, CubemapFace face, int miplevel = 0)
         {
-            if (colors != null) Array.Copy(colors, _faces[(int)face], Math.Min(colors.Length, _faces[(int)face].Length));
+            if (colors != null && miplevel == 0) Array.Copy(colors, _faces[(int)face], Math.Min(colors.Length, _faces[(int)face].Length));
         }
 
         public void Apply() { }

@@ -14,7 +14,7 @@ namespace EB
         /// Sets the text of the label on (or under) the first object below root whose name matches
         /// name; does nothing when there is none.
         /// </summary>
-        public static void SetLabelContents(GameObject root, string name, object contents, bool exactMatch = false)
+        public static void SetLabelContents(this GameObject root, string name, object contents, bool exactMatch = false)
         {
             UILabel label = FindLabel(root, name, exactMatch);
             if (label != null)

@@ -66,10 +66,10 @@ namespace EB.Sparx
             Buy(orders, sync, false, callback);
         }
 
-        /// <summary>Buys one and uses it at once: the item's redeemers apply to the order's context (e.g. {timerId}).</summary>
-        public void BuyAndUseItem(GameStoreBuyOrder order, EB.Action<string, List<RedeemerItem>> callback)
+        /// <summary>Buys one and uses it at once: the item's redeemers apply to the order's context (e.g. {timerId}); sync as in BuyItem.</summary>
+        public void BuyAndUseItem(GameStoreBuyOrder order, EB.Action<string, List<RedeemerItem>> callback, bool sync = false)
         {
-            Buy(new[] { order }, false, false, callback);
+            Buy(new[] { order }, sync, false, callback);
         }
 
         /// <summary>Uses one of the item from the inventory; data goes to the server as the context (e.g. {carId}).</summary>
