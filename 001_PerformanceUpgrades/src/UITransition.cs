@@ -18,7 +18,8 @@ public class UITransition : MonoBehaviour
             SCALE,
             ALPHA,
             SIZE,
-            FILL
+            FILL,
+            COLOR
         }
 
         public string Name;
@@ -28,6 +29,8 @@ public class UITransition : MonoBehaviour
         public Vector3 EndVector3;
         public float StartFloat;
         public float EndFloat;
+        public Color StartColor = Color.white;
+        public Color EndColor = Color.white;
         public float Delay;
         public float Duration;
         public EZAnimation.EASING_TYPE Easing;
@@ -77,6 +80,13 @@ public class UITransition : MonoBehaviour
                         sprite.fillAmount = value;
                     }
                     break;
+                case TYPE.COLOR:
+                    UIWidget tinted = Target.GetComponent<UIWidget>();
+                    if (tinted != null)
+                    {
+                        tinted.color = Color.Lerp(StartColor, EndColor, eased);
+                    }
+                    break;
             }
         }
     }
@@ -86,6 +96,8 @@ public class UITransition : MonoBehaviour
     {
         public string Name;
         public Track[] Tracks = new Track[0];
+        // A looping transition starts over when it reaches its end instead of completing.
+        public bool IsLooping;
 
         float _time;
         bool _playing;
@@ -94,6 +106,13 @@ public class UITransition : MonoBehaviour
         public bool IsPlaying
         {
             get { return _playing; }
+            set { _playing = value; }
+        }
+
+        /// <summary>How far through the transition it is, 0 to 1.</summary>
+        public float CurrentProgress
+        {
+            get { return Length > 0f ? _time / Length : 1f; }
         }
 
         float Length
@@ -129,6 +148,20 @@ public class UITransition : MonoBehaviour
             Advance(0f);
         }
 
+        /// <summary>
+        /// Plays like Play, but first completes a play still running so its callback is not lost.
+        /// </summary>
+        public void PlaySafe(EB.Action onComplete, bool fromStart)
+        {
+            EB.Action pending = _onComplete;
+            _onComplete = null;
+            if (_playing && pending != null)
+            {
+                pending();
+            }
+            Play(onComplete, fromStart);
+        }
+
         public void Pause()
         {
             _playing = false;
@@ -145,7 +178,7 @@ public class UITransition : MonoBehaviour
         /// <summary>
         /// Sets the end pose; a playing transition stops there, calling its callback if asked to.
         /// </summary>
-        public void JumpToEnd(bool callOnComplete)
+        public void JumpToEnd(bool callOnComplete = false)
         {
             EB.Action onComplete = _onComplete;
             _playing = false;
@@ -179,7 +212,11 @@ public class UITransition : MonoBehaviour
             }
             _time = Mathf.Min(_time + deltaTime, Length);
             Apply();
-            if (_time >= Length)
+            if (_time >= Length && IsLooping && Length > 0f)
+            {
+                _time = 0f;
+            }
+            else if (_time >= Length)
             {
                 JumpToEnd(true);
             }
@@ -195,6 +232,11 @@ public class UITransition : MonoBehaviour
     }
 
     public Transition[] Transitions = new Transition[0];
+
+    public bool IsPlaying
+    {
+        get { return Array.Exists(Transitions, t => t.IsPlaying); }
+    }
 
     public Transition In
     {
@@ -215,7 +257,7 @@ public class UITransition : MonoBehaviour
     /// Plays the named transition, stopping the others first unless told not to. With no such
     /// transition onComplete runs at once.
     /// </summary>
-    public void PlayTransitionByName(string transitionName, EB.Action onComplete, bool stopOthers = true)
+    public void PlayTransitionByName(string transitionName, EB.Action onComplete = null, bool stopOthers = true)
     {
         Transition transition = GetTransition(transitionName);
         if (transition == null)

@@ -4,10 +4,13 @@
 // Component types are found by name (or full name) across the loaded assemblies. A field given in parentheses is
 // set by reflection, after the whole tree is built, to the object at that path below the line's object ("." is the
 // object itself, ".." its parent): the GameObject, its Transform, or its component of the field's type; an array or
-// List field takes several paths separated by ';'.
+// List field takes several paths separated by ';'. A field of enum, bool, number or string type takes the literal
+// value instead (Comp(mode=ONCE, loop=true, speed=1.5, key=ID_TITLE)), and an item of a plain class with a string
+// field Name is made new with that name (UITransition(Transitions=In;Out) gives two empty transitions).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 
 namespace UnityEngine
@@ -177,6 +180,27 @@ namespace UnityEngine
 
         static object Resolve(Binding b, string path, Type type, string source)
         {
+            if (type == typeof(string)) return path;
+            if (type.IsEnum || type.IsPrimitive || type == typeof(decimal))
+            {
+                try
+                {
+                    return type.IsEnum ? Enum.Parse(type, path, true) : Convert.ChangeType(path, type, CultureInfo.InvariantCulture);
+                }
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is OverflowException)
+                {
+                    Debug.LogError(source + ":" + b.Line + ": '" + path + "' is no " + type.Name + " for " + b.Field);
+                    return Activator.CreateInstance(type);
+                }
+            }
+            FieldInfo nameField = type.GetField("Name");
+            if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && nameField != null && nameField.FieldType == typeof(string)
+                && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                object item = Activator.CreateInstance(type);
+                nameField.SetValue(item, path);
+                return item;
+            }
             Transform t = b.Target.transform;
             foreach (string part in path.Split('/'))
             {
