@@ -11,7 +11,7 @@ using UnityEngine;
 /// that OnLoggedIn reaches them. Start logs in as a guest, then loads the tuning and opens the
 /// front end. It also answers the front-end scene events that the scene's sequences handled.
 /// </summary>
-public class Setup : MonoBehaviour
+public partial class Setup : MonoBehaviour
 {
     public enum LOADING_SCENE_TYPE
     {
