@@ -180,7 +180,7 @@ public class CarVisuals : MonoBehaviour {
 			// Added a bit of filtering to this so environments like Cairo do not do this processing.
 			// NOTE: We probably should elaborate on this a bit more since it seems to need to not be applied for most environments.
 			// But since it is very expensive for mobile CPU we should think about how to more precisely control this.
-			if(PerformanceManager.Instance.Environment != PerformanceManager.ENV.CAIRO) {
+			if(PerformanceManager.Instance.Environment != PerformanceInfo.eENVIRONMENT.CAIRO) {
             	UpdateBodyHeight(); // update body height when rigidbody is not simulating. This simulates vehicle suspension.
 			}
         }

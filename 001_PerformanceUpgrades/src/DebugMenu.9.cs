@@ -416,7 +416,7 @@ public partial class DebugMenu : MonoBehaviour
         GUILayout.Label("Planar Reflections: " + PerformanceManager.Instance.EnvironmentInfo.reflectionQuality.ToString() + " : " + reflectedLayerString);
 
         string postFXString = string.Empty;
-        foreach (PerformanceInfo.ePOSTFX postFX in PerformanceManager.Instance.EnvironmentInfo.postFX)
+        foreach (ePOSTFX postFX in PerformanceManager.Instance.EnvironmentInfo.postFX)
         {
             postFXString += postFX + " ";
         }
@@ -479,7 +479,7 @@ public partial class DebugMenu : MonoBehaviour
     {
         // The legacy environment reloads through a full scene load, while the others ask the race
         // manager to force-quit first.
-        if (PerformanceManager.Instance.Environment == PerformanceManager.Environments.Legacy)
+        if (PerformanceManager.Instance.Environment == PerformanceInfo.eENVIRONMENT.Legacy)
         {
             Setup.Instance.LoadMainScene();
         }
@@ -491,7 +491,7 @@ public partial class DebugMenu : MonoBehaviour
 
     private void LoadRaceScene()
     {
-        if (PerformanceManager.Instance.Environment == PerformanceManager.Environments.Legacy)
+        if (PerformanceManager.Instance.Environment == PerformanceInfo.eENVIRONMENT.Legacy)
         {
             RaceManager.Instance.LoadRace();
         }
