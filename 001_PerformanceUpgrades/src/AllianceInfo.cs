@@ -248,7 +248,7 @@ public class AllianceInfo : Window, EB.Sparx.ChatListener
         // Only one actions tooltip may be open; a second request is ignored.
         if (!WindowManager.Instance.IsInStack(FastWindowLayer.Tooltip, "ChatActionsPanel_ToolTip"))
         {
-            Chat.ChatPlayerActions.Open(itemData.data, chatItemTrans, false);
+            Chat.ChatPlayerActions.Open(itemData.data, chatItemTrans, false, false, null, null);
         }
         else
         {
