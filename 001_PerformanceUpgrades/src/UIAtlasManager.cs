@@ -43,6 +43,26 @@ public class UIAtlasManager
         return _tracked.Find(d => d.Atlas == atlas);
     }
 
+    /// <summary>
+    /// The tracking data of the atlas at the resource path, loaded and tracked on first ask; null when
+    /// there is no such atlas.
+    /// </summary>
+    public ManagedAtlasData GetTrackedAtlas(string path)
+    {
+        UIManagedAtlas atlas = EB.Assets.Load<UIManagedAtlas>(path);
+        if (atlas == null)
+        {
+            return null;
+        }
+        ManagedAtlasData data = GetTrackedAtlas(atlas);
+        if (data == null)
+        {
+            data = new ManagedAtlasData { Atlas = atlas, AtlasState = ManagedAtlasData.State.Loaded };
+            _tracked.Add(data);
+        }
+        return data;
+    }
+
     public List<ManagedAtlasData> GetTrackedAtlases()
     {
         return new List<ManagedAtlasData>(_tracked);
