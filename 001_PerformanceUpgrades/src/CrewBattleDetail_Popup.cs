@@ -71,7 +71,7 @@ public class CrewBattleDetail_Popup : Window
             else
             {				
                 string PIText = EB.Localizer.Format("ID_UI_RACE_SELECT_MINPI", new object[]{_requiredPI});
-                UIUtils.SetLabelContents(minPiReqGO, "MinPiReq", PIText);			
+                EB.UIUtils.SetLabelContents(minPiReqGO, "MinPiReq", PIText);			
             }					
         }
 

@@ -525,9 +525,9 @@ public class RaceSelect_CrewBattle : RaceSelect_Banner
 		if (_selectedRaceContext != null)
 		{
 			RaceSelected(_selectedRaceContext._raceData, new Profile.RaceEventMetadata(
-                                                                self: _crewBattleEvent,
-                                                                raceUid: _selectedRaceContext._raceMetaData.UniqueId,
-                                                                crewBattleCity: _selectedRaceContext._raceCity)
+                                                                parentEvent: _crewBattleEvent,
+                                                                subEventRaceId: _selectedRaceContext._raceMetaData.UniqueId,
+                                                                citySubEvent: _selectedRaceContext._raceCity)
                 								   );
 		}
 		else
@@ -543,9 +543,9 @@ public class RaceSelect_CrewBattle : RaceSelect_Banner
 			if (raceContext != null)
 			{
 				RaceSelected(raceContext._raceData, new Profile.RaceEventMetadata(
-                                                        self: _crewBattleEvent,
-                                                        raceUid: raceContext._raceMetaData.UniqueId,
-                                                        crewBattleCity: raceContext._raceCity)
+                                                        parentEvent: _crewBattleEvent,
+                                                        subEventRaceId: raceContext._raceMetaData.UniqueId,
+                                                        citySubEvent: raceContext._raceCity)
                     						);
 			}
 			else
@@ -1726,8 +1726,8 @@ public class RaceSelect_CrewBattle : RaceSelect_Banner
 			var overlayObj = Util.GetObjectExactMatch(cityObj, "Overlay");
 			overlayObj.SetActive(false);
 
-			var lockIcon = Util.GetObjectExactMatch(cityObj, "LockIcon");
-			lockIcon.SetActive(false);
+			var lockIconObj = Util.GetObjectExactMatch(cityObj, "LockIcon");
+			lockIconObj.SetActive(false);
 
 			var bannerActive = Util.GetObjectExactMatch(cityObj, "BannerTextureActive");
 			bannerActive.SetActive(false);

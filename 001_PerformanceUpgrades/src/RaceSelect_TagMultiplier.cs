@@ -8,6 +8,9 @@ using Debug = EB.Debug;
 // </summary>
 public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
 {
+    // Set on the banner (view): a non-empty variant shows the hard-coded multiplier event.
+    public string Variant;
+
     protected override string TimerCompleteText
     {
         get { return "ID_UI_RACE_SELECT_TAG_MULTIPLIER_TIMER_OVER"; }
