@@ -182,6 +182,20 @@ namespace SparxServer
             return new JsonObject();
         }
 
+        // {uid} → {}: an "alliance_join" invite from the player's crew to the player named.
+        [Route("POST", "/alliances/invite")]
+        JsonNode InviteToAlliance(Call call)
+        {
+            Membership(call.Player);
+            Crew crew = call.Player.Crew;
+            Player other = OtherPlayer(call);
+            if (other.Crew == crew) throw new Refusal("alreadyInAlliance");
+            if (crew.Members.Count >= MembershipMax) throw new Refusal("full");
+            if (_invites.Any(i => i.Category == "alliance_join" && i.Kind == "invite" && i.Crew == crew && i.Remaining.Contains(other))) throw new Refusal("alreadyInvited");
+            SendInvite("alliance_join", "invite", call.Player, crew, new JsonObject { ["name"] = crew.Name }, new List<Player> { other });
+            return new JsonObject();
+        }
+
         // {category, data} → {}: a request to every other member, e.g. "help" with a mechanic task.
         [Route("POST", "/alliances/requestMembers")]
         JsonNode RequestMembers(Call call)

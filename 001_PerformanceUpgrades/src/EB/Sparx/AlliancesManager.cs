@@ -144,6 +144,12 @@ namespace EB.Sparx
             Call(request, callback, null);
         }
 
+        /// <summary>Invites a player into the player's crew (an "alliance_join" invite they accept or reject).</summary>
+        public void InviteMember(Id uid, EB.Action<string, string, AlliancesDB> callback)
+        {
+            Call(MemberRequest("/alliances/invite", uid, null), callback, null);
+        }
+
         /// <summary>Sends the other members a request of this category (e.g. "help" with a mechanic task); it shows in InvitesManager.sentRequests.</summary>
         public void RequestMembers(string category, Hashtable data, EB.Action<string, string, AlliancesDB> callback)
         {
