@@ -84,6 +84,7 @@ public partial class Setup : MonoBehaviour
         config.SubSystems.AddRange(SubSystems);
         hub.Initialize(config);
 
+        gameObject.AddComponent<PerformanceManager>();
         gameObject.AddComponent<WindowManager>();
         gameObject.AddComponent<GameplayTuning>();
         gameObject.AddComponent<DriftTuning>();
