@@ -1,21 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// Moves this object onto a target's position (plus offset), e.g. after an AlignUIElements group
-/// has moved the target.
+/// Moves its object to where the target is (world position), when asked to Reposition: used once
+/// layout groups have placed the target.
 /// </summary>
 public class MatchWidgetPosition : MonoBehaviour
 {
     public Transform target;
-    public Vector3 offset;
 
     public void Reposition()
     {
-        if (target == null)
+        if (target != null)
         {
-            return;
+            transform.position = target.position;
         }
-        transform.position = target.position;
-        transform.localPosition += offset;
     }
 }
