@@ -67,7 +67,7 @@ public partial class Setup : MonoBehaviour
     }
 
     // The game's subsystems, created by the Hub after its own managers.
-    static readonly Type[] SubSystems = { typeof(FastSparxTutorialManager) };
+    static readonly Type[] SubSystems = { typeof(RaceDBManager), typeof(CarTuningManager), typeof(VisualUpgradeTuningManager), typeof(PerformanceUpgrades.PerformanceUpgradeManager), typeof(VisualUpgrades.StyleBonusManager), typeof(RankedRacesManager), typeof(FastSparxTutorialManager) };
 
     readonly Dictionary<string, EB.Action<GameObject, object>> _sceneEvents = new Dictionary<string, EB.Action<GameObject, object>>();
 
