@@ -15,7 +15,7 @@ namespace SparxTests
     [Collection("FrameLoop")]
     public class HubTests : IDisposable
     {
-        // The seven subsystems of the first commit don't compile yet; these stand in for them here.
+        // Probes that record what a subsystem sees; the first commit's RaceDBManager is driven below too.
         public class RacesProbe : SubSystem
         {
             public ArrayList Races;
@@ -108,6 +108,20 @@ namespace SparxTests
             _hub.Disconnect(true);
             Assert.Equal(SubSystemState.Disconnected, _hub.GetManager<RacesProbe>().State);
             Assert.Null(_hub.LoginManager.LocalUser);
+        }
+
+        [Fact]
+        public void TheFirstCommitsRaceDBManagerConnectsWithTheSeededRaces()
+        {
+            FrameLoop.Reset();
+            Config config = new Config { ApiUrl = _server.Url, AsyncPollSeconds = 0f };
+            config.SubSystems.Add(typeof(RaceDBManager));
+            Hub hub = new GameObject("Setup").AddComponent<Hub>();
+            hub.Initialize(config);
+            hub.Connect();
+            RunUntil(() => hub.State == HubState.Connected);
+            Assert.Equal(SubSystemState.Connected, hub.GetManager<RaceDBManager>().State);
+            Assert.Equal(new[] { "story_1_1", "grind_1", "ranked_1" }.OrderBy(id => id), RaceDB.GetNextAvailableRaceIDList().OrderBy(id => id));
         }
 
         [Fact]
