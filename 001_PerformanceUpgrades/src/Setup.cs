@@ -24,6 +24,9 @@ public partial class Setup : MonoBehaviour
     /// </summary>
     public const string ApiUrlSetting = "SPARX_API_URL";
 
+    // The loading screen is up from the start until the garage camera is in place.
+    const string LoadingSceneReason = "LoadingScene";
+
     public static Setup Instance { get; private set; }
 
     /// <summary>
@@ -66,8 +69,9 @@ public partial class Setup : MonoBehaviour
         }
     }
 
-    // The game's subsystems, created by the Hub after its own managers.
-    static readonly Type[] SubSystems = { typeof(RaceDBManager), typeof(CarTuningManager), typeof(VisualUpgradeTuningManager), typeof(PerformanceUpgrades.PerformanceUpgradeManager), typeof(VisualUpgrades.StyleBonusManager), typeof(RankedRacesManager), typeof(FastSparxTutorialManager) };
+    // The game's subsystems, created by the Hub after its own managers and connected in this order:
+    // the owned cars are read with the car tuning in place.
+    static readonly Type[] SubSystems = { typeof(RaceDBManager), typeof(CarTuningManager), typeof(VisualUpgradeTuningManager), typeof(OwnedCarsManager), typeof(PerformanceUpgrades.PerformanceUpgradeManager), typeof(VisualUpgrades.StyleBonusManager), typeof(RankedRacesManager), typeof(FastSparxTutorialManager), typeof(MatchManager), typeof(UserTitleManager) };
 
     readonly Dictionary<string, EB.Action<GameObject, object>> _sceneEvents = new Dictionary<string, EB.Action<GameObject, object>>();
 
@@ -86,11 +90,19 @@ public partial class Setup : MonoBehaviour
 
         gameObject.AddComponent<PerformanceManager>();
         gameObject.AddComponent<WindowManager>();
+        gameObject.AddComponent<Tuning>();
         gameObject.AddComponent<GameplayTuning>();
         gameObject.AddComponent<DriftTuning>();
+        gameObject.AddComponent<UITuning>();
         gameObject.AddComponent<AudioTuning>();
         gameObject.AddComponent<CameraTuning>();
+        gameObject.AddComponent<Profile>();
+        gameObject.AddComponent<LoadingScreenManager>();
         gameObject.AddComponent<UIAudioManager>();
+        gameObject.AddComponent<InventoryListener>();
+        gameObject.AddComponent<StickerUtils>();
+        gameObject.AddComponent<PrivateMessageManager>();
+        gameObject.AddComponent<RaceManager>();
 
         _sceneEvents.Add("OnSplashScreenClicked", OnSplashScreenClicked);
         _sceneEvents.Add("OnFeGarageStart", OnFeGarageStart);
@@ -114,6 +126,7 @@ public partial class Setup : MonoBehaviour
 
     IEnumerator Start()
     {
+        LoadingScreenManager.Instance.ShowLoadingScreen(LoadingSceneReason, LoadingScreenManager.LoadingContext.SPLASH);
         Hub hub = Hub.Instance;
         hub.Connect();
         List<Type> connecting = new List<Type>(SubSystems);

@@ -18,6 +18,8 @@ namespace StartTests
         public StartTests()
         {
             FrameLoop.Reset();
+            // A fresh start: no race data from an earlier login.
+            RaceDB.Reset();
             Application.persistentDataPath = Directory.CreateTempSubdirectory("StartTests-").FullName;
             Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, _server.Url);
             new GameObject("Setup").AddComponent<Setup>();
@@ -54,7 +56,7 @@ namespace StartTests
             Assert.True(Setup.Instance._isReady);
             Assert.True(Setup.Instance.IsInFE);
             Assert.True(EB.Sparx.Hub.Instance.LoginManager.LocalUserId.Value > 0);
-            Assert.Equal(new[] { "Splash_Screen opening", "Splash_Screen closed" }, _screens);
+            Assert.Equal(new[] { "Loading_Screen opening", "Splash_Screen opening", "Splash_Screen closed" }, _screens);
         }
     }
 }
