@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using EB;
+using EB.Sequence.Runtime;
 using EB.Sparx;
 using UnityEngine;
 
@@ -41,7 +42,14 @@ public partial class Setup : MonoBehaviour
 
     public bool Restarting { get; set; }
 
-    public bool IsInFE { get; private set; }
+    /// <summary>
+    /// True while the front end is up; the garage scene shows only then.
+    /// </summary>
+    public bool IsInFE
+    {
+        get { return _garage.activeSelf; }
+        private set { _garage.SetActive(value); }
+    }
 
     public bool FirstLoadingScreenDisplayed { get; set; }
 
@@ -75,6 +83,12 @@ public partial class Setup : MonoBehaviour
 
     readonly Dictionary<string, EB.Action<GameObject, object>> _sceneEvents = new Dictionary<string, EB.Action<GameObject, object>>();
 
+    // What the garage scene held: the player's car stands at its locator, GarageCamera moves the
+    // scene camera around it, and its sequence component runs the car's spawning.
+    GameObject _garage;
+    EB.Sequence.Component _garageSequences;
+    GameObject _garageCar;
+
     void Awake()
     {
         Instance = this;
@@ -103,9 +117,11 @@ public partial class Setup : MonoBehaviour
         gameObject.AddComponent<StickerUtils>();
         gameObject.AddComponent<PrivateMessageManager>();
         gameObject.AddComponent<RaceManager>();
+        BuildGarage();
 
         _sceneEvents.Add("OnSplashScreenClicked", OnSplashScreenClicked);
         _sceneEvents.Add("OnFeGarageStart", OnFeGarageStart);
+        _sceneEvents.Add("GarageRespawnCar", GarageRespawnCar);
         foreach (KeyValuePair<string, EB.Action<GameObject, object>> sceneEvent in _sceneEvents)
         {
             EB.Sequence.Component.AddListener(sceneEvent.Key, sceneEvent.Value);
@@ -154,6 +170,12 @@ public partial class Setup : MonoBehaviour
             yield return null;
         }
 
+        // A new player's profile names no car yet: they drive the first car they own.
+        List<OwnedCarsManager.CarRecord> cars = OwnedCarsManager.Instance.OwnedCars;
+        if (OwnedCarsManager.Instance.GetCar(Profile.Instance.ActiveCarId) == null && cars.Count > 0)
+        {
+            Profile.Instance.SetActiveCarId(cars[0].carId, true);
+        }
         BroadcastMessage("OnLoggedIn", SendMessageOptions.DontRequireReceiver);
         foreach (TuningBase tuning in GetComponents<TuningBase>())
         {
@@ -205,9 +227,56 @@ public partial class Setup : MonoBehaviour
         WindowManager.Instance.Open(FastWindowLayer.Screen, "MainMenu_Screen");
     }
 
-    // The garage scene is up: the player's car stands in it and the camera is in place.
+    // Hidden until the front end starts.
+    void BuildGarage()
+    {
+        _garage = new GameObject("Garage");
+        _garage.SetActive(false);
+        _garageSequences = _garage.AddComponent<EB.Sequence.Component>();
+        new GameObject("LOCATOR_PLAYER").transform.parent = _garage.transform;
+        GameObject camera = new GameObject("DC");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.transform.parent = _garage.transform;
+        new GameObject("GarageCamera").AddComponent<GarageCamera>().transform.parent = _garage.transform;
+    }
+
+    // A garage screen is up: the player's car stands in the garage, then the camera goes in.
     void OnFeGarageStart(GameObject target, object data)
     {
-        WindowManager.Instance.BroadcastToWindows("CameraInGarage");
+        if (_garageCar != null)
+        {
+            WindowManager.Instance.BroadcastToWindows("CameraInGarage");
+            return;
+        }
+        SpawnGarageCar(Variable.Null, "CameraInGarage");
+    }
+
+    // The active car changed: data names the car to show (a GenericGameEventTarget).
+    void GarageRespawnCar(GameObject target, object data)
+    {
+        Destroy(_garageCar);
+        SequenceVariable_GenericObject carId = new SequenceVariable_GenericObject();
+        carId.Value = data;
+        SpawnGarageCar(carId, "GarageRespawnCarComplete");
+    }
+
+    // The garage's "Spawn Car" action for the local player (type 0) at the garage locator; the
+    // windows hear doneEvent once the car stands.
+    void SpawnGarageCar(Variable carId, string doneEvent)
+    {
+        SequenceAction_SpawnCar spawn = new SequenceAction_SpawnCar();
+        spawn.Parent = _garageSequences;
+        spawn._playerType = 0;
+        spawn.locatorTarget = "LOCATOR_PLAYER";
+        spawn._useGarageMaterial = true;
+        spawn.PlayerCarId = carId;
+        spawn.Spawned = new SequenceVariable_GenericObject();
+        spawn.Finished.Connect(delegate
+        {
+            _garageCar = spawn.Spawned.Value as GameObject;
+            WindowManager.Instance.BroadcastToWindows(doneEvent);
+        });
+        spawn.Spawn();
     }
 }
