@@ -1238,6 +1238,7 @@ public class Profile : MonoBehaviour, ISaveLoadInterface
 				}
 			}
         }
+        else ResetProfileData(userId);
             
         LoadSeenStickerNames();
 
