@@ -113,6 +113,13 @@ public class UITuning : MonoBehaviour
     [Header("MECHANICS")]
     public int MechanicsOverrunRefreshTime = 30;
 
+    /// <summary>
+    /// The stats a max-stage upgrade shows, by category tag ("balance", "topspeed" …): stat names
+    /// separated by commas. A category not listed shows none.
+    /// </summary>
+    [Header("PERFORMANCE UPGRADES")]
+    public NamedValue[] PerformanceUpgradeStatUses = new NamedValue[0];
+
     void Awake()
     {
         Instance = this;
@@ -186,6 +193,20 @@ public class UITuning : MonoBehaviour
     public string GetTrackVariantFriendlyName(string variant)
     {
         return Find(TrackVariantFriendlyNames, variant, variant);
+    }
+
+    public System.Collections.Generic.List<string> GetPerformanceUpgradeStatUse(PerformanceUpgrades.PerformanceUpgradeManager.UPGRADE_CATEGORY category)
+    {
+        System.Collections.Generic.List<string> stats = new System.Collections.Generic.List<string>();
+        string names = Find(PerformanceUpgradeStatUses, PerformanceUpgrades.PerformanceUpgradeManager.UPGRADE_CATEGORY_TAGS[category], string.Empty);
+        foreach (string name in names.Split(','))
+        {
+            if (name.Trim().Length > 0)
+            {
+                stats.Add(name.Trim());
+            }
+        }
+        return stats;
     }
 
     private static T ByIndex<T>(T[] values, int index)

@@ -1952,7 +1952,7 @@ public class VisualUpgrades_Screen : Window
             // For every other category the helper restores the original part. The cart entry is
             // removed only for parts that are not owned, because owned parts never go into the
             // cart.
-            _visualUpgradeCarHelper.RevertVisualUpgrade(ScreenVUCategory.ToCarDBCategory(category));
+            _visualUpgradeCarHelper.RevertVisualUpgrade(ScreenVUCategory.ToCarDBCategory(category), null);
 
                 if (removeMetaData != null && !IsOwned (removeMetaData.Hash))
                     _visualUpgradeCart.Remove (ScreenVUCategory.ToCarDBCategory(category));
