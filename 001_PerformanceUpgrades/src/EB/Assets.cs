@@ -116,6 +116,14 @@ namespace EB
         }
 
         /// <summary>
+        /// Replaces the running scene with the named one.
+        /// </summary>
+        public static void ForceLoadLevel(string levelName)
+        {
+            UnityEngine.SceneManagement.SceneManager.LoadScene(levelName);
+        }
+
+        /// <summary>
         /// Every path in use with its number of uses.
         /// </summary>
         public static List<EB.Collections.Tuple<string, int>> GetUseCounts()

@@ -54,7 +54,7 @@ namespace StartTests
             Assert.True(Setup.Instance._isReady);
             Assert.True(Setup.Instance.IsInFE);
             Assert.True(EB.Sparx.Hub.Instance.LoginManager.LocalUserId.Value > 0);
-            Assert.Equal(new[] { "Splash_Screen opening", "Splash_Screen closed" }, _screens);
+            Assert.Equal(new[] { "Splash_Screen opening", "Splash_Screen closed", "MainMenu_Screen opening" }, _screens);
         }
     }
 }
