@@ -67,7 +67,7 @@ public partial class Setup : MonoBehaviour
     }
 
     // The game's subsystems, created by the Hub after its own managers.
-    static readonly Type[] SubSystems = { typeof(RaceDBManager), typeof(CarTuningManager), typeof(VisualUpgradeTuningManager), typeof(PerformanceUpgrades.PerformanceUpgradeManager), typeof(VisualUpgrades.StyleBonusManager), typeof(RankedRacesManager), typeof(FastSparxTutorialManager) };
+    static readonly Type[] SubSystems = { typeof(RaceDBManager), typeof(CarTuningManager), typeof(VisualUpgradeTuningManager), typeof(PerformanceUpgrades.PerformanceUpgradeManager), typeof(VisualUpgrades.StyleBonusManager), typeof(RankedRacesManager), typeof(FastSparxTutorialManager), typeof(OwnedCarsManager) };
 
     readonly Dictionary<string, EB.Action<GameObject, object>> _sceneEvents = new Dictionary<string, EB.Action<GameObject, object>>();
 
@@ -91,6 +91,19 @@ public partial class Setup : MonoBehaviour
         gameObject.AddComponent<AudioTuning>();
         gameObject.AddComponent<CameraTuning>();
         gameObject.AddComponent<UIAudioManager>();
+        gameObject.AddComponent<Tuning>();
+        gameObject.AddComponent<UITuning>();
+        gameObject.AddComponent<MissionPointHelper>();
+        gameObject.AddComponent<InventoryListener>();
+        gameObject.AddComponent<LoadingScreenManager>();
+        gameObject.AddComponent<Profile>();
+        gameObject.AddComponent<PrivateMessageManager>();
+        gameObject.AddComponent<RaceManager>();
+        // The garage scene's camera.
+        GameObject garageCamera = new GameObject("GarageCamera");
+        garageCamera.transform.parent = transform;
+        garageCamera.AddComponent<Camera>();
+        garageCamera.AddComponent<GarageCamera>();
 
         _sceneEvents.Add("OnSplashScreenClicked", OnSplashScreenClicked);
         _sceneEvents.Add("OnFeGarageStart", OnFeGarageStart);
