@@ -113,6 +113,7 @@ public partial class Setup : MonoBehaviour
         gameObject.AddComponent<Profile>();
         gameObject.AddComponent<LoadingScreenManager>();
         gameObject.AddComponent<UIAudioManager>();
+        gameObject.AddComponent<MissionPointHelper>();
         gameObject.AddComponent<InventoryListener>();
         gameObject.AddComponent<StickerUtils>();
         gameObject.AddComponent<PrivateMessageManager>();
