@@ -88,6 +88,7 @@ public partial class Setup : MonoBehaviour
     GameObject _garage;
     EB.Sequence.Component _garageSequences;
     GameObject _garageCar;
+    bool _spawningGarageCar;
 
     void Awake()
     {
@@ -248,9 +249,11 @@ public partial class Setup : MonoBehaviour
         if (_garageCar != null)
         {
             WindowManager.Instance.BroadcastToWindows("CameraInGarage");
-            return;
         }
-        SpawnGarageCar(Variable.Null, "CameraInGarage");
+        else if (!_spawningGarageCar)
+        {
+            SpawnGarageCar(Variable.Null, "CameraInGarage");
+        }
     }
 
     // The active car changed: data names the car to show (a GenericGameEventTarget).
@@ -263,7 +266,7 @@ public partial class Setup : MonoBehaviour
     }
 
     // The garage's "Spawn Car" action for the local player (type 0) at the garage locator; the
-    // windows hear doneEvent once the car stands.
+    // windows hear doneEvent once the car stands (a garage screen that starts meanwhile waits for it).
     void SpawnGarageCar(Variable carId, string doneEvent)
     {
         SequenceAction_SpawnCar spawn = new SequenceAction_SpawnCar();
@@ -275,9 +278,11 @@ public partial class Setup : MonoBehaviour
         spawn.Spawned = new SequenceVariable_GenericObject();
         spawn.Finished.Connect(delegate
         {
+            _spawningGarageCar = false;
             _garageCar = spawn.Spawned.Value as GameObject;
             WindowManager.Instance.BroadcastToWindows(doneEvent);
         });
+        _spawningGarageCar = true;
         spawn.Spawn();
     }
 }

@@ -1,8 +1,8 @@
 // Stand-in for the Unity player: the host's part of a run, no more. It starts the game's server stand-in on a free
-// loopback port and hands its URL to the game through the setting Setup reads, sets the folder for saved data,
-// creates the boot object (Setup) as the boot scene did, and runs the frame loop at 30 frames a second. The log goes
-// to the console, and so does each window as it opens and closes (what the screen would show). Lines typed on
-// standard input stand for the player's touches:
+// loopback port (logging each call it answers) and hands its URL to the game through the setting Setup reads, sets
+// the folder for saved data, creates the boot object (Setup) as the boot scene did, and runs the frame loop at 30
+// frames a second. The log goes to the console, and so does each window as it opens and closes (what the screen
+// would show). Lines typed on standard input stand for the player's touches:
 //   click <Window>/<name>[/<name>…]  click the named object of the open window (or the collider below it)
 //   type <Window>/<name>… <text>     set the text of the UIInput there
 //   back                             press the device's back button
@@ -50,6 +50,7 @@ static class Player
 
         using (SparxServer.Server server = new SparxServer.Server(0))
         {
+            server.Log = Console.Out;
             Console.WriteLine("SparxServer listening on " + server.Url);
             Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, server.Url);
             new Thread(ReadInput) { IsBackground = true }.Start();

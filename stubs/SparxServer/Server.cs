@@ -86,6 +86,9 @@ namespace SparxServer
 
         public readonly JsonObject Seed;
         public int Port { get; private set; }
+
+        // Where each answered call is written ("POST /path → status"), if set.
+        public TextWriter Log { get; set; }
         public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
 
         public Server(int port)
@@ -198,6 +201,7 @@ namespace SparxServer
                 }
             }
             byte[] bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
+            if (Log != null) Log.WriteLine("SparxServer: " + context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " → " + status);
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
+using EB.Sparx;
 using UnityEngine;
 using Xunit;
 
@@ -48,15 +49,35 @@ namespace StartTests
             }
         }
 
-        [Fact]
-        public void LogsInThenPlaysTheIntro()
+        static bool IsOpen(string screen)
         {
-            RunUntil(() => Setup.Instance.introDone);
+            WindowManager.WindowInfo info = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, screen);
+            return info != null && info.window.state == Window.State.Open;
+        }
+
+        [Fact]
+        public void LogsInPlaysTheIntroAndTheGarageButtonOpensTheGarageOfTheFirstCar()
+        {
+            RunUntil(() => IsOpen("MainMenu_Screen"));
 
             Assert.True(Setup.Instance._isReady);
+            Assert.True(Setup.Instance.introDone);
             Assert.True(Setup.Instance.IsInFE);
-            Assert.True(EB.Sparx.Hub.Instance.LoginManager.LocalUserId.Value > 0);
-            Assert.Equal(new[] { "Loading_Screen opening", "Splash_Screen opening", "Splash_Screen closed" }, _screens);
+            Assert.Equal(new[] { "Loading_Screen opening", "Splash_Screen opening", "Splash_Screen closed", "MainMenu_Screen opening" }, _screens.GetRange(0, 4));
+            // A new player drives the car the server gave them.
+            string carId = OwnedCarsManager.Instance.OwnedCars[0].carId;
+            Assert.Equal(carId, Profile.Instance.ActiveCarId);
+
+            GameObject button = EB.Util.GetObjectExactMatch(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
+            UICamera.Click(button.GetComponentInChildren<BoxCollider>().gameObject);
+            RunUntil(() => IsOpen("Garage_Screen"));
+
+            // The garage opens only with the active car's upgrade state.
+            PerformanceUpgrades.CarUpgradeState state = null;
+            PerformanceUpgrades.PerformanceUpgradeManager.Instance.GetUpgradesForSingleCar(carId, (err, s) => state = s);
+            Assert.NotNull(state);
+            Assert.Equal("Garage_Screen", WindowManager.Instance.Peek(FastWindowLayer.Screen).name);
+            Assert.True(WindowManager.Instance.IsInStack(FastWindowLayer.Overlay, "TopBar_Overlay"));
         }
     }
 }
