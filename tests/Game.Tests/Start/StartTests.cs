@@ -56,7 +56,7 @@ namespace StartTests
             Assert.True(Setup.Instance._isReady);
             Assert.True(Setup.Instance.IsInFE);
             Assert.True(EB.Sparx.Hub.Instance.LoginManager.LocalUserId.Value > 0);
-            Assert.Equal(new[] { "Loading_Screen opening", "Splash_Screen opening", "Splash_Screen closed" }, _screens);
+            Assert.Equal(new[] { "Loading_Screen opening", "Splash_Screen opening", "Splash_Screen closed", "MainMenu_Screen opening" }, _screens);
         }
     }
 }
