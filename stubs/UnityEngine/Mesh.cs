@@ -143,6 +143,6 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh sharedMesh { get; set; }
+        public Mesh sharedMesh;
     }
 }

@@ -1,7 +1,9 @@
 // Stand-in for the Unity engine: what Object.Instantiate does. It copies the GameObject tree with new components
 // of the same types and copies their serialized fields (public or [SerializeField], not [NonSerialized]; for the
-// stand-ins' own types every field), deep for arrays, lists and [Serializable] classes; references to objects
-// inside the copied tree are pointed at their copies. The copy is a scene object and gets Awake/OnEnable.
+// stand-ins' own types every field), deep for arrays, lists, [Serializable] classes and AnimationCurves;
+// references to objects inside the copied tree are pointed at their copies. The copy is a scene object and gets
+// Awake/OnEnable. Also what the serializer gives a loaded component (FillSerialized): no serialized array, list
+// or [Serializable] class field is null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -110,6 +112,31 @@ namespace UnityEngine
             }
         }
 
+        // The serialized fields left null get an empty array or list, or a new instance of the class (filled the same way).
+        internal static void FillSerialized(object o, int depth)
+        {
+            for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour)
+                 && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(Flags))
+                {
+                    if (!IsSerialized(f, false) || f.GetValue(o) != null) continue;
+                    Type type = f.FieldType;
+                    object value = null;
+                    if (type.IsArray && type.GetArrayRank() == 1) value = Array.CreateInstance(type.GetElementType(), 0);
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) value = Activator.CreateInstance(type);
+                    else if (depth < MaxDepth && type.IsClass && type.Assembly != typeof(object).Assembly && !typeof(Object).IsAssignableFrom(type)
+                             && !typeof(Delegate).IsAssignableFrom(type) && type.IsDefined(typeof(SerializableAttribute), false)
+                             && type.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        value = Activator.CreateInstance(type);
+                        FillSerialized(value, depth + 1);
+                    }
+                    if (value != null) f.SetValue(o, value);
+                }
+            }
+        }
+
         static bool IsSerialized(FieldInfo f, bool standIn)
         {
             if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
@@ -130,6 +157,12 @@ namespace UnityEngine
             }
             Type type = value.GetType();
             if (type.IsValueType || value is string) return true;
+            AnimationCurve curve = value as AnimationCurve;
+            if (curve != null)
+            {
+                copy = new AnimationCurve(curve.keys);
+                return true;
+            }
             if (depth >= MaxDepth) return false;
             Array array = value as Array;
             if (array != null)

@@ -6,7 +6,10 @@
 // object itself, ".." its parent): the GameObject, its Transform, or its component of the field's type; an array or
 // List field takes several paths separated by ';'. A field of enum, bool, number or string type takes the literal
 // value instead (Comp(mode=ONCE, loop=true, speed=1.5, key=ID_TITLE)), and an item of a plain class with a string
-// field Name is made new with that name (UITransition(Transitions=In;Out) gives two empty transitions).
+// field Name is made new with that name (UITransition(Transitions=In;Out) gives two empty transitions). An
+// AnimationCurve field takes its keys as time:value pairs separated by ';', with smooth tangents as AddKey gives
+// them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
+// (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -92,6 +95,7 @@ namespace UnityEngine
                     continue;
                 }
                 Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
+                ObjectCopier.FillSerialized(c, 0);
                 if (args == null) continue;
                 foreach (string arg in args.Split(','))
                 {
@@ -181,6 +185,8 @@ namespace UnityEngine
         static object Resolve(Binding b, string path, Type type, string source)
         {
             if (type == typeof(string)) return path;
+            if (type == typeof(AnimationCurve)) return Curve(b, path, source);
+            if (type == typeof(Mesh)) return new Mesh { name = path };
             if (type.IsEnum || type.IsPrimitive || type == typeof(decimal))
             {
                 try
@@ -222,6 +228,24 @@ namespace UnityEngine
             }
             Debug.LogError(source + ":" + b.Line + ": field " + b.Field + " of type " + type.Name + " takes no object");
             return null;
+        }
+
+        static AnimationCurve Curve(Binding b, string keys, string source)
+        {
+            AnimationCurve curve = new AnimationCurve();
+            foreach (string key in keys.Split(';'))
+            {
+                string[] pair = key.Split(':');
+                float time, value;
+                if (pair.Length != 2 || !float.TryParse(pair[0], NumberStyles.Float, CultureInfo.InvariantCulture, out time)
+                    || !float.TryParse(pair[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                {
+                    Debug.LogError(source + ":" + b.Line + ": '" + key + "' is no time:value key for " + b.Field);
+                    continue;
+                }
+                curve.AddKey(time, value);
+            }
+            return curve;
         }
     }
 }
