@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.GameObject, a named object holding its components (the first is its
-// Transform), with active state, tag and layer, and messages sent to its scripts by name.
+// Transform), with active state, tag and layer, and messages sent to its scripts by name. A component it adds
+// comes as the engine's serializer makes it: no serialized array, list or [Serializable] class field is null.
 using System;
 using System.Collections.Generic;
 
@@ -94,6 +95,7 @@ namespace UnityEngine
                 }
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
+            ObjectCopier.FillSerialized(c, 0);
             AttachComponent(c);
             FrameLoop.RefreshComponent(c);
             return c;

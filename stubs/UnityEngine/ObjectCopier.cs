@@ -2,8 +2,8 @@
 // of the same types and copies their serialized fields (public or [SerializeField], not [NonSerialized]; for the
 // stand-ins' own types every field), deep for arrays, lists, [Serializable] classes and AnimationCurves;
 // references to objects inside the copied tree are pointed at their copies. The copy is a scene object and gets
-// Awake/OnEnable. Also what the serializer gives a loaded component (FillSerialized): no serialized array, list
-// or [Serializable] class field is null.
+// Awake/OnEnable. Also what the serializer gives a new component (FillSerialized, for AddComponent): no serialized
+// array, list or [Serializable] class field is null.
 using System;
 using System.Collections;
 using System.Collections.Generic;

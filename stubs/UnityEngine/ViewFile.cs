@@ -95,7 +95,6 @@ namespace UnityEngine
                     continue;
                 }
                 Component c = type == typeof(Transform) ? go.transform : go.AddComponent(type);
-                ObjectCopier.FillSerialized(c, 0);
                 if (args == null) continue;
                 foreach (string arg in args.Split(','))
                 {
