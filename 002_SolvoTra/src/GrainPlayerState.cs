@@ -113,6 +113,7 @@ namespace SolvoTra
             // Every Init replaces the pattern generator, so any pattern already in progress is
             // dropped.
             PatternGenerator = new PatternGenerator();
+            PatternGenerator.Init(pControlData);
 
             pData = _pData;
             pGrain = _pGrain;

@@ -49,5 +49,19 @@ namespace SolvoTraTests
             Assert.InRange(Pitch(low), expected * 0.95f, expected * 1.05f);
             Assert.InRange(Mean(low), -0.05f, 0.05f);
         }
+
+        [Fact]
+        public void PatternBasedGrainsPlayAtThePitchOfTheRpm()
+        {
+            var file = File(decel: false, idle: false);
+            file.mModelControlData.RandomizationType = 2;
+            file.mModelControlData.MinPatternLength = 4;
+            file.mModelControlData.MaxPatternLength = 8;
+            file.mModelControlData.PatternOscilation = 3;
+            float[] buffer = Render(new AccelDecelModel(file), new EngineSimulator(file), 0.5f);
+
+            float expected = file.AccelRamp.MinFrequency + 0.5f * (file.AccelRamp.MaxFrequency - file.AccelRamp.MinFrequency);
+            Assert.InRange(Pitch(buffer), expected * 0.9f, expected * 1.1f);
+        }
     }
 }
