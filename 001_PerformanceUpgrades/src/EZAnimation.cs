@@ -186,3 +186,48 @@ public abstract class EZAnimation
         }
     }
 }
+
+/// <summary>
+/// Animates one Vector3 of an object's transform (AnimatePosition, AnimateScale): To and By start from
+/// the value it has when the animation begins, FromTo from the given start.
+/// </summary>
+public abstract class EZVector3Animation<T> : EZAnimation where T : EZVector3Animation<T>, new()
+{
+    ANIM_MODE _mode;
+    Vector3 _start;
+    Vector3 _value;
+    Vector3 _end;
+
+    protected abstract Vector3 Get(Transform transform);
+
+    protected abstract void Set(Transform transform, Vector3 value);
+
+    public static T Do(GameObject target, ANIM_MODE mode, Vector3 dest, Interpolator interpolator, float duration, float delay, EB.Action<EZAnimation> onStart = null, EB.Action<EZAnimation> onDone = null)
+    {
+        return Do(target, mode, new T().Get(target.transform), dest, interpolator, duration, delay, onStart, onDone);
+    }
+
+    public static T Do(GameObject target, ANIM_MODE mode, Vector3 start, Vector3 dest, Interpolator interpolator, float duration, float delay, EB.Action<EZAnimation> onStart = null, EB.Action<EZAnimation> onDone = null)
+    {
+        T animation = new T();
+        animation._mode = mode;
+        animation._start = start;
+        animation._value = dest;
+        animation.Run(target, interpolator, duration, delay, onStart, onDone);
+        return animation;
+    }
+
+    protected override void Begin()
+    {
+        if (_mode != ANIM_MODE.FromTo)
+        {
+            _start = Get(subject.transform);
+        }
+        _end = _mode == ANIM_MODE.By ? _start + _value : _value;
+    }
+
+    protected override void Apply(float eased)
+    {
+        Set(subject.transform, _start + (_end - _start) * eased);
+    }
+}
