@@ -71,14 +71,6 @@ public class StoryRaceTimeline : MonoBehaviour
 
     private void PlayTransition(string transitionName, EB.Action onComplete)
     {
-        UITransition transitions = EB.Util.FindComponent<UITransition>(gameObject);
-        if (transitions != null)
-        {
-            transitions.PlayTransitionByName(transitionName, onComplete);
-        }
-        else if (onComplete != null)
-        {
-            onComplete();
-        }
+        UITransition.PlayOn(gameObject, transitionName, onComplete);
     }
 }

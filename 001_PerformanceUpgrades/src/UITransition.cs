@@ -281,6 +281,23 @@ public class UITransition : MonoBehaviour
         transition.Play(onComplete);
     }
 
+    /// <summary>
+    /// Plays the named transition of the UITransition on or below the object; with none there
+    /// onComplete runs at once.
+    /// </summary>
+    public static void PlayOn(GameObject go, string transitionName, EB.Action onComplete)
+    {
+        UITransition transitions = EB.Util.FindComponent<UITransition>(go);
+        if (transitions != null)
+        {
+            transitions.PlayTransitionByName(transitionName, onComplete);
+        }
+        else if (onComplete != null)
+        {
+            onComplete();
+        }
+    }
+
     public void TransitionIn(EB.Action onComplete)
     {
         PlayTransitionByName("In", onComplete);
