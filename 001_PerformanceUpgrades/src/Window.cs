@@ -3,9 +3,9 @@ using UnityEngine;
 /// <summary>
 /// Base of every window the WindowManager opens. The manager drives the lifecycle:
 /// InitializeEndPointCalls (by default OnEndPointCallsReady at once), SetupWindow, WindowReady, then
-/// the intro transition (OnIntroTransitionBegin/Complete). A step moves on only when the subclass
-/// calls the base method (base.SetupWindow, base.WindowReady, OnEndPointCallsReady), at once or
-/// later. Closing runs OnOutroTransitionBegin, the outro, OnOutroTransitionComplete, then
+/// the intro transition (OnIntroTransitionBegin/Complete). SetupWindow moves on when it returns (a
+/// third of the windows never call its base); the other steps only when the subclass calls the base
+/// method (base.WindowReady, OnEndPointCallsReady), at once or later. Closing runs OnOutroTransitionBegin, the outro, OnOutroTransitionComplete, then
 /// TeardownWindow; the manager then destroys the object and calls the close callbacks.
 /// </summary>
 public class Window : MonoBehaviour
@@ -242,6 +242,7 @@ public class Window : MonoBehaviour
                 _state = State.Setup;
                 _setUp = true;
                 SetupWindow();
+                _stepFinished = true;
                 break;
             case Step.Ready:
                 WindowReady();
