@@ -78,6 +78,13 @@ namespace StartTests
             Assert.NotNull(state);
             Assert.Equal("Garage_Screen", WindowManager.Instance.Peek(FastWindowLayer.Screen).name);
             Assert.True(WindowManager.Instance.IsInStack(FastWindowLayer.Overlay, "TopBar_Overlay"));
+
+            // The garage car is built, and the loading screen goes once the camera is in the garage.
+            RunUntil(() => _screens.Contains("Loading_Screen closed"));
+            GameObject car = RaceManager.Instance.PlayerCarGameObject;
+            Assert.Equal("car_0", car.name);
+            // Its torque curve, topped up by the car's tuning, peaks at the torque of its car data.
+            Assert.Equal(CarDB.GetCarMetaData(Profile.Instance.Recipe.hash).maxTorque, car.GetComponent<CarEngine>().CarTorque.MaxTorqueInFtLb, 1);
         }
     }
 }
