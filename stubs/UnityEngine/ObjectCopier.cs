@@ -112,7 +112,8 @@ namespace UnityEngine
             }
         }
 
-        // The serialized fields left null get an empty array or list, or a new instance of the class (filled the same way).
+        // The serialized fields left null get an empty array or list, or a new instance of the class (filled the
+        // same way).
         internal static void FillSerialized(object o, int depth)
         {
             for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour)
