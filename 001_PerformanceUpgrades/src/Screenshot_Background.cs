@@ -121,7 +121,7 @@ public class Screenshot_Background : Window
 
             // Blur is skipped on low-memory devices.
             bool doBlur = !(PerformanceManager.Instance.IsLowMemoryDevice());
-            _screenshot = TextureUtils.TakeScreenshot(_screenshotCam, width, height, false, doBlur);
+            _screenshot = EB.TextureUtils.TakeScreenshot(_screenshotCam, width, height, false, doBlur);
             if (_screenshot != null)
             {
                 _screenshot.name = "end_of_race_screenshot_texture";
