@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using EB.Sparx;
+using SystemsTests;
+using UnityEngine;
+using Xunit;
+
+namespace RankedTests
+{
+    /// <summary>
+    /// The ranked races' details popup: opened from the online banner of the race select screen, and its elite
+    /// leaderboard filled from the seed's elite event ("elite_1", individual) on the server stand-in.
+    /// </summary>
+    [Collection("FrameLoop")]
+    public class RankedRaceTests
+    {
+        static GameObject Child(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        static WindowManager.WindowInfo RunUntilOpen(WindowManager windows)
+        {
+            WindowManager.WindowInfo info = null;
+            Session.RunUntil(() =>
+            {
+                info = windows.GetWindow(FastWindowLayer.Popup, "RankedRace_ExpandedDetails_Popup");
+                return info != null && info.window != null && info.window.state == Window.State.Open;
+            });
+            return info;
+        }
+
+        static void AddScore(Session session, long score)
+        {
+            bool added = false;
+            Request request = session.Hub.ApiEndPoint.Post("/events/unittest-add-score");
+            request.AddData("event", "elite_1");
+            request.AddData("score", score);
+            session.Hub.ApiEndPoint.Service(request, response => added = response.sucessful);
+            Session.RunUntil(() => added);
+        }
+
+        [Fact]
+        public void TappingTheRankOnTheOnlineBannerOpensTheEliteLeaderboard()
+        {
+            using (Session session = new Session(typeof(RankedRacesManager), typeof(OwnedCarsManager)))
+            {
+                WindowManager windows = new GameObject("Windows").AddComponent<WindowManager>();
+                new GameObject("Profile").AddComponent<Profile>();
+                Window screen = new GameObject("RaceSelect_Screen").AddComponent<Window>();
+
+                // The parts of the banner that its Init and refresh look up.
+                GameObject banner = Child(screen.gameObject, "Online");
+                banner.AddComponent<UITransition>();
+                Child(banner, "AlignGroup");
+                Child(banner, "AlignElite");
+                Child(banner, "NextMilestoneLabel").AddComponent<UILabel>();
+                GameObject rank = Child(Child(banner, "MyRankBG"), "Collider");
+                rank.AddComponent<BoxCollider>();
+                RaceSelect_Online online = banner.AddComponent<RaceSelect_Online>();
+
+                online.Init(screen, (race, metadata) => { }, RaceSelect_Screen.SelectionType.Online, null);
+                online.Show();
+                // The player comes back to the banner's tab: it refreshes from the events.
+                NGUITools.SetActive(banner, false);
+                NGUITools.SetActive(banner, true);
+                UIEventListener.Get(rank).onClick(rank);
+
+                WindowManager.WindowInfo popup = RunUntilOpen(windows);
+                RankedRace_ExpandedDetails_Popup.InitInfo initInfo = (RankedRace_ExpandedDetails_Popup.InitInfo)popup.initData.data;
+                Assert.Equal(RaceSelect_Online.LeaderboardStates.ELITE, initInfo.leaderboardState);
+                Assert.Equal(RankedRacesManager.Instance.GetCurrentMilestone(), initInfo.lastRewardedLevel);
+                Assert.True(EB.Util.GetObjectExactMatch(popup.window.gameObject, "TopContenders").activeSelf);
+                Assert.False(EB.Util.GetObjectExactMatch(popup.window.gameObject, "Milestones").activeSelf);
+            }
+        }
+
+        [Fact]
+        public void EliteLeaderboardListsTheTopContendersAndMarksThePlayersRow()
+        {
+            using (Session session = new Session(typeof(RankedRacesManager)))
+            {
+                WindowManager windows = new GameObject("Windows").AddComponent<WindowManager>();
+                SocialTests.OtherPlayer rival = new SocialTests.OtherPlayer(session.Server, "rival-device", "Rival");
+                rival.Call("POST", "/events/unittest-add-score", new JsonObject { ["event"] = "elite_1", ["score"] = 300 });
+                AddScore(session, 100);
+                bool refreshed = false;
+                session.Hub.EventsManager.Refresh(ok => refreshed = ok);
+                Session.RunUntil(() => refreshed);
+
+                RankedRace_ExpandedDetails_Popup.InitInfo initInfo = new RankedRace_ExpandedDetails_Popup.InitInfo();
+                initInfo.leaderboardState = RaceSelect_Online.LeaderboardStates.ELITE;
+                windows.Open(FastWindowLayer.Popup, "RankedRace_ExpandedDetails_Popup", new WindowManager.WindowInitInfo { data = initInfo });
+                WindowManager.WindowInfo popup = RunUntilOpen(windows);
+
+                List<RankedRace_LeaderboardItem> rows = popup.window.GetComponentsInChildren<RankedRace_LeaderboardItem>()
+                    .Where(row => row.itemData != null).OrderBy(row => row.itemData.index).ToList();
+                Assert.Equal(2, rows.Count);
+                Assert.Equal("1", EB.Util.FindComponent<UILabel>(rows[0].gameObject, "PlayerRank").text);
+                Assert.EndsWith("Rival", EB.Util.FindComponent<UILabel>(rows[0].gameObject, "PlayerName").text);
+                Assert.False(rows[0].itemData.isCurrentPlayer);
+                Assert.Equal("2", EB.Util.FindComponent<UILabel>(rows[1].gameObject, "PlayerRank").text);
+                Assert.True(rows[1].itemData.isCurrentPlayer);
+                Assert.True(EB.Util.GetObjectExactMatch(rows[1].gameObject, "ContainerDone").activeSelf);
+                Assert.False(EB.Util.GetObjectExactMatch(popup.window.gameObject, "NoContendersLabel").activeSelf);
+            }
+        }
+    }
+}
