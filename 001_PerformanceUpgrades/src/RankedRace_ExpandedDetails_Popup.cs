@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Ranked races in full, opened from the race select's online banner: the elite leaderboard
-/// (ELITE) or the milestone rewards up from the last rewarded level (any other state). The window
-/// is ready once its list is filled; a tap on the fader closes it.
+/// (ELITE) or the milestone rewards up from the last rewarded level (any other state). A tap on the
+/// fader closes it.
 /// </summary>
 public class RankedRace_ExpandedDetails_Popup : Window
 {
@@ -26,14 +26,15 @@ public class RankedRace_ExpandedDetails_Popup : Window
         NGUITools.SetActive(milestones, !showElite);
         NGUITools.SetActive(topContenders, showElite);
 
-        EB.Action listReady = EB.SafeAction.Wrap(this, () => base.SetupWindow());
         if (showElite)
         {
-            EB.Util.FindComponent<RankedRace_ExpandedTopContenders>(topContenders).Init(listReady);
+            EB.Util.FindComponent<RankedRace_ExpandedTopContenders>(topContenders).Init();
         }
         else
         {
-            EB.Util.FindComponent<RankedRace_ExpandedMilestone>(milestones).Init(initInfo.lastRewardedLevel, listReady);
+            EB.Util.FindComponent<RankedRace_ExpandedMilestone>(milestones).Init(initInfo.lastRewardedLevel);
         }
+
+        base.SetupWindow();
     }
 }

@@ -96,8 +96,14 @@ namespace RankedTests
                 windows.Open(FastWindowLayer.Popup, "RankedRace_ExpandedDetails_Popup", new WindowManager.WindowInitInfo { data = initInfo });
                 WindowManager.WindowInfo popup = RunUntilOpen(windows);
 
-                List<RankedRace_LeaderboardItem> rows = popup.window.GetComponentsInChildren<RankedRace_LeaderboardItem>()
-                    .Where(row => row.itemData != null).OrderBy(row => row.itemData.index).ToList();
+                // The rows are made a frame after the popup is set up.
+                List<RankedRace_LeaderboardItem> rows = null;
+                Session.RunUntil(() =>
+                {
+                    rows = popup.window.GetComponentsInChildren<RankedRace_LeaderboardItem>()
+                        .Where(row => row.itemData != null).OrderBy(row => row.itemData.index).ToList();
+                    return rows.Count > 0;
+                });
                 Assert.Equal(2, rows.Count);
                 Assert.Equal("1", EB.Util.FindComponent<UILabel>(rows[0].gameObject, "PlayerRank").text);
                 Assert.EndsWith("Rival", EB.Util.FindComponent<UILabel>(rows[0].gameObject, "PlayerName").text);
