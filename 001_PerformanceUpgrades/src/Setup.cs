@@ -119,6 +119,7 @@ public partial class Setup : MonoBehaviour
         gameObject.AddComponent<StickerUtils>();
         gameObject.AddComponent<PrivateMessageManager>();
         gameObject.AddComponent<RaceManager>();
+        gameObject.AddComponent<DebugMenu>();
         BuildGarage();
 
         _sceneEvents.Add("OnSplashScreenClicked", OnSplashScreenClicked);

@@ -6,11 +6,13 @@
 //   click <Window>/<name>[/<name>…]  click the named object of the open window (or the collider below it)
 //   type <Window>/<name>… <text>     set the text of the UIInput there
 //   back                             press the device's back button
+//   touch <N>                        hold N fingers on the screen for one frame (4 toggles the debug menu)
 //   gui <label>                      press the debug GUI button with that label
 //   frames <N>                       let N frames pass before the next command
 //   quit                             end the run
-// Usage: Player [--data <folder>] [--frames <N>]. With --frames the run ends after N frames; without it, it ends
-// on quit, at the end of the input, or when the game quits.
+// Usage: Player [--data <folder>] [--frames <N>] [--debug-menu]. With --frames the run ends after N frames; without
+// it, it ends on quit, at the end of the input, or when the game quits. --debug-menu is a development build's
+// DebugSettings.EnableDebugMenu.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -39,9 +41,10 @@ static class Player
         {
             if (args[i] == "--data" && i + 1 < args.Length) data = args[i + 1];
             else if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[i + 1]);
+            else if (args[i] == "--debug-menu" && i-- >= 0) DebugSettings.EnableDebugMenu = true;
             else
             {
-                Console.Error.WriteLine("usage: Player [--data <folder>] [--frames <N>]");
+                Console.Error.WriteLine("usage: Player [--data <folder>] [--frames <N>] [--debug-menu]");
                 return 2;
             }
         }
@@ -63,6 +66,7 @@ static class Player
             {
                 RunCommands(frames < 0);
                 FrameLoop.Step(FrameSeconds);
+                Input.touches = null;
                 _frame++;
                 int ahead = (int)(_frame * FrameSeconds * 1000 - clock.ElapsedMilliseconds);
                 if (ahead > 0) Thread.Sleep(ahead);
@@ -115,6 +119,9 @@ static class Player
                     break;
                 case "back":
                     WindowManager.Instance.HandleBackButton();
+                    break;
+                case "touch":
+                    Input.touches = new Touch[int.Parse(rest)];
                     break;
                 case "gui":
                     FrameLoop.PressGuiButton(rest);

@@ -18,9 +18,9 @@ namespace SparxServer
         // A new player's cars.
         void GiveStartCars(Player player)
         {
-            foreach (JsonNode name in Seed["startCars"].AsArray())
+            foreach (JsonNode recipe in Seed["startCars"].AsArray())
             {
-                AddCar(player, new JsonObject { ["n"] = (string)name });
+                AddCar(player, recipe.DeepClone().AsObject());
             }
         }
 

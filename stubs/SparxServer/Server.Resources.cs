@@ -6,7 +6,7 @@ namespace SparxServer
 {
     public sealed partial class Server
     {
-        // {type, amount} → {type, amount: the new total}
+        // {type, amount} → {type, amount: the new total}, the new total also pushed to the client
         [Route("POST", "/resources/unittest-add-resource")]
         JsonNode UnitTestAddResource(Call call)
         {
@@ -19,15 +19,18 @@ namespace SparxServer
             return ChangeResource(call, -1);
         }
 
-        static JsonNode ChangeResource(Call call, int sign)
+        JsonNode ChangeResource(Call call, int sign)
         {
             string type = call.Required("type");
             long amount = (long)call.Number("amount", 0);
             if (amount <= 0) throw new Refusal("bad amount");
             long total = call.Player.Resource(type) + sign * amount;
             if (total < 0) throw new Refusal("not enough " + type);
-            call.Player.Resources[type] = total;
-            return new JsonObject { ["type"] = type, ["amount"] = total };
+            return Transact(call.Player, granted =>
+            {
+                call.Player.Resources[type] = total;
+                return new JsonObject { ["type"] = type, ["amount"] = total };
+            });
         }
     }
 }

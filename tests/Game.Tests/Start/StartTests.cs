@@ -86,5 +86,33 @@ namespace StartTests
             // Its torque curve, topped up by the car's tuning, peaks at the torque of its car data.
             Assert.Equal(CarDB.GetCarMetaData(Profile.Instance.Recipe.hash).maxTorque, car.GetComponent<CarEngine>().CarTorque.MaxTorqueInFtLb, 1);
         }
+
+        [Fact]
+        public void FourFingersOpenTheDebugMenuWhenEnabledAndItsButtonAddsHardCurrencyOnTheServer()
+        {
+            RunUntil(() => IsOpen("MainMenu_Screen"));
+            long hc = Hub.Instance.ResourcesManager.GetAmount("hc");
+            Input.touches = new Touch[4];
+            FrameLoop.Step(0.02f);
+            Assert.False(DebugMenu.Show);
+
+            DebugSettings.EnableDebugMenu = true;
+            try
+            {
+                FrameLoop.Step(0.02f);
+                Input.touches = null;
+                Assert.True(DebugMenu.Show);
+                FrameLoop.PressGuiButton("Resources");
+                FrameLoop.Step(0.02f);
+                FrameLoop.PressGuiButton("Add Hard Currency");
+                RunUntil(() => Hub.Instance.ResourcesManager.GetAmount("hc") > hc);
+            }
+            finally
+            {
+                DebugSettings.EnableDebugMenu = false;
+                DebugMenu.Show = false;
+                Input.touches = null;
+            }
+        }
     }
 }
