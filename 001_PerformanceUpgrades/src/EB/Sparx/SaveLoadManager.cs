@@ -8,7 +8,9 @@ namespace EB.Sparx
     /// <summary>
     /// Keeps the registered parts' data on this machine: one JSON file per player under
     /// Application.persistentDataPath, a table of each part's table by its Key. A part is loaded
-    /// when it registers while a player is logged in, and every registered part on each login.
+    /// when it registers while a player is logged in, and every registered part on each login, a
+    /// frame after the login's subsystems connected (the parts read them as they load: the profile
+    /// drops favourite cars the garage does not hold); the Hub is connected once they are loaded.
     /// </summary>
     public class SaveLoadManager : SubSystem
     {
@@ -16,9 +18,16 @@ namespace EB.Sparx
 
         public override void Connect()
         {
-            foreach (ISaveLoadInterface item in _registered)
+            State = SubSystemState.Connecting;
+            StartCoroutine(ConnectRoutine());
+        }
+
+        IEnumerator ConnectRoutine()
+        {
+            yield return null;
+            foreach (ISaveLoadInterface item in _registered.ToArray())
             {
-                StartCoroutine(LoadRoutine(item, Hub.LoginManager.LocalUserId));
+                yield return LoadRoutine(item, Hub.LoginManager.LocalUserId);
             }
             State = SubSystemState.Connected;
         }
