@@ -66,7 +66,7 @@ public class MatchManager : SubSystem
 
     /// <summary>
     /// Reports the finished race with the active car; the callback gets the rewards the server
-    /// gave (and is not called when the server does not answer).
+    /// gave (null when it refused or did not answer).
     /// </summary>
     public void ResolveMatch(RaceResultsData results, EB.Action<RaceDBSparxAPI.RaceRewards> callback)
     {

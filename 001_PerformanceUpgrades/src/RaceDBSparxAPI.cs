@@ -92,6 +92,7 @@ public class RaceDBSparxAPI {
                 }
                 else {
                     Debug.LogError("No response from the server for ReportRaceCompleted");
+                    callback(null, null);
                 }
             }
         });

@@ -63,7 +63,7 @@ namespace SparxServer
         }
 
         // {id, won, raceTimes, raceBonusMultiplier, carId} → the race's win or loss rewards (times the multiplier),
-        // added to the player's resources, and the races and chapters now open.
+        // added to the player's resources (and pushed to the client), and the races and chapters now open.
         [Route("POST", "/racedb/raceCompleted")]
         JsonNode RaceCompleted(Call call)
         {
@@ -86,6 +86,7 @@ namespace SparxServer
                 ["sc"] = Reward(call.Player, "sc", race, won ? "scw" : "scl", multiplier),
                 ["hc"] = won ? Reward(call.Player, "hc", race, "hc", 1) : 0,
             };
+            ResourcesChanged(call.Player, "xp", "up", "sc", "hc");
             return new JsonObject
             {
                 ["raceRewards"] = rewards,

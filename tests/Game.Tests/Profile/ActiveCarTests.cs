@@ -1,0 +1,61 @@
+using EB.Sparx;
+using SystemsTests;
+using UnityEngine;
+using Xunit;
+
+namespace ProfileTests
+{
+    [Collection("FrameLoop")]
+    public class ActiveCarTests
+    {
+        [Fact]
+        public void TheActiveCarsNewRecipeIsWhatTheServerKeeps()
+        {
+            Profiles.NewMachine();
+            using (Session session = new Session(typeof(OwnedCarsManager)))
+            {
+                new GameObject("Windows").AddComponent<WindowManager>();
+                OwnedCarsManager cars = OwnedCarsManager.Instance;
+                Profile profile = Profiles.Start();
+                OwnedCarsManager.CarRecord before = cars.OwnedCars[0];
+                profile.SetActiveCarId(before.carId, true);
+
+                CarDB.Recipe recipe = new CarDB.Recipe(before.ToHashtable());
+                recipe.SetSuspensionOffset(-0.05f, 0.5f);
+                profile.Recipe = recipe;
+                // The server's answer replaces the record.
+                Session.RunUntil(() => cars.GetCar(before.carId) != before);
+
+                Assert.Same(cars.GetCar(before.carId), profile.ActiveCarRecord);
+                Assert.Equal(new[] { -0.05f, 0.5f }, profile.Recipe._visualUpgradeSuspensionOffset);
+                Assert.Equal(before.recipe.Name, profile.Recipe.Name);
+
+                // The next login's garage has it.
+                session.Hub.Disconnect(true);
+                session.Hub.Connect();
+                Session.RunUntil(() => session.Hub.State == HubState.Connected);
+                Assert.Equal(new[] { -0.05f, 0.5f }, profile.ActiveCarRecord.recipe._visualUpgradeSuspensionOffset);
+            }
+        }
+
+        [Fact]
+        public void ASaveTheServerRefusesLeavesTheGarageAsItWas()
+        {
+            using (new Session(typeof(OwnedCarsManager)))
+            {
+                OwnedCarsManager cars = OwnedCarsManager.Instance;
+                OwnedCarsManager.CarRecord owned = cars.OwnedCars[0];
+                // A car this player does not own (salvaged elsewhere, say).
+                OwnedCarsManager.CarRecord gone = new OwnedCarsManager.CarRecord { carId = "car99", recipe = owned.recipe };
+
+                bool? saved = null;
+                cars.SaveCar(gone, ok => saved = ok);
+                Session.RunUntil(() => saved != null);
+
+                Assert.False(saved);
+                Assert.Null(cars.GetCar("car99"));
+                Assert.Equal(new[] { owned.carId }, cars.OwnedCarIds);
+            }
+        }
+    }
+}
