@@ -57,5 +57,31 @@ namespace ProfileTests
                 Assert.Equal(new[] { owned.carId }, cars.OwnedCarIds);
             }
         }
+    
+        [Fact]
+        public void ACarSavedForTheFirstTimeGetsItsIdFromTheServerAndIsNewOnTheProfile()
+        {
+            Profiles.NewMachine();
+            using (new Session(typeof(OwnedCarsManager)))
+            {
+                OwnedCarsManager cars = OwnedCarsManager.Instance;
+                Profile profile = Profiles.Start();
+                OwnedCarsManager.CarRecord first = cars.OwnedCars[0];
+                // The player's first car is not new.
+                Assert.Equal(0, profile.NewCarCount());
+
+                bool? saved = null;
+                cars.SaveCar(new OwnedCarsManager.CarRecord { recipe = new CarDB.Recipe(first.ToHashtable()) }, ok => saved = ok);
+                Session.RunUntil(() => saved != null);
+
+                Assert.True(saved);
+                Assert.Equal(2, cars.OwnedCars.Count);
+                string carId = cars.OwnedCars[1].carId;
+                Assert.NotEqual(first.carId, carId);
+                Assert.Equal(first.recipe.Name, cars.GetCar(carId).recipe.Name);
+                Assert.True(profile.IsNewCar(carId));
+                Assert.True(Profiles.Start().IsNewCar(carId));
+            }
+        }
     }
 }

@@ -49,5 +49,29 @@ namespace ProfileTests
                 Assert.True(profile.IsFavouriteCar(carId));
             }
         }
+    
+        [Fact]
+        public void ANewPlayerOnThisMachineStartsFromTheDefaultsNotTheLastPlayersProfile()
+        {
+            Profiles.NewMachine();
+            using (Session session = new Session(typeof(OwnedCarsManager)))
+            {
+                new GameObject("Windows").AddComponent<WindowManager>();
+                Profile profile = Profiles.Start();
+                profile.SetActiveCarId(OwnedCarsManager.Instance.OwnedCars[0].carId, true);
+                profile.AddFavouriteCar(profile.ActiveCarId);
+                profile.RankedRaceShown = true;
+
+                // The debug menu's "Delete User Profile": this device becomes a new player.
+                Device.NewUniqueIdentifier();
+                session.Hub.Disconnect(true);
+                session.Hub.Connect();
+                Session.RunUntil(() => session.Hub.State == HubState.Connected);
+
+                Assert.Equal(string.Empty, profile.ActiveCarId);
+                Assert.False(profile.IsFavouriteCar(OwnedCarsManager.Instance.OwnedCars[0].carId));
+                Assert.False(profile.RankedRaceShown);
+            }
+        }
     }
 }
