@@ -1,7 +1,8 @@
 // Stand-in for the game's server: players' public profiles {uid, name, aid, tag, alliance, gameData: {title}, stats,
-// resources: {maxcars}}, the stats counted from what the server keeps: car (cars owned), twn / tls (races won / lost),
+// resources: {maxcars}}, the stats counted from what the server keeps: car (cars owned), twn / tls (race results won / lost, counted as reported),
 // stc (street cred, a resource).
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -55,7 +56,7 @@ namespace SparxServer
                 ["stats"] = new JsonObject
                 {
                     ["car"] = player.Cars.Count, ["stc"] = player.Resource("stc"),
-                    ["twn"] = player.CompletedRaces.Values.Count(won => won), ["tls"] = player.CompletedRaces.Values.Count(won => !won),
+                    ["twn"] = player.Stats.GetValueOrDefault("twn"), ["tls"] = player.Stats.GetValueOrDefault("tls"),
                 },
                 ["resources"] = new JsonObject { ["maxcars"] = player.Resource("maxcars") },
             };

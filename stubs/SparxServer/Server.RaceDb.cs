@@ -78,6 +78,8 @@ namespace SparxServer
             bool wonBefore;
             call.Player.CompletedRaces.TryGetValue(raceId, out wonBefore);
             call.Player.CompletedRaces[raceId] = won || wonBefore;
+            string result = won ? "twn" : "tls";
+            call.Player.Stats[result] = call.Player.Stats.GetValueOrDefault(result) + 1;
 
             JsonObject rewards = new JsonObject
             {

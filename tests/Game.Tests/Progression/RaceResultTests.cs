@@ -72,5 +72,28 @@ namespace ProgressionTests
                 Assert.False(BusyBlockerManager.Instance.CheckBlocker(FastBlockerFlag.DelayedServerCommunication));
             }
         }
+    
+        [Fact]
+        public void EveryRaceResultCountsOnThePlayersProfileStats()
+        {
+            Profiles.NewMachine();
+            using (Session session = new Session(typeof(RaceDBManager), typeof(OwnedCarsManager), typeof(MatchManager)))
+            {
+                new GameObject("Windows").AddComponent<WindowManager>();
+                Profile profile = Profiles.Start();
+                profile.SetActiveCarId(OwnedCarsManager.Instance.OwnedCars[0].carId, true);
+
+                // The same race twice: the profile screen shows races played as wins plus losses.
+                Await(done => profile.AddRaceWon("grind_1", RaceDB.GetRaceData("grind_1"), new List<float[]>(), 1f, null, done));
+                Await(done => profile.AddRaceWon("grind_1", RaceDB.GetRaceData("grind_1"), new List<float[]>(), 1f, null, done));
+                Await(done => profile.AddRaceLost("grind_1", new List<float[]>(), 1f, null, done));
+
+                EB.Sparx.UserProfile stats = null;
+                session.Hub.UserProfileManager.GetProfile(session.Hub.LoginManager.LocalUserId, false, (err, p) => stats = p);
+                Session.RunUntil(() => stats != null);
+                Assert.Equal(2, stats.GetIntStat("twn", 0));
+                Assert.Equal(1, stats.GetIntStat("tls", 0));
+            }
+        }
     }
 }
