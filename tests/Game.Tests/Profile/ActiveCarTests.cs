@@ -1,6 +1,4 @@
-using EB.Sparx;
 using SystemsTests;
-using UnityEngine;
 using Xunit;
 
 namespace ProfileTests
@@ -14,11 +12,9 @@ namespace ProfileTests
             Profiles.NewMachine();
             using (Session session = new Session(typeof(OwnedCarsManager)))
             {
-                new GameObject("Windows").AddComponent<WindowManager>();
                 OwnedCarsManager cars = OwnedCarsManager.Instance;
-                Profile profile = Profiles.Start();
-                OwnedCarsManager.CarRecord before = cars.OwnedCars[0];
-                profile.SetActiveCarId(before.carId, true);
+                Profile profile = Profiles.StartDriving();
+                OwnedCarsManager.CarRecord before = profile.ActiveCarRecord;
 
                 CarDB.Recipe recipe = new CarDB.Recipe(before.ToHashtable());
                 recipe.SetSuspensionOffset(-0.05f, 0.5f);
@@ -31,9 +27,7 @@ namespace ProfileTests
                 Assert.Equal(before.recipe.Name, profile.Recipe.Name);
 
                 // The next login's garage has it.
-                session.Hub.Disconnect(true);
-                session.Hub.Connect();
-                Session.RunUntil(() => session.Hub.State == HubState.Connected);
+                Profiles.LogInAgain(session);
                 Assert.Equal(new[] { -0.05f, 0.5f }, profile.ActiveCarRecord.recipe._visualUpgradeSuspensionOffset);
             }
         }

@@ -19,5 +19,22 @@ namespace ProfileTests
             Session.RunUntil(() => profile.UserSettings != null);
             return profile;
         }
+
+        /// <summary>A new player's profile as Setup leaves it after the login: driving the first car the server gave them.</summary>
+        public static Profile StartDriving()
+        {
+            new GameObject("Windows").AddComponent<WindowManager>();
+            Profile profile = Start();
+            profile.SetActiveCarId(OwnedCarsManager.Instance.OwnedCars[0].carId, true);
+            return profile;
+        }
+
+        /// <summary>Logs out and in again, as the game does after a lost connection.</summary>
+        public static void LogInAgain(Session session)
+        {
+            session.Hub.Disconnect(true);
+            session.Hub.Connect();
+            Session.RunUntil(() => session.Hub.State == EB.Sparx.HubState.Connected);
+        }
     }
 }

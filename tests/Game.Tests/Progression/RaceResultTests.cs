@@ -9,6 +9,8 @@ namespace ProgressionTests
     [Collection("FrameLoop")]
     public class RaceResultTests
     {
+        static readonly System.Type[] Racing = { typeof(RaceDBManager), typeof(OwnedCarsManager), typeof(MatchManager) };
+
         static RaceDBSparxAPI.RaceRewards Await(System.Action<EB.Action<RaceDBSparxAPI.RaceRewards>> report)
         {
             RaceDBSparxAPI.RaceRewards rewards = null;
@@ -21,11 +23,9 @@ namespace ProgressionTests
         public void AWonAndALostRaceAreCountedAndTheWinsExperienceRaisesTheLevel()
         {
             Profiles.NewMachine();
-            using (new Session(typeof(RaceDBManager), typeof(OwnedCarsManager), typeof(MatchManager)))
+            using (new Session(Racing))
             {
-                new GameObject("Windows").AddComponent<WindowManager>();
-                Profile profile = Profiles.Start();
-                profile.SetActiveCarId(OwnedCarsManager.Instance.OwnedCars[0].carId, true);
+                Profile profile = Profiles.StartDriving();
                 Progression progression = Progression.Instance;
                 int storyWins = progression.TotalWon("story_1_1");
                 int grindLosses = progression.TotalLost("grind_1");
@@ -53,11 +53,9 @@ namespace ProgressionTests
         public void ARaceTheServerRefusesIsNotCountedAndTheScreenIsFreedAgain()
         {
             Profiles.NewMachine();
-            using (new Session(typeof(RaceDBManager), typeof(OwnedCarsManager), typeof(MatchManager)))
+            using (new Session(Racing))
             {
-                new GameObject("Windows").AddComponent<WindowManager>();
-                Profile profile = Profiles.Start();
-                profile.SetActiveCarId(OwnedCarsManager.Instance.OwnedCars[0].carId, true);
+                Profile profile = Profiles.StartDriving();
                 int wins = Progression.Instance.TotalWon("story_2_1");
 
                 // The second chapter is not open to a new player.
@@ -77,11 +75,9 @@ namespace ProgressionTests
         public void EveryRaceResultCountsOnThePlayersProfileStats()
         {
             Profiles.NewMachine();
-            using (Session session = new Session(typeof(RaceDBManager), typeof(OwnedCarsManager), typeof(MatchManager)))
+            using (Session session = new Session(Racing))
             {
-                new GameObject("Windows").AddComponent<WindowManager>();
-                Profile profile = Profiles.Start();
-                profile.SetActiveCarId(OwnedCarsManager.Instance.OwnedCars[0].carId, true);
+                Profile profile = Profiles.StartDriving();
 
                 // The same race twice: the profile screen shows races played as wins plus losses.
                 Await(done => profile.AddRaceWon("grind_1", RaceDB.GetRaceData("grind_1"), new List<float[]>(), 1f, null, done));
