@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ProfileTests;
 using SystemsTests;
-using UnityEngine;
 using Xunit;
 
 namespace ProgressionTests
