@@ -1,11 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Text.Json.Nodes;
-using System.Threading;
 using EB.Sparx;
+using SystemsTests;
 using UnityEngine;
 using Xunit;
 
@@ -52,36 +51,17 @@ namespace SparxTests
             public override void Async(string message, object payload) { }
         }
 
-        readonly SparxServer.Server _server = new SparxServer.Server(0);
+        readonly Session _session = new Session(typeof(RacesProbe), typeof(TutorialProbe));
         readonly Hub _hub;
 
         public HubTests()
         {
-            FrameLoop.Reset();
-            Config config = new Config { ApiUrl = _server.Url, AsyncPollSeconds = 0f };
-            config.SubSystems.Add(typeof(RacesProbe));
-            config.SubSystems.Add(typeof(TutorialProbe));
-            _hub = new GameObject("Setup").AddComponent<Hub>();
-            _hub.Initialize(config);
-            _hub.Connect();
-            RunUntil(() => _hub.State == HubState.Connected);
+            _hub = _session.Hub;
         }
 
         public void Dispose()
         {
-            FrameLoop.Reset();
-            _server.Dispose();
-        }
-
-        static void RunUntil(Func<bool> done)
-        {
-            Stopwatch clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
-                FrameLoop.Step(0.02f);
-                Thread.Sleep(1);
-            }
+            _session.Dispose();
         }
 
         [Fact]
@@ -97,12 +77,12 @@ namespace SparxTests
             // The first commit's API class, over the hub's end point: the rows, then none once the hash is known.
             Hashtable tuning = null;
             new CarTuningSparxAPI(_hub.ApiEndPoint).FetchCarTuningDB(string.Empty, t => tuning = t);
-            RunUntil(() => tuning != null);
+            Session.RunUntil(() => tuning != null);
             Assert.Equal(3, EB.Dot.Array("tuningData", tuning, null).Count);
             string hash = EB.Dot.String("dbHash", tuning, null);
             tuning = null;
             new CarTuningSparxAPI(_hub.ApiEndPoint).FetchCarTuningDB(hash, t => tuning = t);
-            RunUntil(() => tuning != null);
+            Session.RunUntil(() => tuning != null);
             Assert.Empty(EB.Dot.Array("tuningData", tuning, null));
 
             _hub.Disconnect(true);
@@ -113,23 +93,19 @@ namespace SparxTests
         [Fact]
         public void TheFirstCommitsRaceDBManagerConnectsWithTheSeededRaces()
         {
-            FrameLoop.Reset();
-            Config config = new Config { ApiUrl = _server.Url, AsyncPollSeconds = 0f };
-            config.SubSystems.Add(typeof(RaceDBManager));
-            Hub hub = new GameObject("Setup").AddComponent<Hub>();
-            hub.Initialize(config);
-            hub.Connect();
-            RunUntil(() => hub.State == HubState.Connected);
-            Assert.Equal(SubSystemState.Connected, hub.GetManager<RaceDBManager>().State);
-            Assert.Equal(new[] { "story_1_1", "grind_1", "ranked_1" }.OrderBy(id => id), RaceDB.GetNextAvailableRaceIDList().OrderBy(id => id));
+            using (Session session = new Session(typeof(RaceDBManager)))
+            {
+                Assert.Equal(SubSystemState.Connected, session.Hub.GetManager<RaceDBManager>().State);
+                Assert.Equal(new[] { "story_1_1", "grind_1", "ranked_1" }.OrderBy(id => id), RaceDB.GetNextAvailableRaceIDList().OrderBy(id => id));
+            }
         }
 
         [Fact]
         public void AServerPushReachesTheSubsystemItNames()
         {
             RacesProbe races = _hub.GetManager<RacesProbe>();
-            _server.Push(_hub.LoginManager.LocalUserId.Value, "RacesProbe", "opponent-updated", new JsonObject { ["raceId"] = "grind_1" });
-            RunUntil(() => races.Pushes.Count > 0);
+            _session.Server.Push(_hub.LoginManager.LocalUserId.Value, "RacesProbe", "opponent-updated", new JsonObject { ["raceId"] = "grind_1" });
+            Session.RunUntil(() => races.Pushes.Count > 0);
             Assert.Equal(new[] { "opponent-updated grind_1" }, races.Pushes);
         }
 
@@ -139,7 +115,7 @@ namespace SparxTests
             string error = null;
             Hashtable opponent = new Hashtable();
             new RankedRacesAPI(_hub.ApiEndPoint).GetOpponent("car_attribute_vireo_gt", "no_such_race", (err, data) => { error = err; opponent = data; });
-            RunUntil(() => error != null);
+            Session.RunUntil(() => error != null);
             Assert.Equal("no race no_such_race", error);
             Assert.Null(opponent);
         }

@@ -7,16 +7,21 @@ using Xunit;
 
 namespace SystemsTests
 {
-    /// <summary>A logged-in Hub with the given subsystems, against the server stand-in on a free loopback port.</summary>
+    /// <summary>A logged-in Hub with the given subsystems, against the server stand-in on a free loopback port, driven by the frame loop.</summary>
     public sealed class Session : IDisposable
     {
         public readonly SparxServer.Server Server = new SparxServer.Server(0);
         public readonly Hub Hub;
 
-        public Session(params Type[] subSystems)
+        public Session(params Type[] subSystems) : this(0f, subSystems)
+        {
+        }
+
+        /// <summary>While idle the Hub asks for the server's pushes every pollSeconds.</summary>
+        public Session(float pollSeconds, params Type[] subSystems)
         {
             FrameLoop.Reset();
-            Config config = new Config { ApiUrl = Server.Url, AsyncPollSeconds = 0f };
+            Config config = new Config { ApiUrl = Server.Url, AsyncPollSeconds = pollSeconds };
             config.SubSystems.AddRange(subSystems);
             Hub = new GameObject("Setup").AddComponent<Hub>();
             Hub.Initialize(config);
