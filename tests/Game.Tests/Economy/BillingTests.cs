@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EconomyTests
 {
-    /// <summary>Real-money packs bought from the first commit's PackagePurchaseBar: the billing stand-in answers unpaid.</summary>
+    /// <summary>A real-money pack bought from the first commit's PackagePurchaseBar, where a test has the billing stand-in pay (unpaid: CurrencyStoreTests).</summary>
     [Collection("FrameLoop")]
     public class BillingTests : EconomyFixture
     {
@@ -43,16 +43,6 @@ namespace EconomyTests
             Assert.True(BusyBlockerManager.Instance.CheckBlocker(FastBlockerFlag.ServerTransaction));
             Assert.Equal(1, Hub.ApiEndPoint.InFlight);
             RunUntil(() => Hub.ApiEndPoint.InFlight == 0);
-        }
-
-        [Fact]
-        public void BuyingAPackIsAnsweredUnpaidAndGrantsNothing()
-        {
-            Assert.Equal("0.99", EB.Util.FindComponent<UILabel>(_bar, "ProductCostLabel").text);
-
-            Buy();
-
-            Assert.Equal(50, Hub.ResourcesManager.GetAmount("hc"));
         }
 
         [Fact]

@@ -47,23 +47,29 @@ namespace EconomyTests
         }
 
         [Fact]
-        public void AOneTimeItemKeepsItsReceiptAndItsRewardIsUsedFromTheInventory()
+        public void ABoughtStickerSetKeepsItsReceiptAndIsUsedOnceItsRewardIsUsedFromTheInventory()
         {
-            GameStoreItem set = Store.GetItemsForCategory("sticker_sets").Single();
-            var bought = Wait(cb => Store.BuyItems(new[] { new GameStoreBuyOrder(set.Pricings[0], 1) }, cb));
+            GameStoreItem set = StickerUtils.GetStickerSets().Single();
+            Assert.False(StickerUtils.IsStickerSetBought(set));
+            StickerUtils stickers = new GameObject("StickerUtils").AddComponent<StickerUtils>();
+            string error = "none yet";
+            stickers.BuyStickerSet(new List<GameStoreItem> { set }, stickers, (ok, err, redeemers) => error = err);
+            RunUntil(() => error != "none yet");
 
-            Assert.Null(bought.Item1);
-            Assert.True(Store.GameStoreReceipts.ContainsKey(set.Name));
+            Assert.Null(error);
+            Assert.True(StickerUtils.IsStickerSetBoughtAndNotUsed(set));
             Assert.Equal(0, Hub.InventoryManager.GetCount("stc_vireo_gt"));
-            GameStoreItem reward = Store.GetItemsForCategory("sticker_sets_rewards").Single();
-            Assert.Equal(1, Hub.InventoryManager.GetCount(reward.Name));
+            GameStoreItem reward = StickerUtils.GetStickerSetInventoryRewardItems(set).Single();
 
-            Assert.StartsWith("already bought", Wait(cb => Store.BuyItem(new GameStoreBuyOrder(set.Pricings[0]), cb)).Item1);
+            error = "none yet";
+            stickers.BuyStickerSet(new List<GameStoreItem> { set }, stickers, (ok, err, redeemers) => error = err);
+            RunUntil(() => error != "none yet");
+            Assert.StartsWith("already bought", error);
 
             var used = Wait(cb => Store.UseItem(reward, null, cb));
             Assert.Null(used.Item1);
             Assert.Contains(used.Item2, r => r.Type == "car" && r.Data == "car_attribute_kestrel_s");
-            Assert.Equal(0, Hub.InventoryManager.GetCount(reward.Name));
+            Assert.True(StickerUtils.IsStickerSetBoughtAndUsed(set));
             Assert.StartsWith("not enough", Wait(cb => Store.UseItems(new[] { reward }, null, cb)).Item1);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using EB.Sparx;
 using UnityEngine;
@@ -29,10 +30,28 @@ namespace SystemsTests
             RunUntil(() => Hub.State == HubState.Connected);
         }
 
+        Session()
+        {
+            FrameLoop.Reset();
+            RaceDB.Reset();
+            Application.persistentDataPath = Directory.CreateTempSubdirectory("Session-").FullName;
+            Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, Server.Url);
+            new GameObject("Setup").AddComponent<Setup>();
+            RunUntil(() => WindowManager.Instance.IsInStack(FastWindowLayer.Screen, "MainMenu_Screen") && WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen").window.state == Window.State.Open);
+            Hub = Hub.Instance;
+        }
+
+        /// <summary>The whole game as the player starts it (the boot object Setup), up to the main menu.</summary>
+        public static Session StartGame()
+        {
+            return new Session();
+        }
+
         public void Dispose()
         {
             FrameLoop.Reset();
             Server.Dispose();
+            Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, null);
         }
 
         public static void RunUntil(Func<bool> done)
