@@ -9,11 +9,6 @@ namespace EconomyTests
     [Collection("FrameLoop")]
     public class CurrencyStoreTests
     {
-        static bool IsOpen(WindowManager.WindowInfo info)
-        {
-            return info != null && info.window != null && info.window.state == Window.State.Open;
-        }
-
         static CurrencyPackage[] Tiles(WindowManager.WindowInfo store)
         {
             return store.window.GetComponentsInChildren<CurrencyPackage>().Where(p => p.transform.parent.name == "Table").ToArray();
@@ -25,13 +20,13 @@ namespace EconomyTests
             using (Session game = Session.StartGame())
             {
                 WindowManager.WindowInfo store = WindowManager.Instance.Open(FastWindowLayer.Popup, "CurrencyStore_Screen");
-                Session.RunUntil(() => IsOpen(store));
+                Session.RunUntil(() => Session.IsOpen(store));
                 CurrencyPackage tile = Tiles(store).First();
                 Assert.Equal("0.99", EB.Util.FindComponent<UILabel>(tile.gameObject, "ProductCostLabel").text);
 
                 UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(tile.gameObject, "BuyButton").gameObject);
                 WindowManager.WindowInfo popup = null;
-                Session.RunUntil(() => IsOpen(popup = WindowManager.Instance.GetWindow(FastWindowLayer.OverPopup, "Generic_Popup")));
+                Session.RunUntil(() => Session.IsOpen(popup = WindowManager.Instance.GetWindow(FastWindowLayer.OverPopup, "Generic_Popup")));
 
                 Assert.Empty(Tiles(store));
                 Assert.False(BusyBlockerManager.Instance.CheckBlocker(FastBlockerFlag.ServerTransaction));

@@ -154,7 +154,7 @@ namespace SocialTests
 
                 Next(create);
                 WindowManager.WindowInfo popup = null;
-                Session.RunUntil(() => (popup = WindowManager.Instance.GetWindow(FastWindowLayer.OverPopup, "Generic_Popup")) != null && popup.window.state == Window.State.Open);
+                Session.RunUntil(() => Session.IsOpen(popup = WindowManager.Instance.GetWindow(FastWindowLayer.OverPopup, "Generic_Popup")));
                 GameObject toStore = EB.Util.GetObjectExactMatch(popup.window.gameObject, "Button0");
                 UICamera.Click(toStore.GetComponentInChildren<BoxCollider>().gameObject);
                 Session.RunUntil(() => WindowManager.Instance.IsInStack(FastWindowLayer.Popup, "CurrencyStore_Screen"));

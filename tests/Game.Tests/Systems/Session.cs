@@ -37,7 +37,7 @@ namespace SystemsTests
             Application.persistentDataPath = Directory.CreateTempSubdirectory("Session-").FullName;
             Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, Server.Url);
             new GameObject("Setup").AddComponent<Setup>();
-            RunUntil(() => WindowManager.Instance.IsInStack(FastWindowLayer.Screen, "MainMenu_Screen") && WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen").window.state == Window.State.Open);
+            RunUntil(() => IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen")));
             Hub = Hub.Instance;
         }
 
@@ -52,6 +52,12 @@ namespace SystemsTests
             FrameLoop.Reset();
             Server.Dispose();
             Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, null);
+        }
+
+        /// <summary>Whether the window is open and through its setup.</summary>
+        public static bool IsOpen(WindowManager.WindowInfo info)
+        {
+            return info != null && info.window != null && info.window.state == Window.State.Open;
         }
 
         public static void RunUntil(Func<bool> done)
