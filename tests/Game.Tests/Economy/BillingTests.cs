@@ -1,5 +1,6 @@
 using System.Linq;
 using EB.Sparx;
+using SystemsTests;
 using UnityEngine;
 using Xunit;
 
@@ -20,21 +21,14 @@ namespace EconomyTests
             new GameObject("Blockers").AddComponent<BusyBlockerManager>();
             foreach (string label in new[] { "ProductCostLabel", "CostTextLabel", "SalesDescriptionLabel", "RegularPriceLabel", "TimerLabel" })
             {
-                Child(label).AddComponent<UILabel>();
+                View.Child(_bar, label).AddComponent<UILabel>();
             }
-            Child("ClockContainer");
-            Child("BackgroundSprite").AddComponent<UISprite>();
-            _buyButton = Child("BuyButton");
+            View.Child(_bar, "ClockContainer");
+            View.Child(_bar, "BackgroundSprite").AddComponent<UISprite>();
+            _buyButton = View.Child(_bar, "BuyButton");
             _buyButton.AddComponent<BoxCollider>();
             _bar.AddComponent<PackagePurchaseBar>().SetData(Hub.PaymentsManager.Payouts.First(p => p.show && p.valid));
             RunUntil(() => Hub.ApiEndPoint.InFlight == 0);
-        }
-
-        GameObject Child(string name)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(_bar.transform, false);
-            return child;
         }
 
         void Buy()

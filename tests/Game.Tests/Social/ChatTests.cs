@@ -11,23 +11,14 @@ namespace SocialTests
     [Collection("FrameLoop")]
     public class ChatTests
     {
-        static GameObject Child(GameObject parent, string name)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
         /// <summary>The chat window's public panel, set to the room as the window shows one.</summary>
         static Chat.ChatPublic Panel(ChatRoom room)
         {
             GameObject panel = new GameObject("ChatPublic");
-            GameObject list = Child(panel, "ChatScrollView");
-            list.AddComponent<UIPanel>();
-            list.AddComponent<UIScrollView>();
-            GameObject template = Child(list, "Template");
-            Child(template, "text").AddComponent<UILabel>();
-            Child(template, "InputHandler").AddComponent<BoxCollider>();
+            GameObject list = View.Child(panel, "ChatScrollView", typeof(UIPanel), typeof(UIScrollView));
+            GameObject template = View.Child(list, "Template");
+            View.Child(template, "text", typeof(UILabel));
+            View.Child(template, "InputHandler", typeof(BoxCollider));
             template.AddComponent<Chat.ChatItem>();
             list.AddComponent<DynamicScrollView>();
             Chat.ChatPublic chat = panel.AddComponent<Chat.ChatPublic>();

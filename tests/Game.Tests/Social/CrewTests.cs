@@ -1,4 +1,3 @@
-using System;
 using System.Text.Json.Nodes;
 using EB.Sparx;
 using SystemsTests;
@@ -11,27 +10,16 @@ namespace SocialTests
     [Collection("FrameLoop")]
     public class CrewTests
     {
-        static GameObject Child(GameObject parent, string name, params Type[] components)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            foreach (Type component in components)
-            {
-                child.AddComponent(component);
-            }
-            return child;
-        }
-
         /// <summary>A row of the crew's member list in edit mode, showing the member with uid.</summary>
         static AllianceMemberListItemEdit MemberRow(AlliancesManager alliances, long uid, EB.Action<string, string, AlliancesDB> done)
         {
             GameObject row = new GameObject("Row");
-            Child(row, "AlignLeft", typeof(AlignUIElements));
-            Child(row, "AlignRight", typeof(AlignUIElements));
+            View.Child(row, "AlignLeft", typeof(AlignUIElements));
+            View.Child(row, "AlignRight", typeof(AlignUIElements));
             foreach (string button in new[] { "Remove_Button", "Promote_Button", "Demote_Button" })
             {
-                GameObject go = Child(row, button);
-                Child(go, "Collider", typeof(BoxCollider));
+                GameObject go = View.Child(row, button);
+                View.Child(go, "Collider", typeof(BoxCollider));
                 go.AddComponent<SharedComponentButtonInputHandler>();
             }
             AllianceMemberListItemEdit item = row.AddComponent<AllianceMemberListItemEdit>();
