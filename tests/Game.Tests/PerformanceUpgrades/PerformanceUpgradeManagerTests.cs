@@ -1,12 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using EB.Sparx;
 using PerformanceUpgrades;
 using UnityEngine;
+using SystemsTests;
 using Xunit;
 using Category = PerformanceUpgrades.PerformanceUpgradeManager.UPGRADE_CATEGORY;
 using PurchaseType = PerformanceUpgrades.PerformanceUpgradeManager.PURCHASE_TYPE;
@@ -17,7 +16,7 @@ namespace PerformanceUpgradeTests
     [Collection("FrameLoop")]
     public class PerformanceUpgradeManagerTests : IDisposable
     {
-        readonly SparxServer.Server _server = new SparxServer.Server(0);
+        readonly Session _session = new Session(typeof(OwnedCarsManager), typeof(PerformanceUpgradeManager));
         readonly Hub _hub;
         readonly PerformanceUpgradeManager _manager;
         readonly string _carId;
@@ -25,14 +24,7 @@ namespace PerformanceUpgradeTests
 
         public PerformanceUpgradeManagerTests()
         {
-            FrameLoop.Reset();
-            Config config = new Config { ApiUrl = _server.Url, AsyncPollSeconds = 0f };
-            config.SubSystems.Add(typeof(OwnedCarsManager));
-            config.SubSystems.Add(typeof(PerformanceUpgradeManager));
-            _hub = new GameObject("Setup").AddComponent<Hub>();
-            _hub.Initialize(config);
-            _hub.Connect();
-            RunUntil(() => _hub.GetManager<PerformanceUpgradeManager>().State == SubSystemState.Connected);
+            _hub = _session.Hub;
             _manager = PerformanceUpgradeManager.Instance;
             _manager.OnUpgradeTransactionComplete += _completed.Add;
             _carId = EB.Dot.String("carId", EB.Dot.Array("cars", _hub.LoginManager.LoginData, null)[0], null);
@@ -40,19 +32,7 @@ namespace PerformanceUpgradeTests
 
         public void Dispose()
         {
-            FrameLoop.Reset();
-            _server.Dispose();
-        }
-
-        static void RunUntil(Func<bool> done)
-        {
-            Stopwatch clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
-                FrameLoop.Step(0.02f);
-                Thread.Sleep(1);
-            }
+            _session.Dispose();
         }
 
         // A debug route, as the debug menu calls it.
@@ -62,7 +42,7 @@ namespace PerformanceUpgradeTests
             foreach (DictionaryEntry entry in data) request.AddData((string)entry.Key, entry.Value);
             Response response = null;
             _hub.ApiEndPoint.Service(request, r => response = r);
-            RunUntil(() => response != null);
+            Session.RunUntil(() => response != null);
             Assert.True(response.sucessful, "" + response.error);
         }
 
@@ -73,7 +53,7 @@ namespace PerformanceUpgradeTests
             EB.Action<string, CarUpgradeTransaction> done = (err, t) => { error = err; transaction = t; };
             if (stage) _manager.PurchaseStageUpgrade(_carId, Category.TOP_SPEED, type, false, isDryRun, done);
             else _manager.PurchasePartUpgrade(_carId, Category.TOP_SPEED, type, false, isDryRun, done);
-            RunUntil(() => error != "none");
+            Session.RunUntil(() => error != "none");
             Assert.Null(error);
             return transaction;
         }
@@ -134,7 +114,7 @@ namespace PerformanceUpgradeTests
             Assert.True(transaction.TransactionComplete);
             Assert.True(_manager.MechanicsManager.IsMechanicUpgrading(_carId, Category.TOP_SPEED));
             Assert.Equal(0, (int)TopSpeed.CurrentProgress);
-            RunUntil(() => !_manager.MechanicsManager.IsMechanicUpgrading(_carId, Category.TOP_SPEED));
+            Session.RunUntil(() => !_manager.MechanicsManager.IsMechanicUpgrading(_carId, Category.TOP_SPEED));
             Assert.Equal(1, (int)TopSpeed.CurrentProgress);
         }
 
@@ -144,13 +124,13 @@ namespace PerformanceUpgradeTests
             Post("/performance_upgrades/unittest-addpart", new Hashtable { { "upgradePart", "1_engine_0" }, { "quantity", 3 } });
             CombineInventoryPartTransaction combined = null;
             _manager.CombineInventoryPart("1_engine_1", (err, t) => combined = t);
-            RunUntil(() => combined != null);
+            Session.RunUntil(() => combined != null);
             Assert.True(combined.TransactionComplete);
             Assert.True(TopSpeed.HasInventoryItemForNextStage);
 
             combined = null;
             _manager.CombineInventoryPart("1_engine_1", (err, t) => combined = t);
-            RunUntil(() => combined != null);
+            Session.RunUntil(() => combined != null);
             Assert.False(combined.TransactionComplete);
             Assert.Equal(CombineInventoryPartTransaction.TransactionFailureReason.INSUFFICIENT_PARTS, combined.FailReason);
         }
@@ -160,7 +140,7 @@ namespace PerformanceUpgradeTests
         {
             List<RedeemerItem> redeemers = null;
             _manager.SalvageCars(new[] { _carId }, (err, items) => redeemers = items);
-            RunUntil(() => redeemers != null);
+            Session.RunUntil(() => redeemers != null);
 
             Assert.DoesNotContain(_carId, OwnedCarsManager.Instance.OwnedCarIds);
             Assert.All(redeemers, item => Assert.StartsWith("1_", item.Data));

@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
+using SystemsTests;
 using UnityEngine;
 using Xunit;
 
@@ -11,39 +9,16 @@ namespace PerformanceUpgradeTests
     [Collection("FrameLoop")]
     public class PerformanceUpgradesScreenTests : IDisposable
     {
-        readonly SparxServer.Server _server = new SparxServer.Server(0);
-
-        public PerformanceUpgradesScreenTests()
-        {
-            FrameLoop.Reset();
-            RaceDB.Reset();
-            Application.persistentDataPath = Directory.CreateTempSubdirectory("PerformanceUpgradesScreenTests-").FullName;
-            Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, _server.Url);
-            new GameObject("Setup").AddComponent<Setup>();
-        }
+        readonly Session _game = Session.StartGame();
 
         public void Dispose()
         {
-            FrameLoop.Reset();
-            _server.Dispose();
-            Environment.SetEnvironmentVariable(Setup.ApiUrlSetting, null);
-        }
-
-        static void RunUntil(Func<bool> done)
-        {
-            Stopwatch clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed < TimeSpan.FromSeconds(10), "timed out");
-                FrameLoop.Step(0.02f);
-                Thread.Sleep(1);
-            }
+            _game.Dispose();
         }
 
         static bool IsOpen(WindowManager.WindowLayer layer, string name)
         {
-            WindowManager.WindowInfo info = WindowManager.Instance.GetWindow(layer, name);
-            return info != null && info.window.state == Window.State.Open;
+            return Session.IsOpen(WindowManager.Instance.GetWindow(layer, name));
         }
 
         static void Click(string screen, string button)
@@ -55,17 +30,16 @@ namespace PerformanceUpgradeTests
         [Fact]
         public void TheGaragePerformanceButtonOpensTheUpgradesScreenAndBackReturnsToTheGarage()
         {
-            RunUntil(() => IsOpen(FastWindowLayer.Screen, "MainMenu_Screen"));
             Click("MainMenu_Screen", "ButtonGarage");
-            RunUntil(() => IsOpen(FastWindowLayer.Screen, "Garage_Screen") && WindowManager.Instance.GetWindow(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
+            Session.RunUntil(() => IsOpen(FastWindowLayer.Screen, "Garage_Screen") && WindowManager.Instance.GetWindow(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
 
             Click("Garage_Screen", "ButtonPerformance");
-            RunUntil(() => IsOpen(FastWindowLayer.Screen, "PerformanceUpgrades_Screen"));
+            Session.RunUntil(() => IsOpen(FastWindowLayer.Screen, "PerformanceUpgrades_Screen"));
             // The screen picks the part it recommends and shows it in the part overlay.
             Assert.True(WindowManager.Instance.IsInStack(FastWindowLayer.Overlay, "PerformanceUpgradePart_Overlay"));
 
             WindowManager.Instance.HandleBackButton();
-            RunUntil(() => WindowManager.Instance.Peek(FastWindowLayer.Screen).name == "Garage_Screen" && IsOpen(FastWindowLayer.Screen, "Garage_Screen"));
+            Session.RunUntil(() => WindowManager.Instance.Peek(FastWindowLayer.Screen).name == "Garage_Screen" && IsOpen(FastWindowLayer.Screen, "Garage_Screen"));
             Assert.False(WindowManager.Instance.IsInStack(FastWindowLayer.Overlay, "PerformanceUpgradePart_Overlay"));
         }
     }
