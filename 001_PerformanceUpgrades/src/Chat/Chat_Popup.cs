@@ -6,7 +6,8 @@ namespace Chat
     /// <summary>
     /// The chat window: a public room (the world room or the crew's) in its ChatPublic panel, a
     /// conversation with a friend in its ChatPrivate panel, and the chat bar ("ChatBar") whose input
-    /// sends its text to the panel shown when submitted. Opened with an InitInfo naming the room to
+    /// sends its text to the panel shown when submitted, and beside them the inbox of messages
+    /// (AnnouncementsInbox: a message opens its popup). Opened with an InitInfo naming the room to
     /// show (the world room when it names none the player is in).
     /// </summary>
     public class Chat_Popup : Window
@@ -26,6 +27,7 @@ namespace Chat
 
         ChatPublic _public;
         ChatPrivate _private;
+        AnnouncementsInbox _inbox;
         GameObject _chatBar;
         UIInput _input;
         ChatState _state;
@@ -35,6 +37,7 @@ namespace Chat
             InitInfo initInfo = windowInfo.initData != null ? windowInfo.initData.data as InitInfo : null;
             _public = EB.Util.FindComponent<ChatPublic>(gameObject);
             _private = EB.Util.FindComponent<ChatPrivate>(gameObject);
+            _inbox = EB.Util.FindComponent<AnnouncementsInbox>(gameObject);
             _chatBar = EB.Util.GetObjectExactMatch(gameObject, "ChatBar");
             _input = EB.Util.FindComponent<UIInput>(_chatBar);
             if (_input != null)
@@ -44,6 +47,7 @@ namespace Chat
 
             _public.Setup(this);
             _private.Setup(this, ShowDefaultRoom);
+            _inbox.Setup(this);
             ChatRoom room = initInfo != null ? Hub.Instance.ChatManager.GetRoom(initInfo.chatRoom) : null;
             if (room != null)
             {
@@ -60,6 +64,7 @@ namespace Chat
         {
             _public.Shutdown();
             _private.Shutdown();
+            _inbox.Shutdown();
             base.TeardownWindow();
         }
 
