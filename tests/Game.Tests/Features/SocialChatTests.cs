@@ -5,6 +5,7 @@ using SocialTests;
 using SystemsTests;
 using UnityEngine;
 using Xunit;
+using static FeatureTests.SocialTopBar;
 
 namespace FeatureTests
 {
@@ -19,22 +20,10 @@ namespace FeatureTests
             _game.Dispose();
         }
 
-        static WindowManager.WindowInfo Window(WindowManager.WindowLayer layer, string name)
-        {
-            return WindowManager.Instance.GetWindow(layer, name);
-        }
-
-        static void Click(GameObject parent, string name)
-        {
-            UICamera.Click(EB.Util.GetObjectExactMatch(parent, name).GetComponentInChildren<BoxCollider>().gameObject);
-        }
-
         /// <summary>From the main menu to the garage, then the top bar's chat button.</summary>
         static Chat.Chat_Popup OpenChat()
         {
-            Click(Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
-            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "TopBar_Overlay")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
-            Click(Window(FastWindowLayer.Overlay, "TopBar_Overlay").screenObject, "Chat");
+            Tap("Chat");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "Chat_Popup")));
             return (Chat.Chat_Popup)Window(FastWindowLayer.Popup, "Chat_Popup").window;
         }

@@ -1,0 +1,28 @@
+using SystemsTests;
+using UnityEngine;
+
+namespace FeatureTests
+{
+    /// <summary>The player's way to the top bar (main menu → garage) and taps on windows' parts.</summary>
+    static class SocialTopBar
+    {
+        public static WindowManager.WindowInfo Window(WindowManager.WindowLayer layer, string name)
+        {
+            return WindowManager.Instance.GetWindow(layer, name);
+        }
+
+        /// <summary>Taps the named object below parent (its collider).</summary>
+        public static void Click(GameObject parent, string name)
+        {
+            UICamera.Click(EB.Util.GetObjectExactMatch(parent, name).GetComponentInChildren<BoxCollider>().gameObject);
+        }
+
+        /// <summary>From the main menu to the garage; then taps the top bar's button.</summary>
+        public static void Tap(string button)
+        {
+            Click(Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "TopBar_Overlay")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
+            Click(Window(FastWindowLayer.Overlay, "TopBar_Overlay").screenObject, button);
+        }
+    }
+}
