@@ -65,7 +65,15 @@ namespace Chat
             _public.Shutdown();
             _private.Shutdown();
             _inbox.Shutdown();
+            FastUtils.ActivateGameCamera(true);
             base.TeardownWindow();
+        }
+
+        /// <summary>The top bar opens the window behind the full-screen blocker (game camera off); it lifts once the window is ready.</summary>
+        protected override void WindowReady()
+        {
+            FullScreenBlocker.Hide(0.25f);
+            base.WindowReady();
         }
 
         public void EnableChatBar(bool enable)
