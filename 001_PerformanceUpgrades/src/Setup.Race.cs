@@ -45,11 +45,11 @@ public partial class Setup
         RaceManager raceManager = RaceManager.Instance;
         raceManager.ResetReferences(null);
         RaceDB.RaceData raceData = RaceDB.GetRaceData(Profile.Instance.CurrentRaceId);
-        GameObject level = (GameObject)Instantiate(Resources.Load("Tracks/" + raceData.SceneName));
+        GameObject level = LoadRaceLevel(raceData.SceneName);
         _raceObjects.Add(level);
         // A car's root is its locator, whose tag tells the player's car from the opponent's.
-        AddLocator(level, "LOCATOR_PLAYER", "Player");
-        AddLocator(level, "OPPONENT_LOCATOR", "AI");
+        AddLocator(level, "LOCATOR_PLAYER");
+        AddLocator(level, "OPPONENT_LOCATOR");
         // The level's Awake and Start run before the track is set up.
         yield return null;
 
@@ -58,7 +58,6 @@ public partial class Setup
         track.SetFinishSplineTime();
         track.InitializeLaneLockList();
         track.LevelFinishedLoading = true;
-        track.Spline.NormalizeSplinesAsync();
 
         raceManager.GameState = RaceManager.GAME_STATE.IN_RACE;
         raceManager.CameraManager = level.GetComponentInChildren<GameplayCameraManager>();
@@ -68,6 +67,8 @@ public partial class Setup
         yield return StartCoroutine(SpawnCar(levelSequences, 1, "OPPONENT_LOCATOR"));
 
         raceManager.InitializeRace();
+        // Normalizing reads the race's type, which InitializeRace gives RaceManager.
+        track.Spline.NormalizeSplinesAsync();
         raceManager.RunPostInitialize();
         if (raceData.TrafficLevel != TrafficManager.TrafficLevel.NONE && track._trafficManager != null)
         {
@@ -79,12 +80,44 @@ public partial class Setup
         WindowManager.Instance.Open(FastWindowLayer.Screen, "HudUI");
     }
 
-    void AddLocator(GameObject level, string name, string tag)
+    void AddLocator(GameObject level, string name)
     {
         GameObject locator = EB.Util.GetObjectExactMatch(level, name);
         locator.transform.parent = null;
-        locator.tag = tag;
         _raceObjects.Add(locator);
+    }
+
+    /// <summary>
+    /// A new copy of the race level as the scene held it. Its view gives each AiSpline's nodes and lanes
+    /// (the "Lane" objects below it, at their sideways offsets); the lane splines, which the editor baked
+    /// into the scene, are built from them with the spline's own FixSpline.
+    /// </summary>
+    public static GameObject LoadRaceLevel(string sceneName)
+    {
+        GameObject asset = (GameObject)Resources.Load("Tracks/" + sceneName);
+        foreach (AiSpline spline in asset.GetComponentsInChildren<AiSpline>(true))
+        {
+            if (spline.Lanes != null)
+            {
+                continue;
+            }
+            List<AiSpline.Lane> lanes = new List<AiSpline.Lane>();
+            foreach (Transform child in spline.transform)
+            {
+                if (child.name == "Lane")
+                {
+                    lanes.Add(new AiSpline.Lane { Offset = child.localPosition.x, ParentAiSpline = spline });
+                }
+            }
+            spline.MainLane = new AiSpline.Lane { ParentAiSpline = spline };
+            spline.Lanes = lanes.ToArray();
+        }
+        GameObject level = (GameObject)Instantiate(asset);
+        foreach (AiSpline spline in level.GetComponentsInChildren<AiSpline>(true))
+        {
+            spline.FixSpline();
+        }
+        return level;
     }
 
     // One car, as the level's "Spawn Car" action did: playerType 0 is the local player, 1 the AI.

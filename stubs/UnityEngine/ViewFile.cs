@@ -7,6 +7,9 @@
 // List field takes several paths separated by ';'. A field of enum, bool, number or string type takes the literal
 // value instead (Comp(mode=ONCE, loop=true, speed=1.5, key=ID_TITLE)), and an item of a plain class with a string
 // field Name is made new with that name (UITransition(Transitions=In;Out) gives two empty transitions).
+// After the name an object may have a place and a tag, each a word with its values in parentheses:
+//   AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
+// at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,7 +44,9 @@ namespace UnityEngine
                 if (text.Length == 0 || text.StartsWith("#")) continue;
                 int depth = (line.Length - line.TrimStart(' ').Length) / 2;
                 int colon = text.IndexOf(':');
-                string name = (colon < 0 ? text : text.Substring(0, colon)).Trim();
+                string head = (colon < 0 ? text : text.Substring(0, colon)).Trim();
+                int space = head.IndexOf(' ');
+                string name = space < 0 ? head : head.Substring(0, space);
                 GameObject go = new GameObject(name, false);
                 if (depth == 0)
                 {
@@ -65,10 +70,40 @@ namespace UnityEngine
                     open.RemoveRange(depth, open.Count - depth);
                 }
                 open.Add(go);
+                if (space >= 0) Place(go, head.Substring(space), source, n + 1);
                 if (colon >= 0) AddComponents(go, text.Substring(colon + 1), bindings, source, n + 1);
             }
             foreach (Binding b in bindings) Bind(b, source);
             return root;
+        }
+
+        // The words after the name: at(x, y, z), rot(x, y, z), tag(T).
+        static void Place(GameObject go, string words, string source, int line)
+        {
+            foreach (string word in words.Split(new[] { ')' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int paren = word.IndexOf('(');
+                string key = paren < 0 ? word.Trim() : word.Substring(0, paren).Trim();
+                if (key.Length == 0) continue;
+                string value = paren < 0 ? "" : word.Substring(paren + 1).Trim();
+                if (key == "tag")
+                {
+                    go.tag = value;
+                    continue;
+                }
+                string[] parts = value.Split(',');
+                float x, y, z;
+                if ((key != "at" && key != "rot") || parts.Length != 3
+                    || !float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                    || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+                    || !float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+                {
+                    Debug.LogError(source + ":" + line + ": '" + word.Trim() + ")' is no at(x, y, z), rot(x, y, z) or tag(T)");
+                    continue;
+                }
+                if (key == "at") go.transform.localPosition = new Vector3(x, y, z);
+                else go.transform.localEulerAngles = new Vector3(x, y, z);
+            }
         }
 
         static void AddComponents(GameObject go, string list, List<Binding> bindings, string source, int line)
