@@ -97,7 +97,7 @@ public partial class Setup
         GameObject asset = (GameObject)Resources.Load("Tracks/" + sceneName);
         foreach (AiSpline spline in asset.GetComponentsInChildren<AiSpline>(true))
         {
-            if (spline.Lanes != null)
+            if (spline.Lanes != null && spline.Lanes.Length > 0)
             {
                 continue;
             }
