@@ -61,19 +61,20 @@ public partial class Setup
 
         raceManager.GameState = RaceManager.GAME_STATE.IN_RACE;
         raceManager.CameraManager = level.GetComponentInChildren<GameplayCameraManager>();
+        // The race's data comes first: the cars are set up from it.
+        raceManager.InitializeRace();
+        track.Spline.NormalizeSplinesAsync();
 
         EB.Sequence.Component levelSequences = level.GetComponent<EB.Sequence.Component>();
         yield return StartCoroutine(SpawnCar(levelSequences, 0, "LOCATOR_PLAYER"));
         yield return StartCoroutine(SpawnCar(levelSequences, 1, "OPPONENT_LOCATOR"));
+        raceManager.CameraManager.SetTarget(raceManager.PlayerAnimNode, false);
 
-        raceManager.InitializeRace();
-        // Normalizing reads the race's type, which InitializeRace gives RaceManager.
-        track.Spline.NormalizeSplinesAsync();
         raceManager.RunPostInitialize();
         if (raceData.TrafficLevel != TrafficManager.TrafficLevel.NONE && track._trafficManager != null)
         {
             track._trafficManager._playerAiDriver = raceManager.LocalAiDriver;
-            track._trafficManager.InitializeTraffic(true, true);
+            track._trafficManager.InitializeTraffic(false, true);
         }
 
         LoadingScreenManager.Instance.HideLoadingScreen(RaceLoadingReason);
