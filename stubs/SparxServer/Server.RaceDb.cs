@@ -63,7 +63,7 @@ namespace SparxServer
         }
 
         // {id, won, raceTimes, raceBonusMultiplier, carId} → the race's win or loss rewards (times the multiplier),
-        // added to the player's resources, and the races and chapters now open.
+        // added to the player's resources (and pushed to the client), and the races and chapters now open.
         [Route("POST", "/racedb/raceCompleted")]
         JsonNode RaceCompleted(Call call)
         {
@@ -78,6 +78,8 @@ namespace SparxServer
             bool wonBefore;
             call.Player.CompletedRaces.TryGetValue(raceId, out wonBefore);
             call.Player.CompletedRaces[raceId] = won || wonBefore;
+            string result = won ? "twn" : "tls";
+            call.Player.Stats[result] = call.Player.Stats.GetValueOrDefault(result) + 1;
 
             JsonObject rewards = new JsonObject
             {
@@ -86,6 +88,7 @@ namespace SparxServer
                 ["sc"] = Reward(call.Player, "sc", race, won ? "scw" : "scl", multiplier),
                 ["hc"] = won ? Reward(call.Player, "hc", race, "hc", 1) : 0,
             };
+            ResourcesChanged(call.Player, "xp", "up", "sc", "hc");
             return new JsonObject
             {
                 ["raceRewards"] = rewards,
