@@ -1,0 +1,78 @@
+using RaceTests;
+using UnityEngine;
+using Xunit;
+
+namespace PlayTests
+{
+    /// <summary>The cars of a race driven by the first commit's drivetrain on the engine stand-in's flat ground.</summary>
+    [Collection("FrameLoop")]
+    public class DrivingTests
+    {
+        const string NeedsCarData = "needs the car views' wheel places and differential ratio (Resources/cars) and a NOS gear ratio of 1 in the seed's car rows";
+
+        [Fact(Skip = NeedsCarData)]
+        public void AfterTheStartTheThrottleDrivesThePlayersCarUpItsLaneAndTheShifterPutsItInSecondGear()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                session.Load("story_1_1");
+                RaceManager race = RaceManager.Instance;
+                CarEngine engine = race.LocalPlayerCarEngine;
+                Transform car = race.PlayerCarGameObject.transform;
+
+                // Until the start the car stands on its wheels at the line, the engine running.
+                engine.ToggleEngineOn(true);
+                RaceSession.Run(1f);
+                Vector3 start = car.position;
+                Assert.InRange(start.y, 0f, 0.5f);
+
+                session.Start();
+                RaceSession.Run(6f);
+
+                // The launch leaves the throttle open: the car has gone up its lane, gaining speed, its clock running.
+                Assert.Equal(1f, engine.Throttle);
+                Assert.InRange(car.position.z - start.z, 10f, 150f);
+                Assert.InRange(car.position.x - start.x, -0.3f, 0.3f);
+                Assert.InRange(car.position.y, 0f, 0.5f);
+                float speed = car.GetComponent<Rigidbody>().velocity.z;
+                Assert.True(speed > 3f, "speed " + speed);
+                Assert.InRange(race.LocalPlayerController.TotalRaceTime, 5.5f, 6.5f);
+                RaceSession.Run(1f);
+                Assert.True(car.GetComponent<Rigidbody>().velocity.z > speed);
+
+                // The HUD's shifter.
+                int gear = engine.Gear;
+                engine.ShiftUp();
+                RaceSession.Run(1f);
+                Assert.Equal(gear + 1, engine.Gear);
+            }
+        }
+
+        [Fact(Skip = NeedsCarData)]
+        public void TheHudsLaneChangeSteersThePlayersCarOntoTheNextLaneOfTheSpline()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                // A street race (the second story race, open once the first is won): the drivers steer.
+                session.Win("story_1_1");
+                session.Load("story_1_2");
+                session.Start();
+                RaceManager race = RaceManager.Instance;
+                AiDriver driver = race.LocalAiDriver;
+                AiSpline spline = TrackGenerator.Instance.Spline;
+                Transform car = race.PlayerCarGameObject.transform;
+                RaceSession.Run(3f);
+                int lane = driver.CurrentLane;
+
+                driver.ChangeLaneLeft();
+                RaceSession.Run(8f);
+
+                // The driver took the next lane to the left and the car follows it along the spline.
+                Assert.Equal(lane - 1, driver.CurrentLane);
+                Vector3 onLane = spline.GetPosition(driver.ActualMainSplineTime, driver.CurrentLane);
+                Assert.True(Vector3.Distance(onLane, new Vector3(car.position.x, onLane.y, car.position.z)) < 0.6f, "car at " + car.position + ", lane at " + onLane);
+                Assert.True(car.position.z > 40f);
+            }
+        }
+    }
+}
