@@ -8,7 +8,7 @@ namespace PlayTests
     [Collection("FrameLoop")]
     public class DrivingTests
     {
-        const string NeedsCarData = "needs the car views' wheel places and differential ratio (Resources/cars) and a NOS gear ratio of 1 in the seed's car rows";
+        internal const string NeedsCarData = "needs the car views' wheel places and differential ratio (Resources/cars) and a NOS gear ratio of 1 in the seed's car rows";
 
         [Fact(Skip = NeedsCarData)]
         public void AfterTheStartTheThrottleDrivesThePlayersCarUpItsLaneAndTheShifterPutsItInSecondGear()

@@ -1,0 +1,41 @@
+using RaceTests;
+using UnityEngine;
+using Xunit;
+
+namespace PlayTests
+{
+    /// <summary>A drift race: DriftAiDriver moves the car along the drift spline of the level (no physics).</summary>
+    [Collection("FrameLoop")]
+    public class DriftTests
+    {
+        [Fact(Skip = DrivingTests.NeedsCarData)]
+        public void TheDriftDriverTakesThePlayersCarAlongTheSplineThroughItsFirstCorner()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                // The drift race opens with the second chapter, once the first chapter's two races are won.
+                session.Win("story_1_1");
+                RaceSession.RunUntil(() => RaceDB.GetRaceData("story_1_2") != null);
+                session.Win("story_1_2");
+                session.Load("story_2_1");
+                RaceManager race = RaceManager.Instance;
+                AiSpline spline = TrackGenerator.Instance.Spline;
+                Assert.IsType<DriftAiDriver>(race.LocalAiDriver);
+                // The city_hills road turns right, left and right: the drift spline finds its three corners.
+                Assert.Equal(3, spline.GetComponent<DriftSpline>()._corners.Count);
+
+                session.Start();
+                RaceSession.Run(22f);
+
+                // Past the first corner (a right turn to the east), the car is on the spline where its driver is.
+                DriftAiDriver driver = (DriftAiDriver)race.LocalAiDriver;
+                Transform car = race.PlayerCarGameObject.transform;
+                float time = driver.ActualMainSplineTime;
+                Assert.InRange(time * spline.SplineLength, 230f, 400f);
+                Assert.True(Vector3.Distance(spline.GetPosition(time), car.position) < 0.5f, "car at " + car.position);
+                Assert.True(car.forward.x > 0.9f, "heading " + car.forward);
+                Assert.True(car.position.x > 40f);
+            }
+        }
+    }
+}
