@@ -28,10 +28,9 @@ namespace JoinTests
         [Fact]
         public void PurchaseConfirmationGetsReadyWhenItsViewNamesTheInTransition()
         {
-            // The shipped view, its UITransition given the In and Out transitions.
-            string view = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "VisualUpgradesPurchaseConfirmation_Popup.txt"));
-            File.WriteAllText(Path.Combine(_root, "VisualUpgradesPurchaseConfirmation_Popup.txt"),
-                view.Replace("UITransition", "UITransition(Transitions=In;Out)"));
+            // The shipped view, whose UITransition names the In and Out transitions.
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Resources", "VisualUpgradesPurchaseConfirmation_Popup.txt"),
+                Path.Combine(_root, "VisualUpgradesPurchaseConfirmation_Popup.txt"));
             WindowManager windows = new GameObject("Setup").AddComponent<WindowManager>();
             bool ready = false;
             WindowManager.WindowInfo info = windows.Open(FastWindowLayer.Popup, "VisualUpgradesPurchaseConfirmation_Popup");
