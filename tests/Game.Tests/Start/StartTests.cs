@@ -78,6 +78,41 @@ namespace StartTests
             Assert.NotNull(state);
             Assert.Equal("Garage_Screen", WindowManager.Instance.Peek(FastWindowLayer.Screen).name);
             Assert.True(WindowManager.Instance.IsInStack(FastWindowLayer.Overlay, "TopBar_Overlay"));
+
+            // The garage car is built, and the loading screen goes once the camera is in the garage.
+            RunUntil(() => _screens.Contains("Loading_Screen closed"));
+            GameObject car = RaceManager.Instance.PlayerCarGameObject;
+            Assert.Equal("car_0", car.name);
+            // Its torque curve, topped up by the car's tuning, peaks at the torque of its car data.
+            Assert.Equal(CarDB.GetCarMetaData(Profile.Instance.Recipe.hash).maxTorque, car.GetComponent<CarEngine>().CarTorque.MaxTorqueInFtLb, 1);
+        }
+
+        [Fact]
+        public void FourFingersOpenTheDebugMenuWhenEnabledAndItsButtonAddsHardCurrencyOnTheServer()
+        {
+            RunUntil(() => IsOpen("MainMenu_Screen"));
+            long hc = Hub.Instance.ResourcesManager.GetAmount("hc");
+            Input.touches = new Touch[4];
+            FrameLoop.Step(0.02f);
+            Assert.False(DebugMenu.Show);
+
+            DebugSettings.EnableDebugMenu = true;
+            try
+            {
+                FrameLoop.Step(0.02f);
+                Input.touches = null;
+                Assert.True(DebugMenu.Show);
+                FrameLoop.PressGuiButton("Resources");
+                FrameLoop.Step(0.02f);
+                FrameLoop.PressGuiButton("Add Hard Currency");
+                RunUntil(() => Hub.Instance.ResourcesManager.GetAmount("hc") > hc);
+            }
+            finally
+            {
+                DebugSettings.EnableDebugMenu = false;
+                DebugMenu.Show = false;
+                Input.touches = null;
+            }
         }
     }
 }
