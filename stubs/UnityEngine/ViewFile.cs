@@ -10,6 +10,9 @@
 // AnimationCurve field takes its keys as time:value pairs separated by ';', with smooth tangents as AddKey gives
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name.
+// After the name an object may have a place and a tag, each a word with its values in parentheses:
+//   AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
+// at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,7 +47,9 @@ namespace UnityEngine
                 if (text.Length == 0 || text.StartsWith("#")) continue;
                 int depth = (line.Length - line.TrimStart(' ').Length) / 2;
                 int colon = text.IndexOf(':');
-                string name = (colon < 0 ? text : text.Substring(0, colon)).Trim();
+                string head = (colon < 0 ? text : text.Substring(0, colon)).Trim();
+                int space = head.IndexOf(' ');
+                string name = space < 0 ? head : head.Substring(0, space);
                 GameObject go = new GameObject(name, false);
                 if (depth == 0)
                 {
@@ -68,10 +73,40 @@ namespace UnityEngine
                     open.RemoveRange(depth, open.Count - depth);
                 }
                 open.Add(go);
+                if (space >= 0) Place(go, head.Substring(space), source, n + 1);
                 if (colon >= 0) AddComponents(go, text.Substring(colon + 1), bindings, source, n + 1);
             }
             foreach (Binding b in bindings) Bind(b, source);
             return root;
+        }
+
+        // The words after the name: at(x, y, z), rot(x, y, z), tag(T).
+        static void Place(GameObject go, string words, string source, int line)
+        {
+            foreach (string word in words.Split(new[] { ')' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int paren = word.IndexOf('(');
+                string key = paren < 0 ? word.Trim() : word.Substring(0, paren).Trim();
+                if (key.Length == 0) continue;
+                string value = paren < 0 ? "" : word.Substring(paren + 1).Trim();
+                if (key == "tag")
+                {
+                    go.tag = value;
+                    continue;
+                }
+                string[] parts = value.Split(',');
+                float x, y, z;
+                if ((key != "at" && key != "rot") || parts.Length != 3
+                    || !float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                    || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+                    || !float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+                {
+                    Debug.LogError(source + ":" + line + ": '" + word.Trim() + ")' is no at(x, y, z), rot(x, y, z) or tag(T)");
+                    continue;
+                }
+                if (key == "at") go.transform.localPosition = new Vector3(x, y, z);
+                else go.transform.localEulerAngles = new Vector3(x, y, z);
+            }
         }
 
         static void AddComponents(GameObject go, string list, List<Binding> bindings, string source, int line)
