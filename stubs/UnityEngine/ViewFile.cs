@@ -6,7 +6,9 @@
 // object itself, ".." its parent): the GameObject, its Transform, or its component of the field's type; an array or
 // List field takes several paths separated by ';'. A field of enum, bool, number or string type takes the literal
 // value instead (Comp(mode=ONCE, loop=true, speed=1.5, key=ID_TITLE)), and an item of a plain class with a string
-// field Name is made new with that name (UITransition(Transitions=In;Out) gives two empty transitions). An
+// field Name is made new with that name (UITransition(Transitions=In;Out) gives two empty transitions); braces after
+// the name fill its array of such items the same way (Transitions=Move{Moveup};Flying{Scaler;Alpha} gives the
+// transitions their named, empty tracks). An
 // AnimationCurve field takes its keys as time:value pairs separated by ';', with smooth tangents as AddKey gives
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name.
@@ -206,14 +208,30 @@ namespace UnityEngine
                 field.SetValue(b.Target, Resolve(b, b.Paths, fieldType, source));
                 return;
             }
-            string[] paths = b.Paths.Split(';');
-            IList list = fieldType.IsArray ? (IList)Array.CreateInstance(element, paths.Length) : (IList)Activator.CreateInstance(fieldType);
-            for (int i = 0; i < paths.Length; i++)
+            field.SetValue(b.Target, ResolveList(b, b.Paths, fieldType, element, source));
+        }
+
+        static IList ResolveList(Binding b, string paths, Type listType, Type element, string source)
+        {
+            List<string> items = new List<string>();
+            int depth = 0, start = 0;
+            for (int i = 0; i <= paths.Length; i++)
             {
-                object value = Resolve(b, paths[i].Trim(), element, source);
-                if (fieldType.IsArray) list[i] = value; else list.Add(value);
+                if (i == paths.Length || (paths[i] == ';' && depth == 0))
+                {
+                    items.Add(paths.Substring(start, i - start).Trim());
+                    start = i + 1;
+                }
+                else if (paths[i] == '{') depth++;
+                else if (paths[i] == '}') depth--;
             }
-            field.SetValue(b.Target, list);
+            IList list = listType.IsArray ? (IList)Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(listType);
+            for (int i = 0; i < items.Count; i++)
+            {
+                object value = Resolve(b, items[i], element, source);
+                if (listType.IsArray) list[i] = value; else list.Add(value);
+            }
+            return list;
         }
 
         static object Resolve(Binding b, string path, Type type, string source)
@@ -238,7 +256,17 @@ namespace UnityEngine
                 && type.GetConstructor(Type.EmptyTypes) != null)
             {
                 object item = Activator.CreateInstance(type);
-                nameField.SetValue(item, path);
+                int brace = path.IndexOf('{');
+                nameField.SetValue(item, brace < 0 ? path : path.Substring(0, brace).Trim());
+                if (brace >= 0 && path.EndsWith("}"))
+                {
+                    string inner = path.Substring(brace + 1, path.Length - brace - 2);
+                    foreach (FieldInfo f in type.GetFields())
+                    {
+                        if (f.FieldType.IsArray && f.FieldType.GetElementType().GetField("Name") != null)
+                            f.SetValue(item, ResolveList(b, inner, f.FieldType, f.FieldType.GetElementType(), source));
+                    }
+                }
                 return item;
             }
             Transform t = b.Target.transform;
