@@ -1,11 +1,12 @@
 using System.Linq;
 using EB.Sparx;
+using SystemsTests;
 using UnityEngine;
 using Xunit;
 
 namespace EconomyTests
 {
-    /// <summary>Real-money packs bought from the first commit's PackagePurchaseBar: the billing stand-in answers unpaid.</summary>
+    /// <summary>A real-money pack bought from the first commit's PackagePurchaseBar, where a test has the billing stand-in pay (unpaid: CurrencyStoreTests).</summary>
     [Collection("FrameLoop")]
     public class BillingTests : EconomyFixture
     {
@@ -20,21 +21,14 @@ namespace EconomyTests
             new GameObject("Blockers").AddComponent<BusyBlockerManager>();
             foreach (string label in new[] { "ProductCostLabel", "CostTextLabel", "SalesDescriptionLabel", "RegularPriceLabel", "TimerLabel" })
             {
-                Child(label).AddComponent<UILabel>();
+                View.Child(_bar, label).AddComponent<UILabel>();
             }
-            Child("ClockContainer");
-            Child("BackgroundSprite").AddComponent<UISprite>();
-            _buyButton = Child("BuyButton");
+            View.Child(_bar, "ClockContainer");
+            View.Child(_bar, "BackgroundSprite").AddComponent<UISprite>();
+            _buyButton = View.Child(_bar, "BuyButton");
             _buyButton.AddComponent<BoxCollider>();
             _bar.AddComponent<PackagePurchaseBar>().SetData(Hub.PaymentsManager.Payouts.First(p => p.show && p.valid));
             RunUntil(() => Hub.ApiEndPoint.InFlight == 0);
-        }
-
-        GameObject Child(string name)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(_bar.transform, false);
-            return child;
         }
 
         void Buy()
@@ -43,16 +37,6 @@ namespace EconomyTests
             Assert.True(BusyBlockerManager.Instance.CheckBlocker(FastBlockerFlag.ServerTransaction));
             Assert.Equal(1, Hub.ApiEndPoint.InFlight);
             RunUntil(() => Hub.ApiEndPoint.InFlight == 0);
-        }
-
-        [Fact]
-        public void BuyingAPackIsAnsweredUnpaidAndGrantsNothing()
-        {
-            Assert.Equal("0.99", EB.Util.FindComponent<UILabel>(_bar, "ProductCostLabel").text);
-
-            Buy();
-
-            Assert.Equal(50, Hub.ResourcesManager.GetAmount("hc"));
         }
 
         [Fact]
