@@ -42,5 +42,28 @@ namespace RaceTests
                 Assert.Equal(RaceManager.RACE_STATE.NOT_STARTED, race.RaceState);
             }
         }
+
+        [Fact]
+        public void QuittingFromThePauseMenuReportsALossAndGoesBackToTheGarage()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                session.Load("story_1_1");
+                GameObject player = RaceManager.Instance.PlayerCarGameObject;
+                int lost = Progression.Instance.TotalLost("story_1_1");
+
+                // The pause menu's quit: the race is reported as given up, then left for the garage.
+                RaceManager.Instance.ForceQuitAndLoadGarage();
+                RaceSession.RunUntil(() => RaceSession.IsOpen("Garage_Screen"));
+
+                Assert.Equal(lost + 1, Progression.Instance.TotalLost("story_1_1"));
+                Assert.Equal(RaceManager.GAME_STATE.IN_GARAGE, RaceManager.Instance.GameState);
+                Assert.True(Setup.Instance.IsInFE);
+                // The race level, its locators and the cars on them are gone.
+                Assert.True(TrackGenerator.Instance == null);
+                Assert.True(player == null);
+                Assert.False(RaceSession.IsOpen("HudUI"));
+            }
+        }
     }
 }
