@@ -12,14 +12,15 @@
 // AnimationCurve field takes its keys as time:value pairs separated by ';', with smooth tangents as AddKey gives
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name.
-// After the name an object may have a place and a tag, each a word with its values in parentheses:
-//   AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
+// After the name (which may hold spaces) an object may have a place and a tag, each a word with its values in
+// parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
 // at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -49,9 +50,13 @@ namespace UnityEngine
                 if (text.Length == 0 || text.StartsWith("#")) continue;
                 int depth = (line.Length - line.TrimStart(' ').Length) / 2;
                 int colon = text.IndexOf(':');
-                string head = (colon < 0 ? text : text.Substring(0, colon)).Trim();
-                int space = head.IndexOf(' ');
-                string name = space < 0 ? head : head.Substring(0, space);
+                string name = (colon < 0 ? text : text.Substring(0, colon)).Trim();
+                List<Match> words = new List<Match>();
+                for (Match m = PlaceWord.Match(name); m.Success; m = PlaceWord.Match(name))
+                {
+                    words.Add(m);
+                    name = name.Substring(0, m.Index);
+                }
                 GameObject go = new GameObject(name, false);
                 if (depth == 0)
                 {
@@ -75,40 +80,35 @@ namespace UnityEngine
                     open.RemoveRange(depth, open.Count - depth);
                 }
                 open.Add(go);
-                if (space >= 0) Place(go, head.Substring(space), source, n + 1);
+                foreach (Match m in words) Place(go, m.Groups[1].Value, m.Groups[2].Value, source, n + 1);
                 if (colon >= 0) AddComponents(go, text.Substring(colon + 1), bindings, source, n + 1);
             }
             foreach (Binding b in bindings) Bind(b, source);
             return root;
         }
 
-        // The words after the name: at(x, y, z), rot(x, y, z), tag(T).
-        static void Place(GameObject go, string words, string source, int line)
+        // The last word after an object's name: at(x, y, z), rot(x, y, z) or tag(T).
+        static readonly Regex PlaceWord = new Regex(@"\s+(at|rot|tag)\(([^()]*)\)$");
+
+        static void Place(GameObject go, string key, string value, string source, int line)
         {
-            foreach (string word in words.Split(new[] { ')' }, StringSplitOptions.RemoveEmptyEntries))
+            if (key == "tag")
             {
-                int paren = word.IndexOf('(');
-                string key = paren < 0 ? word.Trim() : word.Substring(0, paren).Trim();
-                if (key.Length == 0) continue;
-                string value = paren < 0 ? "" : word.Substring(paren + 1).Trim();
-                if (key == "tag")
-                {
-                    go.tag = value;
-                    continue;
-                }
-                string[] parts = value.Split(',');
-                float x, y, z;
-                if ((key != "at" && key != "rot") || parts.Length != 3
-                    || !float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
-                    || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
-                    || !float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
-                {
-                    Debug.LogError(source + ":" + line + ": '" + word.Trim() + ")' is no at(x, y, z), rot(x, y, z) or tag(T)");
-                    continue;
-                }
-                if (key == "at") go.transform.localPosition = new Vector3(x, y, z);
-                else go.transform.localEulerAngles = new Vector3(x, y, z);
+                go.tag = value.Trim();
+                return;
             }
+            string[] parts = value.Split(',');
+            float x, y, z;
+            if (parts.Length != 3
+                || !float.TryParse(parts[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+                || !float.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)
+                || !float.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out z))
+            {
+                Debug.LogError(source + ":" + line + ": '" + key + "(" + value + ")' takes three numbers");
+                return;
+            }
+            if (key == "at") go.transform.localPosition = new Vector3(x, y, z);
+            else go.transform.localEulerAngles = new Vector3(x, y, z);
         }
 
         static void AddComponents(GameObject go, string list, List<Binding> bindings, string source, int line)
