@@ -80,6 +80,17 @@ namespace RaceTests
             race.OpponentLaunchController.Launch(0f);
         }
 
+        // The HUD's pause button opens the pause menu; its button, then yes on the confirmation.
+        public static void PauseAndChoose(string button)
+        {
+            WindowManager.WindowInfo pause = WindowManager.Instance.Open(FastWindowLayer.Screen, "PauseUI");
+            RunUntil(() => IsOpen("PauseUI"));
+            UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(pause.window.gameObject, button).gameObject);
+            WindowManager.WindowInfo popup = null;
+            RunUntil(() => (popup = WindowManager.Instance.GetWindow(FastWindowLayer.OverPopup, "Generic_Popup")) != null && popup.window.state == Window.State.Open);
+            UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(popup.window.gameObject, "Button0").gameObject);
+        }
+
         public static void Run(float seconds)
         {
             FrameLoop.Run(Mathf.RoundToInt(seconds / 0.02f), 0.02f);

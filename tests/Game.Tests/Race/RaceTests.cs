@@ -53,7 +53,7 @@ namespace RaceTests
                 int lost = Progression.Instance.TotalLost("story_1_1");
 
                 // The pause menu's quit: the race is reported as given up, then left for the garage.
-                RaceManager.Instance.ForceQuitAndLoadGarage();
+                RaceSession.PauseAndChoose("ButtonQuit");
                 RaceSession.RunUntil(() => RaceSession.IsOpen("Garage_Screen"));
 
                 Assert.Equal(lost + 1, Progression.Instance.TotalLost("story_1_1"));
@@ -63,6 +63,29 @@ namespace RaceTests
                 Assert.True(TrackGenerator.Instance == null);
                 Assert.True(player == null);
                 Assert.False(RaceSession.IsOpen("HudUI"));
+            }
+        }
+
+        [Fact]
+        public void RestartingFromThePauseMenuLoadsTheRaceAgainWithNewCars()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                session.Load("story_1_1");
+                TrackGenerator firstLevel = TrackGenerator.Instance;
+                GameObject firstCar = RaceManager.Instance.PlayerCarGameObject;
+
+                // The pause menu's restart: the race is reported as given up, left, and its level loaded again.
+                RaceSession.PauseAndChoose("ButtonRestart");
+                RaceSession.RunUntil(() => TrackGenerator.Instance != firstLevel && RaceSession.IsOpen("HudUI") && RaceManager.Instance.OpponentCarGameObject != null);
+
+                Assert.True(firstLevel == null);
+                Assert.True(firstCar == null);
+                Assert.Equal("story_1_1", RaceManager.Instance.RaceData.RaceID);
+                Assert.Equal(RaceManager.GAME_STATE.IN_RACE, RaceManager.Instance.GameState);
+                Assert.False(Setup.Instance.IsInFE);
+                Assert.NotNull(RaceManager.Instance.PlayerCarGameObject);
+                Assert.Equal(1, Object.FindObjectsOfType<TrackGenerator>().Length);
             }
         }
     }
