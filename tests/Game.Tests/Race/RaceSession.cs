@@ -69,6 +69,24 @@ namespace RaceTests
             RunUntil(() => IsOpen("HudUI"));
         }
 
+        // As the player does: the garage, its race button, then the race select screen's race button on the
+        // banner it shows first (the story's next race); done when the HUD is up.
+        public static void RaceFromRaceSelect()
+        {
+            Click("MainMenu_Screen", "ButtonGarage");
+            RunUntil(() => IsOpen("Garage_Screen"));
+            Click("Garage_Screen", "ButtonRace");
+            RunUntil(() => IsOpen("RaceSelect_Screen"));
+            Click("RaceSelect_Screen", "ButtonRace");
+            RunUntil(() => IsOpen("HudUI"));
+        }
+
+        static void Click(string screen, string button)
+        {
+            GameObject window = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, screen).window.gameObject;
+            UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(window, button).gameObject);
+        }
+
         // As the HUD does at the end of its countdown: engines on, "OnStartRace", both cars launched.
         public void Start()
         {

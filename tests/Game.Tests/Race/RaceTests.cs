@@ -13,13 +13,14 @@ namespace RaceTests
         }
 
         [Fact]
-        public void TheFirstStoryDragRaceLoadsItsLevelWithBothCarsOnTheStartLineAndOpensTheHud()
+        public void TheRaceSelectStartsTheFirstStoryDragRaceOnItsLevelWithBothCarsOnTheStartLine()
         {
             using (RaceSession session = new RaceSession())
             {
-                session.Load("story_1_1");
+                RaceSession.RaceFromRaceSelect();
 
                 RaceManager race = RaceManager.Instance;
+                Assert.Equal("story_1_1", race.RaceData.RaceID);
                 AiSpline spline = TrackGenerator.Instance.Spline;
                 Assert.Equal(RaceManager.GAME_STATE.IN_RACE, race.GameState);
                 Assert.Equal(RaceDB.RACE_TYPE.DRAG, race.RaceData.RaceType);
