@@ -15,11 +15,12 @@ namespace RankedTests
     [Collection("FrameLoop")]
     public class RankedRaceTests
     {
-        static GameObject Child(GameObject parent, string name)
+        /// <summary>Taps the named button of the screen once the screen is open.</summary>
+        static void Tap(string screen, string button)
         {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
+            WindowManager.WindowInfo info = null;
+            Session.RunUntil(() => Session.IsOpen(info = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, screen)));
+            UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(info.window.gameObject, button).gameObject);
         }
 
         static WindowManager.WindowInfo RunUntilOpen(WindowManager windows)
@@ -46,30 +47,20 @@ namespace RankedTests
         [Fact]
         public void TappingTheRankOnTheOnlineBannerOpensTheEliteLeaderboard()
         {
-            using (Session session = new Session(typeof(RankedRacesManager), typeof(OwnedCarsManager)))
+            using (Session.StartGame())
             {
-                WindowManager windows = new GameObject("Windows").AddComponent<WindowManager>();
-                new GameObject("Profile").AddComponent<Profile>();
-                Window screen = new GameObject("RaceSelect_Screen").AddComponent<Window>();
-
-                // The parts of the banner that its Init and refresh look up.
-                GameObject banner = Child(screen.gameObject, "Online");
-                banner.AddComponent<UITransition>();
-                Child(banner, "AlignGroup");
-                Child(banner, "AlignElite");
-                Child(banner, "NextMilestoneLabel").AddComponent<UILabel>();
-                GameObject rank = Child(Child(banner, "MyRankBG"), "Collider");
-                rank.AddComponent<BoxCollider>();
-                RaceSelect_Online online = banner.AddComponent<RaceSelect_Online>();
-
-                online.Init(screen, (race, metadata) => { }, RaceSelect_Screen.SelectionType.Online, null);
-                online.Show();
+                // The garage's race button opens the race select screen.
+                Tap("MainMenu_Screen", "ButtonGarage");
+                Tap("Garage_Screen", "ButtonRace");
+                Tap("RaceSelect_Screen", "TabOnline");
                 // The player comes back to the banner's tab: it refreshes from the events.
-                NGUITools.SetActive(banner, false);
-                NGUITools.SetActive(banner, true);
-                UIEventListener.Get(rank).onClick(rank);
+                Tap("RaceSelect_Screen", "TabStory");
+                Tap("RaceSelect_Screen", "TabOnline");
+                GameObject screen = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "RaceSelect_Screen").window.gameObject;
+                Assert.Equal("ID_UI_RACE_SELECT_ENDS_IN", EB.Util.FindComponentUnder<UILabel>(screen, "TimerDescLabel").text);
+                Tap("RaceSelect_Screen", "MyRankBG");
 
-                WindowManager.WindowInfo popup = RunUntilOpen(windows);
+                WindowManager.WindowInfo popup = RunUntilOpen(WindowManager.Instance);
                 RankedRace_ExpandedDetails_Popup.InitInfo initInfo = (RankedRace_ExpandedDetails_Popup.InitInfo)popup.initData.data;
                 Assert.Equal(RaceSelect_Online.LeaderboardStates.ELITE, initInfo.leaderboardState);
                 Assert.Equal(RankedRacesManager.Instance.GetCurrentMilestone(), initInfo.lastRewardedLevel);
