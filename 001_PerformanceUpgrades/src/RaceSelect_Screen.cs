@@ -103,7 +103,7 @@ public class RaceSelect_Screen : CustomTransitionWindow
         _selectedRace = null;
         RefreshRaceButton();
 
-        NGUITools.SetActive(banner.gameObject, true);
+        // A banner is initialised before it first shows, so that its OnEnable finds it ready.
         if (!_initialized[index])
         {
             _initialized[index] = true;
@@ -111,6 +111,7 @@ public class RaceSelect_Screen : CustomTransitionWindow
                 (SelectionType)Enum.Parse(typeof(SelectionType), banner.name), EB.SafeAction.Wrap(this, RefreshRaceButton));
             banner.SetSimState(_simEnabled);
         }
+        NGUITools.SetActive(banner.gameObject, true);
         banner.Show();
     }
 

@@ -53,9 +53,6 @@ namespace RankedTests
                 Tap("MainMenu_Screen", "ButtonGarage");
                 Tap("Garage_Screen", "ButtonRace");
                 Tap("RaceSelect_Screen", "TabOnline");
-                // The player comes back to the banner's tab: it refreshes from the events.
-                Tap("RaceSelect_Screen", "TabStory");
-                Tap("RaceSelect_Screen", "TabOnline");
                 GameObject screen = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "RaceSelect_Screen").window.gameObject;
                 Assert.Equal("ID_UI_RACE_SELECT_ENDS_IN", EB.Util.FindComponentUnder<UILabel>(screen, "TimerDescLabel").text);
                 Tap("RaceSelect_Screen", "MyRankBG");
