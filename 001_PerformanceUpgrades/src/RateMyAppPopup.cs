@@ -11,9 +11,16 @@ public class RateMyAppPopup : Window
     const int VisitsBeforeAsking = 10;
 
     static int _visits;
+    static Setup _session;
 
     public static void Show()
     {
+        // Counted from the game's start (its boot object), not across starts in one process.
+        if (_session != Setup.Instance)
+        {
+            _session = Setup.Instance;
+            _visits = 0;
+        }
         _visits++;
         if (_visits == VisitsBeforeAsking && WindowManager.Instance != null)
         {
