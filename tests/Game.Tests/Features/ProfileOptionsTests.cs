@@ -10,7 +10,7 @@ namespace FeatureTests
 {
     /// <summary>Profile and options as the player reaches them: the top bar's profile button, then the profile's options button.</summary>
     [Collection("FrameLoop")]
-    public class ProfileTests : IDisposable
+    public class ProfileOptionsTests : IDisposable
     {
         readonly Session _game = Session.StartGame();
 
