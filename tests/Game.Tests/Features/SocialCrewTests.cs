@@ -20,14 +20,21 @@ namespace FeatureTests
             _game.Dispose();
         }
 
-        [Fact]
-        public void TheMembersTabListsTheCrewsMembersUnderTheirRanks()
+        /// <summary>The player, named Racer, makes a crew that a second player, Mate, joins.</summary>
+        OtherPlayer MateInNewCrew()
         {
             string named = null;
             _game.Hub.LoginManager.SetName("Racer", false, err => named = err ?? string.Empty);
             Session.RunUntil(() => named != null);
             OtherPlayer mate = OtherPlayer.MateInNewCrew(_game);
             Session.RunUntil(() => _game.Hub.AlliancesManager.DB.currentAlliance.members.Count == 2);
+            return mate;
+        }
+
+        [Fact]
+        public void TheMembersTabListsTheCrewsMembersUnderTheirRanks()
+        {
+            OtherPlayer mate = MateInNewCrew();
 
             Tap("CrewButtonContainer");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Alliance_Member_Overlay")));
@@ -41,6 +48,21 @@ namespace FeatureTests
             // The leader's row comes first; the mate's row has the leader's promote button on.
             Assert.Equal("Racer", EB.UIUtils.GetLabelContents(rows[0].gameObject, "PlayerNameLabel"));
             Assert.True(rows[1].transform.Find("PlayerInfo/AlignRight/Promote_Button").gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void AFirstCrewsJoinRewardsShowOnTheTopBarAndAreClaimed()
+        {
+            MateInNewCrew();
+            long hardCurrency = _game.Hub.ResourcesManager.GetAmount("hc");
+
+            ToGarage();
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup")));
+            Click(Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup").screenObject, "ClaimButton");
+            Session.RunUntil(() => Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup") == null);
+
+            Assert.Equal(hardCurrency + 20, _game.Hub.ResourcesManager.GetAmount("hc"));
+            Assert.True(_game.Hub.MessageManager.Messages.Single(m => m is AllianceJoinRewardMessage).Gift.Claimed);
         }
     }
 }

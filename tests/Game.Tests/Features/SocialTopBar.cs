@@ -17,11 +17,17 @@ namespace FeatureTests
             UICamera.Click(EB.Util.GetObjectExactMatch(parent, name).GetComponentInChildren<BoxCollider>().gameObject);
         }
 
-        /// <summary>From the main menu to the garage; then taps the top bar's button.</summary>
-        public static void Tap(string button)
+        /// <summary>From the main menu to the garage, with its top bar.</summary>
+        public static void ToGarage()
         {
             Click(Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "TopBar_Overlay")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
+        }
+
+        /// <summary>From the main menu to the garage; then taps the top bar's button.</summary>
+        public static void Tap(string button)
+        {
+            ToGarage();
             Click(Window(FastWindowLayer.Overlay, "TopBar_Overlay").screenObject, button);
         }
     }
