@@ -8,7 +8,7 @@ namespace PlayTests
     [Collection("FrameLoop")]
     public class DriftTests
     {
-        [Fact(Skip = DrivingTests.NeedsCarData)]
+        [Fact]
         public void TheDriftDriverTakesThePlayersCarAlongTheSplineThroughItsFirstCorner()
         {
             using (RaceSession session = new RaceSession())

@@ -8,9 +8,8 @@ namespace PlayTests
     [Collection("FrameLoop")]
     public class DrivingTests
     {
-        internal const string NeedsCarData = "needs the car views' wheel places and differential ratio (Resources/cars) and a NOS gear ratio of 1 in the seed's car rows";
 
-        [Fact(Skip = NeedsCarData)]
+        [Fact]
         public void AfterTheStartTheThrottleDrivesThePlayersCarUpItsLaneAndTheShifterPutsItInSecondGear()
         {
             using (RaceSession session = new RaceSession())
@@ -48,7 +47,7 @@ namespace PlayTests
             }
         }
 
-        [Fact(Skip = NeedsCarData)]
+        [Fact]
         public void TheHudsLaneChangeSteersThePlayersCarOntoTheNextLaneOfTheSpline()
         {
             using (RaceSession session = new RaceSession())
