@@ -8,7 +8,6 @@ namespace PlayTests
     [Collection("FrameLoop")]
     public class DrivingTests
     {
-
         [Fact]
         public void AfterTheStartTheThrottleDrivesThePlayersCarUpItsLaneAndTheShifterPutsItInSecondGear()
         {
