@@ -145,7 +145,17 @@ public class UITransition : MonoBehaviour
             _onComplete = onComplete;
             _playing = true;
             Apply();
-            Advance(0f);
+            // It completes in the frame loop, never inside Play: one with nothing to play, on the next frame.
+            if (Length <= 0f)
+            {
+                EB.Coroutines.NextFrame(delegate()
+                {
+                    if (_onComplete == onComplete)
+                    {
+                        Advance(0f);
+                    }
+                });
+            }
         }
 
         /// <summary>
