@@ -24,8 +24,11 @@ namespace EconomyTests
                 UICamera.Click(EB.Util.GetObjectExactMatch(basic.gameObject, "InputHandler"));
                 Assert.True(basic.ActiveData.isSelected);
                 Assert.Equal("20", EB.Util.FindComponentUnder<UILabel>(boxes.gameObject, "HardCurrencyCostContainer").text);
+                // The reward popup opens with the prizes (and closes itself at once when they are only stickers, which it does not show).
+                bool rewardsShown = false;
+                WindowManager.Instance.WindowOpenNotification += info => rewardsShown |= info.name == "SecondaryReward_Popup";
                 UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(boxes.gameObject, "ButtonBuy").gameObject);
-                Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Popup, "SecondaryReward_Popup")));
+                Session.RunUntil(() => rewardsShown);
 
                 // The key was bought for 20 hc and spent; the prizes are the box's (coins, points or a sticker).
                 Assert.Equal(30, game.Hub.ResourcesManager.GetAmount("hc"));
