@@ -1,0 +1,60 @@
+using System;
+using System.Collections;
+using System.Linq;
+using SystemsTests;
+using UnityEngine;
+using Xunit;
+
+namespace FeatureTests
+{
+    /// <summary>The garage as the player reaches it: switching the active car through the car picker it opens.</summary>
+    [Collection("FrameLoop")]
+    public class UpgradesGarageTests : IDisposable
+    {
+        readonly Session _game = Session.StartGame();
+
+        public void Dispose()
+        {
+            _game.Dispose();
+        }
+
+        static WindowManager.WindowInfo Window(WindowManager.WindowLayer layer, string name)
+        {
+            return WindowManager.Instance.GetWindow(layer, name);
+        }
+
+        static void Click(GameObject under, string name)
+        {
+            UICamera.Click(EB.Util.FindComponent<BoxCollider>(EB.Util.GetObjectExactMatch(under, name)).gameObject);
+        }
+
+        [Fact]
+        public void PickingTheOtherCarInTheCarPickerMakesItTheGaragesCar()
+        {
+            // A second car in the garage, saved on the server as a won car is.
+            bool? saved = null;
+            OwnedCarsManager.Instance.SaveCar(new OwnedCarsManager.CarRecord { recipe = new CarDB.Recipe(new Hashtable { { "r", new Hashtable { { "n", "basalt_rs" } } } }) }, ok => saved = ok);
+            Session.RunUntil(() => saved != null);
+            string basalt = OwnedCarsManager.Instance.OwnedCars.Single(c => c.carId != Profile.Instance.ActiveCarId).carId;
+
+            Click(Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
+            GameObject garage = Window(FastWindowLayer.Screen, "Garage_Screen").screenObject;
+            Assert.Equal("Vireo GT", EB.Util.FindComponentUnder<UILabel>(garage, "VehicleNameLabel").text);
+
+            Click(garage, "ButtonSelectCar");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "SalvageCars_Screen")));
+            CarSelectItem item = null;
+            Session.RunUntil(() => (item = Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject.GetComponentsInChildren<CarSelectItem>().FirstOrDefault(i => i.itemData != null && i.itemData.carRecord != null && i.itemData.carRecord.carId == basalt)) != null);
+            Click(item.gameObject, "DragHandler");
+            Click(Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject, "SelectButton");
+
+            // The picker closes once the garage car is respawned as the new one; the garage fetched its upgrades from the server.
+            Session.RunUntil(() => Window(FastWindowLayer.Screen, "SalvageCars_Screen") == null && Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")));
+            Assert.Equal(basalt, Profile.Instance.ActiveCarId);
+            Session.RunUntil(() => PerformanceUpgrades.PerformanceUpgradeManager.Instance.GetUpgradesCache().ContainsKey(basalt));
+            Assert.Equal("Basalt RS", EB.Util.FindComponentUnder<UILabel>(garage, "VehicleNameLabel").text);
+            Assert.Equal("Class" + CarDB.GetCarClassName(CarDB.CAR_CLASS.TWO), EB.Util.FindComponentUnder<UISprite>(garage, "CarClassSprite").spriteName);
+        }
+    }
+}
