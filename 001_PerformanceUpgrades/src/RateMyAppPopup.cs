@@ -11,9 +11,16 @@ public class RateMyAppPopup : Window
     const int VisitsBeforeAsking = 10;
 
     static int _visits;
+    static WindowManager _counted;
 
     public static void Show()
     {
+        // A session is one run of the game, whose window manager lives as long as it does.
+        if (_counted != WindowManager.Instance)
+        {
+            _counted = WindowManager.Instance;
+            _visits = 0;
+        }
         _visits++;
         if (_visits == VisitsBeforeAsking && WindowManager.Instance != null)
         {

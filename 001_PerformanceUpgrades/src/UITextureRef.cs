@@ -4,7 +4,8 @@ using UnityEngine;
 /// A texture widget that loads its texture by path: the path plus the resolution's postfix
 /// ("_HD", "_SD") unless bypassPostfix, else the path as given. The load runs on the next frame
 /// the widget is active; a texture that cannot be found counts as loaded, with
-/// MissingTextureLoaded set. onLoaded and onReadyCallback are called when the load is done.
+/// MissingTextureLoaded set. onLoaded and onReadyCallback are called when the load is done. A widget
+/// with no path (a list's template) has nothing to load and is ready.
 /// </summary>
 public class UITextureRef : UITexture, UIDependency
 {
@@ -55,7 +56,7 @@ public class UITextureRef : UITexture, UIDependency
 
     public bool IsReady()
     {
-        return _textureLoaded;
+        return _textureLoaded || string.IsNullOrEmpty(_baseTexturePath);
     }
 
     void Update()

@@ -1,6 +1,7 @@
 // Stand-in for the game's server: the player's cars. A new player starts with the seed's "startCars"; a car record
 // is {carId, r: the recipe (n: the car's name, vu, vuso, tid), pi, cond: {cur, tot}, vuInv, parts, busyUntil}, its
-// power index and condition taken from the car's tuning row when the car is added.
+// power index and condition taken from the car's tuning row when the car is added. A visual upgrade bought for a car
+// (store redeemer "vu") joins its vuInv.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -85,6 +86,30 @@ namespace SparxServer
             };
             player.Cars.Add(car);
             return car;
+        }
+
+        // A visual upgrade bought for the car the context names ({carId}): the car keeps it in vuInv, by the hash the
+        // client knows it by, and the new record is pushed.
+        void GrantVisualUpgrade(Player player, string name, JsonNode context)
+        {
+            if (context == null || context["carId"] == null) throw new Refusal("no car for " + name);
+            JsonObject car = FindCar(player, (string)context["carId"]);
+            JsonArray owned = car["vuInv"].AsArray();
+            int hash = NameHash(name);
+            if (!owned.Any(h => (int)h == hash)) owned.Add(hash);
+            player.Push("OwnedCarsManager", "car-updated", new JsonObject { ["car"] = car.DeepClone() });
+        }
+
+        // The client's hash of a name (32-bit FNV-1a over each character's two bytes).
+        static int NameHash(string name)
+        {
+            uint hash = 2166136261;
+            foreach (char c in name)
+            {
+                hash = (hash ^ (c & 0xffu)) * 16777619;
+                hash = (hash ^ (uint)(c >> 8)) * 16777619;
+            }
+            return (int)hash;
         }
 
         static JsonObject FindCar(Player player, string carId)

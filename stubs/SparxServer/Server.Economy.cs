@@ -137,7 +137,7 @@ namespace SparxServer
                     bool oneTime = item["oneTime"] != null && (bool)item["oneTime"];
                     if (oneTime && (quantity > 1 || player.Receipts.ContainsKey(name))) throw new Refusal("already bought: " + name);
                     foreach (JsonObject cost in Redeemers(pricing["buy"])) Take(player, cost, quantity);
-                    foreach (JsonObject redeemer in Redeemers(item["redeemers"]).Concat(Redeemers(pricing["bonus"]))) Grant(player, redeemer, quantity, granted);
+                    foreach (JsonObject redeemer in Redeemers(item["redeemers"]).Concat(Redeemers(pricing["bonus"]))) Grant(player, redeemer, quantity, granted, order["context"]);
                     if (oneTime)
                     {
                         JsonObject receipt = new JsonObject { ["pricing"] = (string)pricing["id"], ["ts"] = Now };
@@ -161,7 +161,7 @@ namespace SparxServer
                 {
                     JsonObject item = StoreItem((string)name);
                     Take(call.Player, new JsonObject { ["t"] = "inv", ["n"] = (string)name }, 1);
-                    foreach (JsonObject redeemer in Redeemers(item["redeemers"])) Grant(call.Player, redeemer, 1, granted);
+                    foreach (JsonObject redeemer in Redeemers(item["redeemers"])) Grant(call.Player, redeemer, 1, granted, call.Data["context"]);
                 }
                 return new JsonObject();
             });
@@ -372,7 +372,8 @@ namespace SparxServer
         }
 
         // Gives the player quantity times the redeemer and lists what was given.
-        void Grant(Player player, JsonObject redeemer, long quantity, JsonArray granted)
+        // context: the order's (e.g. {carId}), for what is granted to one car.
+        void Grant(Player player, JsonObject redeemer, long quantity, JsonArray granted, JsonNode context = null)
         {
             long amount = Amount(redeemer) * quantity;
             string type = (string)redeemer["t"];
@@ -391,6 +392,10 @@ namespace SparxServer
             else if (type == "car")
             {
                 for (long i = 0; i < amount; i++) AddCar(player, new JsonObject { ["n"] = name.Replace("car_attribute_", string.Empty) });
+            }
+            else if (type == "vu")
+            {
+                GrantVisualUpgrade(player, name, context);
             }
             else
             {

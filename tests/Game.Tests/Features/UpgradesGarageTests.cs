@@ -31,9 +31,11 @@ namespace FeatureTests
         [Fact]
         public void PickingTheOtherCarInTheCarPickerMakesItTheGaragesCar()
         {
-            // A second car in the garage, saved on the server as a won car is.
+            // A second car in the garage (with the first one's visual upgrades), saved on the server as a won car is.
+            Hashtable second = OwnedCarsManager.Instance.OwnedCars[0].ToHashtable();
+            ((Hashtable)second["r"])["n"] = "basalt_rs";
             bool? saved = null;
-            OwnedCarsManager.Instance.SaveCar(new OwnedCarsManager.CarRecord { recipe = new CarDB.Recipe(new Hashtable { { "r", new Hashtable { { "n", "basalt_rs" } } } }) }, ok => saved = ok);
+            OwnedCarsManager.Instance.SaveCar(new OwnedCarsManager.CarRecord { recipe = new CarDB.Recipe(second) }, ok => saved = ok);
             Session.RunUntil(() => saved != null);
             string basalt = OwnedCarsManager.Instance.OwnedCars.Single(c => c.carId != Profile.Instance.ActiveCarId).carId;
 
