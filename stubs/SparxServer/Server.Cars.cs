@@ -89,7 +89,7 @@ namespace SparxServer
         }
 
         // A visual upgrade bought for the car the context names ({carId}): the car keeps it in vuInv, by the hash the
-        // client knows it by, and the new record is pushed.
+        // client knows it by (the store's transaction pushes the car).
         void GrantVisualUpgrade(Player player, string name, JsonNode context)
         {
             if (context == null || context["carId"] == null) throw new Refusal("no car for " + name);
@@ -97,7 +97,6 @@ namespace SparxServer
             JsonArray owned = car["vuInv"].AsArray();
             int hash = NameHash(name);
             if (!owned.Any(h => (int)h == hash)) owned.Add(hash);
-            player.Push("OwnedCarsManager", "car-updated", new JsonObject { ["car"] = car.DeepClone() });
         }
 
         // The client's hash of a name (32-bit FNV-1a over each character's two bytes).

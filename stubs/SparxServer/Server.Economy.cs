@@ -5,7 +5,8 @@
 // items and gives the pricing's sell); the gacha sets of the seed's "gachaSets" (a pick spends tokens and grants
 // prizes drawn from the box's possible prizes by their weight "w"; a box with a free period gives one token a
 // period); prize boxes waiting to be claimed; the debug admin redeem. Every change is all or nothing, and what
-// changed is pushed to ResourcesManager, InventoryManager and OwnedCarsManager with the reply.
+// changed is pushed to ResourcesManager, InventoryManager and OwnedCarsManager with the reply (new cars, and cars that
+// gained a visual upgrade).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -319,6 +320,7 @@ namespace SparxServer
             Dictionary<string, long> inventory = new Dictionary<string, long>(player.Inventory);
             Dictionary<string, JsonObject> receipts = new Dictionary<string, JsonObject>(player.Receipts);
             int cars = player.Cars.Count;
+            List<JsonNode> carVisualUpgrades = player.Cars.ConvertAll(car => car["vuInv"].DeepClone());
             JsonArray granted = new JsonArray();
             JsonObject result;
             try
@@ -331,13 +333,17 @@ namespace SparxServer
                 Restore(player.Inventory, inventory);
                 Restore(player.Receipts, receipts);
                 player.Cars.RemoveRange(cars, player.Cars.Count - cars);
+                for (int i = 0; i < cars; i++) player.Cars[i]["vuInv"] = carVisualUpgrades[i];
                 throw;
             }
             IEnumerable<string> changedResources = player.Resources.Keys.Where(name => !resources.ContainsKey(name) || resources[name] != player.Resources[name]).ToList();
             IEnumerable<string> changedItems = player.Inventory.Keys.Where(name => !inventory.ContainsKey(name) || inventory[name] != player.Inventory[name]).ToList();
             if (changedResources.Any()) player.Push("ResourcesManager", "update", new JsonObject { ["resources"] = ResourceAmounts(player, changedResources) });
             if (changedItems.Any()) player.Push("InventoryManager", "update", new JsonObject { ["items"] = ItemCounts(player, changedItems) });
-            for (int i = cars; i < player.Cars.Count; i++) player.Push("OwnedCarsManager", "car-updated", new JsonObject { ["car"] = player.Cars[i].DeepClone() });
+            for (int i = 0; i < player.Cars.Count; i++)
+            {
+                if (i >= cars || !JsonNode.DeepEquals(carVisualUpgrades[i], player.Cars[i]["vuInv"])) player.Push("OwnedCarsManager", "car-updated", new JsonObject { ["car"] = player.Cars[i].DeepClone() });
+            }
             result["redeemers"] = granted;
             return result;
         }
