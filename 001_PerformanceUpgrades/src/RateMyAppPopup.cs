@@ -11,14 +11,14 @@ public class RateMyAppPopup : Window
     const int VisitsBeforeAsking = 10;
 
     static int _visits;
-    static WindowManager _counted;
+    static Setup _session;
 
     public static void Show()
     {
-        // A session is one run of the game, whose window manager lives as long as it does.
-        if (_counted != WindowManager.Instance)
+        // Counted from the game's start (its boot object), not across starts in one process.
+        if (_session != Setup.Instance)
         {
-            _counted = WindowManager.Instance;
+            _session = Setup.Instance;
             _visits = 0;
         }
         _visits++;
