@@ -241,7 +241,10 @@ public partial class Setup : MonoBehaviour
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
         camera.transform.parent = _garage.transform;
-        new GameObject("GarageCamera").AddComponent<GarageCamera>().transform.parent = _garage.transform;
+        GarageCamera garageCamera = new GameObject("GarageCamera").AddComponent<GarageCamera>();
+        garageCamera.transform.parent = _garage.transform;
+        // The scene's one visual-upgrades camera preset: entry 0 serves every category without its own.
+        garageCamera._visualUpgradeLocations = new[] { new GarageCamera.VisualUpgradeLocation { _fov = 65f } };
     }
 
     // A garage screen is up: the player's car stands in the garage, then the camera goes in.

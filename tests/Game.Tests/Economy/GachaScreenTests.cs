@@ -19,7 +19,6 @@ namespace EconomyTests
                 State_BoxSelection boxes = screen.window.GetComponentInChildren<State_BoxSelection>();
                 GachaScrollItem basic = null;
                 Session.RunUntil(() => (basic = boxes.GetComponentsInChildren<GachaScrollItem>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.ActiveData.gachaBox.Name == "basic_box")) != null);
-                long stickers = StickerUtils.GetTotalOwnedStickers();
 
                 UICamera.Click(EB.Util.GetObjectExactMatch(basic.gameObject, "InputHandler"));
                 Assert.True(basic.ActiveData.isSelected);
@@ -28,12 +27,12 @@ namespace EconomyTests
                 bool rewardsShown = false;
                 WindowManager.Instance.WindowOpenNotification += info => rewardsShown |= info.name == "SecondaryReward_Popup";
                 UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(boxes.gameObject, "ButtonBuy").gameObject);
-                Session.RunUntil(() => rewardsShown);
+                // The prizes are the box's (coins, points or a sticker).
+                Session.RunUntil(() => rewardsShown && (game.Hub.ResourcesManager.GetAmount("sc") > 5000 || game.Hub.ResourcesManager.GetAmount("up") > 100 || game.Hub.InventoryManager.GetCount("stc_kestrel_s") > 0));
 
-                // The key was bought for 20 hc and spent; the prizes are the box's (coins, points or a sticker).
+                // The key was bought for 20 hc and spent.
                 Assert.Equal(30, game.Hub.ResourcesManager.GetAmount("hc"));
                 Assert.Equal(0, game.Hub.GachaManager.GetTokenCount("gacha_token_basic"));
-                Assert.True(game.Hub.ResourcesManager.GetAmount("sc") > 5000 || game.Hub.ResourcesManager.GetAmount("up") > 100 || StickerUtils.GetTotalOwnedStickers() > stickers);
             }
         }
     }

@@ -48,8 +48,6 @@ namespace FeatureTests
         [Fact]
         public void ATirePutInTheCartIsBoughtForTheCarAndFitted()
         {
-            // The garage scene's camera preset for the visual upgrades (an inspector value of the scene).
-            GarageCamera.Instance._visualUpgradeLocations = new[] { new GarageCamera.VisualUpgradeLocation { _fov = 65f } };
             Click(Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
             Click(Window(FastWindowLayer.Screen, "Garage_Screen").screenObject, "ButtonVisual");
