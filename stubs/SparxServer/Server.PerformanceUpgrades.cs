@@ -583,7 +583,7 @@ namespace SparxServer
             player.Push("PerformanceUpgradeManager", "refresh_mechanics", MechanicsData(player));
         }
 
-        // The cars go; each leaves salvageParts (min to max) stock parts of its class, in random categories.
+        // The cars go; each leaves salvageParts (min to max) first-rank parts of its class (what the first stage takes), in random categories.
         JsonObject Salvage(Player player, string[] carIds)
         {
             List<JsonObject> cars = carIds.Select(id => FindCar(player, id)).ToList();
@@ -594,7 +594,7 @@ namespace SparxServer
                 int count = Random.Shared.Next((int)range[0], (int)range[1] + 1);
                 for (int i = 0; i < count; i++)
                 {
-                    string part = PartName(car, Categories[Random.Shared.Next(Categories.Length)], 0);
+                    string part = PartName(car, Categories[Random.Shared.Next(Categories.Length)], 1);
                     long had;
                     parts.TryGetValue(part, out had);
                     parts[part] = had + 1;

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using EB.Sparx;
+using SystemsTests;
+using UnityEngine;
+using Xunit;
+
+namespace FeatureTests
+{
+    /// <summary>Salvage, stickers and the parts inventory as the player reaches them: Setup against the server stand-in, through the garage.</summary>
+    [Collection("FrameLoop")]
+    public class CollectionsTests : IDisposable
+    {
+        readonly ErrorLog _errors = new ErrorLog();
+        readonly Session _game = Session.StartGame();
+
+        public void Dispose()
+        {
+            _game.Dispose();
+            _errors.Dispose();
+        }
+
+        static WindowManager.WindowInfo Window(WindowManager.WindowLayer layer, string name)
+        {
+            return WindowManager.Instance.GetWindow(layer, name);
+        }
+
+        static void WaitOpen(WindowManager.WindowLayer layer, string name)
+        {
+            Session.RunUntil(() => Session.IsOpen(Window(layer, name)));
+        }
+
+        // Taps the collider on or below the named object of the window.
+        static void Click(WindowManager.WindowLayer layer, string window, string button)
+        {
+            GameObject target = EB.Util.GetObjectExactMatch(Window(layer, window).screenObject, button);
+            UICamera.Click(target.GetComponentInChildren<BoxCollider>().gameObject);
+        }
+
+        void OpenFromGarage(string button, string screen)
+        {
+            Click(FastWindowLayer.Screen, "MainMenu_Screen", "ButtonGarage");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
+            Click(FastWindowLayer.Screen, "Garage_Screen", button);
+            WaitOpen(FastWindowLayer.Screen, screen);
+        }
+
+        // The rewards the reward popup was opened with (it shows them as cards).
+        static List<RedeemerItem> Rewards()
+        {
+            WaitOpen(FastWindowLayer.Popup, "SecondaryReward_Popup");
+            return ((SecondaryReward_Popup.InitInfo)Window(FastWindowLayer.Popup, "SecondaryReward_Popup").initData.data).Redeemers.SelectMany(list => list).ToList();
+        }
+
+        [Fact]
+        public void SalvagingACarInTheCarListTakesItAwayForPartsOfItsClass()
+        {
+            // A second car, saved the way the debug menu adds one.
+            bool saved = false;
+            OwnedCarsManager.Instance.SaveCar(new OwnedCarsManager.CarRecord { recipe = CarDB.GetRecipe("car_attribute_basalt_rs") }, ok => saved = ok);
+            Session.RunUntil(() => saved);
+            string activeCar = Profile.Instance.ActiveCarId;
+            string secondCar = OwnedCarsManager.Instance.OwnedCars.Last().carId;
+            int parts = OwnedCarsManager.Instance.NumOwnedParts;
+            OpenFromGarage("ButtonSelectCar", "SalvageCars_Screen");
+            GameObject screen = Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject;
+
+            Click(FastWindowLayer.Screen, "SalvageCars_Screen", "ModeSelectButton");
+            CarSelectItem item = null;
+            Session.RunUntil(() => (item = screen.GetComponentsInChildren<CarSelectItem>().FirstOrDefault(i => i.itemData != null && i.itemData.carRecord != null && i.itemData.carRecord.carId == secondCar)) != null);
+            UICamera.Click(EB.Util.GetObjectExactMatch(item.gameObject, "DragHandler"));
+            Assert.Equal(EB.Localizer.Format("ID_UI_SALVAGE_CAR_COUNT", 1), EB.Util.FindComponentUnder<UILabel>(screen, "CountLabel").text);
+            Click(FastWindowLayer.Screen, "SalvageCars_Screen", "SalvageButton");
+            WaitOpen(FastWindowLayer.Popup, "SalvageConfirm_Popup");
+            Click(FastWindowLayer.Popup, "SalvageConfirm_Popup", "Button1");
+
+            // The server took the car and gave 3 to 5 parts of its class, which the reward popup shows.
+            int rewarded = Rewards().Sum(reward => reward.Quantity);
+            Assert.InRange(rewarded, 3, 5);
+            Assert.Equal(new[] { activeCar }, OwnedCarsManager.Instance.OwnedCarIds);
+            Session.RunUntil(() => OwnedCarsManager.Instance.NumOwnedParts == parts + rewarded);
+            Assert.True(_errors.Text.Length == 0, _errors.Text);
+        }
+
+        /// <summary>Keeps what the game logs as errors on the test's own thread (the frame loop's) while it runs.</summary>
+        sealed class ErrorLog : TextWriter
+        {
+            readonly TextWriter _console = Console.Error;
+            readonly int _thread = Thread.CurrentThread.ManagedThreadId;
+            readonly StringBuilder _text = new StringBuilder();
+
+            public ErrorLog()
+            {
+                Console.SetError(this);
+            }
+
+            // Leaving the garage makes a thumbnail of the garage car, which it finds by the "Player" tag on the object with
+            // the CarCreator: the garage car carries the tag on its collider only (the garage's part, not this group's).
+            public string Text
+            {
+                get { return _text.ToString().Replace("Error: Could not find player car instance." + Environment.NewLine, ""); }
+            }
+
+            public override Encoding Encoding
+            {
+                get { return _console.Encoding; }
+            }
+
+            public override void Write(char value)
+            {
+                if (Thread.CurrentThread.ManagedThreadId == _thread) _text.Append(value);
+                _console.Write(value);
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                Console.SetError(_console);
+                base.Dispose(disposing);
+            }
+        }
+    }
+}
