@@ -2,10 +2,11 @@
 // inventory items too); the in-game-currency store of the seed's "storeItems" (buying takes a pricing's cost from
 // the resources and the inventory, refused when short, and grants the item's redeemers and the pricing's bonus;
 // one-time items keep a receipt; using an inventory item takes one and grants its redeemers; selling takes the
-// items and gives the pricing's sell); the gacha sets of the seed's "gachaSets" (a pick spends tokens and grants
-// prizes drawn from the box's possible prizes by their weight "w"; a box with a free period gives one token a
-// period); prize boxes waiting to be claimed; the debug admin redeem. Every change is all or nothing, and what
-// changed is pushed to ResourcesManager, InventoryManager and OwnedCarsManager with the reply.
+// items and gives the pricing's sell, opening a box's token in it at once); the gacha sets of the seed's
+// "gachaSets" (a pick spends tokens and grants prizes drawn from the box's possible prizes by their weight "w";
+// a box with a free period gives one token a period); prize boxes waiting to be claimed; the debug admin redeem.
+// Every change is all or nothing, and what changed is pushed to ResourcesManager, InventoryManager and
+// OwnedCarsManager with the reply.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -168,7 +169,7 @@ namespace SparxServer
         }
 
         // {orders: [{item, pricing, quantity}]} → {redeemers}: the items are taken from the inventory, the pricing's
-        // sell given for each.
+        // sell given for each (a box's token in it opened at once).
         [Route("POST", "/store/sell")]
         JsonNode StoreSell(Call call)
         {
@@ -181,7 +182,13 @@ namespace SparxServer
                     if (sell.Count == 0) throw new Refusal("not for sale: " + (string)order["item"]);
                     long quantity = Quantity(order);
                     Take(call.Player, new JsonObject { ["t"] = "inv", ["n"] = (string)order["item"] }, quantity);
-                    foreach (JsonObject redeemer in sell) Grant(call.Player, redeemer, quantity, granted);
+                    foreach (JsonObject redeemer in sell)
+                    {
+                        // A box's token in the sell (a salvage crate) is opened at once.
+                        JsonNode box = (string)redeemer["t"] != "inv" ? null : Seed["gachaSets"].AsObject().SelectMany(set => set.Value.AsArray()).FirstOrDefault(b => (string)b["token"] == (string)redeemer["n"]);
+                        if (box == null) Grant(call.Player, redeemer, quantity, granted);
+                        else Open(call.Player, box.AsObject(), Amount(redeemer) * quantity, granted);
+                    }
                 }
                 return new JsonObject();
             });
@@ -216,22 +223,28 @@ namespace SparxServer
             if (count < 1) throw new Refusal("bad count");
             long end = box["end"] == null ? 0 : (long)box["end"];
             if (end != 0 && end <= Now) throw new Refusal("box closed");
-            List<JsonObject> prizes = Redeemers(box["prizes"]).ToList();
-            if (prizes.Count == 0) throw new Refusal("box is empty");
-            int min = box["min"] == null ? 1 : (int)box["min"];
-            int max = box["max"] == null ? min : (int)box["max"];
             JsonObject reply = Transact(call.Player, granted =>
             {
                 Take(call.Player, new JsonObject { ["t"] = "inv", ["n"] = (string)box["token"] }, count);
-                for (long i = 0; i < count; i++)
-                {
-                    int draws = _random.Next(min, max + 1);
-                    for (int j = 0; j < draws; j++) Grant(call.Player, Draw(prizes), 1, granted);
-                }
+                Open(call.Player, box, count, granted);
                 return new JsonObject();
             }).AsObject();
             reply["items"] = reply["redeemers"].DeepClone();
             return reply;
+        }
+
+        // Opens the box count times, each opening drawing min to max prizes.
+        void Open(Player player, JsonObject box, long count, JsonArray granted)
+        {
+            List<JsonObject> prizes = Redeemers(box["prizes"]).ToList();
+            if (prizes.Count == 0) throw new Refusal("box is empty");
+            int min = box["min"] == null ? 1 : (int)box["min"];
+            int max = box["max"] == null ? min : (int)box["max"];
+            for (long i = 0; i < count; i++)
+            {
+                int draws = _random.Next(min, max + 1);
+                for (int j = 0; j < draws; j++) Grant(player, Draw(prizes), 1, granted);
+            }
         }
 
         // {box} → {token, freeAt: when the next free one may be claimed}

@@ -86,6 +86,38 @@ namespace FeatureTests
             Assert.True(_errors.Text.Length == 0, _errors.Text);
         }
 
+        [Fact]
+        public void SalvagingAPartInTheInventoryOpensASalvageCrateForIt()
+        {
+            // A first-rank engine part for the class of the start car, through the debug route the debug menu calls.
+            Request request = _game.Hub.ApiEndPoint.Post("/performance_upgrades/unittest-addpart");
+            request.AddData("upgradePart", "1_engine_1");
+            _game.Hub.ApiEndPoint.Service(request, null);
+            Session.RunUntil(() => _game.Hub.InventoryManager.GetCount("1_engine_1") == 1);
+            OpenFromGarage("ButtonInventory", "Inventory_Screen");
+            GameObject screen = Window(FastWindowLayer.Screen, "Inventory_Screen").screenObject;
+            Assert.Equal(EB.Localizer.Format("ID_UI_INVENTORY_PART_COUNT", 1), EB.Util.FindComponentUnder<UILabel>(screen, "PartsCountLabel").text);
+
+            // The one card that shows a count is the engine part's.
+            Inventory.CardItem card = screen.GetComponentsInChildren<Inventory.CardItem>().Single(c => c.gameObject.activeInHierarchy && EB.Util.GetObjectExactMatch(c.gameObject, "ItemCount").activeSelf);
+            Assert.Equal(EB.Localizer.Format("ID_UI_INVENTORY_ITEMCOUNT", 1), EB.Util.FindComponentUnder<UILabel>(card.gameObject, "ItemCountLabel").text);
+            Assert.Equal("ID_UI_UPGRADE_CATEGORY_TOP_SPEED", EB.Util.FindComponentUnder<UILabel>(card.gameObject, "UpgradeNameLabel").text);
+            UICamera.Click(EB.Util.GetObjectExactMatch(card.gameObject, "InputHandler"));
+            WaitOpen(FastWindowLayer.Popup, "SalvageConfirm_Popup");
+            // The popup shows what the crate that selling the part gives may hold: 300 coins or 5 upgrade points.
+            GameObject popup = Window(FastWindowLayer.Popup, "SalvageConfirm_Popup").screenObject;
+            Assert.Equal("300", EB.Util.FindComponentUnder<UILabel>(EB.Util.GetObjectExactMatch(popup, "ShowCurrency0"), "QuantityLabel").text);
+            Assert.Equal("5", EB.Util.FindComponentUnder<UILabel>(EB.Util.GetObjectExactMatch(popup, "ShowCurrency1"), "QuantityLabel").text);
+            Click(FastWindowLayer.Popup, "SalvageConfirm_Popup", "Button1");
+
+            // The part is gone and the crate gave one of them.
+            RedeemerItem reward = Rewards().Single();
+            Assert.Contains(reward.Data + " " + reward.Quantity, new[] { "sc 300", "up 5" });
+            Assert.Equal(0, _game.Hub.InventoryManager.GetCount("1_engine_1"));
+            Session.RunUntil(() => _game.Hub.ResourcesManager.GetAmount("sc") == 5300 || _game.Hub.ResourcesManager.GetAmount("up") == 105);
+            Assert.True(_errors.Text.Length == 0, _errors.Text);
+        }
+
         /// <summary>Keeps what the game logs as errors on the test's own thread (the frame loop's) while it runs.</summary>
         sealed class ErrorLog : TextWriter
         {
