@@ -11,9 +11,16 @@ public class RateMyAppPopup : Window
     const int VisitsBeforeAsking = 10;
 
     static int _visits;
+    // The run the visits were counted in: a new boot object (WindowManager) starts the count again.
+    static WindowManager _countedIn;
 
     public static void Show()
     {
+        if (_countedIn != WindowManager.Instance)
+        {
+            _countedIn = WindowManager.Instance;
+            _visits = 0;
+        }
         _visits++;
         if (_visits == VisitsBeforeAsking && WindowManager.Instance != null)
         {

@@ -118,6 +118,27 @@ namespace FeatureTests
             Assert.True(_errors.Text.Length == 0, _errors.Text);
         }
 
+        [Fact]
+        public void TheStickerBookClaimsTheCompletedSetForItsCar()
+        {
+            // The start inventory holds both stickers of the docks set, whose prize is the kestrel.
+            OpenFromGarage("ButtonSelectCar", "SalvageCars_Screen");
+            GameObject tab = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject, "CollectionsTab");
+            Session.RunUntil(() => tab.GetComponent<BoxCollider>().enabled);
+            UICamera.Click(tab);
+            WaitOpen(FastWindowLayer.Screen, "StickerScreen");
+
+            // Opening the book shows the first set and, as it is complete, buys it with its stickers and opens its prize.
+            Assert.Equal("car_attribute_kestrel_s", Rewards().Single(reward => reward.Type == "car").Data);
+            Assert.Equal(0, _game.Hub.InventoryManager.GetCount("stc_vireo_gt"));
+            Assert.Equal(0, _game.Hub.InventoryManager.GetCount("stc_basalt_rs"));
+            Assert.Contains(OwnedCarsManager.Instance.OwnedCars, car => car.recipe.Name == "car_attribute_kestrel_s");
+            GameObject screen = Window(FastWindowLayer.Screen, "StickerScreen").screenObject;
+            Assert.Equal("Docks Stickers", EB.Util.FindComponentUnder<UILabel>(screen, "TitleLabel").text);
+            Assert.Equal("2/2", EB.Util.FindComponentUnder<UILabel>(screen, "ProgressText").text);
+            Assert.True(_errors.Text.Length == 0, _errors.Text);
+        }
+
         /// <summary>Keeps what the game logs as errors on the test's own thread (the frame loop's) while it runs.</summary>
         sealed class ErrorLog : TextWriter
         {
