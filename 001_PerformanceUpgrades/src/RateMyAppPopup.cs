@@ -11,14 +11,14 @@ public class RateMyAppPopup : Window
     const int VisitsBeforeAsking = 10;
 
     static int _visits;
-    // The run the visits were counted in: a new boot object (WindowManager) starts the count again.
-    static WindowManager _countedIn;
+    static Setup _session;
 
     public static void Show()
     {
-        if (_countedIn != WindowManager.Instance)
+        // Counted from the game's start (its boot object), not across starts in one process.
+        if (_session != Setup.Instance)
         {
-            _countedIn = WindowManager.Instance;
+            _session = Setup.Instance;
             _visits = 0;
         }
         _visits++;
