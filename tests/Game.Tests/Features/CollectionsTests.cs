@@ -151,11 +151,11 @@ namespace FeatureTests
                 Console.SetError(this);
             }
 
-            // Leaving the garage makes a thumbnail of the garage car, which it finds by the "Player" tag on the object with
-            // the CarCreator: the garage car carries the tag on its collider only (the garage's part, not this group's).
+            // Leaving the garage makes a thumbnail of the garage car, framed on the points of its meshes: the garage car's
+            // view has none yet (the garage's part, not this group's).
             public string Text
             {
-                get { return _text.ToString().Replace("Error: Could not find player car instance." + Environment.NewLine, ""); }
+                get { return _text.ToString().Replace("Error: CarThumbnailGenerator > AdjustCameraPosition > no shared mesh points found!" + Environment.NewLine, ""); }
             }
 
             public override Encoding Encoding
