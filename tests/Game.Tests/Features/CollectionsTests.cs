@@ -119,7 +119,7 @@ namespace FeatureTests
         }
 
         [Fact]
-        public void TheStickerBookClaimsTheCompletedSetForItsCar()
+        public void TheStickerBookClaimsTheCompletedSetForItsCarAndShowsItsStickersCars()
         {
             // The start inventory holds both stickers of the docks set, whose prize is the kestrel.
             OpenFromGarage("ButtonSelectCar", "SalvageCars_Screen");
@@ -136,6 +136,12 @@ namespace FeatureTests
             GameObject screen = Window(FastWindowLayer.Screen, "StickerScreen").screenObject;
             Assert.Equal("Docks Stickers", EB.Util.FindComponentUnder<UILabel>(screen, "TitleLabel").text);
             Assert.Equal("2/2", EB.Util.FindComponentUnder<UILabel>(screen, "ProgressText").text);
+
+            // A sticker of the set shows its car's card.
+            StickerItem sticker = screen.GetComponentsInChildren<StickerItem>().First(s => s.gameObject.activeInHierarchy);
+            UICamera.Click(sticker.gameObject);
+            WaitOpen(FastWindowLayer.Popup, "StickerCar_Popup");
+            Assert.Contains(EB.Util.FindComponentUnder<UILabel>(Window(FastWindowLayer.Popup, "StickerCar_Popup").screenObject, "VehicleNameLabel").text, new[] { "Vireo GT", "Basalt RS" });
             Assert.True(_errors.Text.Length == 0, _errors.Text);
         }
 
