@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using EB.Sparx;
+using SystemsTests;
+using UnityEngine;
+using Xunit;
+
+namespace FeatureTests
+{
+    /// <summary>Salvage, stickers and the parts inventory as the player reaches them: Setup against the server stand-in, through the garage.</summary>
+    [Collection("FrameLoop")]
+    public class CollectionsTests : IDisposable
+    {
+        readonly ErrorLog _errors = new ErrorLog();
+        readonly Session _game = Session.StartGame();
+
+        public void Dispose()
+        {
+            _game.Dispose();
+            _errors.Dispose();
+        }
+
+        static WindowManager.WindowInfo Window(WindowManager.WindowLayer layer, string name)
+        {
+            return WindowManager.Instance.GetWindow(layer, name);
+        }
+
+        static void WaitOpen(WindowManager.WindowLayer layer, string name)
+        {
+            Session.RunUntil(() => Session.IsOpen(Window(layer, name)));
+        }
+
+        // Taps the collider on or below the named object of the window.
+        static void Click(WindowManager.WindowLayer layer, string window, string button)
+        {
+            GameObject target = EB.Util.GetObjectExactMatch(Window(layer, window).screenObject, button);
+            UICamera.Click(target.GetComponentInChildren<BoxCollider>().gameObject);
+        }
+
+        void OpenFromGarage(string button, string screen)
+        {
+            Click(FastWindowLayer.Screen, "MainMenu_Screen", "ButtonGarage");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
+            Click(FastWindowLayer.Screen, "Garage_Screen", button);
+            WaitOpen(FastWindowLayer.Screen, screen);
+        }
+
+        // The rewards the reward popup was opened with (it shows them as cards).
+        static List<RedeemerItem> Rewards()
+        {
+            WaitOpen(FastWindowLayer.Popup, "SecondaryReward_Popup");
+            return ((SecondaryReward_Popup.InitInfo)Window(FastWindowLayer.Popup, "SecondaryReward_Popup").initData.data).Redeemers.SelectMany(list => list).ToList();
+        }
+
+        [Fact]
+        public void SalvagingACarInTheCarListTakesItAwayForPartsOfItsClass()
+        {
+            // A second car, saved the way the debug menu adds one.
+            bool saved = false;
+            OwnedCarsManager.Instance.SaveCar(new OwnedCarsManager.CarRecord { recipe = CarDB.GetRecipe("car_attribute_basalt_rs") }, ok => saved = ok);
+            Session.RunUntil(() => saved);
+            string activeCar = Profile.Instance.ActiveCarId;
+            string secondCar = OwnedCarsManager.Instance.OwnedCars.Last().carId;
+            int parts = OwnedCarsManager.Instance.NumOwnedParts;
+            OpenFromGarage("ButtonSelectCar", "SalvageCars_Screen");
+            GameObject screen = Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject;
+
+            Click(FastWindowLayer.Screen, "SalvageCars_Screen", "ModeSelectButton");
+            CarSelectItem item = null;
+            Session.RunUntil(() => (item = screen.GetComponentsInChildren<CarSelectItem>().FirstOrDefault(i => i.itemData != null && i.itemData.carRecord != null && i.itemData.carRecord.carId == secondCar)) != null);
+            UICamera.Click(EB.Util.GetObjectExactMatch(item.gameObject, "DragHandler"));
+            Assert.Equal(EB.Localizer.Format("ID_UI_SALVAGE_CAR_COUNT", 1), EB.Util.FindComponentUnder<UILabel>(screen, "CountLabel").text);
+            Click(FastWindowLayer.Screen, "SalvageCars_Screen", "SalvageButton");
+            WaitOpen(FastWindowLayer.Popup, "SalvageConfirm_Popup");
+            Click(FastWindowLayer.Popup, "SalvageConfirm_Popup", "Button1");
+
+            // The server took the car and gave 3 to 5 parts of its class, which the reward popup shows.
+            int rewarded = Rewards().Sum(reward => reward.Quantity);
+            Assert.InRange(rewarded, 3, 5);
+            Assert.Equal(new[] { activeCar }, OwnedCarsManager.Instance.OwnedCarIds);
+            Session.RunUntil(() => OwnedCarsManager.Instance.NumOwnedParts == parts + rewarded);
+            Assert.True(_errors.Text.Length == 0, _errors.Text);
+        }
+
+        [Fact]
+        public void SalvagingAPartInTheInventoryOpensASalvageCrateForIt()
+        {
+            // A first-rank engine part for the class of the start car, through the debug route the debug menu calls.
+            Request request = _game.Hub.ApiEndPoint.Post("/performance_upgrades/unittest-addpart");
+            request.AddData("upgradePart", "1_engine_1");
+            _game.Hub.ApiEndPoint.Service(request, null);
+            Session.RunUntil(() => _game.Hub.InventoryManager.GetCount("1_engine_1") == 1);
+            OpenFromGarage("ButtonInventory", "Inventory_Screen");
+            GameObject screen = Window(FastWindowLayer.Screen, "Inventory_Screen").screenObject;
+            Assert.Equal(EB.Localizer.Format("ID_UI_INVENTORY_PART_COUNT", 1), EB.Util.FindComponentUnder<UILabel>(screen, "PartsCountLabel").text);
+
+            // The one card that shows a count is the engine part's.
+            Inventory.CardItem card = screen.GetComponentsInChildren<Inventory.CardItem>().Single(c => c.gameObject.activeInHierarchy && EB.Util.GetObjectExactMatch(c.gameObject, "ItemCount").activeSelf);
+            Assert.Equal(EB.Localizer.Format("ID_UI_INVENTORY_ITEMCOUNT", 1), EB.Util.FindComponentUnder<UILabel>(card.gameObject, "ItemCountLabel").text);
+            Assert.Equal("ID_UI_UPGRADE_CATEGORY_TOP_SPEED", EB.Util.FindComponentUnder<UILabel>(card.gameObject, "UpgradeNameLabel").text);
+            UICamera.Click(EB.Util.GetObjectExactMatch(card.gameObject, "InputHandler"));
+            WaitOpen(FastWindowLayer.Popup, "SalvageConfirm_Popup");
+            // The popup shows what the crate that selling the part gives may hold: 300 coins or 5 upgrade points.
+            GameObject popup = Window(FastWindowLayer.Popup, "SalvageConfirm_Popup").screenObject;
+            Assert.Equal("300", EB.Util.FindComponentUnder<UILabel>(EB.Util.GetObjectExactMatch(popup, "ShowCurrency0"), "QuantityLabel").text);
+            Assert.Equal("5", EB.Util.FindComponentUnder<UILabel>(EB.Util.GetObjectExactMatch(popup, "ShowCurrency1"), "QuantityLabel").text);
+            Click(FastWindowLayer.Popup, "SalvageConfirm_Popup", "Button1");
+
+            // The part is gone and the crate gave one of them.
+            RedeemerItem reward = Rewards().Single();
+            Assert.Contains(reward.Data + " " + reward.Quantity, new[] { "sc 300", "up 5" });
+            Assert.Equal(0, _game.Hub.InventoryManager.GetCount("1_engine_1"));
+            Session.RunUntil(() => _game.Hub.ResourcesManager.GetAmount("sc") == 5300 || _game.Hub.ResourcesManager.GetAmount("up") == 105);
+            Assert.True(_errors.Text.Length == 0, _errors.Text);
+        }
+
+        [Fact]
+        public void TheStickerBookClaimsTheCompletedSetForItsCarAndShowsItsStickersCars()
+        {
+            // The start inventory holds both stickers of the docks set, whose prize is the kestrel.
+            OpenFromGarage("ButtonSelectCar", "SalvageCars_Screen");
+            GameObject tab = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject, "CollectionsTab");
+            Session.RunUntil(() => tab.GetComponent<BoxCollider>().enabled);
+            UICamera.Click(tab);
+            WaitOpen(FastWindowLayer.Screen, "StickerScreen");
+
+            // Opening the book shows the first set and, as it is complete, buys it with its stickers and opens its prize.
+            Assert.Equal("car_attribute_kestrel_s", Rewards().Single(reward => reward.Type == "car").Data);
+            Assert.Equal(0, _game.Hub.InventoryManager.GetCount("stc_vireo_gt"));
+            Assert.Equal(0, _game.Hub.InventoryManager.GetCount("stc_basalt_rs"));
+            Assert.Contains(OwnedCarsManager.Instance.OwnedCars, car => car.recipe.Name == "car_attribute_kestrel_s");
+            GameObject screen = Window(FastWindowLayer.Screen, "StickerScreen").screenObject;
+            Assert.Equal("Docks Stickers", EB.Util.FindComponentUnder<UILabel>(screen, "TitleLabel").text);
+            Assert.Equal("2/2", EB.Util.FindComponentUnder<UILabel>(screen, "ProgressText").text);
+
+            // A sticker of the set shows its car's card.
+            StickerItem sticker = screen.GetComponentsInChildren<StickerItem>().First(s => s.gameObject.activeInHierarchy);
+            UICamera.Click(sticker.gameObject);
+            WaitOpen(FastWindowLayer.Popup, "StickerCar_Popup");
+            Assert.Contains(EB.Util.FindComponentUnder<UILabel>(Window(FastWindowLayer.Popup, "StickerCar_Popup").screenObject, "VehicleNameLabel").text, new[] { "Vireo GT", "Basalt RS" });
+            Assert.True(_errors.Text.Length == 0, _errors.Text);
+        }
+
+        /// <summary>Keeps what the game logs as errors on the test's own thread (the frame loop's) while it runs.</summary>
+        sealed class ErrorLog : TextWriter
+        {
+            readonly TextWriter _console = Console.Error;
+            readonly int _thread = Thread.CurrentThread.ManagedThreadId;
+            readonly StringBuilder _text = new StringBuilder();
+
+            public ErrorLog()
+            {
+                Console.SetError(this);
+            }
+
+            // Leaving the garage makes a thumbnail of the garage car, framed on the points of its meshes: the garage car's
+            // view has none yet (the garage's part, not this group's).
+            public string Text
+            {
+                get { return _text.ToString().Replace("Error: CarThumbnailGenerator > AdjustCameraPosition > no shared mesh points found!" + Environment.NewLine, ""); }
+            }
+
+            public override Encoding Encoding
+            {
+                get { return _console.Encoding; }
+            }
+
+            public override void Write(char value)
+            {
+                if (Thread.CurrentThread.ManagedThreadId == _thread) _text.Append(value);
+                _console.Write(value);
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                Console.SetError(_console);
+                base.Dispose(disposing);
+            }
+        }
+    }
+}
