@@ -22,6 +22,7 @@ public partial class Setup
     {
         _sceneEvents.Add("OnLoadRaceTrack", OnLoadRaceTrack);
         _sceneEvents.Add("OnExitRace", OnExitRace);
+        _sceneEvents.Add("OnCountdownStart", OnCountdownStart);
         _sceneEvents.Add("OnStartRace", OnStartRace);
         _sceneEvents.Add("PlayerFinishedRace", OnCarFinishedRace);
         _sceneEvents.Add("AIFinishedRace", OnCarFinishedRace);
@@ -135,6 +136,12 @@ public partial class Setup
         {
             yield return null;
         }
+    }
+
+    // The HUD's start button: the gas pedal comes up, and its first press starts the countdown.
+    void OnCountdownStart(GameObject target, object data)
+    {
+        RaceManager.Instance.HudUI.EnableGasPedal();
     }
 
     // The HUD's countdown is over.
