@@ -119,6 +119,13 @@ public partial class Setup
         {
             spline.FixSpline();
         }
+        // The finish line's box is a trigger across the road, as in the scene.
+        foreach (FinishLine finishLine in level.GetComponentsInChildren<FinishLine>(true))
+        {
+            BoxCollider box = finishLine.GetComponent<BoxCollider>();
+            box.isTrigger = true;
+            box.size = new Vector3(30f, 10f, 1f);
+        }
         return level;
     }
 

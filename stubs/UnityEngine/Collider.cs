@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the colliders. Each has a box in its own space (a box collider's box, a mesh
-// collider's mesh bounds, a sphere's enclosing box); rays and overlap tests use that box turned and scaled by
-// the transform. No shape pushes another: the physics here only reports hits, triggers and touches.
+// collider's mesh bounds or else the box around its wheels, a sphere's enclosing box); rays and overlap tests use
+// that box turned and scaled by the transform. No shape pushes another: the physics here only reports hits,
+// triggers and touches.
 namespace UnityEngine
 {
     public class Collider : Component
@@ -107,10 +108,40 @@ namespace UnityEngine
         {
             center = Vector3.zero;
             size = Vector3.zero;
-            if (sharedMesh == null) return false;
-            Bounds b = sharedMesh.bounds;
-            center = b.center;
-            size = b.size;
+            if (sharedMesh != null && sharedMesh.bounds.size != Vector3.zero)
+            {
+                Bounds b = sharedMesh.bounds;
+                center = b.center;
+                size = b.size;
+                return true;
+            }
+            return WheelsBox(out center, out size);
+        }
+
+        // Without a mesh that has a shape (no art here), a car's body is the box around its wheels, in this
+        // collider's space: as long and wide as the car stands on the road, as high as its tyres.
+        bool WheelsBox(out Vector3 center, out Vector3 size)
+        {
+            center = Vector3.zero;
+            size = Vector3.zero;
+            WheelCollider[] wheels = GetComponentsInChildren<WheelCollider>();
+            if (wheels.Length == 0) return false;
+            Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+            Vector3 max = -min;
+            foreach (WheelCollider wheel in wheels)
+            {
+                Vector3 wheelCenter, wheelSize;
+                wheel.LocalBox(out wheelCenter, out wheelSize);
+                for (int i = 0; i < 8; i++)
+                {
+                    Vector3 corner = wheelCenter + new Vector3(((i & 1) - 0.5f) * wheelSize.x, (((i >> 1) & 1) - 0.5f) * wheelSize.y, (((i >> 2) & 1) - 0.5f) * wheelSize.z);
+                    Vector3 p = transform.InverseTransformPoint(wheel.transform.TransformPoint(corner));
+                    min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
+                    max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
+                }
+            }
+            center = (min + max) * 0.5f;
+            size = max - min;
             return true;
         }
     }
