@@ -28,6 +28,9 @@ public partial class Setup
         _sceneEvents.Add("AIFinishedRace", OnCarFinishedRace);
         _sceneEvents.Add("OnPlayerWon", OnRaceResult);
         _sceneEvents.Add("OnPlayerLost", OnRaceResult);
+        _sceneEvents.Add("OnGenericCountdownStarted", OnCountdown);
+        _sceneEvents.Add("PlayerWonRaceAndResultsReported", OnResultsReported);
+        _sceneEvents.Add("PlayerLostRaceAndResultsReported", OnResultsReported);
     }
 
     // RaceManager.LoadRace (or a reload from the results): the race level comes up with both cars.
@@ -70,6 +73,8 @@ public partial class Setup
         yield return StartCoroutine(SpawnCar(levelSequences, 0, "LOCATOR_PLAYER"));
         yield return StartCoroutine(SpawnCar(levelSequences, 1, "OPPONENT_LOCATOR"));
         raceManager.CameraManager.SetTarget(raceManager.PlayerAnimNode, false);
+        raceManager.LocalPlayerCarEngine.OnShiftUp += isAI => LogShift(raceManager.LocalPlayerCarEngine);
+        raceManager.OpponentCarEngine.OnShiftUp += isAI => LogShift(raceManager.OpponentCarEngine);
 
         raceManager.RunPostInitialize();
         if (raceData.TrafficLevel != TrafficManager.TrafficLevel.NONE && track._trafficManager != null)
@@ -151,9 +156,27 @@ public partial class Setup
         RaceManager.Instance.HudUI.EnableGasPedal();
     }
 
+    // The scene's sounds and effects for the race's moments; here, a line in the log each.
+    void OnCountdown(GameObject target, object data)
+    {
+        EB.Debug.Log("Race: countdown 3, 2, 1 ...");
+    }
+
+    static void LogShift(CarEngine engine)
+    {
+        EB.Debug.Log("Race: " + engine.transform.root.name + " shifts up to gear " + engine.Gear + " at " + Mathf.RoundToInt(engine.EngineSpeed * 3.6f) + " km/h, " + Mathf.RoundToInt(engine.RPM) + " rpm, " + Mathf.RoundToInt(Vector3.Distance(engine.transform.root.position, engine.transform.position)) + " m from the start");
+    }
+
+    void OnResultsReported(GameObject target, object data)
+    {
+        RaceDBSparxAPI.RaceRewards rewards = RaceManager.Instance.LastRaceRewards;
+        EB.Debug.Log("Race: rewards from the server: xp " + rewards.xp + ", upgrade points " + rewards.upgradePoints + ", soft currency " + rewards.softCurrency + ", hard currency " + rewards.hardCurrency);
+    }
+
     // The HUD's countdown is over.
     void OnStartRace(GameObject target, object data)
     {
+        EB.Debug.Log("Race: GO");
         RaceManager.Instance.StartRace();
     }
 

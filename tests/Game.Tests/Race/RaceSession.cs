@@ -81,7 +81,7 @@ namespace RaceTests
             RunUntil(() => IsOpen("HudUI"));
         }
 
-        static void Click(string screen, string button)
+        public static void Click(string screen, string button)
         {
             GameObject window = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, screen).window.gameObject;
             UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(window, button).gameObject);

@@ -45,6 +45,50 @@ namespace RaceTests
         }
 
         [Fact]
+        public void ADragRaceStartedOnTheHudRunsToTheFinishReportsItsRewardsAndGoesBackToTheGarage()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                session.Load("story_1_1");
+                RaceManager race = RaceManager.Instance;
+                Transform player = race.PlayerCarGameObject.transform, opponent = race.OpponentCarGameObject.transform;
+                int won = Progression.Instance.TotalWon("story_1_1"), lost = Progression.Instance.TotalLost("story_1_1");
+
+                // The HUD's start button brings up the gas pedal; its first press starts the countdown, then GO.
+                RaceSession.Click("HudUI", "Start_Button");
+                RaceSession.Run(0.5f);
+                Assert.Equal(RaceManager.RACE_STATE.NOT_STARTED, race.RaceState);
+                RaceSession.Click("HudUI", "Paddle");
+                RaceSession.Run(2f);
+                Assert.Equal(RaceManager.RACE_STATE.NOT_STARTED, race.RaceState);
+                RaceSession.RunUntil(() => race.RaceState == RaceManager.RACE_STATE.STARTED);
+
+                // Both cars launch and go up the quarter mile; the player's crossing of the finish line (its trigger, as
+                // the car's front reaches it) ends the race.
+                float crossedAt = 0f;
+                EB.Action<GameObject, object> crossing = (target, data) => crossedAt = player.position.z;
+                EB.Sequence.Component.AddListener("PlayerFinishedRace", crossing);
+                RaceSession.RunUntil(() => RaceSession.IsOpen("Results_Screen") && race.LastRaceRewards != null);
+                EB.Sequence.Component.RemoveListener("PlayerFinishedRace", crossing);
+                Assert.InRange(crossedAt, 398f, 402f);
+                Assert.True(player.position.z > 400f && opponent.position.z > 100f, "player at " + player.position + ", opponent at " + opponent.position);
+                Assert.True(race.LocalPlayerCarEngine.Gear >= 1 && race.OpponentCarEngine.Gear >= 1);
+                Assert.Equal(race.HasPlayerWon ? won + 1 : won, Progression.Instance.TotalWon("story_1_1"));
+                Assert.Equal(race.HasPlayerWon ? lost : lost + 1, Progression.Instance.TotalLost("story_1_1"));
+                // The server's rewards for the race.
+                Assert.True(race.LastRaceRewards.xp > 0 && race.LastRaceRewards.softCurrency > 0);
+
+                // Tapping through the results leaves the race for the garage.
+                RaceSession.Click("Results_Screen", "FullScreenInput");
+                RaceSession.Run(1f);
+                RaceSession.Click("Results_Screen", "FullScreenInput");
+                RaceSession.RunUntil(() => RaceSession.IsOpen("Garage_Screen"));
+                Assert.True(Setup.Instance.IsInFE);
+                Assert.True(TrackGenerator.Instance == null);
+            }
+        }
+
+        [Fact]
         public void QuittingFromThePauseMenuReportsALossAndGoesBackToTheGarage()
         {
             using (RaceSession session = new RaceSession())
