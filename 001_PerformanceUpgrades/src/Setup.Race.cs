@@ -183,6 +183,7 @@ public partial class Setup
     // A car crossed the finish line; target is its engine object.
     void OnCarFinishedRace(GameObject target, object data)
     {
+        EB.Debug.Log("Race: " + target.transform.root.name + " crosses the finish line at " + Mathf.RoundToInt(target.GetComponent<CarEngine>().EngineSpeed * 3.6f) + " km/h");
         RaceManager.Instance.EndRace(target);
     }
 
