@@ -9,25 +9,8 @@ namespace FeatureTests
 {
     /// <summary>The garage as the player reaches it: switching the active car through the car picker it opens.</summary>
     [Collection("FrameLoop")]
-    public class UpgradesGarageTests : IDisposable
+    public class UpgradesGarageTests : FeatureTest
     {
-        readonly Session _game = Session.StartGame();
-
-        public void Dispose()
-        {
-            _game.Dispose();
-        }
-
-        static WindowManager.WindowInfo Window(WindowManager.WindowLayer layer, string name)
-        {
-            return WindowManager.Instance.GetWindow(layer, name);
-        }
-
-        static void Click(GameObject under, string name)
-        {
-            UICamera.Click(EB.Util.FindComponent<BoxCollider>(EB.Util.GetObjectExactMatch(under, name)).gameObject);
-        }
-
         [Fact]
         public void PickingTheOtherCarInTheCarPickerMakesItTheGaragesCar()
         {

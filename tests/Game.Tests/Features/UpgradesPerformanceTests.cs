@@ -9,25 +9,8 @@ namespace FeatureTests
 {
     /// <summary>Performance upgrades as the player reaches them: from the garage, buying the part the screen recommends.</summary>
     [Collection("FrameLoop")]
-    public class UpgradesPerformanceTests : IDisposable
+    public class UpgradesPerformanceTests : FeatureTest
     {
-        readonly Session _game = Session.StartGame();
-
-        public void Dispose()
-        {
-            _game.Dispose();
-        }
-
-        static WindowManager.WindowInfo Window(WindowManager.WindowLayer layer, string name)
-        {
-            return WindowManager.Instance.GetWindow(layer, name);
-        }
-
-        static void Click(GameObject under, string name)
-        {
-            UICamera.Click(EB.Util.FindComponent<BoxCollider>(EB.Util.GetObjectExactMatch(under, name)).gameObject);
-        }
-
         [Fact]
         public void TheUpgradeButtonBuysALevelOfTheRecommendedPartWhichAMechanicFits()
         {

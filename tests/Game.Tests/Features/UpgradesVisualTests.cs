@@ -9,26 +9,9 @@ namespace FeatureTests
 {
     /// <summary>Visual upgrades as the player reaches them: from the garage, buying what the cart holds.</summary>
     [Collection("FrameLoop")]
-    public class UpgradesVisualTests : IDisposable
+    public class UpgradesVisualTests : FeatureTest
     {
         const string SportTire = "vu_tire_sport_225_25_17_a";
-
-        readonly Session _game = Session.StartGame();
-
-        public void Dispose()
-        {
-            _game.Dispose();
-        }
-
-        static WindowManager.WindowInfo Window(WindowManager.WindowLayer layer, string name)
-        {
-            return WindowManager.Instance.GetWindow(layer, name);
-        }
-
-        static void Click(GameObject under, string name)
-        {
-            UICamera.Click(EB.Util.FindComponent<BoxCollider>(EB.Util.GetObjectExactMatch(under, name)).gameObject);
-        }
 
         static T Shown<T>(GameObject screen, Func<T, bool> which) where T : Component
         {
