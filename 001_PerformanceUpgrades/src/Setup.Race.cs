@@ -79,12 +79,58 @@ public partial class Setup
         raceManager.RunPostInitialize();
         if (raceData.TrafficLevel != TrafficManager.TrafficLevel.NONE && track._trafficManager != null)
         {
+            if (GameplayTuning.Instance.TRAFFIC_PARAMETERS == null || GameplayTuning.Instance.TRAFFIC_PARAMETERS.Length == 0)
+            {
+                GameplayTuning.Instance.TRAFFIC_PARAMETERS = TrafficParameters();
+            }
+            PaintTrafficCars(track._trafficManager);
             track._trafficManager._playerAiDriver = raceManager.LocalAiDriver;
             track._trafficManager.InitializeTraffic(false, true);
         }
 
         LoadingScreenManager.Instance.HideLoadingScreen(RaceLoadingReason);
         WindowManager.Instance.Open(FastWindowLayer.Screen, "HudUI");
+    }
+
+    /// <summary>
+    /// The traffic table that the scene's GameplayTuning held in its inspector (the server's tuning sets no
+    /// tables): one row for each TrafficManager.TrafficLevel, more cars the heavier the traffic, the gaps
+    /// between them as the row's defaults.
+    /// </summary>
+    static GameplayTuning.TrafficParameters[] TrafficParameters()
+    {
+        int[] cars = { 0, 5, 8, 12, 16 };
+        GameplayTuning.TrafficParameters[] rows = new GameplayTuning.TrafficParameters[cars.Length];
+        for (int i = 0; i < rows.Length; i++)
+        {
+            rows[i] = new GameplayTuning.TrafficParameters { NUMBER_OF_TRAFFIC_CARS = cars[i] };
+        }
+        return rows;
+    }
+
+    /// <summary>
+    /// Gives the level's traffic cars (both the plain and the "_skinned" asset) the art that their prefabs held
+    /// and a view does not list: a material on each renderer, which the car copies, fades and recolours, and
+    /// the body's one colour (AiTrafficVehicle.VehicleMaterials), which a car takes each time it is reset.
+    /// </summary>
+    static void PaintTrafficCars(TrafficManager trafficManager)
+    {
+        foreach (string path in trafficManager.AiTrafficVehiclePrefabs)
+        {
+            foreach (string variant in new[] { path, path + trafficManager.TRAFFIC_CAR_SKINNED_POSTFIX })
+            {
+                AiTrafficVehicle car = Resources.Load<AiTrafficVehicle>(variant);
+                if (car == null || car.VehicleMaterials.Length > 0)
+                {
+                    continue;
+                }
+                foreach (Renderer renderer in car.GetComponentsInChildren<Renderer>(true))
+                {
+                    renderer.sharedMaterial = new Material(Shader.Find("FENNEBEX/Vehicle/TrafficOpaque")) { name = renderer.name };
+                }
+                car.VehicleMaterials = new[] { new AiTrafficVehicle.VehicleMaterial { _material = car.BodyMesh.sharedMaterial, _debrisColor = Color.gray } };
+            }
+        }
     }
 
     void AddLocator(GameObject level, string name)
