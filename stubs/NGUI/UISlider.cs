@@ -1,4 +1,5 @@
-// Stand-in for the NGUI toolkit: UISlider, a value from 0 to 1 that raises onChange when it changes.
+// Stand-in for the NGUI toolkit: UISlider, a value from 0 to 1 that raises onChange when it changes, and sends
+// functionName (with the value) to eventReceiver, the older wiring a prefab gave a slider.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -10,6 +11,9 @@ public class UISlider : MonoBehaviour
     private float _value = 1f;
 
     public List<EventDelegate> onChange = new List<EventDelegate>();
+
+    public GameObject eventReceiver;
+    public string functionName;
 
     public float value
     {
@@ -26,6 +30,10 @@ public class UISlider : MonoBehaviour
             {
                 current = this;
                 EventDelegate.Execute(onChange);
+                if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+                {
+                    eventReceiver.SendMessage(functionName, _value, SendMessageOptions.DontRequireReceiver);
+                }
                 current = null;
             }
         }
