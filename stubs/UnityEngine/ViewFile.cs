@@ -6,12 +6,13 @@
 // object itself, ".." its parent): the GameObject, its Transform, or its component of the field's type; an array or
 // List field takes several paths separated by ';'. A field of enum, bool, number or string type takes the literal
 // value instead (Comp(mode=ONCE, loop=true, speed=1.5, key=ID_TITLE)), and an item of a plain class with a string
-// field Name is made new with that name (UITransition(Transitions=In;Out) gives two empty transitions); braces after
+// field Name (or name) is made new with that name (UITransition(Transitions=In;Out) gives two empty transitions); braces after
 // the name fill its array of such items the same way (Transitions=Move{Moveup};Flying{Scaler;Alpha} gives the
 // transitions their named, empty tracks). An
 // AnimationCurve field takes its keys as time:value pairs separated by ';', with smooth tangents as AddKey gives
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
-// (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name.
+// (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name; an
+// AnimationClip field likewise takes a new empty clip of the given name.
 // After the name (which may hold spaces) an object may have a place and a tag, each a word with its values in
 // parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
 // at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag.
@@ -239,6 +240,7 @@ namespace UnityEngine
             if (type == typeof(string)) return path;
             if (type == typeof(AnimationCurve)) return Curve(b, path, source);
             if (type == typeof(Mesh)) return new Mesh { name = path };
+            if (type == typeof(AnimationClip)) return new AnimationClip { name = path };
             if (type.IsEnum || type.IsPrimitive || type == typeof(decimal))
             {
                 try
@@ -251,7 +253,7 @@ namespace UnityEngine
                     return Activator.CreateInstance(type);
                 }
             }
-            FieldInfo nameField = type.GetField("Name");
+            FieldInfo nameField = type.GetField("Name") ?? type.GetField("name");
             if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && nameField != null && nameField.FieldType == typeof(string)
                 && type.GetConstructor(Type.EmptyTypes) != null)
             {
