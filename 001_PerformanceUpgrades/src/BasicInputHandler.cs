@@ -14,7 +14,9 @@ public class BasicInputHandler : MonoBehaviour
         {
             if (_collider == null)
             {
-                _collider = GetComponentInChildren<BoxCollider>();
+                // Found also while the handler is hidden (a banner wires its handlers before it first shows).
+                BoxCollider[] colliders = GetComponentsInChildren<BoxCollider>(true);
+                _collider = colliders.Length > 0 ? colliders[0] : null;
             }
             return _collider;
         }
