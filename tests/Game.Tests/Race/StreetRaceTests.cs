@@ -1,0 +1,40 @@
+using UnityEngine;
+using Xunit;
+
+namespace RaceTests
+{
+    /// <summary>A street race: an AI opponent and the level's traffic on the road.</summary>
+    [Collection("FrameLoop")]
+    public class StreetRaceTests
+    {
+        [Fact]
+        public void AStreetRaceWithTrafficRunsToItsFinishAndTakesThePassedTrafficOffTheRoad()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                // The second story race, a street race with light traffic, open once the first is won.
+                session.Win("story_1_1");
+                session.Load("story_1_2");
+                RaceManager race = RaceManager.Instance;
+                Assert.Equal(RaceDB.RACE_TYPE.STREET, race.RaceData.RaceType);
+                TrafficManager traffic = TrackGenerator.Instance._trafficManager;
+                RaceSession.RunUntil(() => traffic._initialized);
+                Assert.NotEmpty(traffic.AiTrafficVehicles);
+                Transform player = race.PlayerCarGameObject.transform, opponent = race.OpponentCarGameObject.transform;
+
+                // The opponent's driver and the player's throttle take both cars past the traffic to the finish.
+                session.Start();
+                RaceSession.RunUntil(() => RaceSession.IsOpen("Results_Screen") && race.LastRaceRewards != null);
+                Assert.True(player.position.z > 400f && opponent.position.z > 400f, "player at " + player.position + ", opponent at " + opponent.position);
+                Assert.True(race.LastRaceRewards.xp > 0);
+
+                // Each traffic car the player left behind was taken off the road to the start of the spline: none is
+                // spawned again in the last 200 m before the finish.
+                foreach (AiTrafficVehicle car in traffic.AiTrafficVehicles)
+                {
+                    Assert.Equal(0f, car.CurrentTime);
+                }
+            }
+        }
+    }
+}
