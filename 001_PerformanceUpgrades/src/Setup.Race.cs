@@ -253,6 +253,8 @@ public partial class Setup
         WindowManager.Instance.Open(FastWindowLayer.Screen, "Garage_Screen");
     }
 
+    // The level goes with what its managers made outside it, tagged "SceneData" (the traffic cars' parent, the
+    // police blockade's).
     void UnloadRaceLevel()
     {
         foreach (GameObject raceObject in _raceObjects)
@@ -260,5 +262,9 @@ public partial class Setup
             Destroy(raceObject);
         }
         _raceObjects.Clear();
+        foreach (GameObject sceneData in GameObject.FindGameObjectsWithTag("SceneData"))
+        {
+            Destroy(sceneData);
+        }
     }
 }

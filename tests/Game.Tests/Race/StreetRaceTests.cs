@@ -8,7 +8,7 @@ namespace RaceTests
     public class StreetRaceTests
     {
         [Fact]
-        public void AStreetRaceWithTrafficRunsToItsFinishAndTakesThePassedTrafficOffTheRoad()
+        public void AStreetRaceWithTrafficRunsToItsFinishTakesThePassedTrafficOffTheRoadAndLeavesNoneInTheGarage()
         {
             using (RaceSession session = new RaceSession())
             {
@@ -34,6 +34,14 @@ namespace RaceTests
                 {
                     Assert.Equal(0f, car.CurrentTime);
                 }
+
+                // Back in the garage, the traffic has gone with the level.
+                RaceSession.Click("Results_Screen", "FullScreenInput");
+                RaceSession.Run(1f);
+                RaceSession.Click("Results_Screen", "FullScreenInput");
+                RaceSession.RunUntil(() => RaceSession.IsOpen("Garage_Screen"));
+                RaceSession.Run(0.1f);
+                Assert.Empty(Object.FindObjectsOfType<AiTrafficVehicle>());
             }
         }
     }
