@@ -63,7 +63,8 @@ namespace SparxServer
         }
 
         // {id, won, raceTimes, raceBonusMultiplier, carId} → the race's win or loss rewards (times the multiplier),
-        // added to the player's resources (and pushed to the client), and the races and chapters now open.
+        // added to the player's resources (and pushed to the client), and the races and chapters now open (the client is
+        // told to fetch them).
         [Route("POST", "/racedb/raceCompleted")]
         JsonNode RaceCompleted(Call call)
         {
@@ -89,6 +90,7 @@ namespace SparxServer
                 ["hc"] = won ? Reward(call.Player, "hc", race, "hc", 1) : 0,
             };
             ResourcesChanged(call.Player, "xp", "up", "sc", "hc");
+            call.Player.Push("RaceDBManager", "fetch", new JsonObject());
             return new JsonObject
             {
                 ["raceRewards"] = rewards,

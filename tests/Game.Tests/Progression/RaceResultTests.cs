@@ -36,6 +36,8 @@ namespace ProgressionTests
                 Assert.Equal(storyWins + 1, progression.TotalWon("story_1_1"));
                 Assert.True(progression.IsRaceCompleted("story_1_1"));
                 Assert.Equal("story_1_1", progression.LastWonStoryRaceID);
+                // The next story race opens.
+                Session.RunUntil(() => RaceDB.GetNextAvailableRaceIDList().Contains("story_1_2"));
                 Session.RunUntil(() => profile.Level == 2);
                 Assert.Equal(100, profile.XP);
 
