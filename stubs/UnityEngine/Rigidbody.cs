@@ -178,23 +178,16 @@ namespace UnityEngine
             return r * local;
         }
 
-        // The box around the body's solid colliders, in the body's own space; when they have no size (a mesh
-        // collider without its mesh), the box around its wheels.
+        // The box around the body's solid colliders, in the body's own space (a mesh collider without its mesh is
+        // the box around its wheels, see Collider).
         Bounds ColliderBox()
-        {
-            Bounds box = ColliderBox(false);
-            return box.size.sqrMagnitude > 1e-6f ? box : ColliderBox(true);
-        }
-
-        Bounds ColliderBox(bool wheels)
         {
             bool any = false;
             Vector3 min = Vector3.zero, max = Vector3.zero;
             foreach (Collider c in _gameObject.GetComponentsInChildren<Collider>())
             {
-                if (c is WheelCollider != wheels || c.isTrigger || c.attachedRigidbody != this) continue;
+                if (c is WheelCollider || c.isTrigger || c.attachedRigidbody != this) continue;
                 Bounds b = c.bounds;
-                if (b.size.sqrMagnitude == 0f) continue;
                 for (int i = 0; i < 8; i++)
                 {
                     Vector3 corner = b.center + Vector3.Scale(b.extents, new Vector3((i & 1) * 2 - 1, ((i >> 1) & 1) * 2 - 1, ((i >> 2) & 1) * 2 - 1));
