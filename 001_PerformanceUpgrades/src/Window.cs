@@ -5,8 +5,9 @@ using UnityEngine;
 /// InitializeEndPointCalls (by default OnEndPointCallsReady at once), SetupWindow, WindowReady, then
 /// the intro transition (OnIntroTransitionBegin/Complete). SetupWindow moves on when it returns (a
 /// third of the windows never call its base); the other steps only when the subclass calls the base
-/// method (base.WindowReady, OnEndPointCallsReady), at once or later. Closing runs OnOutroTransitionBegin, the outro, OnOutroTransitionComplete, then
-/// TeardownWindow; the manager then destroys the object and calls the close callbacks.
+/// method (base.WindowReady, OnEndPointCallsReady), at once or later. Closing runs
+/// OnOutroTransitionBegin, the outro, OnOutroTransitionComplete, then TeardownWindow; the manager
+/// then destroys the object and calls the close callbacks.
 /// </summary>
 public class Window : MonoBehaviour
 {
@@ -77,9 +78,9 @@ public class Window : MonoBehaviour
         FinishStep(Step.EndPointCalls);
     }
 
+    // The setup step moves on when the override returns; the base has nothing to add.
     protected virtual void SetupWindow()
     {
-        FinishStep(Step.Setup);
     }
 
     protected virtual void WindowReady()
