@@ -235,6 +235,14 @@ namespace UnityEngine
             return list;
         }
 
+        // The string name field of a plain class that a view makes new from a name, else null.
+        static FieldInfo NameField(Type type)
+        {
+            FieldInfo nameField = type.GetField("Name") ?? type.GetField("name");
+            return type.IsClass && !typeof(Object).IsAssignableFrom(type) && nameField != null && nameField.FieldType == typeof(string)
+                && type.GetConstructor(Type.EmptyTypes) != null ? nameField : null;
+        }
+
         static object Resolve(Binding b, string path, Type type, string source)
         {
             if (type == typeof(string)) return path;
@@ -253,9 +261,8 @@ namespace UnityEngine
                     return Activator.CreateInstance(type);
                 }
             }
-            FieldInfo nameField = type.GetField("Name") ?? type.GetField("name");
-            if (type.IsClass && !typeof(Object).IsAssignableFrom(type) && nameField != null && nameField.FieldType == typeof(string)
-                && type.GetConstructor(Type.EmptyTypes) != null)
+            FieldInfo nameField = NameField(type);
+            if (nameField != null)
             {
                 object item = Activator.CreateInstance(type);
                 int brace = path.IndexOf('{');
@@ -265,7 +272,7 @@ namespace UnityEngine
                     string inner = path.Substring(brace + 1, path.Length - brace - 2);
                     foreach (FieldInfo f in type.GetFields())
                     {
-                        if (f.FieldType.IsArray && f.FieldType.GetElementType().GetField("Name") != null)
+                        if (f.FieldType.IsArray && NameField(f.FieldType.GetElementType()) != null)
                             f.SetValue(item, ResolveList(b, inner, f.FieldType, f.FieldType.GetElementType(), source));
                     }
                 }
