@@ -37,11 +37,11 @@ static class Player
     {
         string data = null;
         int frames = -1;
-        for (int i = 0; i < args.Length; i += 2)
+        for (int i = 0; i < args.Length; i++)
         {
-            if (args[i] == "--data" && i + 1 < args.Length) data = args[i + 1];
-            else if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[i + 1]);
-            else if (args[i] == "--debug-menu" && i-- >= 0) DebugSettings.EnableDebugMenu = true;
+            if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+            else if (args[i] == "--frames" && i + 1 < args.Length) frames = int.Parse(args[++i]);
+            else if (args[i] == "--debug-menu") DebugSettings.EnableDebugMenu = true;
             else
             {
                 Console.Error.WriteLine("usage: Player [--data <folder>] [--frames <N>] [--debug-menu]");
