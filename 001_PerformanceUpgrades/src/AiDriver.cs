@@ -694,8 +694,8 @@ public class AiDriver : MonoBehaviour
 				_carEngine.ShiftDown();
 			}
 			else {
-				// In drag races, first gear compares rev RPM instead of RPM.
-				float compareRPM = _carEngine.Gear == 1 && RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRAG ? _carEngine.RevRPM : _carEngine.RPM;
+				// In drift races, first gear compares rev RPM instead of RPM.
+				float compareRPM = _carEngine.Gear == 1 && RaceManager.Instance.RaceData.RaceType == RaceDB.RACE_TYPE.DRIFT ? _carEngine.RevRPM : _carEngine.RPM;
 				
 				if(_isAI){
 					switch(RaceManager.Instance.RaceData.RaceType){
