@@ -68,6 +68,7 @@ public class RevEngineModel : MonoBehaviour
             {
                 _engineSimulator = new EngineSimulator(header);
                 _accelDecelModel = new AccelDecelModel(header, !slowDevice);
+                EB.Debug.Log("RevEngineModel: {0} builds its engine simulator and model from {1}", name, modFile.name);
             }
         }
 
