@@ -1,5 +1,8 @@
 // Stand-in for the Unity engine: AudioSource, AudioSettings and AudioSpeakerMode. No sound is played: a source holds
-// its settings and whether it was told to play.
+// its settings and whether it was told to play, and each frame the scripts on a playing source's object get the
+// frame's buffer through OnAudioFilterRead, as the engine's audio hands it down a source's filters.
+using System.Reflection;
+
 namespace UnityEngine
 {
     public enum AudioSpeakerMode
@@ -34,5 +37,26 @@ namespace UnityEngine
         public void Play() { isPlaying = true; }
 
         public void Stop() { isPlaying = false; }
+
+        // Once a frame (FrameLoop): the frame's samples at the output rate, interleaved for the speaker mode, start as
+        // silence (no clip is played) and go through OnAudioFilterRead of each script on a playing source's object.
+        internal static void ReadFilters(float deltaTime)
+        {
+            int channels = AudioSettings.speakerMode == AudioSpeakerMode.Mono ? 1 : 2;
+            int samples = (int)(AudioSettings.outputSampleRate * deltaTime);
+            if (samples == 0) return;
+            foreach (AudioSource source in FrameLoop.SceneComponents<AudioSource>())
+            {
+                if (!source.isPlaying || !source.enabled) continue;
+                float[] data = new float[samples * channels];
+                foreach (Component c in source._gameObject._components.ToArray())
+                {
+                    MonoBehaviour mb = c as MonoBehaviour;
+                    if (mb == null || mb._destroyed || !mb.isActiveAndEnabled) continue;
+                    MethodInfo m = ScriptMessages.Find(mb.GetType(), "OnAudioFilterRead", 2);
+                    if (m != null) ScriptMessages.Invoke(mb, m, new object[] { data, channels });
+                }
+            }
+        }
     }
 }

@@ -41,6 +41,7 @@ namespace UnityEngine
             InvokeScheduler.Run();
             CoroutineScheduler.Run(CoroutineScheduler.Wait.NextFrame);
             CallAll("LateUpdate");
+            AudioSource.ReadFilters(Time.unscaledDeltaTime);
             CallAll("OnGUI");
             _inEndOfFrame = true;
             try
