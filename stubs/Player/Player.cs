@@ -3,8 +3,13 @@
 // the folder for saved data, creates the boot object (Setup) as the boot scene did, and runs the frame loop at 30
 // frames a second. The log goes to the console, and so does each window as it opens and closes (what the screen
 // would show). Lines typed on standard input stand for the player's touches:
-//   click <Window>/<name>[/<name>…]  click the named object of the open window (or the collider below it)
-//   type <Window>/<name>… <text>     set the text of the UIInput there
+//   click <Window>/<name>[/<name>…]  click the named object of the open window (or the collider below it); a name
+//                                    may hold a '/', and <name>#N is the Nth object of that name (depth first)
+//   type <Window>/<name>… <text>     set the text of the UIInput there and submit it (the return key)
+//   drag <Window>/<name>… <Window>/<name>…  drag the first object onto the second (start, move, drop)
+//   press <Window>/<name>…           put a finger down on the object and hold it
+//   release <Window>/<name>…         lift the finger from the object
+//   slide <Window>/<name>… <0..1>    move the UISlider there to the value
 //   back                             press the device's back button
 //   touch <N>                        hold N fingers on the screen for one frame (4 toggles the debug menu)
 //   gui <label>                      press the debug GUI button with that label
@@ -23,7 +28,7 @@ using UnityEngine;
 static class Player
 {
     const float FrameSeconds = 1f / 30f;
-    // A click or a typed text waits this many frames for its window to be open.
+    // A touch waits this many frames for its window to be open.
     const int WaitFrames = 300;
 
     static readonly BlockingCollection<string> _input = new BlockingCollection<string>();
@@ -114,6 +119,10 @@ static class Player
             {
                 case "click":
                 case "type":
+                case "drag":
+                case "press":
+                case "release":
+                case "slide":
                     _waiting = line;
                     _waitingSince = _frame;
                     break;
@@ -139,32 +148,68 @@ static class Player
         }
     }
 
-    // A click or a typed text: done (true) once its window is open and the object is there; given up when late.
+    // A touch: done (true) once its window is open and the object is there; given up when late.
     static bool Touch(string line, bool late)
     {
         string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         GameObject target = words.Length > 1 ? FindInOpenWindow(words[1]) : null;
-        if (target == null)
+        GameObject onto = words[0] != "drag" ? target : words.Length > 2 ? FindInOpenWindow(words[2]) : null;
+        if (target == null || onto == null)
         {
-            if (late) Console.WriteLine("[input] nothing open at " + (words.Length > 1 ? words[1] : "?") + ": " + line);
+            string missing = target == null ? (words.Length > 1 ? words[1] : "?") : (words.Length > 2 ? words[2] : "?");
+            if (late) Console.WriteLine("[input] nothing open at " + missing + ": " + line);
             return late;
         }
-        if (words[0] == "click")
+        switch (words[0])
         {
-            BoxCollider collider = target.GetComponent<BoxCollider>() ?? target.GetComponentInChildren<BoxCollider>();
-            UICamera.Click(collider != null ? collider.gameObject : target);
-        }
-        else
-        {
-            UIInput input = target.GetComponentInChildren<UIInput>();
-            if (input == null)
-            {
-                Console.WriteLine("[input] no text field at " + words[1]);
-                return true;
-            }
-            input.value = words.Length > 2 ? words[2] : string.Empty;
+            case "click":
+                UICamera.Click(Touched(target));
+                break;
+            case "press":
+            case "release":
+                UICamera.Press(Touched(target), words[0] == "press");
+                break;
+            case "drag":
+                // The finger goes down on the first object, moves to the second and lifts there.
+                GameObject dragged = Touched(target);
+                Vector3 move = onto.transform.position - target.transform.position;
+                UICamera.Press(dragged, true);
+                UICamera.DragStart(dragged);
+                UICamera.Drag(dragged, new Vector2(move.x, move.y));
+                UICamera.Notify(Touched(onto), "OnDrop", dragged);
+                UICamera.DragEnd(dragged);
+                UICamera.Press(dragged, false);
+                break;
+            case "slide":
+                UISlider slider = target.GetComponentInChildren<UISlider>();
+                if (slider == null)
+                {
+                    Console.WriteLine("[input] no slider at " + words[1]);
+                    break;
+                }
+                float from = slider.value;
+                slider.value = float.Parse(words.Length > 2 ? words[2] : "0", System.Globalization.CultureInfo.InvariantCulture);
+                Console.WriteLine("[input] " + words[1] + " slid from " + from + " to " + slider.value);
+                break;
+            default:
+                UIInput input = target.GetComponentInChildren<UIInput>();
+                if (input == null)
+                {
+                    Console.WriteLine("[input] no text field at " + words[1]);
+                    break;
+                }
+                input.value = words.Length > 2 ? words[2] : string.Empty;
+                input.Submit();
+                break;
         }
         return true;
+    }
+
+    // What a finger on the object touches: its collider, or the one below it.
+    static GameObject Touched(GameObject target)
+    {
+        BoxCollider collider = target.GetComponent<BoxCollider>() ?? target.GetComponentInChildren<BoxCollider>();
+        return collider != null ? collider.gameObject : target;
     }
 
     // "Window/a/b": the object named b below the object named a in the open window of that name.
@@ -174,8 +219,25 @@ static class Player
         foreach (Window window in UnityEngine.Object.FindObjectsOfType<Window>())
         {
             if (window.name != names[0] || window.state != Window.State.Open) continue;
-            GameObject found = window.gameObject;
-            for (int i = 1; i < names.Length && found != null; i++) found = EB.Util.GetObjectExactMatch(found, names[i]);
+            GameObject found = FindBelow(window.gameObject, names, 1);
+            if (found != null) return found;
+        }
+        return null;
+    }
+
+    // The object at names[first…] below root. A name may hold '/' (the longest one that fits is tried first), and
+    // "a#N" is the Nth object named a (depth first).
+    static GameObject FindBelow(GameObject root, string[] names, int first)
+    {
+        if (first == names.Length) return root;
+        for (int last = names.Length - 1; last >= first; last--)
+        {
+            string name = string.Join("/", names, first, last - first + 1);
+            int hash = name.LastIndexOf('#'), n;
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out n)) name = name.Substring(0, hash);
+            else n = 1;
+            GameObject[] matches = EB.Util.GetObjectsExactMatch(root, name);
+            GameObject found = n >= 1 && n <= matches.Length ? FindBelow(matches[n - 1], names, last + 1) : null;
             if (found != null) return found;
         }
         return null;
