@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: UnityEngine.Application. A playing build, not the editor; the host sets
-// persistentDataPath and reads quitRequested after Quit.
+// persistentDataPath, reads quitRequested after Quit and calls Exit as the run ends.
 using System;
 using System.IO;
 
@@ -27,6 +27,9 @@ namespace UnityEngine
         public static bool quitRequested { get; set; }
 
         public static void Quit() { quitRequested = true; }
+
+        // The player quitting, however the run ends: the engine saves PlayerPrefs then.
+        public static void Exit() { PlayerPrefs.Save(); }
 
         public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); }
     }

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: UnityEngine.PlayerPrefs. The values live in memory; Save writes them to
-// "PlayerPrefs.txt" under Application.persistentDataPath, and they are read back from there on first use.
+// Stand-in for the Unity engine: UnityEngine.PlayerPrefs. The values live in memory; Save (and the player quitting,
+// Application.Exit) writes them to "PlayerPrefs.txt" under Application.persistentDataPath, and they are read back
+// from there on first use.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
