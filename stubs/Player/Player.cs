@@ -1,8 +1,9 @@
 // Stand-in for the Unity player: the host's part of a run, no more. It starts the game's server stand-in on a free
-// loopback port (logging each call it answers) and hands its URL to the game through the setting Setup reads, sets
-// the folder for saved data, creates the boot object (Setup) as the boot scene did, and runs the frame loop at 30
-// frames a second; when the run ends the player quits as the engine does (PlayerPrefs are saved). The log goes to the console, and so does each window as it opens and closes (what the screen
-// would show). Lines typed on standard input stand for the player's touches:
+// loopback port (logging each call it answers, its players kept in the data folder) and hands its URL to the game
+// through the setting Setup reads, sets the folder for saved data, creates the boot object (Setup) as the boot scene
+// did, and runs the frame loop at 30 frames a second; when the run ends the player quits as the engine does
+// (PlayerPrefs are saved). The log goes to the console, and so does each window as it opens and closes (what the
+// screen would show). Lines typed on standard input stand for the player's touches:
 //   click <Window>/<name>[/<name>…]  click the named object of the open window (or the collider below it); a name
 //                                    may hold a '/', and <name>#N is the Nth object of that name (depth first)
 //   type <Window>/<name>… <text>     set the text of the UIInput there and submit it (the return key)
@@ -56,7 +57,7 @@ static class Player
         Application.persistentDataPath = data ?? Directory.CreateTempSubdirectory("PerformanceUpgrades-").FullName;
         Directory.CreateDirectory(Application.persistentDataPath);
 
-        using (SparxServer.Server server = new SparxServer.Server(0))
+        using (SparxServer.Server server = new SparxServer.Server(0, Application.persistentDataPath))
         {
             server.Log = Console.Out;
             Console.WriteLine("SparxServer listening on " + server.Url);

@@ -1,5 +1,6 @@
 // Stand-in for the game's server: plain HTTP on 127.0.0.1 (on the port it is given; 0 picks a free one), players
-// kept in memory, starting data from seed.json. Every call is a JSON body in and {"result": …} or {"err": …} out;
+// kept in memory (and, given a data folder, saved there after each call and read back when it starts), starting data
+// from seed.json. Every call is a JSON body in and {"result": …} or {"err": …} out;
 // the player's pending pushes ride along in "async" ([{"to": subsystem class, "message", "payload"}]).
 // Routes are methods marked [Route] in the partial files beside this one (one method a route); the login reply
 // gathers the methods marked [LoginData] (one method a key).
@@ -10,6 +11,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 
@@ -83,6 +85,8 @@ namespace SparxServer
         readonly List<KeyValuePair<string, MethodInfo>> _loginData = new List<KeyValuePair<string, MethodInfo>>();
         readonly List<Player> _players = new List<Player>();
         readonly object _lock = new object();
+        // Where the players are saved; null: in memory only.
+        readonly string _playersFile;
 
         public readonly JsonObject Seed;
         public int Port { get; private set; }
@@ -91,7 +95,7 @@ namespace SparxServer
         public TextWriter Log { get; set; }
         public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
 
-        public Server(int port)
+        public Server(int port, string dataFolder = null)
         {
             using (Stream stream = typeof(Server).Assembly.GetManifestResourceStream("SparxServer.seed.json"))
             {
@@ -103,6 +107,11 @@ namespace SparxServer
                 if (route != null) _routes.Add(route.Method + " " + route.Path, method);
                 LoginDataAttribute key = method.GetCustomAttribute<LoginDataAttribute>();
                 if (key != null) _loginData.Add(new KeyValuePair<string, MethodInfo>(key.Key, method));
+            }
+            if (dataFolder != null)
+            {
+                _playersFile = Path.Combine(dataFolder, "SparxServer-players.json");
+                LoadPlayers();
             }
             Port = port != 0 ? port : FreePort();
             _listener.Prefixes.Add(Url);
@@ -199,6 +208,7 @@ namespace SparxServer
                     reply["async"] = new JsonArray(call.Player.Pushes.ToArray());
                     call.Player.Pushes.Clear();
                 }
+                if (_playersFile != null) SavePlayers();
             }
             byte[] bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
             if (Log != null) Log.WriteLine("SparxServer: " + context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " → " + status);
@@ -206,6 +216,26 @@ namespace SparxServer
             context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
+        }
+
+        // The players who log in on a device (the seed's crew members are made from the seed again).
+        void SavePlayers()
+        {
+            File.WriteAllText(_playersFile, JsonSerializer.Serialize(_players.FindAll(p => p.DeviceId != null), Player.Saved));
+        }
+
+        void LoadPlayers()
+        {
+            if (!File.Exists(_playersFile)) return;
+            foreach (Player player in JsonSerializer.Deserialize<List<Player>>(File.ReadAllText(_playersFile), Player.Saved))
+            {
+                _players.Add(player);
+                _lastPlayerId = Math.Max(_lastPlayerId, player.Id);
+                // The mechanics' work goes on: each task gets its timer again.
+                List<MechanicTask> tasks = new List<MechanicTask>(player.MechanicTasks);
+                player.MechanicTasks.Clear();
+                foreach (MechanicTask task in tasks) StartTask(player, task);
+            }
         }
 
         JsonNode Invoke(MethodInfo method, object argument)
