@@ -54,8 +54,9 @@ namespace RaceTests
                 // The start button brings up the paddle; pressed, it starts the countdown and revs while held.
                 RaceSession.Click("HudUI", "Start_Button");
                 RaceSession.Run(0.5f);
-                RaceSession.Click("HudUI", "Paddle");
-                RaceSession.Run(0.96f);
+                GameObject hud = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "HudUI").window.gameObject;
+                UICamera.Press(EB.Util.FindComponentUnder<BoxCollider>(hud, "Paddle").gameObject, true);
+                RaceSession.Run(1f);
                 RaceSession.Click("HudUI", "Launch_Button");
 
                 // The launch is graded on the rev reached: within the perfect window of the first gear's perfect RPM.
