@@ -359,11 +359,11 @@ namespace SparxServer
             return (int)CarTuning(car)["class"] + "_" + (string)UpgradeTuning("partNames")[category] + "_" + rank;
         }
 
-        // The user level the player's xp has reached (1 from the start).
+        // The user level the player's xp has reached (1 from the start), on the levels table the client's level comes from.
         int UserLevel(Player player)
         {
             long xp = player.Resource("xp");
-            return Seed["performanceUpgrades"]["xpLevels"].AsArray().Count(threshold => (long)threshold <= xp);
+            return Seed["levels"]["xp"].AsArray().Count(threshold => (long)threshold <= xp);
         }
 
         long HardCurrencyFor(long softCurrency, long upgradePoints)
