@@ -415,6 +415,10 @@ namespace SparxServer
             {
                 GrantVisualUpgrade(player, name, context);
             }
+            else if (type == "hurrymechanic")
+            {
+                HurryByItem(player, name, amount, context);
+            }
             else
             {
                 throw new Refusal("cannot grant " + type);

@@ -3,7 +3,8 @@
 // them a stage. Levels are bought at the current stage; once its levels are full, a stage upgrade (one part item of
 // the next rank from the inventory, a user level, room in the car's stage budget "supgd") opens the next one. Paid
 // in soft currency and upgrade points a mechanic works on it for a while ("mixed" tops up what is missing with hard
-// currency); paid in hard currency it is done at once. The tuning is the seed's "performanceUpgrades".
+// currency); paid in hard currency it is done at once; a hurry item from the store (redeemer "hurrymechanic") brings
+// the task's end nearer. The tuning is the seed's "performanceUpgrades", the user level the seed's "levels" of xp.
 // Pushes: PerformanceUpgradeManager "upgradesUpdated" (a car's upgrade state) and "refresh_mechanics" (the work
 // queue), OwnedCarsManager "car-updated" (the car's record with its new pi, pu and condition), ResourcesManager and
 // InventoryManager "update" (the amounts spent, the parts used or gained). The inventory (Player.Inventory) is the
@@ -558,6 +559,22 @@ namespace SparxServer
             player.Resources["hc"] = player.Resource("hc") - HurryCost(task);
             ResourcesChanged(player, "hc");
             Finish(player, task);
+        }
+
+        // A hurry item's redeemer (n: seconds, negative) moves the end of the task the context names ({timerId, carId})
+        // by amount times n; a task at its end is done at once.
+        void HurryByItem(Player player, string seconds, long amount, JsonNode context)
+        {
+            MechanicTask task = player.MechanicTasks.Find(t => context != null && t.Id == (string)context["timerId"] && t.CarId == (string)context["carId"]);
+            if (task == null) throw new Refusal("no task for " + context);
+            task.End += amount * long.Parse(seconds);
+            if (task.End <= Now)
+            {
+                Finish(player, task);
+                return;
+            }
+            task.Timer.Change((task.End - Now) * 1000, Timeout.Infinite);
+            player.Push("PerformanceUpgradeManager", "refresh_mechanics", MechanicsData(player));
         }
 
         // The mechanic is done: the level, stage or repair takes effect and the mechanic is free again.
