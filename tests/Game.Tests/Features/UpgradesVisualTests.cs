@@ -7,11 +7,13 @@ using Xunit;
 
 namespace FeatureTests
 {
-    /// <summary>Visual upgrades as the player reaches them: from the garage, buying what the cart holds.</summary>
+    /// <summary>Visual upgrades as the player reaches them: from the garage, browsing two categories into the cart and
+    /// buying what it holds.</summary>
     [Collection("FrameLoop")]
     public class UpgradesVisualTests : FeatureTest
     {
-        const string SportTire = "vu_tire_sport_225_25_17_a";
+        const string SportTireFront = "vu_tire_sport_225_25_17_a";
+        const string SportTireRear = "vu_tire_sport_245_25_17_a";
 
         static T Shown<T>(GameObject screen, Func<T, bool> which) where T : Component
         {
@@ -20,39 +22,67 @@ namespace FeatureTests
             return found;
         }
 
-        // A list tile, once it listens for taps.
+        // A list tile, once it listens for taps and no animation holds the input back (as the back button waits too).
         static void Tap(Component tile)
         {
             UIEventListener handler = UIEventListener.Get(EB.Util.GetObjectExactMatch(tile.gameObject, "DragHandler"));
-            Session.RunUntil(() => handler.onClick != null && handler.onClick.GetInvocationList().Any(d => d.Target == tile));
+            Session.RunUntil(() => handler.onClick != null && handler.onClick.GetInvocationList().Any(d => d.Target == tile) && WindowManager.Instance.CanPressBackButton());
             UICamera.Click(handler.gameObject);
         }
 
+        // The category's tile, then the item's tile into the cart.
+        static VisualUpgradeItem PutInCart(GameObject screen, string category, string item)
+        {
+            Tap(Shown<VisualUpgradeCategoryItem>(screen, c => c.gameObject.activeInHierarchy && c.itemData != null && c.itemData.DisplayCategory.Name == category));
+            VisualUpgradeItem tile = Shown<VisualUpgradeItem>(screen, i => i.gameObject.activeInHierarchy && i.itemData != null && i.itemData.MetaData.visualUpgradeName == item);
+            Tap(tile);
+            Assert.True(EB.Util.GetObjectExactMatch(tile.gameObject, "InCartIndicator").activeSelf);
+            return tile;
+        }
+
+        static string Label(GameObject under, string name)
+        {
+            return EB.Util.FindComponentUnder<UILabel>(under, name).text;
+        }
+
         [Fact]
-        public void ATirePutInTheCartIsBoughtForTheCarAndFitted()
+        public void TiresFromTheFrontAndRearCategoriesAreBoughtFittedAndRaiseTheStyleBonus()
         {
             Click(Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
             Click(Window(FastWindowLayer.Screen, "Garage_Screen").screenObject, "ButtonVisual");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "VisualUpgrades_Screen")));
             GameObject screen = Window(FastWindowLayer.Screen, "VisualUpgrades_Screen").screenObject;
+            GameObject styleBonus = EB.Util.GetObjectExactMatch(screen, "StyleBonusDisplay");
             long sc = _game.Hub.ResourcesManager.GetAmount("sc");
+            // The stock tires give a style point each.
+            Assert.Equal("2", Label(styleBonus, "StylePointsLabel"));
 
-            // Front tires, then the sport tire into the cart, then buy the cart.
-            Tap(Shown<VisualUpgradeCategoryItem>(screen, c => c.gameObject.activeInHierarchy));
-            VisualUpgradeItem tire = Shown<VisualUpgradeItem>(screen, i => i.itemData != null && i.itemData.MetaData.visualUpgradeName == SportTire);
-            Tap(tire);
-            Assert.True(EB.Util.GetObjectExactMatch(tire.gameObject, "InCartIndicator").activeSelf);
+            // The front sport tire, back to the categories, then the rear one: worth 2 and 3 points where the stock ones
+            // gave 1 each.
+            PutInCart(screen, "TIRE_FRONT", SportTireFront);
+            Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
+            WindowManager.Instance.HandleBackButton();
+            VisualUpgradeItem rear = PutInCart(screen, "TIRE_REAR", SportTireRear);
+            Assert.Equal("+3", Label(styleBonus, "DeltaLabel"));
             Click(screen, "PurchaseButton");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "VisualUpgradesPurchaseConfirmation_Popup")));
             Click(Window(FastWindowLayer.Popup, "VisualUpgradesPurchaseConfirmation_Popup").screenObject, "Button0_Purchase");
 
-            // The server took 400 sc, keeps the tire in the car's visual upgrades and the car's recipe fits it.
-            int hash = EB.Hash.StringHash(SportTire);
-            Session.RunUntil(() => Profile.Instance.ActiveCarRecord.vuInventory.Contains(hash) && Profile.Instance.ActiveCarRecord.recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.TIRE_FRONT) == hash);
-            Assert.Equal(sc - 400, _game.Hub.ResourcesManager.GetAmount("sc"));
-            Session.RunUntil(() => EB.Util.GetObjectExactMatch(tire.gameObject, "ActiveUpgradeIndicator").activeSelf);
-            Assert.False(EB.Util.GetObjectExactMatch(tire.gameObject, "InCartIndicator").activeSelf);
+            // The server took 400 and 500 sc and keeps both tires in the car's visual upgrades, and the car's recipe fits them.
+            OwnedCarsManager.CarRecord car = null;
+            Session.RunUntil(() => (car = Profile.Instance.ActiveCarRecord).vuInventory.Contains(EB.Hash.StringHash(SportTireRear))
+                && car.recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.TIRE_REAR) == EB.Hash.StringHash(SportTireRear));
+            Assert.Equal(EB.Hash.StringHash(SportTireFront), car.recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.TIRE_FRONT));
+            Assert.Contains(EB.Hash.StringHash(SportTireFront), car.vuInventory);
+            Assert.Equal(sc - 900, _game.Hub.ResourcesManager.GetAmount("sc"));
+            Session.RunUntil(() => EB.Util.GetObjectExactMatch(rear.gameObject, "ActiveUpgradeIndicator").activeSelf);
+            Assert.False(EB.Util.GetObjectExactMatch(rear.gameObject, "InCartIndicator").activeSelf);
+
+            // The style bonus shown is now 5, the class's first style level.
+            Session.RunUntil(() => Label(styleBonus, "StylePointsLabel") == "5");
+            Assert.True(EB.Util.GetObjectExactMatch(EB.Util.GetObjectExactMatch(styleBonus, "Level0"), "Reached").activeSelf);
+            Assert.False(EB.Util.GetObjectExactMatch(EB.Util.GetObjectExactMatch(styleBonus, "Level1"), "Reached").activeSelf);
         }
     }
 }
