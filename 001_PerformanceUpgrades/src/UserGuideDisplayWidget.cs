@@ -2,9 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The title, description and badge of a guide toast. It holds the user guide's recommendations for
-/// its toast (none while nothing produces them); while Cycling it steps through them every
-/// CycleSeconds and tells OnCycle which one is current.
+/// The title, description and badge of a guide toast. It holds the user guide's recommendations of
+/// its toast's RecommendationType, asked for again each time its toast reads them; while Cycling it
+/// steps through them every CycleSeconds and tells OnCycle which one is current.
 /// </summary>
 public class UserGuideDisplayWidget : MonoBehaviour
 {
@@ -12,6 +12,7 @@ public class UserGuideDisplayWidget : MonoBehaviour
     public UILabel DescriptionLabel;
     public GameObject Badge;
     public float CycleSeconds = 5f;
+    public UserGuide.RecommendationType RecommendationType;
 
     public EB.Action<UserGuide.Recommendation> OnCycle = null;
     public bool Cycling = false;
@@ -29,6 +30,8 @@ public class UserGuideDisplayWidget : MonoBehaviour
 
     public List<UserGuide.Recommendation> GetAllRecommendations(bool canSkip)
     {
+        _recommendations.Clear();
+        _recommendations.AddRange(UserGuide.UserGuideManager.GetRecommendations(RecommendationType));
         return new List<UserGuide.Recommendation>(_recommendations);
     }
 
