@@ -33,6 +33,10 @@ public class GachaToast : Toast
         _storyTexture = EB.Util.GetObjectExactMatch(gameObject, "StoryPrizeTexture");
         _specialTexture = EB.Util.GetObjectExactMatch(gameObject, "SpecialTexture");
 
+        // Cleared so an Init after a refresh cannot keep the box from an earlier recommendation,
+        // also when there is no recommendation now.
+        _gachaBox = null;
+        _gachaRecommendationData = null;
         // The recommendation is set by base.Init, so this must run after it.
         if (_currentRecommendation != null)
         {
@@ -112,9 +116,6 @@ public class GachaToast : Toast
             GachaSet gachaSet = EB.Sparx.Hub.Instance.GachaManager.GetGachaSet(_gachaRecommendationData.GachaSetName);
 
             _guideDisplay.DescriptionLabel.text = "ID_UI_COMMON_CLAIM";
-            // Cleared so an Init after a refresh cannot keep the box from an earlier
-            // recommendation.
-            _gachaBox = null;
 
             if (gachaSet != null)
             {
