@@ -6,7 +6,7 @@ using Xunit;
 
 namespace FeatureTests
 {
-    /// <summary>The main menu's toaster as a new player meets it: its tiles, and what a tap on one opens.</summary>
+    /// <summary>The main menu's toaster as a new player meets it: its tiles, what a tap on one opens, and the news beside it.</summary>
     [Collection("FrameLoop")]
     public class ToasterTests : FeatureTest
     {
@@ -42,6 +42,19 @@ namespace FeatureTests
             // Back on the main menu the toaster shows again, without the box tile.
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "MainMenu_Screen")) && Tile("UserGuideToast").activeInHierarchy);
             Assert.False(Tile("GachaToast").activeSelf);
+        }
+
+        [Fact]
+        public void TheMainMenuShowsTheNewsAndTheFeaturedCarsLinkOpensTheGacha()
+        {
+            GameObject menu = Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject;
+            Session.RunUntil(() => EB.Util.FindAllComponents<UILabel>(menu).Count(l => l.name == "Label_Title" && l.gameObject.activeInHierarchy) == 2);
+            Assert.Equal(new[] { "Welcome to the docks", "Basalt RS in the Premium Crate" },
+                EB.Util.FindAllComponents<UILabel>(menu).Where(l => l.name == "Label_Title" && l.gameObject.activeInHierarchy).Select(l => l.text));
+
+            UICamera.Click(EB.Util.GetObjectExactMatch(menu, "FeaturedCar"));
+
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "Gacha_Screen")));
         }
 
         [Fact]
