@@ -20,11 +20,17 @@ namespace FeatureTests
             return EB.Util.GetObjectExactMatch(Toaster, name);
         }
 
+        /// <summary>The device's back button, pressed once it can be.</summary>
+        static void Back()
+        {
+            Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
+            WindowManager.Instance.HandleBackButton();
+        }
+
         [Fact]
         public void TheBoxTileOpensTheGachaOnTheFreeBoxAndIsGoneOnceItIsClaimed()
         {
-            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Toaster_Overlay")));
-            Assert.True(Tile("GachaToast").activeInHierarchy);
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Toaster_Overlay")) && Tile("GachaToast").activeInHierarchy);
             Assert.Equal("Daily Crate", EB.Util.FindComponentUnder<UILabel>(Tile("GachaToast"), "TitleLabel").text);
 
             Click(Toaster, "GachaToast");
@@ -35,9 +41,9 @@ namespace FeatureTests
             Session.RunUntil(() => GameObject.Find("FullScreenBlocker") == null);
             Click(gacha, "ButtonBuy");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "SecondaryReward_Popup")));
-            WindowManager.Instance.HandleBackButton();
+            Back();
             Session.RunUntil(() => Window(FastWindowLayer.Popup, "SecondaryReward_Popup") == null);
-            WindowManager.Instance.HandleBackButton();
+            Back();
 
             // Back on the main menu the toaster shows again, without the box tile.
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "MainMenu_Screen")) && Tile("UserGuideToast").activeInHierarchy);
@@ -60,7 +66,7 @@ namespace FeatureTests
         [Fact]
         public void TheRaceTileOpensRaceSelect()
         {
-            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Toaster_Overlay")));
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Toaster_Overlay")) && Tile("UserGuideToast").activeInHierarchy);
             Assert.Equal("First Light", EB.Util.FindComponentUnder<UILabel>(Tile("UserGuideToast"), "TitleLabel").text);
 
             Click(Toaster, "UserGuideToast");
