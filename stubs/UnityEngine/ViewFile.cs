@@ -13,9 +13,10 @@
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name; an
 // AnimationClip field likewise takes a new empty clip of the given name.
-// After the name (which may hold spaces) an object may have a place and a tag, each a word with its values in
-// parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
-// at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag.
+// After the name (which may hold spaces) an object may have a place, a tag and its active state, each a word with
+// its values in parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
+// at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag, active(false) = saved
+// inactive (as a prefab keeps the templates its code copies).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -88,14 +89,19 @@ namespace UnityEngine
             return root;
         }
 
-        // The last word after an object's name: at(x, y, z), rot(x, y, z) or tag(T).
-        static readonly Regex PlaceWord = new Regex(@"\s+(at|rot|tag)\(([^()]*)\)$");
+        // The last word after an object's name: at(x, y, z), rot(x, y, z), tag(T) or active(false).
+        static readonly Regex PlaceWord = new Regex(@"\s+(at|rot|tag|active)\(([^()]*)\)$");
 
         static void Place(GameObject go, string key, string value, string source, int line)
         {
             if (key == "tag")
             {
                 go.tag = value.Trim();
+                return;
+            }
+            if (key == "active")
+            {
+                go.SetActive(value.Trim() != "false");
                 return;
             }
             string[] parts = value.Split(',');
