@@ -243,6 +243,10 @@ public class UITransition : MonoBehaviour
 
     public Transition[] Transitions = new Transition[0];
 
+    // The legacy Animation that plays, with a transition, its clip of the transition's name: an effect the prefab
+    // made as an animation clip (its events go to the scripts on the Animation's object).
+    public Animation Clips;
+
     public bool IsPlaying
     {
         get { return Array.Exists(Transitions, t => t.IsPlaying); }
@@ -269,6 +273,10 @@ public class UITransition : MonoBehaviour
     /// </summary>
     public void PlayTransitionByName(string transitionName, EB.Action onComplete = null, bool stopOthers = true)
     {
+        if (Clips != null)
+        {
+            Clips.Play(transitionName);
+        }
         Transition transition = GetTransition(transitionName);
         if (transition == null)
         {

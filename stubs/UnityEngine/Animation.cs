@@ -1,6 +1,7 @@
-// Stand-in for the Unity engine: the legacy animation types (Animation, AnimationState, AnimationClip, WrapMode,
-// PlayMode). Nothing moves: a clip holds its length, and a playing state's time runs with the game time, so
-// isPlaying ends when a one-shot clip has run its length.
+// Stand-in for the Unity engine: the legacy animation types (Animation, AnimationState, AnimationClip, AnimationEvent,
+// WrapMode, PlayMode). Nothing moves: a clip holds its length and its events, and a playing state's time runs with
+// the game time, so isPlaying ends when a one-shot clip has run its length. Each play of a clip sends its events,
+// in the frame loop once the state's time has reached theirs, to the scripts on the Animation's object.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -32,13 +33,26 @@ namespace UnityEngine
 
         public WrapMode wrapMode { get; set; }
 
+        // In the order of their times.
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+
         public void SampleAnimation(GameObject go, float time) { }
+    }
+
+    // A message a clip sends at a time of its play.
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+
+        public float time { get; set; }
     }
 
     public sealed class AnimationState
     {
         internal Animation _owner;
         internal bool _playing;
+        // The first of the clip's events this play has not sent yet.
+        internal int _nextEvent;
         float _time, _startedAt;
 
         internal AnimationState(Animation owner, AnimationClip clip, string name)
@@ -115,6 +129,9 @@ namespace UnityEngine
     public class Animation : Behaviour, IEnumerable
     {
         // The clips (copied by Instantiate); the states are made from them when first asked for.
+        // The animations that have played a clip with events.
+        static readonly List<Animation> _withEvents = new List<Animation>();
+
         List<AnimationClip> _clips = new List<AnimationClip>();
         List<string> _clipNames = new List<string>();
         [System.NonSerialized] List<AnimationState> _stateList = new List<AnimationState>();
@@ -179,6 +196,8 @@ namespace UnityEngine
             }
             state.time = state.speed >= 0f ? 0f : state.length;
             state._playing = true;
+            state._nextEvent = 0;
+            if (state.clip != null && state.clip.events.Length > 0 && !_withEvents.Contains(this)) _withEvents.Add(this);
             return true;
         }
 
@@ -215,5 +234,23 @@ namespace UnityEngine
         public void Sample() { }
 
         public IEnumerator GetEnumerator() { return _states.ToArray().GetEnumerator(); }
+
+        // Sends the events that the playing states' times have reached (the frame loop calls it after Update).
+        internal static void SendEvents()
+        {
+            _withEvents.RemoveAll(a => a == null);
+            foreach (Animation a in _withEvents.ToArray())
+            {
+                if (!a.isActiveAndEnabled) continue;
+                foreach (AnimationState s in a._states)
+                {
+                    AnimationEvent[] events = s.clip != null ? s.clip.events : new AnimationEvent[0];
+                    while (s._playing && s._nextEvent < events.Length && events[s._nextEvent].time <= s.time)
+                    {
+                        a.gameObject.SendMessage(events[s._nextEvent++].functionName);
+                    }
+                }
+            }
+        }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: the player loop. The host (the player program, the tests) calls Step to advance
 // one frame: pending Start calls, fixed steps (FixedUpdate, physics, WaitForFixedUpdate), Update, Invoke calls and
-// coroutines, LateUpdate, OnGUI, end-of-frame coroutines, then the objects destroyed in the frame. It also holds
-// the scene: every GameObject and component not loaded as an asset.
+// coroutines, animation events, LateUpdate, OnGUI, end-of-frame coroutines, then the objects destroyed in the
+// frame. It also holds the scene: every GameObject and component not loaded as an asset.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -40,6 +40,7 @@ namespace UnityEngine
             CallAll("Update");
             InvokeScheduler.Run();
             CoroutineScheduler.Run(CoroutineScheduler.Wait.NextFrame);
+            Animation.SendEvents();
             CallAll("LateUpdate");
             CallAll("OnGUI");
             _inEndOfFrame = true;

@@ -12,7 +12,8 @@
 // AnimationCurve field takes its keys as time:value pairs separated by ';', with smooth tangents as AddKey gives
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name; an
-// AnimationClip field likewise takes a new empty clip of the given name.
+// AnimationClip field likewise takes a new empty clip of the given name, with the events at its start named in
+// braces after it (Animation(_clips=EffectTransition{SetupCards}, _clipNames=EffectTransition)).
 // After the name (which may hold spaces) an object may have a place, a tag and its active state, each a word with
 // its values in parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
 // at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag, active(false) = saved
@@ -254,7 +255,13 @@ namespace UnityEngine
             if (type == typeof(string)) return path;
             if (type == typeof(AnimationCurve)) return Curve(b, path, source);
             if (type == typeof(Mesh)) return new Mesh { name = path };
-            if (type == typeof(AnimationClip)) return new AnimationClip { name = path };
+            if (type == typeof(AnimationClip))
+            {
+                int brace = path.IndexOf('{');
+                if (brace < 0) return new AnimationClip { name = path };
+                string[] events = path.Substring(brace + 1).TrimEnd('}').Split(';');
+                return new AnimationClip { name = path.Substring(0, brace).Trim(), events = Array.ConvertAll(events, e => new AnimationEvent { functionName = e.Trim() }) };
+            }
             if (type.IsEnum || type.IsPrimitive || type == typeof(decimal))
             {
                 try
