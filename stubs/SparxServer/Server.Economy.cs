@@ -389,13 +389,14 @@ namespace SparxServer
             }
         }
 
-        // Gives the player quantity times the redeemer and lists what was given.
+        // Gives the player quantity times the redeemer and lists what was given (cars with their data {ids, name}).
         // context: the order's (e.g. {carId}), for what is granted to one car.
         void Grant(Player player, JsonObject redeemer, long quantity, JsonArray granted, JsonNode context = null)
         {
             long amount = Amount(redeemer) * quantity;
             string type = (string)redeemer["t"];
             string name = (string)redeemer["n"];
+            JsonObject data = null;
             if (type == "res")
             {
                 JsonNode maxNode = Seed["resourceMax"][name];
@@ -409,7 +410,8 @@ namespace SparxServer
             }
             else if (type == "car")
             {
-                for (long i = 0; i < amount; i++) AddCar(player, new JsonObject { ["n"] = name.Replace("car_attribute_", string.Empty) });
+                data = new JsonObject { ["ids"] = new JsonArray(), ["name"] = name.Replace("car_attribute_", string.Empty) };
+                for (long i = 0; i < amount; i++) data["ids"].AsArray().Add(AddCar(player, new JsonObject { ["n"] = (string)data["name"] })["carId"].DeepClone());
             }
             else if (type == "vu")
             {
@@ -421,6 +423,7 @@ namespace SparxServer
             }
             JsonObject given = redeemer.DeepClone().AsObject();
             given["q"] = amount;
+            if (data != null) given["data"] = data;
             granted.Add(given);
         }
 
