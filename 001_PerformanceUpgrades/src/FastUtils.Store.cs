@@ -4,12 +4,12 @@ public static partial class FastUtils
 {
     /// <summary>
     /// The item's cheapest pricing paid in the currency alone ("hc", "sc" …), and its cost; null and
-    /// 0 when the item has no such pricing (or there is no item).
+    /// -1 (not sold in this currency) when the item has no such pricing (or there is no item).
     /// </summary>
     public static GameStorePricing GetCheapestGameStorePricing(GameStoreItem item, string currency, out int cost)
     {
         GameStorePricing cheapest = null;
-        cost = 0;
+        cost = -1;
         if (item == null)
         {
             return null;

@@ -20,8 +20,7 @@ namespace Gacha
             GameStoreItem item = Hub.Instance.GameStoreManager.GetItem(gachaBox.Token);
             if (item != null)
             {
-                // Returns 0 when the item is missing or has no hc price; callers cannot tell these
-                // apart from a free price.
+                // Below zero when the item has no hc price; 0 when the item is missing.
                 FastUtils.GetCheapestGameStorePricing(item, "hc", out hcCost);
             }
             else
