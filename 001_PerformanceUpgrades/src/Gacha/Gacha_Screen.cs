@@ -160,6 +160,7 @@ namespace Gacha
 			boxSelection.Initialize(SafeAction.Wrap(this, readyAction));
 			boxSelection.onBuyItemCallback = SafeAction.Wrap<GachaScrollItem.ItemData,GameObject,bool>(this, RequestBuyItem);
 			boxSelection.onClaimAllCallback = SafeAction.Wrap<GachaScrollItem.ItemData,GameObject,bool>(this, RequestBuyItem);
+			boxSelection.onClickCallback = SafeAction.Wrap<GachaScrollItem.ItemData>(this, DisplayItemData);
 
 			_transition = EB.Util.FindComponent<UITransition>(gameObject);
 			_collectionsAnchor = EB.Util.GetObjectExactMatch(boxSelection.gameObject, "AnchorLeft");
