@@ -6,7 +6,7 @@
 // "gachaSets" (a pick spends tokens and grants prizes drawn from the box's possible prizes by their weight "w";
 // a box with a free period gives one token a period); prize boxes waiting to be claimed; the debug admin redeem.
 // Every change is all or nothing, and what changed is pushed to ResourcesManager, InventoryManager and
-// OwnedCarsManager with the reply (new cars, and cars that gained a visual upgrade).
+// OwnedCarsManager with the reply (new cars, cars that gained a visual upgrade, and cars taken).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -137,7 +137,7 @@ namespace SparxServer
                     string name = (string)item["name"];
                     bool oneTime = item["oneTime"] != null && (bool)item["oneTime"];
                     if (oneTime && (quantity > 1 || player.Receipts.ContainsKey(name))) throw new Refusal("already bought: " + name);
-                    foreach (JsonObject cost in Redeemers(pricing["buy"])) Take(player, cost, quantity);
+                    foreach (JsonObject cost in Redeemers(pricing["buy"])) Take(player, cost, quantity, pricing, order["context"]);
                     foreach (JsonObject redeemer in Redeemers(item["redeemers"]).Concat(Redeemers(pricing["bonus"]))) Grant(player, redeemer, quantity, granted, order["context"]);
                     if (oneTime)
                     {
@@ -331,8 +331,8 @@ namespace SparxServer
             Dictionary<string, long> resources = new Dictionary<string, long>(player.Resources);
             Dictionary<string, long> inventory = new Dictionary<string, long>(player.Inventory);
             Dictionary<string, JsonObject> receipts = new Dictionary<string, JsonObject>(player.Receipts);
-            int cars = player.Cars.Count;
-            List<JsonNode> carVisualUpgrades = player.Cars.ConvertAll(car => car["vuInv"].DeepClone());
+            List<JsonObject> cars = new List<JsonObject>(player.Cars);
+            List<JsonNode> carVisualUpgrades = cars.ConvertAll(car => car["vuInv"].DeepClone());
             JsonArray granted = new JsonArray();
             JsonObject result;
             try
@@ -344,18 +344,21 @@ namespace SparxServer
                 Restore(player.Resources, resources);
                 Restore(player.Inventory, inventory);
                 Restore(player.Receipts, receipts);
-                player.Cars.RemoveRange(cars, player.Cars.Count - cars);
-                for (int i = 0; i < cars; i++) player.Cars[i]["vuInv"] = carVisualUpgrades[i];
+                player.Cars.Clear();
+                player.Cars.AddRange(cars);
+                for (int i = 0; i < cars.Count; i++) cars[i]["vuInv"] = carVisualUpgrades[i];
                 throw;
             }
             IEnumerable<string> changedResources = player.Resources.Keys.Where(name => !resources.ContainsKey(name) || resources[name] != player.Resources[name]).ToList();
             IEnumerable<string> changedItems = player.Inventory.Keys.Where(name => !inventory.ContainsKey(name) || inventory[name] != player.Inventory[name]).ToList();
             if (changedResources.Any()) player.Push("ResourcesManager", "update", new JsonObject { ["resources"] = ResourceAmounts(player, changedResources) });
             if (changedItems.Any()) player.Push("InventoryManager", "update", new JsonObject { ["items"] = ItemCounts(player, changedItems) });
-            for (int i = 0; i < player.Cars.Count; i++)
+            foreach (JsonObject car in player.Cars)
             {
-                if (i >= cars || !JsonNode.DeepEquals(carVisualUpgrades[i], player.Cars[i]["vuInv"])) player.Push("OwnedCarsManager", "car-updated", new JsonObject { ["car"] = player.Cars[i].DeepClone() });
+                int i = cars.IndexOf(car);
+                if (i < 0 || !JsonNode.DeepEquals(carVisualUpgrades[i], car["vuInv"])) player.Push("OwnedCarsManager", "car-updated", new JsonObject { ["car"] = car.DeepClone() });
             }
+            foreach (JsonObject car in cars.Except(player.Cars)) player.Push("OwnedCarsManager", "car-removed", new JsonObject { ["carId"] = car["carId"].DeepClone() });
             result["redeemers"] = granted;
             return result;
         }
@@ -366,8 +369,9 @@ namespace SparxServer
             foreach (KeyValuePair<string, T> entry in saved) target[entry.Key] = entry.Value;
         }
 
-        // Takes quantity times the redeemer's amount from the player: resources ("nsf" when short) or inventory items.
-        static void Take(Player player, JsonObject cost, long quantity)
+        // Takes quantity times the redeemer's amount from the player: resources ("nsf" when short), inventory items,
+        // the cars handed in to a collection (kept as "<pricing>_<car>" items) or the car the order names ({carId}).
+        static void Take(Player player, JsonObject cost, long quantity, JsonObject pricing = null, JsonNode context = null)
         {
             long amount = Amount(cost) * quantity;
             string type = (string)cost["t"];
@@ -382,6 +386,16 @@ namespace SparxServer
                 string name = ItemName(cost);
                 if (player.Count(name) < amount) throw new Refusal("not enough " + name);
                 player.Inventory[name] = player.Count(name) - amount;
+            }
+            else if (type == "collected_car")
+            {
+                Take(player, new JsonObject { ["t"] = "inv", ["n"] = (string)pricing["id"] + "_" + (string)cost["n"] }, amount);
+            }
+            else if (type == "car")
+            {
+                JsonObject car = FindCar(player, context == null ? null : (string)context["carId"]);
+                if ("car_attribute_" + (string)car["r"]["n"] != (string)cost["n"]) throw new Refusal("not a " + (string)cost["n"]);
+                player.Cars.Remove(car);
             }
             else
             {

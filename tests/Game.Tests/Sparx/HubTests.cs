@@ -78,7 +78,7 @@ namespace SparxTests
             Hashtable tuning = null;
             new CarTuningSparxAPI(_hub.ApiEndPoint).FetchCarTuningDB(string.Empty, t => tuning = t);
             Session.RunUntil(() => tuning != null);
-            Assert.Equal(3, EB.Dot.Array("tuningData", tuning, null).Count);
+            Assert.Equal(4, EB.Dot.Array("tuningData", tuning, null).Count);
             string hash = EB.Dot.String("dbHash", tuning, null);
             tuning = null;
             new CarTuningSparxAPI(_hub.ApiEndPoint).FetchCarTuningDB(hash, t => tuning = t);
