@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.Json.Nodes;
 using Gacha;
 using SystemsTests;
 using UnityEngine;
@@ -9,30 +10,117 @@ namespace EconomyTests
     [Collection("FrameLoop")]
     public class GachaScreenTests
     {
+        // The prize boxes, opened with the main menu's button.
+        static State_BoxSelection OpenFromMainMenu()
+        {
+            UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGetCars").gameObject);
+            WindowManager.WindowInfo screen = null;
+            Session.RunUntil(() => Session.IsOpen(screen = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "Gacha_Screen")));
+            return screen.window.GetComponentInChildren<State_BoxSelection>();
+        }
+
+        // Taps the box of that name in the list.
+        static void Pick(State_BoxSelection boxes, string name)
+        {
+            GachaScrollItem box = null;
+            Session.RunUntil(() => (box = boxes.GetComponentsInChildren<GachaScrollItem>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.ActiveData.gachaBox.Name == name)) != null);
+            UICamera.Click(EB.Util.GetObjectExactMatch(box.gameObject, "InputHandler"));
+            Assert.True(box.ActiveData.isSelected);
+        }
+
+        static string Cost(State_BoxSelection boxes, string container)
+        {
+            GameObject costs = EB.Util.GetObjectExactMatch(boxes.gameObject, container);
+            return costs.activeSelf ? EB.Util.FindComponentUnder<UILabel>(costs, "CostValueLabel").text : null;
+        }
+
+        static void Buy(State_BoxSelection boxes)
+        {
+            UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(boxes.gameObject, "ButtonBuy").gameObject);
+        }
+
         [Fact]
         public void PickingABoxBuysItsKeyOpensItAndShowsWhatItGave()
         {
             using (Session game = Session.StartGame())
             {
-                WindowManager.WindowInfo screen = WindowManager.Instance.Open(FastWindowLayer.Screen, "Gacha_Screen");
-                Session.RunUntil(() => Session.IsOpen(screen));
-                State_BoxSelection boxes = screen.window.GetComponentInChildren<State_BoxSelection>();
-                GachaScrollItem basic = null;
-                Session.RunUntil(() => (basic = boxes.GetComponentsInChildren<GachaScrollItem>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.ActiveData.gachaBox.Name == "basic_box")) != null);
+                State_BoxSelection boxes = OpenFromMainMenu();
+                GameObject screen = boxes.transform.parent.gameObject;
+                Assert.Equal("50", EB.Util.FindComponentUnder<UILabel>(screen, "CurrencyDisplayHard").text);
 
-                UICamera.Click(EB.Util.GetObjectExactMatch(basic.gameObject, "InputHandler"));
-                Assert.True(basic.ActiveData.isSelected);
-                Assert.Equal("20", EB.Util.FindComponentUnder<UILabel>(boxes.gameObject, "HardCurrencyCostContainer").text);
+                // Each box shows its own price: the premium crate's key is sold for coins only, the basic crate's for hc.
+                Pick(boxes, "premium_box");
+                Assert.Equal("2500", Cost(boxes, "SoftCurrencyCostContainer"));
+                Assert.Null(Cost(boxes, "HardCurrencyCostContainer"));
+                Pick(boxes, "basic_box");
+                Assert.Equal("20", Cost(boxes, "HardCurrencyCostContainer"));
+                Assert.Null(Cost(boxes, "SoftCurrencyCostContainer"));
+                // The box info above the list shows the tapped box.
+                Session.RunUntil(() => EB.Util.FindComponentUnder<GachaScrollItem>(screen, "SelectedBox").ActiveData.gachaBox.Name == "basic_box");
+                Assert.Equal("20", EB.Util.FindComponentUnder<UILabel>(screen, "HardCostLabel").text);
+
                 // The reward popup opens with the prizes (and closes itself at once when they are only stickers, which it does not show).
                 bool rewardsShown = false;
                 WindowManager.Instance.WindowOpenNotification += info => rewardsShown |= info.name == "SecondaryReward_Popup";
-                UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(boxes.gameObject, "ButtonBuy").gameObject);
+                Buy(boxes);
                 // The prizes are the box's (coins, points or a sticker).
                 Session.RunUntil(() => rewardsShown && (game.Hub.ResourcesManager.GetAmount("sc") > 5000 || game.Hub.ResourcesManager.GetAmount("up") > 100 || game.Hub.InventoryManager.GetCount("stc_kestrel_s") > 0));
 
                 // The key was bought for 20 hc and spent.
                 Assert.Equal(30, game.Hub.ResourcesManager.GetAmount("hc"));
                 Assert.Equal(0, game.Hub.GachaManager.GetTokenCount("gacha_token_basic"));
+            }
+        }
+
+        [Fact]
+        public void TheFreeBoxsRewardPopupListsItsRewardAndClosesOnATap()
+        {
+            using (Session game = Session.StartGame())
+            {
+                State_BoxSelection boxes = OpenFromMainMenu();
+                Pick(boxes, "daily_box");
+                Buy(boxes);
+
+                // The daily crate gives 250 coins or 5 upgrade points, one card.
+                WindowManager.WindowInfo popup = null;
+                Session.RunUntil(() => Session.IsOpen(popup = WindowManager.Instance.GetWindow(FastWindowLayer.Popup, "SecondaryReward_Popup")));
+                CurrencyRewardCard card = null;
+                Session.RunUntil(() => (card = popup.screenObject.GetComponentsInChildren<CurrencyRewardCard>().SingleOrDefault(c => c.transform.parent.name == "Reward_Grid")) != null
+                    && !card.GetComponent<UITransition>().IsPlaying);
+                Assert.Contains(EB.Util.FindComponentUnder<UILabel>(card.gameObject, "QuantityLabel").text, new[] { "250", "5" });
+
+                UICamera.Click(EB.Util.GetObjectExactMatch(popup.screenObject, "InputCatcher"));
+                Session.RunUntil(() => WindowManager.Instance.GetWindow(FastWindowLayer.Popup, "SecondaryReward_Popup") == null);
+            }
+        }
+
+        [Fact]
+        public void APremiumBoxsCarIsDraggedToItsRevealAndJoinsTheCars()
+        {
+            using (Session game = Session.StartGame())
+            {
+                // The premium crate's draw comes out as its car.
+                game.Server.Seed["gachaSets"]["base"][1]["prizes"][1]["w"] = 0.0;
+                State_BoxSelection boxes = OpenFromMainMenu();
+                Pick(boxes, "premium_box");
+                Buy(boxes);
+
+                WindowManager.WindowInfo drag = null;
+                Session.RunUntil(() => Session.IsOpen(drag = WindowManager.Instance.GetWindow(FastWindowLayer.Background, "GachaRevealDrag_Screen")));
+                Assert.Equal(2500, game.Hub.ResourcesManager.GetAmount("sc"));
+                string carId = OwnedCarsManager.Instance.OwnedCars.Last().carId;
+                Assert.Equal("car_attribute_basalt_rs", OwnedCarsManager.Instance.GetCar(carId).recipe.Name);
+
+                // The box is carried onto the first target and dropped there.
+                GameObject box = EB.Util.GetObjectExactMatch(drag.screenObject, "BigCard");
+                UICamera.DragStart(box);
+                box.transform.position = EB.Util.GetObjectExactMatch(drag.screenObject, "Target0").transform.position;
+                UICamera.Drag(box, Vector2.one);
+                UICamera.DragEnd(box);
+
+                WindowManager.WindowInfo reveal = null;
+                Session.RunUntil(() => Session.IsOpen(reveal = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "GachaReveal_Screen")));
+                Assert.Equal(carId, Util.GetCarIdFromResult(((GachaReveal_Screen.InitInfo)reveal.initData.data).result));
             }
         }
     }

@@ -56,6 +56,23 @@ namespace FeatureTests
             return ((SecondaryReward_Popup.InitInfo)Window(FastWindowLayer.Popup, "SecondaryReward_Popup").initData.data).Redeemers.SelectMany(list => list).ToList();
         }
 
+        // Taps the reward popup away once its cards are shown.
+        static void CloseRewards()
+        {
+            WaitOpen(FastWindowLayer.Popup, "SecondaryReward_Popup");
+            GameObject grid = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Popup, "SecondaryReward_Popup").screenObject, "Reward_Grid");
+            Session.RunUntil(() => grid.transform.childCount > 0 && !grid.GetComponentsInChildren<UITransition>().Any(t => t.IsPlaying));
+            Click(FastWindowLayer.Popup, "SecondaryReward_Popup", "InputCatcher");
+            Session.RunUntil(() => Window(FastWindowLayer.Popup, "SecondaryReward_Popup") == null);
+        }
+
+        // Lets a frame pass (what was added in it gets its Start).
+        static void NextFrame()
+        {
+            int frame = Time.frameCount;
+            Session.RunUntil(() => Time.frameCount > frame);
+        }
+
         [Fact]
         public void SalvagingACarInTheCarListTakesItAwayForPartsOfItsClass()
         {
@@ -142,6 +159,55 @@ namespace FeatureTests
             UICamera.Click(sticker.gameObject);
             WaitOpen(FastWindowLayer.Popup, "StickerCar_Popup");
             Assert.Contains(EB.Util.FindComponentUnder<UILabel>(Window(FastWindowLayer.Popup, "StickerCar_Popup").screenObject, "VehicleNameLabel").text, new[] { "Vireo GT", "Basalt RS" });
+            Assert.True(_errors.Text.Length == 0, _errors.Text);
+        }
+
+        [Fact]
+        public void AMakersListTradesUpTwoOfItsCarsForTheirPerformanceCar()
+        {
+            // Two basalts besides the start car, saved the way the debug menu adds them.
+            for (int i = 0; i < 2; i++)
+            {
+                bool saved = false;
+                OwnedCarsManager.Instance.SaveCar(new OwnedCarsManager.CarRecord { recipe = CarDB.GetRecipe("car_attribute_basalt_rs") }, ok => saved = ok);
+                Session.RunUntil(() => saved);
+            }
+            string[] basalts = OwnedCarsManager.Instance.OwnedCars.Skip(1).Select(car => car.carId).ToArray();
+            OpenFromGarage("ButtonSelectCar", "SalvageCars_Screen");
+            GameObject tab = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject, "CollectionsTab");
+            Session.RunUntil(() => tab.GetComponent<BoxCollider>().enabled);
+            UICamera.Click(tab);
+            CloseRewards();
+            WaitOpen(FastWindowLayer.Overlay, "CollectionsTopBarOverlay");
+            Click(FastWindowLayer.Overlay, "CollectionsTopBarOverlay", "TradeUpTab");
+            WaitOpen(FastWindowLayer.Screen, "CollectionsScreen");
+
+            // The maker's list holds its performance car.
+            NextFrame();
+            Click(FastWindowLayer.Screen, "CollectionsScreen", "Bundles/UITextures/CarBrands/CarBrand_Basalt");
+            WaitOpen(FastWindowLayer.Screen, "CollectionsPerformanceListScreen");
+            CollectionsItem item = Window(FastWindowLayer.Screen, "CollectionsPerformanceListScreen").screenObject.GetComponentsInChildren<CollectionsItem>().Single(i => i.itemData != null);
+            Assert.Equal("Basalt RS Performance", EB.Util.FindComponentUnder<UILabel>(item.gameObject, "VehicleNameLabel").text);
+            UICamera.Click(EB.Util.GetObjectExactMatch(item.gameObject, "DragHandler"));
+            WaitOpen(FastWindowLayer.Screen, "CollectionsRecipeScreen");
+            GameObject recipe = Window(FastWindowLayer.Screen, "CollectionsRecipeScreen").screenObject;
+
+            // Each of the recipe's two slots takes one of the basalts.
+            foreach (RecipeBoxItem slot in EB.Util.GetObjectExactMatch(recipe, "Grid").GetComponentsInChildren<RecipeBoxItem>())
+            {
+                UICamera.Click(slot.gameObject);
+                WaitOpen(FastWindowLayer.Overlay, "CollectionsCarSelectOverlay");
+                Click(FastWindowLayer.Overlay, "CollectionsCarSelectOverlay", "DepositButton");
+                WaitOpen(FastWindowLayer.OverPopup, "Generic_Popup");
+                Click(FastWindowLayer.OverPopup, "Generic_Popup", "Button0");
+                Session.RunUntil(() => Window(FastWindowLayer.Overlay, "CollectionsCarSelectOverlay") == null);
+            }
+
+            // The basalts are gone for the performance car, which the reveal shows.
+            WaitOpen(FastWindowLayer.Screen, "CollectionsRevealScreen");
+            OwnedCarsManager.CarRecord won = OwnedCarsManager.Instance.OwnedCars.Single(car => car.recipe.Name == "car_attribute_basalt_rs_performance");
+            Assert.Equal(new[] { won.carId }, ((CollectionsRevealScreen.InitInfo)Window(FastWindowLayer.Screen, "CollectionsRevealScreen").initData.data).CarIds);
+            Assert.DoesNotContain(OwnedCarsManager.Instance.OwnedCarIds, id => basalts.Contains(id));
             Assert.True(_errors.Text.Length == 0, _errors.Text);
         }
 
