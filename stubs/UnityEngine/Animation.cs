@@ -128,10 +128,10 @@ namespace UnityEngine
 
     public class Animation : Behaviour, IEnumerable
     {
-        // The clips (copied by Instantiate); the states are made from them when first asked for.
         // The animations that have played a clip with events.
         static readonly List<Animation> _withEvents = new List<Animation>();
 
+        // The clips (copied by Instantiate); the states are made from them when first asked for.
         List<AnimationClip> _clips = new List<AnimationClip>();
         List<string> _clipNames = new List<string>();
         [System.NonSerialized] List<AnimationState> _stateList = new List<AnimationState>();
