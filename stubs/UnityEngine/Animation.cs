@@ -44,6 +44,9 @@ namespace UnityEngine
     {
         public string functionName { get; set; }
 
+        // What the function is sent with, if anything.
+        public string stringParameter { get; set; }
+
         public float time { get; set; }
     }
 
@@ -145,7 +148,10 @@ namespace UnityEngine
             }
         }
 
-        public AnimationClip clip { get; set; }
+        // The default clip (the inspector's Animation slot; a view sets it by this field).
+        AnimationClip _clip;
+
+        public AnimationClip clip { get { return _clip; } set { _clip = value; } }
 
         public bool playAutomatically { get; set; } = true;
 
@@ -247,7 +253,8 @@ namespace UnityEngine
                     AnimationEvent[] events = s.clip != null ? s.clip.events : new AnimationEvent[0];
                     while (s._playing && s._nextEvent < events.Length && events[s._nextEvent].time <= s.time)
                     {
-                        a.gameObject.SendMessage(events[s._nextEvent++].functionName);
+                        AnimationEvent e = events[s._nextEvent++];
+                        a.gameObject.SendMessage(e.functionName, e.stringParameter);
                     }
                 }
             }

@@ -13,7 +13,8 @@
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name; an
 // AnimationClip field likewise takes a new empty clip of the given name, with the events at its start named in
-// braces after it (Animation(_clips=EffectTransition{SetupCards}, _clipNames=EffectTransition)).
+// braces after it, in their order, each with the string it sends in parentheses if it has one
+// (Animation(_clips=EffectTransition{SetupCards}, _clipNames=EffectTransition), Animation(_clip=Reveal{Say(hi);Done})).
 // After the name (which may hold spaces) an object may have a place, a tag and its active state, each a word with
 // its values in parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
 // at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag, active(false) = saved
@@ -260,7 +261,11 @@ namespace UnityEngine
                 int brace = path.IndexOf('{');
                 if (brace < 0) return new AnimationClip { name = path };
                 string[] events = path.Substring(brace + 1).TrimEnd('}').Split(';');
-                return new AnimationClip { name = path.Substring(0, brace).Trim(), events = Array.ConvertAll(events, e => new AnimationEvent { functionName = e.Trim() }) };
+                return new AnimationClip { name = path.Substring(0, brace).Trim(), events = Array.ConvertAll(events, e =>
+                {
+                    string[] call = e.Trim().TrimEnd(')').Split('(');
+                    return new AnimationEvent { functionName = call[0].Trim(), stringParameter = call.Length > 1 ? call[1] : null };
+                }) };
             }
             if (type.IsEnum || type.IsPrimitive || type == typeof(decimal))
             {
