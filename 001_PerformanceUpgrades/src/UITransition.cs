@@ -145,17 +145,8 @@ public class UITransition : MonoBehaviour
             _onComplete = onComplete;
             _playing = true;
             Apply();
-            // It completes in the frame loop, never inside Play: one with nothing to play, on the next frame.
-            if (Length <= 0f)
-            {
-                EB.Coroutines.NextFrame(delegate()
-                {
-                    if (_onComplete == onComplete)
-                    {
-                        Advance(0f);
-                    }
-                });
-            }
+            // It completes in the frame loop, never inside Play: in its object's Update, so one played on a hidden
+            // object (a covered window) waits until the object shows, as nothing runs on an inactive object.
         }
 
         /// <summary>
