@@ -51,6 +51,12 @@ public class FastStage : MonoBehaviour
         _paused.Clear();
     }
 
+    /// <summary>The stage's timeline events (its clip's events: show_ui, take_screenshot, ...) go to the open windows, whose reveal steps wait for them.</summary>
+    public void BroadcastToWindows(string eventName)
+    {
+        WindowManager.Instance.BroadcastToWindows(eventName);
+    }
+
     public void Stop()
     {
         _paused.Clear();

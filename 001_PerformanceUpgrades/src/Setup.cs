@@ -113,6 +113,7 @@ public partial class Setup : MonoBehaviour
         gameObject.AddComponent<CameraTuning>();
         gameObject.AddComponent<Profile>();
         gameObject.AddComponent<LoadingScreenManager>();
+        gameObject.AddComponent<TexturePoolManager>();
         gameObject.AddComponent<UIAudioManager>();
         gameObject.AddComponent<MissionPointHelper>();
         gameObject.AddComponent<InventoryListener>();
@@ -125,6 +126,7 @@ public partial class Setup : MonoBehaviour
         _sceneEvents.Add("OnSplashScreenClicked", OnSplashScreenClicked);
         _sceneEvents.Add("OnFeGarageStart", OnFeGarageStart);
         _sceneEvents.Add("GarageRespawnCar", GarageRespawnCar);
+        _sceneEvents.Add("OnFeGachaStart", OnFeGachaStart);
         foreach (KeyValuePair<string, EB.Action<GameObject, object>> sceneEvent in _sceneEvents)
         {
             EB.Sequence.Component.AddListener(sceneEvent.Key, sceneEvent.Value);
@@ -267,6 +269,13 @@ public partial class Setup : MonoBehaviour
         SequenceVariable_GenericObject carId = new SequenceVariable_GenericObject();
         carId.Value = data;
         SpawnGarageCar(carId, "GarageRespawnCarComplete");
+    }
+
+    // A reveal starts on the car in the garage: its gravity turns on as it drops onto the reveal stage, which the
+    // reveal screen then plays.
+    void OnFeGachaStart(GameObject target, object data)
+    {
+        WindowManager.Instance.BroadcastToWindows("OnGachaToggleRigidBodyGravity");
     }
 
     // The garage's "Spawn Car" action for the local player (type 0) at the garage locator; the

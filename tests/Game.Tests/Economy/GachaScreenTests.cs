@@ -121,6 +121,17 @@ namespace EconomyTests
                 WindowManager.WindowInfo reveal = null;
                 Session.RunUntil(() => Session.IsOpen(reveal = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "GachaReveal_Screen")));
                 Assert.Equal(carId, Util.GetCarIdFromResult(((GachaReveal_Screen.InitInfo)reveal.initData.data).result));
+
+                // The stage plays the reveal to its buttons; continue, kept, makes the car the active one and returns to the boxes.
+                BoxCollider next = EB.Util.GetObjectExactMatch(reveal.screenObject, "ContinueButton").GetComponentInChildren<BoxCollider>();
+                Session.RunUntil(() => next.enabled);
+                UICamera.Click(next.gameObject);
+                WindowManager.WindowInfo keep = null;
+                Session.RunUntil(() => Session.IsOpen(keep = WindowManager.Instance.GetWindow(FastWindowLayer.OverPopup, "Generic_Popup")));
+                UICamera.Click(EB.Util.FindComponentUnder<BoxCollider>(keep.screenObject, "Button0").gameObject);
+                Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "Gacha_Screen")));
+                Assert.Null(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "GachaReveal_Screen"));
+                Assert.Equal(carId, Profile.Instance.ActiveCarId);
             }
         }
     }

@@ -209,6 +209,15 @@ namespace FeatureTests
             Assert.Equal(new[] { won.carId }, ((CollectionsRevealScreen.InitInfo)Window(FastWindowLayer.Screen, "CollectionsRevealScreen").initData.data).CarIds);
             Assert.DoesNotContain(OwnedCarsManager.Instance.OwnedCarIds, id => basalts.Contains(id));
             Assert.True(_errors.Text.Length == 0, _errors.Text);
+
+            // The stage plays the reveal to its continue; kept, the car is the active one and the reveal closes.
+            BoxCollider next = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "CollectionsRevealScreen").screenObject, "ContinueButton").GetComponentInChildren<BoxCollider>();
+            Session.RunUntil(() => next.enabled);
+            UICamera.Click(next.gameObject);
+            WaitOpen(FastWindowLayer.OverPopup, "Generic_Popup");
+            Click(FastWindowLayer.OverPopup, "Generic_Popup", "Button0");
+            Session.RunUntil(() => Window(FastWindowLayer.Screen, "CollectionsRevealScreen") == null);
+            Assert.Equal(won.carId, Profile.Instance.ActiveCarId);
         }
 
         /// <summary>Keeps what the game logs as errors on the test's own thread (the frame loop's) while it runs.</summary>
