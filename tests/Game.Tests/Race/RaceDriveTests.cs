@@ -67,7 +67,7 @@ namespace RaceTests
         }
 
         [Fact]
-        public void TheDragRaceOpponentShiftsUpAndNeverDropsBackAGearOnTheWay()
+        public void TheDragRaceOpponentShiftsUpToItsTopGearBeforeTheFinishAndNeverDropsBackAGearOnTheWay()
         {
             using (RaceSession session = new RaceSession())
             {
@@ -76,7 +76,8 @@ namespace RaceTests
                 CarEngine opponent = race.OpponentCarEngine;
                 session.Start();
 
-                // Once rolling (first gear is forced below 4 m/s), the opponent's gear only goes up to the finish.
+                // Once rolling (first gear is forced below 4 m/s), the opponent's gear only goes up, to its top gear by the
+                // finish (a quarter mile).
                 int gear = 0, drops = 0;
                 RaceSession.RunUntil(() =>
                 {
@@ -88,7 +89,7 @@ namespace RaceTests
                     return race.OpponentCarGameObject.transform.position.z > 400f;
                 });
                 Assert.Equal(0, drops);
-                Assert.True(gear >= 2, "gear " + gear);
+                Assert.Equal(opponent.CarGear.TotalGears, gear);
             }
         }
     }

@@ -24,7 +24,7 @@ namespace RaceTests
 
                 // The opponent's driver and the player's throttle take both cars past the traffic to the finish.
                 session.Start();
-                RaceSession.RunUntil(() => RaceSession.IsOpen("Results_Screen") && race.LastRaceRewards != null);
+                RaceSession.RunUntil(() => RaceSession.IsOpen("Results_Screen") && race.LastRaceRewards != null && opponent.position.z > 400f);
                 Assert.True(player.position.z > 400f && opponent.position.z > 400f, "player at " + player.position + ", opponent at " + opponent.position);
                 Assert.True(race.LastRaceRewards.xp > 0);
 
