@@ -130,9 +130,10 @@ public class PauseUI : Window
 		Generic_Popup.Open("ID_UI_CONFIRM_EXIT_SCREEN_TITLE", "ID_UI_CONFIRM_EXIT_SCREEN_BODY", true, new string[]{"ID_UI_YES", "ID_UI_NO"}, SafeAction.Wrap<int>(this, (int btnIdx) => {
 			if (btnIdx == 0)
 			{
-				// The pause flag is cleared before the garage load starts.
+				// The pause flag is cleared, and time started again, before the garage load starts.
 				DirectorInformation.Paused = false;
-				LoadingScreenManager.Instance.ShowLoadingScreen("quit", LoadingScreenManager.LoadingContext.FRONTEND);
+				UnityEngine.Time.timeScale = 1f;
+				LoadingScreenManager.Instance.ShowLoadingScreen("LoadingScene", LoadingScreenManager.LoadingContext.FRONTEND);
 				RaceManager.Instance.ForceQuitAndLoadGarage();
 				
 			}
@@ -180,6 +181,7 @@ public class PauseUI : Window
 			string previousRace = data.RaceID;
 			RaceManager.Instance.ForceFinishDontQuit(BlockingUiAction.Wrap(this, FastBlockerFlag.ServerCommunication, () => {
 				DirectorInformation.Paused = false;
+				UnityEngine.Time.timeScale = 1f;
 				Profile.Instance.CurrentRaceId = previousRace;
 				LoadingScreenManager.Instance.ShowLoadingScreen("LoadingScene", LoadingScreenManager.LoadingContext.RACE);
 				RaceManager.Instance.ForceQuitAndReloadRace();

@@ -10,7 +10,8 @@ using UnityEngine;
 /// </summary>
 public partial class Setup
 {
-    const string RaceLoadingReason = "LoadRaceTrack";
+    // The reason the pause menu's restart and the results' retry show the loading screen with before a reload.
+    const string RaceLoadingReason = LoadingSceneReason;
 
     /// <summary>
     /// The race level and its car locators (top-level objects, as in the race scene) while a race
@@ -45,6 +46,8 @@ public partial class Setup
         UnloadRaceLevel();
         WindowManager.Instance.CloseAll();
         LoadingScreenManager.Instance.ShowLoadingScreen(RaceLoadingReason, LoadingScreenManager.LoadingContext.RACE);
+        // The level left behind goes at the end of this frame, before the new one wakes and looks up its spline.
+        yield return null;
 
         RaceManager raceManager = RaceManager.Instance;
         raceManager.ResetReferences(null);
