@@ -52,7 +52,9 @@ public class MatchManager : SubSystem
     }
 
     /// <summary>
-    /// Makes the race the profile's current match; false when there is no race.
+    /// Makes the race the profile's current match; false when there is no race. A ranked race (PVP or
+    /// crew battle) is raced against the server's recorded opponent: it is fetched for the active car
+    /// first, false when the server gives none.
     /// </summary>
     public void ActivateMatch(RaceDB.RaceData raceData, EB.Action<bool> callback)
     {
@@ -60,6 +62,11 @@ public class MatchManager : SubSystem
         if (activated)
         {
             Profile.Instance.CurrentMatchId = raceData.RaceID;
+            if (raceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP || raceData.RaceCategory == RaceDB.RACE_CATEGORY.CREW_BATTLE)
+            {
+                RankedRacesManager.Instance.GetOpponent(Profile.Instance.ActiveCarId, raceData.RaceID, (err, opponent) => callback(opponent != null));
+                return;
+            }
         }
         callback(activated);
     }

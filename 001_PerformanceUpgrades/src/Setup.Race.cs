@@ -173,12 +173,14 @@ public partial class Setup
         {
             spline.FixSpline();
         }
-        // The finish line's box is a trigger across the road, as in the scene.
+        // The finish line's boxes (its own and its "Collider" child's) are triggers across the road, as in the scene.
         foreach (FinishLine finishLine in level.GetComponentsInChildren<FinishLine>(true))
         {
-            BoxCollider box = finishLine.GetComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.size = new Vector3(30f, 10f, 1f);
+            foreach (BoxCollider box in finishLine.GetComponentsInChildren<BoxCollider>(true))
+            {
+                box.isTrigger = true;
+                box.size = new Vector3(30f, 10f, 1f);
+            }
         }
         return level;
     }

@@ -9,7 +9,7 @@ namespace FeatureTests
     [Collection("FrameLoop")]
     public class CrewBattleTests : FeatureTest
     {
-        static GameObject Open(WindowManager.WindowLayer layer, string name)
+        internal static GameObject Open(WindowManager.WindowLayer layer, string name)
         {
             Session.RunUntil(() => Session.IsOpen(Window(layer, name)));
             return Window(layer, name).screenObject;
