@@ -262,6 +262,8 @@ public partial class Setup
     // police blockade's).
     void UnloadRaceLevel()
     {
+        // The cars' locators go before the level they stand on: a drift driver lets go of the level's TouchController.
+        _raceObjects.Reverse();
         foreach (GameObject raceObject in _raceObjects)
         {
             Destroy(raceObject);
