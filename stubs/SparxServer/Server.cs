@@ -128,9 +128,10 @@ namespace SparxServer
             return port;
         }
 
+        // Under the lock, so that no call still being answered writes the players' file after the server is gone.
         public void Dispose()
         {
-            _listener.Close();
+            lock (_lock) _listener.Close();
         }
 
         // Queues a push for the player; it goes out with the player's next call.
@@ -208,7 +209,7 @@ namespace SparxServer
                     reply["async"] = new JsonArray(call.Player.Pushes.ToArray());
                     call.Player.Pushes.Clear();
                 }
-                if (_playersFile != null) SavePlayers();
+                if (_playersFile != null && _listener.IsListening) SavePlayers();
             }
             byte[] bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
             if (Log != null) Log.WriteLine("SparxServer: " + context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " → " + status);
