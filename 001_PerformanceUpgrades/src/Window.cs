@@ -7,7 +7,7 @@ using UnityEngine;
 /// third of the windows never call its base); the other steps only when the subclass calls the base
 /// method (base.WindowReady, OnEndPointCallsReady), at once or later. Closing runs
 /// OnOutroTransitionBegin, the outro, OnOutroTransitionComplete, then TeardownWindow; the manager
-/// then destroys the object and calls the close callbacks.
+/// then calls the close callbacks, and on the next frame fires CLOSED and destroys the object.
 /// </summary>
 public class Window : MonoBehaviour
 {

@@ -156,6 +156,7 @@ public class WindowManager : MonoBehaviour
     readonly Dictionary<WindowLayer, List<string>> _layerDisablers = new Dictionary<WindowLayer, List<string>>();
     readonly List<WindowInfo> _preloaded = new List<WindowInfo>();
     readonly List<WindowInfo> _deferredScreens = new List<WindowInfo>();
+    readonly List<WindowInfo> _closed = new List<WindowInfo>();
     readonly Dictionary<string, object> _windowData = new Dictionary<string, object>();
     readonly List<string> _loadingScreenReasons = new List<string>();
     WindowInfo _loadingScreen;
@@ -462,8 +463,10 @@ public class WindowManager : MonoBehaviour
         }
     }
 
-    // Outro, TeardownWindow, the object destroyed, then the close callbacks; if it was the top of
-    // an exclusive layer and reEnter is set, the window below comes back.
+    // Outro, TeardownWindow, then the close callbacks; if it was the top of an exclusive layer and
+    // reEnter is set, the window below comes back. CLOSED fires in the next Update (ahead of the
+    // coroutines), and the object is destroyed at the end of that frame: whoever closed the window
+    // can add its listener first and, waiting a frame, still finds the window when it sees CLOSED.
     internal void Close(WindowInfo info, bool reEnter, EB.Action<WindowInfo> onClosed)
     {
         if (info.state == WindowInfo.State.ANIMATE_OUT || info.state == WindowInfo.State.Closed)
@@ -480,10 +483,9 @@ public class WindowManager : MonoBehaviour
             if (info.screenObject != null)
             {
                 info.screenObject.SetActive(false);
-                Destroy(info.screenObject);
             }
             info.state = WindowInfo.State.Closed;
-            info.Fire(WindowInfo.Event.CLOSED);
+            _closed.Add(info);
             if (info._onClosed != null)
             {
                 info._onClosed(info);
@@ -498,6 +500,19 @@ public class WindowManager : MonoBehaviour
                 stack[stack.Count - 1].window.Uncover();
             }
         });
+    }
+
+    void Update()
+    {
+        foreach (WindowInfo info in _closed.ToArray())
+        {
+            _closed.Remove(info);
+            if (info.screenObject != null)
+            {
+                Destroy(info.screenObject);
+            }
+            info.Fire(WindowInfo.Event.CLOSED);
+        }
     }
     #endregion
 

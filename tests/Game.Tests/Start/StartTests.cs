@@ -63,7 +63,7 @@ namespace StartTests
             Assert.True(Setup.Instance._isReady);
             Assert.True(Setup.Instance.introDone);
             Assert.True(Setup.Instance.IsInFE);
-            Assert.Equal(new[] { "Loading_Screen opening", "Splash_Screen opening", "Splash_Screen closed", "MainMenu_Screen opening" }, _screens.GetRange(0, 4));
+            Assert.Equal(new[] { "Loading_Screen opening", "Splash_Screen opening", "MainMenu_Screen opening", "Splash_Screen closed" }, _screens.GetRange(0, 4));
             // A new player drives the car the server gave them.
             string carId = OwnedCarsManager.Instance.OwnedCars[0].carId;
             Assert.Equal(carId, Profile.Instance.ActiveCarId);
