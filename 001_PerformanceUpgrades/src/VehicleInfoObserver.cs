@@ -333,6 +333,8 @@ public class VehicleInfoObserver : MonoBehaviour
         // Labels and sprites were changed directly, so the panel is asked to rebuild its geometry
         // once on the next frame.
         _mainPanel.singleFrameUpdate = true;
+
+        PerformanceUpgrades.PerformanceUpgradeManager.Instance.GetUpgradesForSingleCar(ObservedCarId, EB.SafeAction.Wrap<string, PerformanceUpgrades.CarUpgradeState>(this, (err, upgradeState) => CompleteUpdateData(upgradeState)));
     }
 
     /// <summary>
