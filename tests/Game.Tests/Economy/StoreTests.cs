@@ -51,6 +51,11 @@ namespace EconomyTests
         {
             GameStoreItem set = StickerUtils.GetStickerSets().Single();
             Assert.False(StickerUtils.IsStickerSetBought(set));
+            // The start inventory is one sticker short of the set.
+            Request request = Hub.ApiEndPoint.Post("/performance_upgrades/unittest-addpart");
+            request.AddData("upgradePart", "stc_basalt_rs");
+            Hub.ApiEndPoint.Service(request, null);
+            RunUntil(() => Hub.InventoryManager.GetCount("stc_basalt_rs") == 1);
             StickerUtils stickers = new GameObject("StickerUtils").AddComponent<StickerUtils>();
             string error = "none yet";
             stickers.BuyStickerSet(new List<GameStoreItem> { set }, stickers, (ok, err, redeemers) => error = err);

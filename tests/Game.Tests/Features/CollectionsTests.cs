@@ -121,21 +121,26 @@ namespace FeatureTests
         [Fact]
         public void TheStickerBookClaimsTheCompletedSetForItsCarAndShowsItsStickersCars()
         {
-            // The start inventory holds both stickers of the docks set, whose prize is the kestrel.
+            // The start inventory is one sticker short of the docks set, whose prize is the kestrel; the sticker the debug route
+            // gives completes it, and the set is bought with its stickers at once.
+            Request request = _game.Hub.ApiEndPoint.Post("/performance_upgrades/unittest-addpart");
+            request.AddData("upgradePart", "stc_basalt_rs");
+            _game.Hub.ApiEndPoint.Service(request, null);
+            Session.RunUntil(() => _game.Hub.InventoryManager.GetCount("stc_basalt_rs") == 1);
             OpenFromGarage("ButtonSelectCar", "SalvageCars_Screen");
             GameObject tab = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject, "CollectionsTab");
             Session.RunUntil(() => tab.GetComponent<BoxCollider>().enabled);
             UICamera.Click(tab);
             WaitOpen(FastWindowLayer.Screen, "StickerScreen");
 
-            // Opening the book shows the first set and, as it is complete, buys it with its stickers and opens its prize.
+            // Opening the book shows the first set and, as it is bought, opens its prize.
             Assert.Equal("car_attribute_kestrel_s", Rewards().Single(reward => reward.Type == "car").Data);
             Assert.Equal(0, _game.Hub.InventoryManager.GetCount("stc_vireo_gt"));
             Assert.Equal(0, _game.Hub.InventoryManager.GetCount("stc_basalt_rs"));
             Assert.Contains(OwnedCarsManager.Instance.OwnedCars, car => car.recipe.Name == "car_attribute_kestrel_s");
             GameObject screen = Window(FastWindowLayer.Screen, "StickerScreen").screenObject;
             Assert.Equal("Docks Stickers", EB.Util.FindComponentUnder<UILabel>(screen, "TitleLabel").text);
-            Assert.Equal("2/2", EB.Util.FindComponentUnder<UILabel>(screen, "ProgressText").text);
+            Assert.Equal("0/2", EB.Util.FindComponentUnder<UILabel>(screen, "ProgressText").text);
 
             // A sticker of the set shows its car's card.
             StickerItem sticker = screen.GetComponentsInChildren<StickerItem>().First(s => s.gameObject.activeInHierarchy);
