@@ -1,7 +1,8 @@
 // Stand-in for the game's server: the player's cars. A new player starts with the seed's "startCars"; a car record
 // is {carId, r: the recipe (n: the car's name, vu, vuso, tid), pi, cond: {cur, tot}, vuInv, parts, busyUntil}, its
 // power index and condition taken from the car's tuning row when the car is added; a car added without visual
-// upgrades gets the start cars' (stock tires). A visual upgrade bought for a car (store redeemer "vu") joins its vuInv.
+// upgrades (no list, or one with none set) gets the start cars' (stock tires). A visual upgrade bought for a car
+// (store redeemer "vu") joins its vuInv.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -74,7 +75,8 @@ namespace SparxServer
             JsonObject tuning = Seed["carTuning"].AsArray().ToList().Find(row => (string)row["id"] == "car_attribute_" + name) as JsonObject;
             if (tuning == null) throw new Refusal("no car " + name);
             long condition = (long)tuning["tcc"];
-            if (recipe["vu"] == null) recipe["vu"] = Seed["startCars"][0]["vu"].DeepClone();
+            JsonArray vu = recipe["vu"] as JsonArray;
+            if (vu == null || vu.All(hash => (int)hash == 0)) recipe["vu"] = Seed["startCars"][0]["vu"].DeepClone();
             JsonObject car = new JsonObject
             {
                 ["carId"] = "car" + ++player.LastCarId,
