@@ -56,16 +56,6 @@ namespace FeatureTests
             return ((SecondaryReward_Popup.InitInfo)Window(FastWindowLayer.Popup, "SecondaryReward_Popup").initData.data).Redeemers.SelectMany(list => list).ToList();
         }
 
-        // Taps the reward popup away once its cards are shown.
-        static void CloseRewards()
-        {
-            WaitOpen(FastWindowLayer.Popup, "SecondaryReward_Popup");
-            GameObject grid = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Popup, "SecondaryReward_Popup").screenObject, "Reward_Grid");
-            Session.RunUntil(() => grid.transform.childCount > 0 && !grid.GetComponentsInChildren<UITransition>().Any(t => t.IsPlaying));
-            Click(FastWindowLayer.Popup, "SecondaryReward_Popup", "InputCatcher");
-            Session.RunUntil(() => Window(FastWindowLayer.Popup, "SecondaryReward_Popup") == null);
-        }
-
         // Lets a frame pass (what was added in it gets its Start).
         static void NextFrame()
         {
@@ -182,7 +172,6 @@ namespace FeatureTests
             GameObject tab = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "SalvageCars_Screen").screenObject, "CollectionsTab");
             Session.RunUntil(() => tab.GetComponent<BoxCollider>().enabled);
             UICamera.Click(tab);
-            CloseRewards();
             WaitOpen(FastWindowLayer.Overlay, "CollectionsTopBarOverlay");
             Click(FastWindowLayer.Overlay, "CollectionsTopBarOverlay", "TradeUpTab");
             WaitOpen(FastWindowLayer.Screen, "CollectionsScreen");
