@@ -63,8 +63,10 @@ namespace EconomyTests
                 bool rewardsShown = false;
                 WindowManager.Instance.WindowOpenNotification += info => rewardsShown |= info.name == "SecondaryReward_Popup";
                 Buy(boxes);
-                // The prizes are the box's (coins, points or a sticker).
-                Session.RunUntil(() => rewardsShown && (game.Hub.ResourcesManager.GetAmount("sc") > 5000 || game.Hub.ResourcesManager.GetAmount("up") > 100 || game.Hub.InventoryManager.GetCount("stc_kestrel_s") > 0));
+                // The prizes are the box's (coins, points or a sticker; the basalt's completes the docks set, which is then bought).
+                Session.RunUntil(() => rewardsShown && (game.Hub.ResourcesManager.GetAmount("sc") > 5000 || game.Hub.ResourcesManager.GetAmount("up") > 100
+                    || game.Hub.InventoryManager.GetCount("stc_kestrel_s") > 0 || game.Hub.InventoryManager.GetCount("stc_basalt_rs") > 0
+                    || game.Hub.InventoryManager.GetCount("stickerset_docks_reward") > 0));
 
                 // The key was bought for 20 hc and spent.
                 Assert.Equal(30, game.Hub.ResourcesManager.GetAmount("hc"));
