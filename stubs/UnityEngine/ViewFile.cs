@@ -12,7 +12,8 @@
 // AnimationCurve field takes its keys as time:value pairs separated by ';', with smooth tangents as AddKey gives
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name; an
-// AnimationClip field likewise takes a new empty clip of the given name.
+// AnimationClip field likewise takes a new empty clip of the given name; a Color field r;g;b or r;g;b;a
+// (UISprite(_color=0.9;0.1;0.1)).
 // After the name (which may hold spaces) an object may have a place and a tag, each a word with its values in
 // parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
 // at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag.
@@ -247,6 +248,7 @@ namespace UnityEngine
         {
             if (type == typeof(string)) return path;
             if (type == typeof(AnimationCurve)) return Curve(b, path, source);
+            if (type == typeof(Color)) return Tint(b, path, source);
             if (type == typeof(Mesh)) return new Mesh { name = path };
             if (type == typeof(AnimationClip)) return new AnimationClip { name = path };
             if (type.IsEnum || type.IsPrimitive || type == typeof(decimal))
@@ -299,6 +301,19 @@ namespace UnityEngine
             }
             Debug.LogError(source + ":" + b.Line + ": field " + b.Field + " of type " + type.Name + " takes no object");
             return null;
+        }
+
+        static Color Tint(Binding b, string rgba, string source)
+        {
+            string[] parts = rgba.Split(';');
+            float[] c = { 1f, 1f, 1f, 1f };
+            bool read = parts.Length == 3 || parts.Length == 4;
+            for (int i = 0; read && i < parts.Length; i++)
+            {
+                read = float.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out c[i]);
+            }
+            if (!read) Debug.LogError(source + ":" + b.Line + ": '" + rgba + "' is no r;g;b[;a] colour for " + b.Field);
+            return new Color(c[0], c[1], c[2], c[3]);
         }
 
         static AnimationCurve Curve(Binding b, string keys, string source)
