@@ -1,23 +1,44 @@
-// Stand-in for the NGUI toolkit: EventDelegate, a callback held in a list and called by the toolkit.
+// Stand-in for the NGUI toolkit: EventDelegate, a callback held in a list and called by the toolkit: one given in
+// code, or a component's method named in the inspector (kept as that component and the method's name).
+using System;
 using System.Collections.Generic;
+using UnityEngine;
 
+[Serializable]
 public class EventDelegate
 {
     public delegate void Callback();
 
     private Callback _callback;
 
+    [SerializeField] MonoBehaviour mTarget;
+    [SerializeField] string mMethodName;
+
     public bool oneShot;
+
+    public EventDelegate()
+    {
+    }
 
     public EventDelegate(Callback call)
     {
         _callback = call;
     }
 
-    public bool isValid { get { return _callback != null; } }
+    public EventDelegate(MonoBehaviour target, string methodName)
+    {
+        mTarget = target;
+        mMethodName = methodName;
+    }
+
+    public bool isValid { get { return _callback != null || (mTarget != null && !string.IsNullOrEmpty(mMethodName)); } }
 
     public void Execute()
     {
+        if (_callback == null && mTarget != null && !string.IsNullOrEmpty(mMethodName))
+        {
+            _callback = (Callback)Delegate.CreateDelegate(typeof(Callback), mTarget, mMethodName);
+        }
         if (_callback != null)
         {
             _callback();

@@ -13,7 +13,8 @@
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name; an
 // AnimationClip field likewise takes a new empty clip of the given name; a Color field r;g;b or r;g;b;a
-// (UISprite(_color=0.9;0.1;0.1)).
+// (UISprite(_color=0.9;0.1;0.1)). A field of a class made from a component and a method name (the UI toolkit's
+// EventDelegate) takes path:Method, the component there that has the method (UIInput(onSubmit=..:OnNameSubmitted)).
 // After the name (which may hold spaces) an object may have a place and a tag, each a word with its values in
 // parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
 // at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag.
@@ -280,18 +281,18 @@ namespace UnityEngine
                 }
                 return item;
             }
-            Transform t = b.Target.transform;
-            foreach (string part in path.Split('/'))
+            int colon = path.LastIndexOf(':');
+            ConstructorInfo call = colon < 0 ? null : type.GetConstructor(new[] { typeof(MonoBehaviour), typeof(string) });
+            if (call != null)
             {
-                if (part.Length == 0 || part == ".") continue;
-                t = part == ".." ? t.parent : t.Find(part);
-                if (t == null) break;
+                string method = path.Substring(colon + 1).Trim();
+                Transform at = Walk(b, path.Substring(0, colon), source);
+                MonoBehaviour target = at == null ? null : Array.Find(at.GetComponents<MonoBehaviour>(), m => m.GetType().GetMethod(method, Type.EmptyTypes) != null);
+                if (at != null && target == null) Debug.LogError(source + ":" + b.Line + ": '" + path + "' has no method " + method + " for " + b.Field);
+                return target == null ? null : call.Invoke(new object[] { target, method });
             }
-            if (t == null)
-            {
-                Debug.LogError(source + ":" + b.Line + ": no object at '" + path + "' for " + b.Field);
-                return null;
-            }
+            Transform t = Walk(b, path, source);
+            if (t == null) return null;
             if (type.IsAssignableFrom(typeof(GameObject))) return t.gameObject;
             if (typeof(Component).IsAssignableFrom(type) || type.IsInterface)
             {
@@ -301,6 +302,20 @@ namespace UnityEngine
             }
             Debug.LogError(source + ":" + b.Line + ": field " + b.Field + " of type " + type.Name + " takes no object");
             return null;
+        }
+
+        // The object at that path below the binding's object (logged when there is none).
+        static Transform Walk(Binding b, string path, string source)
+        {
+            Transform t = b.Target.transform;
+            foreach (string part in path.Split('/'))
+            {
+                if (part.Length == 0 || part == ".") continue;
+                t = part == ".." ? t.parent : t.Find(part);
+                if (t == null) break;
+            }
+            if (t == null) Debug.LogError(source + ":" + b.Line + ": no object at '" + path + "' for " + b.Field);
+            return t;
         }
 
         static Color Tint(Binding b, string rgba, string source)
