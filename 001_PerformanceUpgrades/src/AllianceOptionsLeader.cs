@@ -1,9 +1,7 @@
-/// <summary>A crew leader's options screen.</summary>
-public class AllianceOptionsLeader : Window
+/// <summary>A crew leader's options screen: the member's (leaving the crew).</summary>
+public class AllianceOptionsLeader : AllianceOptionsMember
 {
-    public class InitInfo
+    public new class InitInfo : AllianceOptionsMember.InitInfo
     {
-        /// <summary>Run once the player has left the crew.</summary>
-        public EB.Action leaveCallback;
     }
 }
