@@ -182,6 +182,7 @@ public class UserProfileSidePanel : MonoBehaviour
         if (this._local)
         {
             this.SetupLocalPlayerContainer();
+            this.SetupGarageContainer();
         }
         else
         {
@@ -189,9 +190,6 @@ public class UserProfileSidePanel : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Nothing in this class calls this method, so the garage button gets no handler here.
-    /// </summary>
     private void SetupGarageContainer()
     {
         UnityEngine.GameObject objectExactMatch = EB.Util.GetObjectExactMatch(this._bottomContainer, "GarageButton");
