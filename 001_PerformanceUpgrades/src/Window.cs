@@ -45,6 +45,7 @@ public class Window : MonoBehaviour
     bool _inStep;
     bool _stepFinished;
     bool _covered;
+    bool _outroDue;
     bool _setUp;
 
     public State state
@@ -296,7 +297,9 @@ public class Window : MonoBehaviour
         }
     }
 
-    // Another window opened above this one on an exclusive layer: outro, then hidden.
+    // Another window opened above this one on an exclusive layer: outro, then hidden. The outro starts on the next
+    // frame, once the step that opened the window above is over (a popup that hid this window's layer shows it again
+    // as it closes), so the window is still active while it plays.
     internal void Cover()
     {
         if (_covered)
@@ -309,6 +312,18 @@ public class Window : MonoBehaviour
             gameObject.SetActive(false);
             return;
         }
+        _outroDue = true;
+        windowManager.StartCoroutine(CoverOutro());
+    }
+
+    System.Collections.IEnumerator CoverOutro()
+    {
+        yield return null;
+        if (this == null || !_outroDue || _state != State.Open)
+        {
+            yield break;
+        }
+        _outroDue = false;
         OnOutroTransitionBegin();
         PlayTransition(false, delegate()
         {
@@ -324,7 +339,8 @@ public class Window : MonoBehaviour
         });
     }
 
-    // The window above this one closed: shown again, WindowReEntry.
+    // The window above this one closed: shown again, WindowReEntry; OPENED fires again once its intro has played. Before
+    // its outro started, the window never left.
     internal void Uncover()
     {
         if (!_covered)
@@ -332,9 +348,15 @@ public class Window : MonoBehaviour
             return;
         }
         _covered = false;
+        if (_outroDue)
+        {
+            _outroDue = false;
+            return;
+        }
         gameObject.SetActive(true);
         if (_state == State.Open)
         {
+            windowInfo.state = WindowManager.WindowInfo.State.Opening;
             WindowReEntry();
         }
     }
