@@ -1,9 +1,10 @@
-// Stand-in for the game's server: chat rooms and friends. Rooms: "global" (type global, everyone), each crew's chat
-// ("crew<aid>", type private, friendly name the crew id) and activity feed ("crew<aid>_activity", type activity,
-// friendly name "<aid>_activity", written by the server), and one room for each pair of friends (type direct). A
-// room keeps its last 100 lines {ts, uid, naid, name, text, attributes, url}; a line sent is pushed to the room's
-// other members. Friends are made by accepting a "friend_join" invite. Pushes to ChatManager: "message" {room,
-// item}, "joined" {room}, "left" {room: name}, "friend-added" / "friend-removed" {uid}.
+// Stand-in for the game's server: chat rooms and friends. Rooms: "global" (type global, everyone; it starts with the
+// seed's "globalChat" lines from the crews' members), each crew's chat ("crew<aid>", type private, friendly name the
+// crew id) and activity feed ("crew<aid>_activity", type activity, friendly name "<aid>_activity", written by the
+// server), and one room for each pair of friends (type direct). A room keeps its last 100 lines {ts, uid, naid, name,
+// text, attributes, url}; a line sent is pushed to the room's other members. Friends are made by accepting a
+// "friend_join" invite. Pushes to ChatManager: "message" {room, item}, "joined" {room}, "left" {room: name},
+// "friend-added" / "friend-removed" {uid}.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -41,7 +42,21 @@ namespace SparxServer
             return room;
         }
 
-        ChatRoomState GlobalRoom { get { return Room("global", "global", "global"); } }
+        // Made with the seed's lines ("globalChat") from its other players, the crews' members.
+        ChatRoomState GlobalRoom
+        {
+            get
+            {
+                if (_rooms.ContainsKey("global")) return _rooms["global"];
+                ChatRoomState room = Room("global", "global", "global");
+                foreach (JsonNode line in Seed["globalChat"].AsArray())
+                {
+                    Player from = Crews.SelectMany(c => c.Members).Select(m => m.Player).First(p => p.Name == (string)line["name"]);
+                    room.Items.Add(Line(from, (string)line["text"], new JsonObject { ["atag"] = from.Crew.Tag }));
+                }
+                return room;
+            }
+        }
 
         ChatRoomState CrewRoom(Crew crew) { return Room("crew" + crew.Id, "private", crew.Id.ToString()); }
 
@@ -81,12 +96,7 @@ namespace SparxServer
             string text = (call.String("text") ?? string.Empty).Trim();
             if (text.Length == 0) throw new Refusal("empty message");
             if (call.Player.ChatBans.Any(b => (string)b["type"] == room.Type && ((long)b["expiry"] == 0 || (long)b["expiry"] > Now))) throw new Refusal("banned");
-            JsonObject attributes = (call.Data["attributes"] as JsonObject ?? new JsonObject()).DeepClone().AsObject();
-            JsonObject item = new JsonObject
-            {
-                ["ts"] = Now, ["uid"] = call.Player.Id, ["naid"] = call.Player.Id, ["name"] = call.Player.Name,
-                ["text"] = text, ["attributes"] = attributes, ["url"] = string.Empty,
-            };
+            JsonObject item = Line(call.Player, text, (call.Data["attributes"] as JsonObject ?? new JsonObject()).DeepClone().AsObject());
             AddLine(room, item, call.Player);
             return new JsonObject { ["item"] = item.DeepClone() };
         }
@@ -170,6 +180,15 @@ namespace SparxServer
                 ["attributes"] = new JsonObject { ["eventName"] = eventName, ["name"] = name }, ["url"] = string.Empty,
             };
             AddLine(ActivityRoom(crew), item, null);
+        }
+
+        JsonObject Line(Player from, string text, JsonObject attributes)
+        {
+            return new JsonObject
+            {
+                ["ts"] = Now, ["uid"] = from.Id, ["naid"] = from.Id, ["name"] = from.Name,
+                ["text"] = text, ["attributes"] = attributes, ["url"] = string.Empty,
+            };
         }
 
         void AddLine(ChatRoomState room, JsonObject item, Player sender)
