@@ -38,5 +38,19 @@ namespace FeatureTests
             Assert.True(EB.Options.UseImperial);
             Assert.Equal(EB.Localizer.GetString("ID_UI_PROFILE_ZERO_SIXTY"), EB.UIUtils.GetLabelContents(profile, "060TextLabel"));
         }
+
+        [Fact]
+        public void TheProfilesGarageButtonOnTheCrewScreenGoesToTheGarage()
+        {
+            ToCrewScreen(_game);
+            Click(Window(FastWindowLayer.Overlay, "TopBar_Overlay").screenObject, "ProfilePic");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "UserProfile_Popup")));
+
+            Click(Window(FastWindowLayer.Popup, "UserProfile_Popup").screenObject, "GarageButton");
+            Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.Peek(FastWindowLayer.Screen)) && WindowManager.Instance.Peek(FastWindowLayer.Screen).name == "Garage_Screen");
+
+            Assert.Null(Window(FastWindowLayer.Screen, "Alliance_Screen"));
+            Assert.Null(Window(FastWindowLayer.Popup, "UserProfile_Popup"));
+        }
     }
 }

@@ -9,7 +9,7 @@ using static FeatureTests.SocialTopBar;
 
 namespace FeatureTests
 {
-    /// <summary>Crews as the player reaches them: the top bar's crew button opens the crew screen, its members tab the member list.</summary>
+    /// <summary>Crews as the player reaches them: the top bar's crew button opens the crew screen (its create tab without a crew), its members tab the member list, its options the way out.</summary>
     [Collection("FrameLoop")]
     public class SocialCrewTests : IDisposable
     {
@@ -23,12 +23,89 @@ namespace FeatureTests
         /// <summary>The player, named Racer, makes a crew that a second player, Mate, joins.</summary>
         OtherPlayer MateInNewCrew()
         {
-            string named = null;
-            _game.Hub.LoginManager.SetName("Racer", false, err => named = err ?? string.Empty);
-            Session.RunUntil(() => named != null);
+            Named(_game, "Racer");
             OtherPlayer mate = OtherPlayer.MateInNewCrew(_game);
             Session.RunUntil(() => _game.Hub.AlliancesManager.DB.currentAlliance.members.Count == 2);
             return mate;
+        }
+
+        /// <summary>From the garage's top bar to the crew screen's create tab, past its intro.</summary>
+        GameObject CreateTab()
+        {
+            Click(ToCrewScreen(_game), "CreateCrew_Tab");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "CreateCrewIntro_Popup")));
+            Click(Window(FastWindowLayer.Popup, "CreateCrewIntro_Popup").screenObject, "fader");
+            Session.RunUntil(() => Window(FastWindowLayer.Popup, "CreateCrewIntro_Popup") == null);
+            return Window(FastWindowLayer.Screen, "AllianceCreate").screenObject;
+        }
+
+        /// <summary>Types the text into the named field and submits it, as the keyboard's return key does.</summary>
+        static void Type(GameObject under, string field, string text)
+        {
+            UIInput input = EB.Util.FindComponent<UIInput>(EB.Util.GetObjectExactMatch(under, field));
+            input.value = text;
+            input.Submit();
+        }
+
+        [Fact]
+        public void ACrewCreatedWithATypedMessageAndAPickedColourShowsThemInItsInfoAndOnTheTopBar()
+        {
+            GameObject create = CreateTab();
+            Type(create, "NameField", "Pit Crew");
+            Type(create, "TagField", "PIT");
+            Type(create, "MessageField", "Fast and friendly.");
+            Click(create, "EditButton");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "AllianceEmblemEdit_Popup")));
+            GameObject editor = Window(FastWindowLayer.Popup, "AllianceEmblemEdit_Popup").screenObject;
+            Click(editor, "Color2");
+            Click(editor, "DoneButton");
+            Session.RunUntil(() => Window(FastWindowLayer.Popup, "AllianceEmblemEdit_Popup") == null);
+
+            Click(create, "Next_Button");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceInfo")));
+
+            Assert.Equal("Fast and friendly.", EB.UIUtils.GetLabelContents(Window(FastWindowLayer.Screen, "AllianceInfo").screenObject, "MessageLabel"));
+            GameObject emblem = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Overlay, "TopBar_Overlay").screenObject, "CrewEmblem");
+            Assert.True(emblem.activeInHierarchy);
+            Assert.Equal(new Color(0.9f, 0.1f, 0.1f), EB.Util.FindComponent<UISprite>(emblem, "Shape").color);
+        }
+
+        [Fact]
+        public void ABlankNameIsRefusedWithTheNameLengthErrorAndItsCross()
+        {
+            GameObject create = CreateTab();
+            Type(create, "NameField", "  ");
+            Type(create, "TagField", "PIT");
+
+            Click(create, "Next_Button");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.OverPopup, "Error_Popup")));
+
+            Assert.Equal(EB.Localizer.Format("ID_ERROR_NAME_MIN_LEN", 3), EB.UIUtils.GetLabelContents(Window(FastWindowLayer.OverPopup, "Error_Popup").screenObject, "LabelDescription"));
+            Assert.True(EB.Util.GetObjectExactMatch(EB.Util.GetObjectExactMatch(create, "NameField"), "Cross").activeSelf);
+            Assert.False(EB.Util.GetObjectExactMatch(EB.Util.GetObjectExactMatch(create, "TagField"), "Cross").activeSelf);
+            Assert.Null(_game.Hub.AlliancesManager.DB.currentAlliance);
+        }
+
+        [Fact]
+        public void AMemberLeavesFromTheCrewOptionsAndTheNonMemberOverlayComesBack()
+        {
+            Named(_game, "Racer");
+            OtherPlayer viewer = new OtherPlayer(_game.Server, "viewer-device", "Viewer");
+            long owls = (long)viewer.Call("GET", "/alliances/find", new JsonObject { ["name"] = "Night Owls" })["alliances"][0]["aid"];
+            string joined = null;
+            _game.Hub.AlliancesManager.JoinAlliance(new EB.Sparx.Id(owls), (err, db) => joined = err ?? string.Empty);
+            Session.RunUntil(() => joined != null);
+
+            Tap("CrewButtonContainer");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceInfo")));
+            Click(Window(FastWindowLayer.Screen, "AllianceInfo").screenObject, "Options_Button");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceOptionsMember")));
+            Click(Window(FastWindowLayer.Screen, "AllianceOptionsMember").screenObject, "Leave_Button");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Alliance_NonMember_Overlay")));
+
+            Assert.Null(_game.Hub.AlliancesManager.DB.currentAlliance);
+            JsonNode crew = viewer.Call("GET", "/alliances/details", new JsonObject { ["aid"] = owls })["alliance"];
+            Assert.DoesNotContain("Racer", crew["members"].AsArray().Select(m => (string)m["name"]));
         }
 
         [Fact]

@@ -17,6 +17,23 @@ namespace FeatureTests
             UICamera.Click(EB.Util.GetObjectExactMatch(parent, name).GetComponentInChildren<BoxCollider>().gameObject);
         }
 
+        /// <summary>The player gets a name (the crew screen asks for one first).</summary>
+        public static void Named(Session game, string name)
+        {
+            string named = null;
+            game.Hub.LoginManager.SetName(name, false, err => named = err ?? string.Empty);
+            Session.RunUntil(() => named != null);
+        }
+
+        /// <summary>From the main menu to the crew screen of the player, named Racer, without a crew: its non-member overlay.</summary>
+        public static GameObject ToCrewScreen(Session game)
+        {
+            Named(game, "Racer");
+            Tap("CrewButtonContainer");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Alliance_NonMember_Overlay")));
+            return Window(FastWindowLayer.Overlay, "Alliance_NonMember_Overlay").screenObject;
+        }
+
         /// <summary>From the main menu to the garage, with its top bar.</summary>
         public static void ToGarage()
         {
