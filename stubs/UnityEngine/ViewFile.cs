@@ -12,12 +12,15 @@
 // AnimationCurve field takes its keys as time:value pairs separated by ';', with smooth tangents as AddKey gives
 // them (CarTorque(_torqueCurve=0:150;4500:380;7200:330)), and a Mesh field a new empty mesh of the given name
 // (MeshFilter(sharedMesh=car_part_tire_street_225_25_17_a)): a mesh asset the object refers to by name; an
-// AnimationClip field likewise takes a new empty clip of the given name; a Color field r;g;b or r;g;b;a
-// (UISprite(_color=0.9;0.1;0.1)). A field of a class made from a component and a method name (the UI toolkit's
-// EventDelegate) takes path:Method, the component there that has the method (UIInput(onSubmit=..:OnNameSubmitted)).
-// After the name (which may hold spaces) an object may have a place and a tag, each a word with its values in
-// parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
-// at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag.
+// AnimationClip field likewise takes a new empty clip of the given name, with the events at its start named in
+// braces after it (Animation(_clips=EffectTransition{SetupCards}, _clipNames=EffectTransition)); a Color field r;g;b
+// or r;g;b;a (UISprite(_color=0.9;0.1;0.1)). A field of a class made from a component and a method name (the UI
+// toolkit's EventDelegate) takes path:Method, the component there that has the method
+// (UIInput(onSubmit=..:OnNameSubmitted)).
+// After the name (which may hold spaces) an object may have a place, a tag and its active state, each a word with
+// its values in parentheses:  AiWaypoint_01 at(0, 0, 120) rot(0, 90, 0) tag(Player) : AiCubicBezSplineNode
+// at = local position, rot = local Euler angles in degrees, tag = the GameObject's tag, active(false) = saved
+// inactive (as a prefab keeps the templates its code copies).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -90,14 +93,19 @@ namespace UnityEngine
             return root;
         }
 
-        // The last word after an object's name: at(x, y, z), rot(x, y, z) or tag(T).
-        static readonly Regex PlaceWord = new Regex(@"\s+(at|rot|tag)\(([^()]*)\)$");
+        // The last word after an object's name: at(x, y, z), rot(x, y, z), tag(T) or active(false).
+        static readonly Regex PlaceWord = new Regex(@"\s+(at|rot|tag|active)\(([^()]*)\)$");
 
         static void Place(GameObject go, string key, string value, string source, int line)
         {
             if (key == "tag")
             {
                 go.tag = value.Trim();
+                return;
+            }
+            if (key == "active")
+            {
+                go.SetActive(value.Trim() != "false");
                 return;
             }
             string[] parts = value.Split(',');
@@ -251,7 +259,13 @@ namespace UnityEngine
             if (type == typeof(AnimationCurve)) return Curve(b, path, source);
             if (type == typeof(Color)) return Tint(b, path, source);
             if (type == typeof(Mesh)) return new Mesh { name = path };
-            if (type == typeof(AnimationClip)) return new AnimationClip { name = path };
+            if (type == typeof(AnimationClip))
+            {
+                int brace = path.IndexOf('{');
+                if (brace < 0) return new AnimationClip { name = path };
+                string[] events = path.Substring(brace + 1).TrimEnd('}').Split(';');
+                return new AnimationClip { name = path.Substring(0, brace).Trim(), events = Array.ConvertAll(events, e => new AnimationEvent { functionName = e.Trim() }) };
+            }
             if (type.IsEnum || type.IsPrimitive || type == typeof(decimal))
             {
                 try
