@@ -361,10 +361,12 @@ public class Window : MonoBehaviour
         }
     }
 
-    // Closed before SetupWindow ran, a window has nothing to take down.
+    // Closed before SetupWindow ran, a window has nothing to take down. A covered window had its outro when it was
+    // covered (or, covered before it opened, never showed), so it is only taken down.
     internal void Close(EB.Action closed)
     {
         bool visible = !_covered && gameObject.activeInHierarchy;
+        bool outro = !_covered || _outroDue;
         _state = State.Closing;
         if (!_setUp)
         {
@@ -372,10 +374,16 @@ public class Window : MonoBehaviour
             closed();
             return;
         }
-        OnOutroTransitionBegin();
+        if (outro)
+        {
+            OnOutroTransitionBegin();
+        }
         EB.Action finish = delegate()
         {
-            OnOutroTransitionComplete();
+            if (outro)
+            {
+                OnOutroTransitionComplete();
+            }
             TeardownWindow();
             _state = State.Closed;
             closed();
