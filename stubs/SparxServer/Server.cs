@@ -219,12 +219,10 @@ namespace SparxServer
             context.Response.Close();
         }
 
-        // The players who log in on a device (the seed's crew members are made from the seed again). Written beside
-        // the file and moved over it, so a server starting on the folder meanwhile reads the whole of one or the other.
+        // The players who log in on a device (the seed's crew members are made from the seed again).
         void SavePlayers()
         {
-            File.WriteAllText(_playersFile + ".next", JsonSerializer.Serialize(_players.FindAll(p => p.DeviceId != null), Player.Saved));
-            File.Move(_playersFile + ".next", _playersFile, true);
+            File.WriteAllText(_playersFile, JsonSerializer.Serialize(_players.FindAll(p => p.DeviceId != null), Player.Saved));
         }
 
         void LoadPlayers()
