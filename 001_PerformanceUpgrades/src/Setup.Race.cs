@@ -10,7 +10,8 @@ using UnityEngine;
 /// </summary>
 public partial class Setup
 {
-    const string RaceLoadingReason = "LoadRaceTrack";
+    // The reason the pause menu's restart and the results' retry show the loading screen with before a reload.
+    const string RaceLoadingReason = LoadingSceneReason;
 
     /// <summary>
     /// The race level and its car locators (top-level objects, as in the race scene) while a race
@@ -45,6 +46,8 @@ public partial class Setup
         UnloadRaceLevel();
         WindowManager.Instance.CloseAll();
         LoadingScreenManager.Instance.ShowLoadingScreen(RaceLoadingReason, LoadingScreenManager.LoadingContext.RACE);
+        // The level left behind goes at the end of this frame, before the new one wakes and looks up its spline.
+        yield return null;
 
         RaceManager raceManager = RaceManager.Instance;
         raceManager.ResetReferences(null);
@@ -170,12 +173,14 @@ public partial class Setup
         {
             spline.FixSpline();
         }
-        // The finish line's box is a trigger across the road, as in the scene.
+        // The finish line's boxes (its own and its "Collider" child's) are triggers across the road, as in the scene.
         foreach (FinishLine finishLine in level.GetComponentsInChildren<FinishLine>(true))
         {
-            BoxCollider box = finishLine.GetComponent<BoxCollider>();
-            box.isTrigger = true;
-            box.size = new Vector3(30f, 10f, 1f);
+            foreach (BoxCollider box in finishLine.GetComponentsInChildren<BoxCollider>(true))
+            {
+                box.isTrigger = true;
+                box.size = new Vector3(30f, 10f, 1f);
+            }
         }
         return level;
     }
@@ -257,6 +262,8 @@ public partial class Setup
     // police blockade's).
     void UnloadRaceLevel()
     {
+        // The cars' locators go before the level they stand on: a drift driver lets go of the level's TouchController.
+        _raceObjects.Reverse();
         foreach (GameObject raceObject in _raceObjects)
         {
             Destroy(raceObject);
