@@ -202,7 +202,6 @@ namespace FeatureTests
             OwnedCarsManager.CarRecord won = OwnedCarsManager.Instance.OwnedCars.Single(car => car.recipe.Name == "car_attribute_basalt_rs_performance");
             Assert.Equal(new[] { won.carId }, ((CollectionsRevealScreen.InitInfo)Window(FastWindowLayer.Screen, "CollectionsRevealScreen").initData.data).CarIds);
             Assert.DoesNotContain(OwnedCarsManager.Instance.OwnedCarIds, id => basalts.Contains(id));
-            Assert.True(_errors.Text.Length == 0, _errors.Text);
 
             // The stage plays the reveal to its continue; kept, the car is the active one and the reveal closes.
             BoxCollider next = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "CollectionsRevealScreen").screenObject, "ContinueButton").GetComponentInChildren<BoxCollider>();
@@ -212,6 +211,7 @@ namespace FeatureTests
             Click(FastWindowLayer.OverPopup, "Generic_Popup", "Button0");
             Session.RunUntil(() => Window(FastWindowLayer.Screen, "CollectionsRevealScreen") == null);
             Assert.Equal(won.carId, Profile.Instance.ActiveCarId);
+            Assert.True(_errors.Text.Length == 0, _errors.Text);
         }
 
         /// <summary>Keeps what the game logs as errors on the test's own thread (the frame loop's) while it runs.</summary>
