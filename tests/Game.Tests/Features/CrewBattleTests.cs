@@ -26,10 +26,10 @@ namespace FeatureTests
             GameObject banner = EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "RaceSelect_Screen").screenObject, "CrewBattle");
             Assert.True(banner.activeInHierarchy);
 
-            // The seed's battle: victoria runs now (its first day's race over, the second's on, the third's to come), cairo comes next, locked.
-            Assert.Equal("ID_UI_CREW_BATTLE_VICTORIA", EB.UIUtils.GetLabelContents(EB.Util.GetObjectExactMatch(banner, "CityGroup"), "CityNameLabel"));
+            // The seed's battle: tokyo runs now (its first day's race over, the second's on, the third's to come), rio comes next, locked.
+            Assert.Equal("ID_UI_CREW_BATTLE_TOKYO", EB.UIUtils.GetLabelContents(EB.Util.GetObjectExactMatch(banner, "CityGroup"), "CityNameLabel"));
             GameObject next = EB.Util.GetObjectExactMatch(banner, "CityNextGroup");
-            Assert.Equal("ID_UI_CREW_BATTLE_CAIRO", EB.UIUtils.GetLabelContents(next, "CityNameLabel"));
+            Assert.Equal("ID_UI_CREW_BATTLE_RIO", EB.UIUtils.GetLabelContents(next, "CityNameLabel"));
             Assert.True(EB.Util.GetObjectExactMatch(next, "LockIcon").activeSelf);
             GameObject races = EB.Util.GetObjectExactMatch(banner, "Incomplete");
             Assert.True(races.transform.Find("Race0/CompleteIcon").gameObject.activeSelf);
@@ -39,8 +39,8 @@ namespace FeatureTests
             // Race1's info icon.
             Click(races, "Race1");
             GameObject details = Open(FastWindowLayer.Popup, "CrewBattleDetail_Popup");
-            Assert.Equal("cb_victoria_2", ((CrewBattleDetail_Popup.InitInfo)Window(FastWindowLayer.Popup, "CrewBattleDetail_Popup").initData)._raceContext._raceData.RaceID);
-            Assert.Equal(EB.Localizer.Format(RaceDB.GetRaceData("cb_victoria_2").RaceTypeLabel), EB.UIUtils.GetLabelContents(details, "RaceTitleLabel"));
+            Assert.Equal("cb_tokyo_2", ((CrewBattleDetail_Popup.InitInfo)Window(FastWindowLayer.Popup, "CrewBattleDetail_Popup").initData)._raceContext._raceData.RaceID);
+            Assert.Equal(EB.Localizer.Format(RaceDB.GetRaceData("cb_tokyo_2").RaceTypeLabel), EB.UIUtils.GetLabelContents(details, "RaceTitleLabel"));
         }
     }
 }

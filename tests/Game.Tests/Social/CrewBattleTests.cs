@@ -16,13 +16,13 @@ namespace SocialTests
             using (Session session = new Session())
             {
                 OtherPlayer mate = OtherPlayer.MateInNewCrew(session);
-                mate.Call("POST", "/events/unittest-add-score", new JsonObject { ["event"] = "crewbattle_1_victoria", ["score"] = 40 });
+                mate.Call("POST", "/events/unittest-add-score", new JsonObject { ["event"] = "crewbattle_1_tokyo", ["score"] = 40 });
 
                 bool? refreshed = null;
                 session.Hub.EventsManager.Refresh(ok => refreshed = ok);
                 Session.RunUntil(() => refreshed.HasValue);
-                FF7.CrewBattleEvent.City victoria = FF7.CrewBattleEvent.GetCrewBattleEvents(true).Single().Cities.First(c => c.Name == "victoria");
-                Assert.Equal(FF7.CrewBattleEvent.RaceStatus.Active, victoria.CityStatus());
+                FF7.CrewBattleEvent.City tokyo = FF7.CrewBattleEvent.GetCrewBattleEvents(true).Single().Cities.First(c => c.Name == "tokyo");
+                Assert.Equal(FF7.CrewBattleEvent.RaceStatus.Active, tokyo.CityStatus());
 
                 // The contributors panel of the crew battle popup: its rows are leaderboard items.
                 GameObject popup = new GameObject("Popup");
@@ -45,7 +45,7 @@ namespace SocialTests
                 list.AddComponent<DynamicScrollView>();
                 CrewBattle_ExpandedTopContributors contributors = list.AddComponent<CrewBattle_ExpandedTopContributors>();
 
-                contributors.Init(victoria.Report.Contributions);
+                contributors.Init(tokyo.Report.Contributions);
 
                 CrewBattle_LeaderboardItem[] rows = list.GetComponentsInChildren<CrewBattle_LeaderboardItem>().Where(r => r.gameObject.activeInHierarchy).ToArray();
                 Assert.Single(rows);
