@@ -102,6 +102,8 @@ public class UITransition : MonoBehaviour
         float _time;
         bool _playing;
         EB.Action _onComplete;
+        // The UITransition that handed it out (GetTransition).
+        internal UITransition _owner;
 
         public bool IsPlaying
         {
@@ -145,8 +147,18 @@ public class UITransition : MonoBehaviour
             _onComplete = onComplete;
             _playing = true;
             Apply();
-            // It completes in the frame loop, never inside Play: in its object's Update, so one played on a hidden
-            // object (a covered window) waits until the object shows, as nothing runs on an inactive object.
+            // It completes in the frame loop, never inside Play: one with nothing to play on the next frame, unless it
+            // starts on a hidden object (a covered window), where it waits in its object's Update until the object shows.
+            if (Length <= 0f && (_owner == null || _owner.gameObject.activeInHierarchy))
+            {
+                EB.Coroutines.NextFrame(delegate()
+                {
+                    if (_onComplete == onComplete)
+                    {
+                        Advance(0f);
+                    }
+                });
+            }
         }
 
         /// <summary>
@@ -255,7 +267,12 @@ public class UITransition : MonoBehaviour
 
     public Transition GetTransition(string transitionName)
     {
-        return Array.Find(Transitions, t => t.Name == transitionName);
+        Transition transition = Array.Find(Transitions, t => t.Name == transitionName);
+        if (transition != null)
+        {
+            transition._owner = this;
+        }
+        return transition;
     }
 
     /// <summary>

@@ -87,6 +87,33 @@ namespace FeatureTests
         }
 
         [Fact]
+        public void ACrewJoinedFromItsDetailsLeavesTheCrewScreenWithBackToTheGarage()
+        {
+            ToCrewScreen(_game);
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceJoin")));
+            GameObject join = Window(FastWindowLayer.Screen, "AllianceJoin").screenObject;
+            AllianceCardItem crew = null;
+            Session.RunUntil(() => (crew = join.GetComponentsInChildren<AllianceCardItem>().FirstOrDefault(c => c.gameObject.activeInHierarchy && c.OnClickCallback != null)) != null);
+            Click(crew.gameObject, "InputHandler");
+            Click(join, "SelectCrew_Button");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceJoinDetails")));
+            Click(Window(FastWindowLayer.Screen, "AllianceJoinDetails").screenObject, "Join_Button");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.OverPopup, "Generic_Popup")));
+            Click(Window(FastWindowLayer.OverPopup, "Generic_Popup").screenObject, "Button0");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup")) && Session.IsOpen(Window(FastWindowLayer.OverPopup, "Generic_Popup")));
+            Click(Window(FastWindowLayer.OverPopup, "Generic_Popup").screenObject, "Button0");
+            Click(Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup").screenObject, "ClaimButton");
+            Session.RunUntil(() => Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup") == null && Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceInfo")));
+
+            // The device's back button, as often as the screens on top take it, ends in the garage.
+            Session.RunUntil(() =>
+            {
+                WindowManager.Instance.HandleBackButton();
+                return Window(FastWindowLayer.Screen, "Alliance_Screen") == null && Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen"));
+            });
+        }
+
+        [Fact]
         public void AMemberLeavesFromTheCrewOptionsAndTheNonMemberOverlayComesBack()
         {
             Named(_game, "Racer");
