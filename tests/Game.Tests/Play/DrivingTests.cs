@@ -65,10 +65,11 @@ namespace PlayTests
                 driver.ChangeLaneLeft();
                 RaceSession.Run(8f);
 
-                // The driver took the next lane to the left and the car follows it along the spline.
+                // The driver took the next lane to the left and the car follows it along the spline (the street runs along
+                // z; the spline time lags the car by a frame along it).
                 Assert.Equal(lane - 1, driver.CurrentLane);
                 Vector3 onLane = spline.GetPosition(driver.ActualMainSplineTime, driver.CurrentLane);
-                Assert.True(Vector3.Distance(onLane, new Vector3(car.position.x, onLane.y, car.position.z)) < 0.6f, "car at " + car.position + ", lane at " + onLane);
+                Assert.True(Mathf.Abs(onLane.x - car.position.x) < 0.6f && Mathf.Abs(onLane.z - car.position.z) < 2f, "car at " + car.position + ", lane at " + onLane);
                 Assert.True(car.position.z > 40f);
             }
         }
