@@ -504,9 +504,10 @@ public class WindowManager : MonoBehaviour
 
     void Update()
     {
-        foreach (WindowInfo info in _closed.ToArray())
+        WindowInfo[] closed = _closed.ToArray();
+        _closed.Clear();
+        foreach (WindowInfo info in closed)
         {
-            _closed.Remove(info);
             if (info.screenObject != null)
             {
                 Destroy(info.screenObject);

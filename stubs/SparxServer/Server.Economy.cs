@@ -185,7 +185,7 @@ namespace SparxServer
                     foreach (JsonObject redeemer in sell)
                     {
                         // A box's token in the sell (a salvage crate) is opened at once.
-                        JsonNode box = (string)redeemer["t"] != "inv" ? null : Seed["gachaSets"].AsObject().SelectMany(set => set.Value.AsArray()).FirstOrDefault(b => (string)b["token"] == (string)redeemer["n"]);
+                        JsonNode box = (string)redeemer["t"] != "inv" ? null : GachaBoxes().FirstOrDefault(b => (string)b["token"] == (string)redeemer["n"]);
                         if (box == null) Grant(call.Player, redeemer, quantity, granted);
                         else Open(call.Player, box.AsObject(), Amount(redeemer) * quantity, granted);
                     }
@@ -507,9 +507,15 @@ namespace SparxServer
             return pricing.AsObject();
         }
 
+        // The boxes of all the gacha sets.
+        IEnumerable<JsonNode> GachaBoxes()
+        {
+            return Seed["gachaSets"].AsObject().SelectMany(set => set.Value.AsArray());
+        }
+
         JsonObject GachaBox(string name)
         {
-            JsonNode box = Seed["gachaSets"].AsObject().SelectMany(set => set.Value.AsArray()).FirstOrDefault(b => (string)b["name"] == name);
+            JsonNode box = GachaBoxes().FirstOrDefault(b => (string)b["name"] == name);
             if (box == null) throw new Refusal("no gacha box " + name);
             return box.AsObject();
         }

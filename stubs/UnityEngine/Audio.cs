@@ -1,8 +1,6 @@
 // Stand-in for the Unity engine: AudioSource, AudioSettings and AudioSpeakerMode. No sound is played: a source holds
 // its settings and whether it was told to play, and each frame the scripts on a playing source's object get the
 // frame's buffer through OnAudioFilterRead, as the engine's audio hands it down a source's filters.
-using System.Reflection;
-
 namespace UnityEngine
 {
     public enum AudioSpeakerMode
@@ -53,8 +51,7 @@ namespace UnityEngine
                 {
                     MonoBehaviour mb = c as MonoBehaviour;
                     if (mb == null || mb._destroyed || !mb.isActiveAndEnabled) continue;
-                    MethodInfo m = ScriptMessages.Find(mb.GetType(), "OnAudioFilterRead", 2);
-                    if (m != null) ScriptMessages.Invoke(mb, m, new object[] { data, channels });
+                    ScriptMessages.Call(mb, "OnAudioFilterRead", new object[] { data, channels });
                 }
             }
         }
