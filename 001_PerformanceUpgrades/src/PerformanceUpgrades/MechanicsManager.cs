@@ -200,7 +200,7 @@ public class MechanicsManager {
 
 	public bool IsMechanicUpgrading(string carId, PerformanceUpgradeManager.UPGRADE_CATEGORY category) {
 		foreach (MechanicsManager.MechanicInfo mechanic in Mechanics) {
-			if (mechanic.TaskType == MechanicInfo.TASK_TYPE.UPGRADE && !mechanic.IsFree) {
+			if (mechanic.TaskType == MechanicInfo.TASK_TYPE.UPGRADE) {
 				if (mechanic.CarId.Equals(carId)) {
 					if (mechanic.UpgradeCategory == category) {
 						return true;

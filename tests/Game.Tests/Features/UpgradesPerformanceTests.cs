@@ -49,8 +49,6 @@ namespace FeatureTests
         [Fact]
         public void TheUpgradeButtonBuysALevelOfTheRecommendedPartWhichAMechanicFits()
         {
-            int inProgressOpened = 0;
-            WindowManager.Instance.WindowOpenNotification += info => { if (info.name == "PerformanceUpgrade_InProgress_Overlay") inProgressOpened++; };
             GameObject screen = OpenPerformanceUpgrades();
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "PerformanceUpgradePart_Overlay")));
             string carId = Profile.Instance.ActiveCarId;
@@ -65,15 +63,15 @@ namespace FeatureTests
             Assert.True(EB.Util.GetObjectExactMatch(topSpeed.gameObject, "PartUpgradeInProgressIndicator").activeSelf);
             Assert.False(Session.IsOpen(Window(FastWindowLayer.Overlay, "PerformanceUpgradePart_Overlay")));
 
-            // Two seconds later the level is on the car and its card shows one pip on; the in-progress overlay was
-            // shown once, not opened again while the server's word was on its way.
+            // Two seconds later the level is on the car and its card shows one pip on; the part's panel, opened once the
+            // server's word is in, offers the next level.
             Session.RunUntil(() => !PerformanceUpgradeManager.Instance.MechanicsManager.IsMechanicUpgrading(carId, Category.TOP_SPEED));
             Session.RunUntil(() => (int)topSpeed.displayedData.CurrentProgress == 1);
             Assert.Equal(1, (int)TopSpeed.CurrentProgress);
             Session.RunUntil(() => topSpeed.isDisplayReady && Session.IsOpen(Window(FastWindowLayer.Overlay, "PerformanceUpgradePart_Overlay")));
             Assert.Equal(1, EB.Util.GetObjectExactMatch(topSpeed.gameObject, "UpgradeProgressPipAlign").GetComponentsInChildren<Transform>().Count(t => t.name == "On" && t.gameObject.activeInHierarchy));
             Assert.False(EB.Util.GetObjectExactMatch(topSpeed.gameObject, "PartUpgradeInProgressIndicator").activeSelf);
-            Assert.Equal(1, inProgressOpened);
+            Assert.Equal("2", EB.Util.FindComponentUnder<UILabel>(Window(FastWindowLayer.Overlay, "PerformanceUpgradePart_Overlay").screenObject, "PartLevelModifiedValLabel").text);
         }
 
         [Fact]

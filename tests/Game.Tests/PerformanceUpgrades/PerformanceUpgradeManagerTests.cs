@@ -115,8 +115,7 @@ namespace PerformanceUpgradeTests
             Assert.True(_manager.MechanicsManager.IsMechanicUpgrading(_carId, Category.TOP_SPEED));
             Assert.Equal(0, (int)TopSpeed.CurrentProgress);
             Session.RunUntil(() => !_manager.MechanicsManager.IsMechanicUpgrading(_carId, Category.TOP_SPEED));
-            // Its time is over; the level comes with the server's push.
-            Session.RunUntil(() => (int)TopSpeed.CurrentProgress == 1);
+            Assert.Equal(1, (int)TopSpeed.CurrentProgress);
         }
 
         [Fact]
