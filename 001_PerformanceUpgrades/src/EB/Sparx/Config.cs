@@ -16,6 +16,6 @@ namespace EB.Sparx
         public List<Type> SubSystems = new List<Type>();
 
         /// <summary>While connected and idle, the Hub asks the server for its pushes this often.</summary>
-        public float AsyncPollSeconds = 5f;
+        public float AsyncPollSeconds = 1f;
     }
 }
