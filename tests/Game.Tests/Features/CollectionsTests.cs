@@ -96,11 +96,11 @@ namespace FeatureTests
         [Fact]
         public void SalvagingAPartInTheInventoryOpensASalvageCrateForIt()
         {
-            // A first-rank engine part for the class of the start car, through the debug route the debug menu calls.
+            // A second-rank (stage-2) engine part for the class of the start car, through the debug route the debug menu calls.
             Request request = _game.Hub.ApiEndPoint.Post("/performance_upgrades/unittest-addpart");
-            request.AddData("upgradePart", "1_engine_1");
+            request.AddData("upgradePart", "1_engine_2");
             _game.Hub.ApiEndPoint.Service(request, null);
-            Session.RunUntil(() => _game.Hub.InventoryManager.GetCount("1_engine_1") == 1);
+            Session.RunUntil(() => _game.Hub.InventoryManager.GetCount("1_engine_2") == 1);
             OpenFromGarage("ButtonInventory", "Inventory_Screen");
             GameObject screen = Window(FastWindowLayer.Screen, "Inventory_Screen").screenObject;
             Assert.Equal(EB.Localizer.Format("ID_UI_INVENTORY_PART_COUNT", 1), EB.Util.FindComponentUnder<UILabel>(screen, "PartsCountLabel").text);
@@ -120,7 +120,7 @@ namespace FeatureTests
             // The part is gone and the crate gave one of them.
             RedeemerItem reward = Rewards().Single();
             Assert.Contains(reward.Data + " " + reward.Quantity, new[] { "sc 300", "up 5" });
-            Assert.Equal(0, _game.Hub.InventoryManager.GetCount("1_engine_1"));
+            Assert.Equal(0, _game.Hub.InventoryManager.GetCount("1_engine_2"));
             Session.RunUntil(() => _game.Hub.ResourcesManager.GetAmount("sc") == 5300 || _game.Hub.ResourcesManager.GetAmount("up") == 105);
             Assert.True(_errors.Text.Length == 0, _errors.Text);
         }
