@@ -8,12 +8,13 @@ using Xunit;
 namespace FeatureTests
 {
     /// <summary>Visual upgrades as the player reaches them: from the garage, browsing two categories into the cart and
-    /// buying what it holds.</summary>
+    /// buying what it holds, and a stock part put back on.</summary>
     [Collection("FrameLoop")]
     public class UpgradesVisualTests : FeatureTest
     {
         const string SportTireFront = "vu_tire_sport_225_25_17_a";
         const string SportTireRear = "vu_tire_sport_245_25_17_a";
+        const string StockTireFront = "vu_tire_street_225_25_17_a";
 
         static T Shown<T>(GameObject screen, Func<T, bool> which) where T : Component
         {
@@ -46,7 +47,7 @@ namespace FeatureTests
         }
 
         [Fact]
-        public void TiresFromTheFrontAndRearCategoriesAreBoughtFittedAndRaiseTheStyleBonus()
+        public void TiresFromTheFrontAndRearCategoriesAreBoughtFittedAndRaiseTheStyleBonusAndTheStockTireGoesBackOn()
         {
             Click(Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
@@ -83,6 +84,19 @@ namespace FeatureTests
             Session.RunUntil(() => Label(styleBonus, "StylePointsLabel") == "5");
             Assert.True(EB.Util.GetObjectExactMatch(EB.Util.GetObjectExactMatch(styleBonus, "Level0"), "Reached").activeSelf);
             Assert.False(EB.Util.GetObjectExactMatch(EB.Util.GetObjectExactMatch(styleBonus, "Level1"), "Reached").activeSelf);
+
+            // The front list offers the car's stock tire too; chosen, it is on the car the server saves as the screen closes.
+            Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
+            WindowManager.Instance.HandleBackButton();
+            Tap(Shown<VisualUpgradeCategoryItem>(screen, c => c.gameObject.activeInHierarchy && c.itemData != null && c.itemData.DisplayCategory.Name == "TIRE_FRONT"));
+            Tap(Shown<VisualUpgradeItem>(screen, i => i.gameObject.activeInHierarchy && i.itemData != null && i.itemData.MetaData != null && i.itemData.MetaData.visualUpgradeName == StockTireFront));
+            Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
+            WindowManager.Instance.HandleBackButton();
+            Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
+            WindowManager.Instance.HandleBackButton();
+            Session.RunUntil(() => Window(FastWindowLayer.Screen, "VisualUpgrades_Screen") == null
+                && Profile.Instance.ActiveCarRecord.recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.TIRE_FRONT) == EB.Hash.StringHash(StockTireFront));
+            Assert.Equal(EB.Hash.StringHash(SportTireRear), Profile.Instance.ActiveCarRecord.recipe.GetVisualUpgradeHash(CarDB.VISUAL_UPGRADE_CATEGORY.TIRE_REAR));
         }
     }
 }
