@@ -537,7 +537,7 @@ namespace SparxServer
         {
             task.Id = "task" + ++player.LastTaskId;
             player.MechanicTasks.Add(task);
-            long delay = Math.Max(0, task.End - Now) * 1000;
+            long delay = Math.Max(0, task.End * 1000 - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
             task.Timer = new Timer(_ =>
             {
                 lock (_lock)
@@ -573,7 +573,7 @@ namespace SparxServer
                 Finish(player, task);
                 return;
             }
-            task.Timer.Change((task.End - Now) * 1000, Timeout.Infinite);
+            task.Timer.Change(task.End * 1000 - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), Timeout.Infinite);
             player.Push("PerformanceUpgradeManager", "refresh_mechanics", MechanicsData(player));
         }
 
