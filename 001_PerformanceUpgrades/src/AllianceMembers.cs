@@ -69,4 +69,10 @@ public class AllianceMembers : Window
         _list.itemData = GetMemberData();
         _list.RecreateScrollView(true);
     }
+
+    /// <summary>Back is the crew screen's tabs' (out of the crew screen), as AllianceInfo's is.</summary>
+    public override void OnBackClicked()
+    {
+        WindowManager.Instance.GetWindow(FastWindowLayer.Overlay, "Alliance_Member_Overlay").window.OnBackClicked();
+    }
 }

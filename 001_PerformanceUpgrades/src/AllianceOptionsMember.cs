@@ -31,4 +31,10 @@ public class AllianceOptionsMember : Window
             }));
         };
     }
+
+    /// <summary>Back is the crew screen's tabs' (to the crew info), as AllianceInfo's is.</summary>
+    public override void OnBackClicked()
+    {
+        WindowManager.Instance.GetWindow(FastWindowLayer.Overlay, "Alliance_Member_Overlay").window.OnBackClicked();
+    }
 }

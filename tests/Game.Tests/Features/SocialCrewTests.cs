@@ -29,6 +29,26 @@ namespace FeatureTests
             return mate;
         }
 
+        /// <summary>Claims the first crew's join rewards, whose popup the top bar opens once the crew is joined.</summary>
+        static void ClaimJoinRewards()
+        {
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup")));
+            Click(Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup").screenObject, "ClaimButton");
+            Session.RunUntil(() => Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup") == null);
+        }
+
+        /// <summary>The player's new crew with Mate (see MateInNewCrew), from the garage's top bar to the crew screen's members tab.</summary>
+        OtherPlayer MembersTab()
+        {
+            OtherPlayer mate = MateInNewCrew();
+            Tap("CrewButtonContainer");
+            ClaimJoinRewards();
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Alliance_Member_Overlay")));
+            Click(Window(FastWindowLayer.Overlay, "Alliance_Member_Overlay").screenObject, "Members_Tab");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceMembers")));
+            return mate;
+        }
+
         /// <summary>From the garage's top bar to the crew screen's create tab, past its intro.</summary>
         GameObject CreateTab()
         {
@@ -113,20 +133,28 @@ namespace FeatureTests
             });
         }
 
-        [Fact]
-        public void AMemberLeavesFromTheCrewOptionsAndTheNonMemberOverlayComesBack()
+        /// <summary>The player, named Racer, a member of the seed's crew Night Owls (its id), on its crew screen's member options.</summary>
+        long MemberOptionsOfNightOwls(OtherPlayer viewer)
         {
             Named(_game, "Racer");
-            OtherPlayer viewer = new OtherPlayer(_game.Server, "viewer-device", "Viewer");
             long owls = (long)viewer.Call("GET", "/alliances/find", new JsonObject { ["name"] = "Night Owls" })["alliances"][0]["aid"];
             string joined = null;
             _game.Hub.AlliancesManager.JoinAlliance(new EB.Sparx.Id(owls), (err, db) => joined = err ?? string.Empty);
             Session.RunUntil(() => joined != null);
 
             Tap("CrewButtonContainer");
+            ClaimJoinRewards();
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceInfo")));
             Click(Window(FastWindowLayer.Screen, "AllianceInfo").screenObject, "Options_Button");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceOptionsMember")));
+            return owls;
+        }
+
+        [Fact]
+        public void AMemberLeavesFromTheCrewOptionsAndTheNonMemberOverlayComesBack()
+        {
+            OtherPlayer viewer = new OtherPlayer(_game.Server, "viewer-device", "Viewer");
+            long owls = MemberOptionsOfNightOwls(viewer);
             Click(Window(FastWindowLayer.Screen, "AllianceOptionsMember").screenObject, "Leave_Button");
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Alliance_NonMember_Overlay")));
 
@@ -136,14 +164,30 @@ namespace FeatureTests
         }
 
         [Fact]
+        public void BackOnTheMemberOptionsShowsTheCrewInfoWhoseOptionsButtonOpensThemAgain()
+        {
+            MemberOptionsOfNightOwls(new OtherPlayer(_game.Server, "viewer-device", "Viewer"));
+
+            Back();
+            Session.RunUntil(() => Window(FastWindowLayer.Screen, "AllianceOptionsMember") == null && Session.IsOpen(WindowManager.Instance.Peek(FastWindowLayer.Screen)));
+            Assert.Equal("AllianceInfo", WindowManager.Instance.Peek(FastWindowLayer.Screen).name);
+            Click(Window(FastWindowLayer.Screen, "AllianceInfo").screenObject, "Options_Button");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceOptionsMember")));
+        }
+
+        [Fact]
+        public void BackOnTheMembersTabLeavesTheCrewScreenInOnePress()
+        {
+            MembersTab();
+
+            Back();
+            Session.RunUntil(() => Window(FastWindowLayer.Screen, "Alliance_Screen") == null && Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")));
+        }
+
+        [Fact]
         public void TheMembersTabListsTheCrewsMembersUnderTheirRanks()
         {
-            OtherPlayer mate = MateInNewCrew();
-
-            Tap("CrewButtonContainer");
-            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Alliance_Member_Overlay")));
-            Click(Window(FastWindowLayer.Overlay, "Alliance_Member_Overlay").screenObject, "Members_Tab");
-            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "AllianceMembers")));
+            OtherPlayer mate = MembersTab();
 
             AllianceMemberListItemEdit[] rows = Window(FastWindowLayer.Screen, "AllianceMembers").screenObject.GetComponentsInChildren<AllianceMemberListItemEdit>()
                 .Where(r => r.gameObject.activeInHierarchy && r.transform.Find("PlayerInfo").gameObject.activeSelf).ToArray();
@@ -161,9 +205,7 @@ namespace FeatureTests
             long hardCurrency = _game.Hub.ResourcesManager.GetAmount("hc");
 
             ToGarage();
-            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup")));
-            Click(Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup").screenObject, "ClaimButton");
-            Session.RunUntil(() => Window(FastWindowLayer.OverPopup, "AllianceJoinRewardPopup") == null);
+            ClaimJoinRewards();
 
             Assert.Equal(hardCurrency + 20, _game.Hub.ResourcesManager.GetAmount("hc"));
             Assert.True(_game.Hub.MessageManager.Messages.Single(m => m is AllianceJoinRewardMessage).Gift.Claimed);

@@ -17,6 +17,13 @@ namespace FeatureTests
             UICamera.Click(EB.Util.GetObjectExactMatch(parent, name).GetComponentInChildren<BoxCollider>().gameObject);
         }
 
+        /// <summary>The device's back button, once the screens let it through.</summary>
+        public static void Back()
+        {
+            Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
+            WindowManager.Instance.HandleBackButton();
+        }
+
         /// <summary>The player gets a name (the crew screen asks for one first).</summary>
         public static void Named(Session game, string name)
         {
