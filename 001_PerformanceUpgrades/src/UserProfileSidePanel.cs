@@ -227,9 +227,7 @@ public class UserProfileSidePanel : MonoBehaviour
         UnityEngine.GameObject objectExactMatch = EB.Util.GetObjectExactMatch(base.gameObject, "ButtonOptions");
         BoxCollider collider = EB.Util.FindComponent<BoxCollider>(objectExactMatch);
         GameObject gameObject = collider.gameObject;
-        // The handler is added with "+=", so each SetData call on a local profile adds another
-        // handler, and one click then opens the options popup once per call.
-        UIEventListener.Get(gameObject).onClick += EB.SafeAction.Wrap<UnityEngine.GameObject>(this, go => this.OnOptions());
+        UIEventListener.Get(gameObject).onClick = EB.SafeAction.Wrap<UnityEngine.GameObject>(this, go => this.OnOptions());
     }
 
     /// <summary>

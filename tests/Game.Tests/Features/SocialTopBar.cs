@@ -17,11 +17,34 @@ namespace FeatureTests
             UICamera.Click(EB.Util.GetObjectExactMatch(parent, name).GetComponentInChildren<BoxCollider>().gameObject);
         }
 
+        /// <summary>The top bar's profile button, to the player's profile.</summary>
+        public static GameObject Profile()
+        {
+            Click(Window(FastWindowLayer.Overlay, "TopBar_Overlay").screenObject, "ProfilePic");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "UserProfile_Popup")));
+            return Window(FastWindowLayer.Popup, "UserProfile_Popup").screenObject;
+        }
+
+        /// <summary>The profile's options button, to the options.</summary>
+        public static GameObject Options(GameObject profile)
+        {
+            Click(profile, "ButtonOptions");
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "Options_Popup")));
+            return Window(FastWindowLayer.Popup, "Options_Popup").screenObject;
+        }
+
         /// <summary>The device's back button, once the screens let it through.</summary>
         public static void Back()
         {
             Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
             WindowManager.Instance.HandleBackButton();
+        }
+
+        /// <summary>Closes the popups before the game ends: an open profile leaves the settings' listeners (static, EB.Options) only as it closes.</summary>
+        public static void ClosePopups()
+        {
+            WindowManager.Instance.CloseAll(FastWindowLayer.Popup);
+            Session.RunUntil(() => WindowManager.Instance.GetStack(FastWindowLayer.Popup).Count == 0);
         }
 
         /// <summary>The player gets a name (the crew screen asks for one first).</summary>

@@ -57,6 +57,7 @@ namespace EB.Sparx
                 if (response.sucessful)
                 {
                     LocalUser = new User(Dot.Object("user", response.hashtable, new Hashtable()));
+                    Hub.UserProfileManager.Drop(LocalUser.Id);
                 }
                 if (callback != null)
                 {

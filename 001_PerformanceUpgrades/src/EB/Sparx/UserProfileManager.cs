@@ -47,6 +47,12 @@ namespace EB.Sparx
             return _cache.TryGetValue(uid, out profile) ? profile : null;
         }
 
+        /// <summary>Drops the player's cached profile (the local player's once renamed); the next GetProfile fetches it.</summary>
+        public void Drop(Id uid)
+        {
+            _cache.Remove(uid);
+        }
+
         /// <summary>The player's profile; with allowStale a cached one (however old) is good enough.</summary>
         public void GetProfile(Id uid, bool allowStale, EB.Action<string, UserProfile> callback)
         {
