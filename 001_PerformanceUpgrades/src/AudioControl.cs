@@ -5,12 +5,24 @@ public static class AudioControl
 {
     private static bool _muted;
 
-    public static float MusicLevel = 1f;
+    /// <summary>
+    /// The music level kept in the options (EB.Options.Music).
+    /// </summary>
+    public static float MusicLevel
+    {
+        get { return EB.Options.Music; }
+        set { EB.Options.Music = value; }
+    }
 
     /// <summary>
-    /// Scales every car and scene sound (CarAudio sets emitter volumes through it).
+    /// Scales every car and scene sound (CarAudio sets emitter volumes through it); kept in the
+    /// options (EB.Options.SFX).
     /// </summary>
-    public static float SFXLevel = 1f;
+    public static float SFXLevel
+    {
+        get { return EB.Options.SFX; }
+        set { EB.Options.SFX = value; }
+    }
 
     public static void Mute(bool mute)
     {
