@@ -32,6 +32,7 @@ public partial class Setup
         _sceneEvents.Add("OnGenericCountdownStarted", OnCountdown);
         _sceneEvents.Add("PlayerWonRaceAndResultsReported", OnResultsReported);
         _sceneEvents.Add("PlayerLostRaceAndResultsReported", OnResultsReported);
+        _sceneEvents.Add("OnPlayerCarReset", OnPlayerCarReset);
     }
 
     // RaceManager.LoadRace (or a reload from the results): the race level comes up with both cars.
@@ -222,6 +223,21 @@ public partial class Setup
     {
         RaceDBSparxAPI.RaceRewards rewards = RaceManager.Instance.LastRaceRewards;
         EB.Debug.Log("Race: rewards from the server: xp " + rewards.xp + ", upgrade points " + rewards.upgradePoints + ", soft currency " + rewards.softCurrency + ", hard currency " + rewards.hardCurrency);
+    }
+
+    // The player's car crashed and is held (target is its driver's object): after the reset shot, the car goes
+    // back on its lane and the camera follows it again. The wait goes with the car.
+    void OnPlayerCarReset(GameObject target, object data)
+    {
+        CollisionControlledAiDriver driver = target.GetComponent<CollisionControlledAiDriver>();
+        driver.StartCoroutine(ResetPlayerCar(driver));
+    }
+
+    static IEnumerator ResetPlayerCar(CollisionControlledAiDriver driver)
+    {
+        yield return new WaitForSeconds(1f);
+        driver.ForceResetCar();
+        RaceManager.Instance.CameraManager.OnReturnControl(true);
     }
 
     // The HUD's countdown is over.

@@ -44,5 +44,35 @@ namespace RaceTests
                 Assert.Empty(Object.FindObjectsOfType<AiTrafficVehicle>());
             }
         }
+
+        [Fact]
+        public void AfterACrashThePlayersCarIsPutBackOnItsLaneAndDrivesOnToTheFinish()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                session.Win("story_1_1");
+                session.Load("story_1_2");
+                RaceManager race = RaceManager.Instance;
+                CollisionControlledAiDriver driver = (CollisionControlledAiDriver)race.LocalAiDriver;
+                Transform player = race.PlayerCarGameObject.transform;
+                session.Start();
+                RaceSession.RunUntil(() => player.position.z > 100f);
+
+                // The car stops dead, as against something on the road: the race takes it for a crash and holds the car.
+                player.GetComponent<Rigidbody>().velocity = Vector3.zero;
+                RaceSession.RunUntil(() => driver.ResettingPlayerCar);
+                Assert.False(race.CameraManager.IsInControl);
+
+                // A moment later it stands on its lane again, facing up the road, and the camera follows it.
+                RaceSession.RunUntil(() => !driver.ResettingPlayerCar);
+                Assert.True(Vector3.Distance(driver.CurrentAiSpline.GetPosition(driver.CurrentSplineTime, driver.CurrentLane), player.position) < 0.1f, "player at " + player.position);
+                Assert.True(race.CameraManager.IsInControl);
+
+                // It shifts up again and crosses the line going forwards.
+                RaceSession.RunUntil(() => race.LocalPlayerCarEngine.Gear > 1);
+                RaceSession.RunUntil(() => RaceSession.IsOpen("Results_Screen"));
+                Assert.True(player.position.z > 402f && race.LocalPlayerCarEngine.EngineSpeed > 0f, "player at " + player.position + ", " + race.LocalPlayerCarEngine.EngineSpeed + " m/s");
+            }
+        }
     }
 }
