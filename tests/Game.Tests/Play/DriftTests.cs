@@ -37,5 +37,25 @@ namespace PlayTests
                 Assert.True(car.position.x > 40f);
             }
         }
+
+        [Fact]
+        public void TheDriftRaceStartedOnTheHudGoesAndRunsToItsResults()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                session.Win("story_1_1");
+                RaceSession.RunUntil(() => RaceDB.GetRaceData("story_1_2") != null);
+                session.Win("story_1_2");
+                session.Load("story_2_1");
+                RaceManager race = RaceManager.Instance;
+
+                // The HUD's start button and gas pedal start the countdown, as in the drag race; GO starts the race.
+                RaceSession.Click("HudUI", "Start_Button");
+                RaceSession.Run(0.5f);
+                RaceSession.Click("HudUI", "Paddle");
+                RaceSession.RunUntil(() => race.RaceState == RaceManager.RACE_STATE.STARTED);
+                RaceSession.RunUntil(() => RaceSession.IsOpen("Results_Screen") && race.LastRaceRewards != null);
+            }
+        }
     }
 }
