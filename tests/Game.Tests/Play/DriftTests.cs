@@ -8,16 +8,21 @@ namespace PlayTests
     [Collection("FrameLoop")]
     public class DriftTests
     {
+        // The drift race opens with the second chapter, once the first chapter's two races are won.
+        static void LoadTheFirstDriftRace(RaceSession session)
+        {
+            session.Win("story_1_1");
+            RaceSession.RunUntil(() => RaceDB.GetRaceData("story_1_2") != null);
+            session.Win("story_1_2");
+            session.Load("story_2_1");
+        }
+
         [Fact]
         public void TheDriftDriverTakesThePlayersCarAlongTheSplineThroughItsFirstCorner()
         {
             using (RaceSession session = new RaceSession())
             {
-                // The drift race opens with the second chapter, once the first chapter's two races are won.
-                session.Win("story_1_1");
-                RaceSession.RunUntil(() => RaceDB.GetRaceData("story_1_2") != null);
-                session.Win("story_1_2");
-                session.Load("story_2_1");
+                LoadTheFirstDriftRace(session);
                 RaceManager race = RaceManager.Instance;
                 AiSpline spline = TrackGenerator.Instance.Spline;
                 Assert.IsType<DriftAiDriver>(race.LocalAiDriver);
@@ -43,10 +48,7 @@ namespace PlayTests
         {
             using (RaceSession session = new RaceSession())
             {
-                session.Win("story_1_1");
-                RaceSession.RunUntil(() => RaceDB.GetRaceData("story_1_2") != null);
-                session.Win("story_1_2");
-                session.Load("story_2_1");
+                LoadTheFirstDriftRace(session);
                 RaceManager race = RaceManager.Instance;
 
                 // The HUD's start button and gas pedal start the countdown, as in the drag race; GO starts the race.
@@ -54,6 +56,8 @@ namespace PlayTests
                 RaceSession.Run(0.5f);
                 RaceSession.Click("HudUI", "Paddle");
                 RaceSession.RunUntil(() => race.RaceState == RaceManager.RACE_STATE.STARTED);
+                // The road takes about 20 s to drive.
+                RaceSession.Run(20f);
                 RaceSession.RunUntil(() => RaceSession.IsOpen("Results_Screen") && race.LastRaceRewards != null);
             }
         }
