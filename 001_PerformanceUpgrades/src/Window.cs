@@ -361,12 +361,12 @@ public class Window : MonoBehaviour
         }
     }
 
-    // Closed before SetupWindow ran, a window has nothing to take down. A covered window had its outro when it was
-    // covered (or, covered before it opened, never showed), so it is only taken down.
+    // Closed before SetupWindow ran, a window has nothing to take down. A window that never showed (closed before it
+    // opened, or covered before it opened) or had its outro when it was covered is only taken down.
     internal void Close(EB.Action closed)
     {
-        bool visible = !_covered && gameObject.activeInHierarchy;
-        bool outro = !_covered || _outroDue;
+        bool visible = _state == State.Open && !_covered && gameObject.activeInHierarchy;
+        bool outro = _state == State.Open && !_covered || _outroDue;
         _state = State.Closing;
         if (!_setUp)
         {

@@ -75,6 +75,32 @@ namespace EconomyTests
         }
 
         [Fact]
+        public void AfterADrawOfStickersOnlyBackLeavesTheBoxes()
+        {
+            using (Session game = Session.StartGame())
+            {
+                // The basic crate's draw comes out as stickers, which the reward popup does not show: it closes as it sets up.
+                game.Server.Seed["gachaSets"]["base"][0]["prizes"][0]["w"] = 0.0;
+                game.Server.Seed["gachaSets"]["base"][0]["prizes"][1]["w"] = 0.0;
+                State_BoxSelection boxes = OpenFromMainMenu();
+                Pick(boxes, "basic_box");
+                bool rewardsOpened = false;
+                WindowManager.Instance.WindowOpenNotification += info => rewardsOpened |= info.name == "SecondaryReward_Popup";
+                Buy(boxes);
+                Session.RunUntil(() => rewardsOpened && WindowManager.Instance.GetWindow(FastWindowLayer.Popup, "SecondaryReward_Popup") == null);
+
+                // Back leaves the box's details, then the boxes for the main menu.
+                for (int i = 0; i < 2; i++)
+                {
+                    Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
+                    WindowManager.Instance.HandleBackButton();
+                }
+                Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen")));
+                Assert.Null(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "Gacha_Screen"));
+            }
+        }
+
+        [Fact]
         public void TheFreeBoxsRewardPopupListsItsRewardAndClosesOnATap()
         {
             using (Session game = Session.StartGame())
