@@ -268,8 +268,8 @@ public class WindowManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Closes the top window of the layer (the one below does not come back) and opens the named
-    /// window in its place.
+    /// Closes the top window of the layer (the one below does not come back) and the window of that
+    /// name if one is open on the layer, and opens the named window in their place.
     /// </summary>
     public WindowInfo Replace(WindowLayer layer, string name, WindowInitInfo initData = null, EB.Action<WindowInfo> onClosed = null, bool alwaysOnTop = false)
     {
@@ -277,6 +277,11 @@ public class WindowManager : MonoBehaviour
         if (top != null)
         {
             Close(top, false, null);
+        }
+        WindowInfo replaced = GetWindow(layer, name);
+        if (replaced != null)
+        {
+            Close(replaced, false, null);
         }
         return Open(layer, name, initData, onClosed, alwaysOnTop);
     }

@@ -123,7 +123,7 @@ namespace EconomyTests
         }
 
         [Fact]
-        public void APremiumBoxsCarIsDraggedToItsRevealAndJoinsTheCars()
+        public void APremiumBoxsCarIsDraggedToItsRevealAndJoinsTheCarsAndOneBackLeavesTheBoxes()
         {
             using (Session game = Session.StartGame())
             {
@@ -150,7 +150,8 @@ namespace EconomyTests
                 Session.RunUntil(() => Session.IsOpen(reveal = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "GachaReveal_Screen")));
                 Assert.Equal(carId, Util.GetCarIdFromResult(((GachaReveal_Screen.InitInfo)reveal.initData.data).result));
 
-                // The stage plays the reveal to its buttons; continue, kept, makes the car the active one and returns to the boxes.
+                // The stage plays the reveal to its buttons; continue, kept, makes the car the active one and returns to the boxes,
+                // one gacha screen in place of the one the reveal covered, which one back leaves.
                 BoxCollider next = EB.Util.GetObjectExactMatch(reveal.screenObject, "ContinueButton").GetComponentInChildren<BoxCollider>();
                 Session.RunUntil(() => next.enabled);
                 UICamera.Click(next.gameObject);
@@ -160,6 +161,12 @@ namespace EconomyTests
                 Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "Gacha_Screen")));
                 Assert.Null(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "GachaReveal_Screen"));
                 Assert.Equal(carId, Profile.Instance.ActiveCarId);
+                Assert.Single(WindowManager.Instance.GetStack(FastWindowLayer.Screen), screen => screen.name == "Gacha_Screen");
+                // Back is taken once the boxes' fade-in is over.
+                Session.RunUntil(() => GameObject.Find("FullScreenBlocker") == null && WindowManager.Instance.CanPressBackButton());
+                WindowManager.Instance.HandleBackButton();
+                Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen")));
+                Assert.Null(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "Gacha_Screen"));
             }
         }
     }
