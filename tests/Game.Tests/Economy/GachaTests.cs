@@ -47,7 +47,7 @@ namespace EconomyTests
         [Fact]
         public void AFreeBoxGivesOneTokenAPeriod()
         {
-            GachaBox box = Gacha.GetGachaSet("events").Boxes.Single(b => b.IsFreeBox);
+            GachaBox box = Gacha.GetGachaSet("briefcase").Boxes.Single(b => b.IsFreeBox);
             Assert.Equal(GachaBox.Free.FREE_AVAILABLE, box.FreeState);
 
             string error = "none";

@@ -64,6 +64,17 @@ namespace FeatureTests
         }
 
         [Fact]
+        public void TheGaragesBoxButtonCountsTheUnclaimedDailyBox()
+        {
+            Click(FastWindowLayer.Screen, "MainMenu_Screen", "ButtonGarage");
+            WaitOpen(FastWindowLayer.Screen, "Garage_Screen");
+
+            GameObject badge = EB.Util.GetObjectExactMatch(EB.Util.GetObjectExactMatch(Window(FastWindowLayer.Screen, "Garage_Screen").screenObject, "ButtonCars"), "Badge");
+            Assert.True(badge.activeSelf);
+            Assert.Equal("1", EB.Util.FindComponentUnder<UILabel>(badge, "Label").text);
+        }
+
+        [Fact]
         public void SalvagingACarInTheCarListTakesItAwayForPartsOfItsClass()
         {
             // A second car, saved the way the debug menu adds one.

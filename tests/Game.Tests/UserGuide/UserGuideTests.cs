@@ -18,7 +18,7 @@ namespace UserGuideTests
                 Recommendation box = UserGuideManager.GetRecommendations(RecommendationType.GACHA).Single();
                 GachaRecommendationData boxData = (GachaRecommendationData)box.RecommendationData;
                 Assert.Equal(GachaRecommendationData.GachaType.DAILY, boxData.gachaType);
-                Assert.Equal("events", boxData.GachaSetName);
+                Assert.Equal("briefcase", boxData.GachaSetName);
                 Assert.Equal("daily_box", ((ShowGachaAction)box.Action).BoxName);
 
                 FastRecommendationData race = (FastRecommendationData)UserGuideManager.GetRecommendations(RecommendationType.RACE)[0].RecommendationData;
@@ -28,7 +28,7 @@ namespace UserGuideTests
                 Assert.Empty(UserGuideManager.GetRecommendations(RecommendationType.CURRENCY_STORE));
 
                 bool claimed = false;
-                game.Hub.GachaManager.ClaimFreeBox(game.Hub.GachaManager.GetGachaSet("events").Boxes[0], (err, count, freeAt) => claimed = err == null);
+                game.Hub.GachaManager.ClaimFreeBox(game.Hub.GachaManager.GetGachaSet("briefcase").Boxes[0], (err, count, freeAt) => claimed = err == null);
                 Session.RunUntil(() => claimed);
 
                 Assert.Empty(UserGuideManager.GetRecommendations(RecommendationType.GACHA));
