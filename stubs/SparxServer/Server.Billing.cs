@@ -1,6 +1,7 @@
 // Stand-in for the game's server: billing (real-money purchases) and the offers shown to the player. The packs, the
-// bonus items every pack comes with, the sale and the offers are the seed's "payments" and "offers". A purchase
-// answers unpaid: nothing is charged and nothing is granted, unless a test's own call has set BillingPays.
+// bonus items every pack comes with, the sale and the offers are the seed's "payments" and "offers"; a pack's "end" (sold
+// until) is given in seconds from the server's start, as the events' times are. A purchase answers unpaid: nothing is
+// charged and nothing is granted, unless a test's own call has set BillingPays.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -14,7 +15,9 @@ namespace SparxServer
         [LoginData("payments")]
         JsonNode PaymentsLoginData(Player player)
         {
-            return FromSeed("payments");
+            JsonNode payments = FromSeed("payments");
+            foreach (JsonNode pack in payments["payouts"].AsArray().Where(p => p["end"] != null)) pack["end"] = _eventsEpoch + (long)pack["end"];
+            return payments;
         }
 
         [LoginData("offers")]

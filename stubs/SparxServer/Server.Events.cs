@@ -1,5 +1,5 @@
-// Stand-in for the game's server: timed events, the seed's "events" with their times given in seconds from the moment
-// the server first hands them out. An event's state follows the clock (Pending before its start, Ongoing until its end,
+// Stand-in for the game's server: timed events, the seed's "events" with their times given in seconds from the server's
+// start. An event's state follows the clock (Pending before its start, Ongoing until its end,
 // Complete after). Points are kept per player and event (the unit-test route adds them); a crew event ranks crews by
 // their members' points, an individual one ranks players. A milestone reached and not yet claimed has the claim path;
 // claiming it grants its prizes. Each event is read by the client as the class its "type" names.
@@ -18,7 +18,7 @@ namespace SparxServer
     public sealed partial class Server
     {
         const string ClaimMilestonePath = "/events/claimMilestone";
-        long _eventsEpoch;
+        readonly long _eventsEpoch = Now;
 
         [LoginData("events")]
         JsonNode EventsLoginData(Player player)
@@ -64,7 +64,6 @@ namespace SparxServer
 
         JsonArray Events(Player player)
         {
-            if (_eventsEpoch == 0) _eventsEpoch = Now;
             return new JsonArray(Seed["events"].AsArray().Select(e => (JsonNode)EventData(e, player)).ToArray());
         }
 

@@ -64,6 +64,17 @@ namespace FeatureTests
         }
 
         [Fact]
+        public void TheStoreTileShowsTheSaleAndOpensTheCurrencyStore()
+        {
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Toaster_Overlay")) && Tile("CurrencyPackageSaleToast").activeInHierarchy);
+            Assert.Equal("Gold Sale", EB.Util.FindComponentUnder<UILabel>(Tile("CurrencyPackageSaleToast"), "TitleLabel").text);
+
+            Click(Toaster, "CurrencyPackageSaleToast");
+
+            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Popup, "CurrencyStore_Screen")));
+        }
+
+        [Fact]
         public void TheRaceTileOpensRaceSelect()
         {
             Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Overlay, "Toaster_Overlay")) && Tile("UserGuideToast").activeInHierarchy);

@@ -24,8 +24,9 @@ namespace UserGuideTests
                 FastRecommendationData race = (FastRecommendationData)UserGuideManager.GetRecommendations(RecommendationType.RACE)[0].RecommendationData;
                 Assert.Equal(RaceDB.RACE_CATEGORY.STORY, race.RaceCategory);
                 Assert.Equal("First Light", race.TitleString);
-                // The starter offer never runs out and no sale is on: nothing time-limited to buy.
-                Assert.Empty(UserGuideManager.GetRecommendations(RecommendationType.CURRENCY_STORE));
+                // The starter offer never runs out; the sale on the gold packs does.
+                Recommendation store = UserGuideManager.GetRecommendations(RecommendationType.CURRENCY_STORE).Single();
+                Assert.Equal(CurrencyStoreRecommendationData.CurrencyRecommendationType.SALE, ((CurrencyStoreRecommendationData)store.RecommendationData).offerType);
 
                 bool claimed = false;
                 game.Hub.GachaManager.ClaimFreeBox(game.Hub.GachaManager.GetGachaSet("briefcase").Boxes[0], (err, count, freeAt) => claimed = err == null);
