@@ -75,6 +75,32 @@ namespace EconomyTests
         }
 
         [Fact]
+        public void AfterADrawOfStickersOnlyBackLeavesTheBoxes()
+        {
+            using (Session game = Session.StartGame())
+            {
+                // The basic crate's draw comes out as stickers, which the reward popup does not show: it closes as it sets up.
+                game.Server.Seed["gachaSets"]["base"][0]["prizes"][0]["w"] = 0.0;
+                game.Server.Seed["gachaSets"]["base"][0]["prizes"][1]["w"] = 0.0;
+                State_BoxSelection boxes = OpenFromMainMenu();
+                Pick(boxes, "basic_box");
+                bool rewardsOpened = false;
+                WindowManager.Instance.WindowOpenNotification += info => rewardsOpened |= info.name == "SecondaryReward_Popup";
+                Buy(boxes);
+                Session.RunUntil(() => rewardsOpened && WindowManager.Instance.GetWindow(FastWindowLayer.Popup, "SecondaryReward_Popup") == null);
+
+                // Back leaves the box's details, then the boxes for the main menu.
+                for (int i = 0; i < 2; i++)
+                {
+                    Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
+                    WindowManager.Instance.HandleBackButton();
+                }
+                Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen")));
+                Assert.Null(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "Gacha_Screen"));
+            }
+        }
+
+        [Fact]
         public void TheFreeBoxsRewardPopupListsItsRewardAndClosesOnATap()
         {
             using (Session game = Session.StartGame())
@@ -97,7 +123,7 @@ namespace EconomyTests
         }
 
         [Fact]
-        public void APremiumBoxsCarIsDraggedToItsRevealAndJoinsTheCars()
+        public void APremiumBoxsCarIsDraggedToItsRevealAndJoinsTheCarsAndOneBackLeavesTheBoxes()
         {
             using (Session game = Session.StartGame())
             {
@@ -124,7 +150,8 @@ namespace EconomyTests
                 Session.RunUntil(() => Session.IsOpen(reveal = WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "GachaReveal_Screen")));
                 Assert.Equal(carId, Util.GetCarIdFromResult(((GachaReveal_Screen.InitInfo)reveal.initData.data).result));
 
-                // The stage plays the reveal to its buttons; continue, kept, makes the car the active one and returns to the boxes.
+                // The stage plays the reveal to its buttons; continue, kept, makes the car the active one and returns to the boxes,
+                // one gacha screen in place of the one the reveal covered, which one back leaves.
                 BoxCollider next = EB.Util.GetObjectExactMatch(reveal.screenObject, "ContinueButton").GetComponentInChildren<BoxCollider>();
                 Session.RunUntil(() => next.enabled);
                 UICamera.Click(next.gameObject);
@@ -134,6 +161,12 @@ namespace EconomyTests
                 Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "Gacha_Screen")));
                 Assert.Null(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "GachaReveal_Screen"));
                 Assert.Equal(carId, Profile.Instance.ActiveCarId);
+                Assert.Single(WindowManager.Instance.GetStack(FastWindowLayer.Screen), screen => screen.name == "Gacha_Screen");
+                // Back is taken once the boxes' fade-in is over.
+                Session.RunUntil(() => GameObject.Find("FullScreenBlocker") == null && WindowManager.Instance.CanPressBackButton());
+                WindowManager.Instance.HandleBackButton();
+                Session.RunUntil(() => Session.IsOpen(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "MainMenu_Screen")));
+                Assert.Null(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "Gacha_Screen"));
             }
         }
     }
