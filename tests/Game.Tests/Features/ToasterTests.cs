@@ -3,6 +3,7 @@ using Gacha;
 using SystemsTests;
 using UnityEngine;
 using Xunit;
+using static FeatureTests.SocialTopBar;
 
 namespace FeatureTests
 {
@@ -18,13 +19,6 @@ namespace FeatureTests
         static GameObject Tile(string name)
         {
             return EB.Util.GetObjectExactMatch(Toaster, name);
-        }
-
-        /// <summary>The device's back button, pressed once it can be.</summary>
-        static void Back()
-        {
-            Session.RunUntil(() => WindowManager.Instance.CanPressBackButton());
-            WindowManager.Instance.HandleBackButton();
         }
 
         [Fact]
