@@ -20,8 +20,7 @@ namespace FeatureTests
         [Fact]
         public void TheOwnedCarButtonSavesTheOwnedCarsThumbnailAndTheScreenClosesToAWorkingGarage()
         {
-            Click(Window(FastWindowLayer.Screen, "MainMenu_Screen").screenObject, "ButtonGarage");
-            Session.RunUntil(() => Session.IsOpen(Window(FastWindowLayer.Screen, "Garage_Screen")) && Window(WindowManager.LoadingScreenLayer, "Loading_Screen") == null);
+            SocialTopBar.ToGarage();
             DebugSettings.EnableDebugMenu = true;
             try
             {
