@@ -110,6 +110,20 @@ namespace SparxTests
         }
 
         [Fact]
+        public void PushesOnRepliesAreAppliedInTheOrderTheServerMadeThem()
+        {
+            int answered = 0;
+            for (int i = 0; i < 20; i++)
+            {
+                Request request = _hub.ApiEndPoint.Post("/performance_upgrades/unittest-addpart");
+                request.AddData("upgradePart", "1_engine_1");
+                _hub.ApiEndPoint.Service(request, response => answered++);
+            }
+            Session.RunUntil(() => answered == 20);
+            Assert.Equal(20, _hub.InventoryManager.GetCount("1_engine_1"));
+        }
+
+        [Fact]
         public void ARefusedCallReachesItsCallbackWithTheError()
         {
             string error = null;

@@ -9,8 +9,10 @@ namespace EB.Sparx
     /// <summary>
     /// Talks HTTP to the game's server at the base URL: each Request is sent with its data as a
     /// JSON body, and the reply {"result": …, "err": …, "async": [pushes]} is turned into a
-    /// Response. Calls run off the main thread; Update, called by the Hub once a frame, hands the
-    /// finished ones to their callbacks (pushes first, to AsyncReceived).
+    /// Response. Calls are sent off the main thread one at a time, in the order they were made (the
+    /// next once the last reply is queued), so replies, and the pushes on them, come in the order the
+    /// server made them; Update, called by the Hub once a frame, hands the finished ones to their
+    /// callbacks (pushes first, to AsyncReceived).
     /// </summary>
     public class EndPoint
     {
@@ -21,6 +23,7 @@ namespace EB.Sparx
         readonly string _url;
         readonly ConcurrentQueue<Done> _finished = new ConcurrentQueue<Done>();
         int _inFlight;
+        Task _sending = Task.CompletedTask;
 
         /// <summary>Given by the server at login, sent with every later call.</summary>
         public string SessionToken;
@@ -51,11 +54,11 @@ namespace EB.Sparx
             string body = JSON.Stringify(request.data);
             string session = SessionToken;
             System.Threading.Interlocked.Increment(ref _inFlight);
-            Task.Run(async () =>
+            _sending = _sending.ContinueWith(async last =>
             {
                 Response response = await Send(request, body, session);
                 _finished.Enqueue(new Done(response, callback));
-            });
+            }).Unwrap();
         }
 
         public void Update()
