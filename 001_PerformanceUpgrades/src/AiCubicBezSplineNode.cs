@@ -381,10 +381,7 @@ public class AiCubicBezSplineNode : MonoBehaviour {
 	
 	public void UpdatePropPrefabs()
 	{
-		if (_propsParent != null)
-		{
-			Object.DestroyImmediate(_propsParent);
-		}
+		GameObject oldPropsParent = _propsParent;
 
 		_propsParent = new GameObject("Props_" + this.name);
 		Transform unmerged = EB.Util.GetObjectExactMatch(_aiSpline.transform.parent.gameObject, "z_unmerged").transform;
@@ -393,9 +390,10 @@ public class AiCubicBezSplineNode : MonoBehaviour {
 		_propsParent.transform.localEulerAngles = Vector3.zero;
 		_propsParent.transform.localPosition = Vector3.zero;
 
-		for(int i = 0; i < _propsParent.transform.childCount; i++)
+		if (oldPropsParent != null)
+		for(int i = 0; i < oldPropsParent.transform.childCount; i++)
 		{
-			GameObject go = _propsParent.transform.GetChild(i).gameObject;
+			GameObject go = oldPropsParent.transform.GetChild(i).gameObject;
 			// Strips the last 7 characters, the length of Unity's "(Clone)" suffix, to get the
 			// prefab name.
 			string prefabName = go.name.Remove(go.name.Length - 7, 7);
@@ -464,7 +462,13 @@ public class AiCubicBezSplineNode : MonoBehaviour {
 			if (!writtenOver)
 			{
 				go.transform.parent = _propsParent.transform;
+				i--;
 			}
+		}
+
+		if (oldPropsParent != null)
+		{
+			Object.DestroyImmediate(oldPropsParent);
 		}
 	}
 }
