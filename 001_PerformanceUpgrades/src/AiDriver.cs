@@ -1199,7 +1199,7 @@ public class AiDriver : MonoBehaviour
 		if(_carEngine.EngineSpeed >= minSpeed && _carEngine.EngineSpeed <= maxSpeed){
 			// Inside the band, throttle ramps from 0 at the top to 0.5 at the bottom. Example:
 			// speed 3.2 in 2.2..4.2 gives 0.25.
-			EngineThrottle = (1f - (maxSpeed - _carEngine.EngineSpeed) / (maxSpeed - minSpeed)) * 0.5f;
+			EngineThrottle = ((maxSpeed - _carEngine.EngineSpeed) / (maxSpeed - minSpeed)) * 0.5f;
 		}else if (_carEngine.EngineSpeed > maxSpeed){
 			EngineThrottle = 0f;
 			_carEngine.Brake(brakeAmount, CarEngine.BRAKE_TYPE.ALL, true);
