@@ -119,8 +119,8 @@ public class AiSensor : StaggeredBehaviourUpdate
             {
                 // With one ray, the sensor counts as edge colliding when the sweep is in its outer
                 // fifth. With the default variation of 8, that means an angle of 5.4 degrees or
-                // more. This check does not depend on the ray hitting anything.
-                return (_currentRaycastAngle >= (_raycastAngleVariation * 0.8f) + RAYCAST_ORIG_ANGLE);
+                // more. The ray must also be hitting something.
+                return (_raycasts[0]._colliding && _currentRaycastAngle >= (_raycastAngleVariation * 0.8f) + RAYCAST_ORIG_ANGLE);
             }
             else
             {
