@@ -375,8 +375,8 @@ public class AiSpline : MonoBehaviour
                         prop.transform.parent = transformToUse.transform;
                         float timeInSplineForProp = i * distancePerIteration / lengthOfLeftSpline;
 
-                        prop.transform.position = GetPosition(timeInSplineForProp);
-                        prop.transform.forward = GetForward(timeInSplineForProp);
+                        prop.transform.position = GetPosition(timeInSplineForProp, 0);
+                        prop.transform.forward = GetForward(timeInSplineForProp, 0);
                         prop.transform.position = prop.transform.TransformPoint(new Vector3(-sidewalkProp.DistanceFromEdgeOfSidewalk, 0, 0));
 
                         if (sidewalkProp.OnlyRotateY)
@@ -668,6 +668,10 @@ public class AiSpline : MonoBehaviour
                     finished = true;
                 }
             }
+            else if (bestDistance < 1000)
+            {
+                finished = true;
+            }
             time += 0.001f;
         }
 
@@ -702,14 +706,13 @@ public class AiSpline : MonoBehaviour
     {
         float currentDistance = Vector3.Magnitude(GetPosition(time, lane) - point);
         float nextDistance = Vector3.Magnitude(GetPosition(time + 0.0001f, lane) - point);
-        if (nextDistance < currentDistance)
+        while (nextDistance < currentDistance)
         { //its getting closer to the point we are guestimating... check farther
-            return GetTimeAtPoint(point, lane, time + 0.0001f);
+            time += 0.0001f;
+            currentDistance = nextDistance;
+            nextDistance = Vector3.Magnitude(GetPosition(time + 0.0001f, lane) - point);
         }
-        else
-        {
-            return time;
-        }
+        return time;
     }
 
     public float SplineLength
@@ -966,6 +969,13 @@ public class AiSpline : MonoBehaviour
 
             _cubicBezNodes.Add(node);
             counter++;
+        }
+        for (int j = 0; j < Lanes.Length; j++)
+        {
+            if (Lanes[j] != null && Lanes[j].Spline != null)
+            {
+                Lanes[j].Spline.sections = new List<CubicBez>();
+            }
         }
         CreateSplines();
     }
