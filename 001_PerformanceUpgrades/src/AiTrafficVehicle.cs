@@ -991,7 +991,9 @@ public class AiTrafficVehicle : UnityEngine.MonoBehaviour
 
                     // Brakes the wreck smoothly. At 60 fps the velocity keeps about 3% less per
                     // frame.
-                    GetComponent<UnityEngine.Rigidbody>().velocity = UnityEngine.Vector3.Lerp(GetComponent<UnityEngine.Rigidbody>().velocity, UnityEngine.Vector3.zero, UnityEngine.Time.deltaTime * 2f);
+                    UnityEngine.Rigidbody crashedBody = GetComponent<UnityEngine.Rigidbody>();
+                    if (crashedBody != null)
+                        crashedBody.velocity = UnityEngine.Vector3.Lerp(crashedBody.velocity, UnityEngine.Vector3.zero, UnityEngine.Time.deltaTime * 2f);
 
                     // After the first hit, roll is clamped to ±3° and pitch to ±7° so the car does
                     // not flip. A second hit removes the clamp and lets it tumble.
@@ -1435,6 +1437,7 @@ public class AiTrafficVehicle : UnityEngine.MonoBehaviour
                                         // search goes on with the next exit.
                                         if (timeOnCustom > returnExit.fromTime)
                                             break;
+                                        return exit;
                                     }
                                     else if (timeOnCustom < 1)
                                         return exit;
