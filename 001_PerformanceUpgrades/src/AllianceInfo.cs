@@ -58,8 +58,7 @@ public class AllianceInfo : Window, EB.Sparx.ChatListener
 
         if( Chat.ChatListener.Instance != null )
         {
-            // Registration is conditional, but TeardownWindow unregisters without checking that
-            // the chat listener exists.
+            // Registration is conditional, and TeardownWindow unregisters under the same check.
             Chat.ChatListener.Instance.Register(this);
         }
 
@@ -106,7 +105,10 @@ public class AllianceInfo : Window, EB.Sparx.ChatListener
 
     protected override void TeardownWindow()
     {
-        Chat.ChatListener.Instance.Unregister(this);
+        if( Chat.ChatListener.Instance != null )
+        {
+            Chat.ChatListener.Instance.Unregister(this);
+        }
 
         // Remove delegates
         Hub.Instance.AlliancesManager.OnMemberKicked = null;
