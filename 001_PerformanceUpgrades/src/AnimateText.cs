@@ -65,8 +65,8 @@ public class AnimateText : MonoBehaviour
 		}
 
         /// <summary>
-        /// Jumps straight to the end value, shows it and fires the finished callback. It does not
-        /// stop the looping audio emitter.
+        /// Jumps straight to the end value, shows it and fires the finished callback. It also
+        /// stops the looping audio emitter.
         /// </summary>
         public void End()
         {
@@ -74,6 +74,10 @@ public class AnimateText : MonoBehaviour
             AnimateText.UpdateLabel(this);
             AnimateText.animationList.Remove(this);
             this.OnFinish();                    
+            if (this.emitter != null)
+            {
+                this.emitter.Stop();
+            }
         }
 
         public void OnFinish()
@@ -265,6 +269,7 @@ public class AnimateText : MonoBehaviour
 					theAnim.label.text = "--";
 				}
 				break;
+			case Formatting.OneDecimal:
 			case Formatting.SecondsOneDecimal:
 				theAnim.label.text = theAnim.prefix + theAnim.currentValue.ToString("0.0") + theAnim.suffix;
 				theAnim.label.text = string.IsNullOrEmpty(theAnim.stringId) ? theAnim.label.text : EB.Localizer.Format(theAnim.stringId, theAnim.label.text);
@@ -273,6 +278,7 @@ public class AnimateText : MonoBehaviour
 					theAnim.label.text = "--";
 				}
 				break;
+			case Formatting.TwoDecimal:
 			case Formatting.SecondsTwoDecimal:
 				theAnim.label.text = theAnim.prefix + theAnim.currentValue.ToString("0.00") + theAnim.suffix;
 				theAnim.label.text = string.IsNullOrEmpty(theAnim.stringId) ? theAnim.label.text : EB.Localizer.Format(theAnim.stringId, theAnim.label.text);
@@ -281,6 +287,7 @@ public class AnimateText : MonoBehaviour
 					theAnim.label.text = "--";
 				}
 				break;
+			case Formatting.ThreeDecimal:
 			case Formatting.SecondsThreeDecimal:
 				theAnim.label.text = theAnim.prefix + theAnim.currentValue.ToString("0.000") + theAnim.suffix;
 				theAnim.label.text = string.IsNullOrEmpty(theAnim.stringId) ? theAnim.label.text : EB.Localizer.Format(theAnim.stringId, theAnim.label.text);
