@@ -98,7 +98,7 @@ public class BreakableObject : MonoBehaviour
 
                             // Sampling near the start frame puts the animated pieces back in their
                             // unbroken pose.
-                            gameObject.SampleAnimation(gameObject.animation[name].clip, 0.001f);
+                            gameObject.SampleAnimation(GetComponent<Animation>()[name].clip, 0.001f);
                         }
                     }
                 }
