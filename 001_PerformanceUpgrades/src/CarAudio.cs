@@ -509,15 +509,15 @@ public class CarAudio : MonoBehaviour
 			}
 			else
 			{
-				// After the fade, the old type is stopped and the new one is held at volume 1.0,
-				// without distance scaling.
+				// After the fade, the old type is stopped and the new one is held at the distance
+				// volume.
 				if(_lastDriftType != -1)
 				{
 					ToggleLoopingAudio((LoopingAudioType)_lastDriftType, false);
 				}
 				if(_currentDriftType != -1)
 				{
-					ToggleLoopingAudio((LoopingAudioType)_currentDriftType, true, 1.0f);
+					ToggleLoopingAudio((LoopingAudioType)_currentDriftType, true, Engine != null ? Engine.DistanceModulateEngineVolume : 1.0f);
 				}
 			}
 		}
@@ -700,12 +700,12 @@ public class CarAudio : MonoBehaviour
 		if(enable) // Enable all looping sounds if sounds on
 		{
 			
-			// Resumes loops recorded on mute. mMutedEmitters is cleared at the end of the disable
-			// branch, so this list is empty here.
+			// Resumes loops recorded on mute, then empties mMutedEmitters.
 			foreach(LoopingEmitter emitter in mMutedEmitters)
 			{
 				emitter.Play(true);
 			}
+			mMutedEmitters.Clear();
 			
 			//Add back supercharger whine if start from game instead of clutchhold tap-dancing.
 			if(!Tuning.Instance.DisableSuperCharged)
@@ -739,7 +739,6 @@ public class CarAudio : MonoBehaviour
 				emitter.Play(false);
 			}
 			
-			mMutedEmitters.Clear();	
 		}
 	}
 
