@@ -154,6 +154,7 @@ public class CarController : MonoBehaviour
 	private Vector3 _prevPosition = Vector3.zero;
 	private Vector3 _curPosition = Vector3.zero;
 	private bool _initialized;
+	private bool _distanceTrackingStarted;
 
 	// Particles
 	private float _currentRoadNoiseVolume;
@@ -1940,6 +1941,14 @@ public class CarController : MonoBehaviour
 					SwapSuperNosToNosParticles();
 					_currentNosState = NOS_STATE.NOS;
 				}
+				else if( !_carEngine.CarNOS.UsingNOS )
+				{
+					_nitrousFadeTimer += Time.deltaTime;
+					if( _nitrousFadeTimer > 1.0f )
+					{
+						DisableNOS();
+					}
+				}
 				break;
 			case NOS_STATE.NOS:
 				if( !_carEngine.CarNOS.UsingNOS )
@@ -1995,10 +2004,15 @@ public class CarController : MonoBehaviour
 
 	private void UpdateDistanceTravelled()
 	{
-		// Distance grows by the straight-line step per physics tick. _curPosition starts at zero,
-		// so the first step adds the distance from the world origin.
+		// Distance grows by the straight-line step per physics tick. The first tick only records
+		// the starting position.
 		_prevPosition = _curPosition;
 		_curPosition = this.gameObject.transform.position;
+		if( !_distanceTrackingStarted )
+		{
+			_distanceTrackingStarted = true;
+			_prevPosition = _curPosition;
+		}
 
 		_distanceTravelled += Vector3.Distance( _prevPosition, _curPosition );
 	}
@@ -2846,15 +2860,14 @@ public class CarController : MonoBehaviour
 	private IEnumerator EmitPlayerGroundLoopingParticles()
 	{
 		yield return new WaitForSeconds( 0.25f );
-		// Stops SIDE_LOOPING emission even though the impact played GROUND, so the GROUND effect
-		// is left emitting.
-		_playerCarController.PlayCollisionParticles( COLLISION_PARTICLE_TYPE.SIDE_LOOPING, Vector3.zero, Vector3.zero, false );
+		// Stops the GROUND emission started by the impact.
+		_playerCarController.PlayCollisionParticles( COLLISION_PARTICLE_TYPE.GROUND, Vector3.zero, Vector3.zero, false );
 	}
 
 	private IEnumerator EmitOpponentGroundLoopingParticles()
 	{
 		yield return new WaitForSeconds( 0.25f );
-		_opponentCarController.PlayCollisionParticles( COLLISION_PARTICLE_TYPE.SIDE_LOOPING, Vector3.zero, Vector3.zero, false );
+		_opponentCarController.PlayCollisionParticles( COLLISION_PARTICLE_TYPE.GROUND, Vector3.zero, Vector3.zero, false );
 	}
 
 
