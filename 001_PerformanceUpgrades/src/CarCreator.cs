@@ -189,10 +189,12 @@ public class CarCreator : MonoBehaviour
     
     private void CleanupTempData()
     {
-        // Left untouched when no environment is set, so the textures stay available when no
-        // environment is active.
+        // Left untouched when no environment is set or in the garage, so the textures stay
+        // available there and a later removal can still detect an installed decal or vinyl.
         if (PerformanceManager.Instance.Environment ==
-            PerformanceInfo.eENVIRONMENT.None)
+            PerformanceInfo.eENVIRONMENT.None ||
+            PerformanceManager.Instance.Environment ==
+            PerformanceInfo.eENVIRONMENT.Garage)
             return;
         
         DecalBodyTex = _alphaTexture;
@@ -236,6 +238,10 @@ public class CarCreator : MonoBehaviour
 
     private void OnDestroy()
     {
+        // The shared alpha texture is never destroyed here, only released.
+        if (_compositedBodyTexture == _alphaTexture)
+            _compositedBodyTexture = null;
+
         // Releases the shared alpha texture loaded in Initialize.
         EB.Assets.Unload(ALPHA_TEXTURE_PATH);
         _alphaTexture = null;
@@ -246,9 +252,9 @@ public class CarCreator : MonoBehaviour
 
         _headlight = null;
 
-        // Destroys the composited texture. Until compositing has produced one this still refers to
-        // the alpha texture.
-        Destroy(_compositedBodyTexture);
+        // Destroys the composited texture, if compositing has produced one.
+        if (_compositedBodyTexture != null)
+            Destroy(_compositedBodyTexture);
         _compositedBodyTexture = null;
 
         _bodypaintMaterial = null;
