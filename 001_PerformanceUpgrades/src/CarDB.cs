@@ -831,9 +831,9 @@ public partial class CarDB
             _carMetaData.Add(carMetaData);
             _carMetaDataLookup[carMetaData.hash] = carMetaData;
             // Must come after the update, which sets the class. Because carClass starts at 0,
-            // UpdateCarMetaData has already added the car to the class list, so this line adds it
-            // a second time.
-            _carMetaDataByClass[carMetaData.CarClass].Add(carMetaData);
+            // UpdateCarMetaData has already added the car to the class list, so this line only
+            // replaces that entry.
+            AddCarMetadataInCarMetaDataByClass(carMetaData);
         }
     }
 
@@ -2592,7 +2592,7 @@ public partial class CarDB
         public Recipe(object obj)
         {
             // Start every slot at NO_VISUAL_UPGRADE (-1). SetVisualUpgradeFromVUArray below
-            // replaces the whole array, and any slots it pads are filled with 0 instead, not -1.
+            // replaces the whole array, and any slots it pads are also filled with -1.
             int categoryCount = Enum.GetValues(typeof(VISUAL_UPGRADE_CATEGORY)).Length;
             _visualUpgradeHashList = new int[categoryCount];
             for (int i = 0; i < categoryCount; i++)
@@ -2659,8 +2659,8 @@ public partial class CarDB
 
         public override int GetHashCode()
         {
-            // The hash comes from the car name only, so recipes that are equal by ToJson can still
-            // give different hash codes.
+            // The hash comes from the car name only, so recipes that are equal, name included, give
+            // the same hash code.
             return hash;
         }
 
@@ -2679,11 +2679,11 @@ public partial class CarDB
             Recipe other = obj as Recipe;
             if (other != null)
             {
-                // Equality compares the JSON of ToHashtable, which holds only the visual upgrades,
-                // the suspension offsets and the tournament id. Two recipes for different cars
-                // with the same upgrades compare equal, while GetHashCode is based on the car
-                // name.
-                return ToJson() == other.ToJson();
+                // Equality compares the car name and the JSON of ToHashtable, which holds only the
+                // visual upgrades, the suspension offsets and the tournament id. Two recipes for
+                // different cars compare unequal, in line with GetHashCode, which is based on the
+                // car name.
+                return Name == other.Name && ToJson() == other.ToJson();
             }
             return false;
         }
@@ -2736,8 +2736,7 @@ public partial class CarDB
                 {
                     continue;
                 }
-                // A 0 left by padding is not -1, so it fails here unless some upgrade happens to
-                // hash to 0.
+                // A 0 is not -1, so it fails here unless some upgrade happens to hash to 0.
                 if (GetVisualUpgradeMetaData(vuHash) == null)
                 {
                     return false;
@@ -2828,14 +2827,18 @@ public partial class CarDB
         public void SetVisualUpgradeFromVUArray(ArrayList visualUpgradeArray)
         {
             // GetIntArray's result replaces the whole array, so the -1 defaults set in the
-            // constructor are lost. If the source is shorter than the category count, it is padded
-            // with zeros (for example 3 hashes become 15 slots, the last 12 holding 0). A longer
-            // array is kept as it is.
+            // constructor are replaced. If the source is shorter than the category count, it is
+            // padded with NO_VISUAL_UPGRADE (for example 3 hashes become 15 slots, the last 12
+            // holding -1). A longer array is kept as it is.
             _visualUpgradeHashList = EB.Util.GetIntArray(visualUpgradeArray);
             int categoryCount = Enum.GetValues(typeof(VISUAL_UPGRADE_CATEGORY)).Length;
             if (_visualUpgradeHashList.Length < categoryCount)
             {
                 int[] hashList = new int[categoryCount];
+                for (int i = 0; i < categoryCount; i++)
+                {
+                    hashList[i] = NO_VISUAL_UPGRADE;
+                }
                 Array.Copy(_visualUpgradeHashList, hashList, Mathf.Min(hashList.Length, _visualUpgradeHashList.Length));
                 _visualUpgradeHashList = hashList;
             }
