@@ -166,7 +166,7 @@ public class CarGear : MonoBehaviour
 		}
 
 		// minShift is the lowest gear a downshift may reach, not a step count.
-		_gear = Mathf.Clamp(_gear-1, minShift, GetTotalGears());
+		_gear = Mathf.Clamp(_gear-1, Mathf.Min(minShift, _gear), GetTotalGears());
 		
 		return _gear;
 	}
