@@ -62,9 +62,9 @@ public class CarNOS : MonoBehaviour
 				private float _nosDurationIncrease = 0f;
 				
 				
-				private Dictionary	<BOOST_TYPE, float>	_torqueBoostDurationUpgradeList = new Dictionary<BOOST_TYPE, float>();
+				private Dictionary	<BOOST_TYPE, float>	_torqueBoostDurationUpgradeList = new Dictionary<BOOST_TYPE, float>{{BOOST_TYPE.PERFECT_SHIFT, 0f}, {BOOST_TYPE.PERFECT_DRIFT, 0f}, {BOOST_TYPE.JUMP_BOOST, 0f}};
 				/// <summary>Additional torque for a given nitro</summary>
-				private Dictionary	<BOOST_TYPE, float>	_torqueBoostUpgradeList = new Dictionary<BOOST_TYPE, float>();
+				private Dictionary	<BOOST_TYPE, float>	_torqueBoostUpgradeList = new Dictionary<BOOST_TYPE, float>{{BOOST_TYPE.PERFECT_SHIFT, 0f}, {BOOST_TYPE.PERFECT_DRIFT, 0f}, {BOOST_TYPE.JUMP_BOOST, 0f}};
 	
 	public event EB.Action<float, float> OnUseNitrous;
 	public event EB.Action OnStartNitrous;
@@ -240,6 +240,15 @@ public class CarNOS : MonoBehaviour
 			}
 		}
 
+		if(_usingDoubleNOS)
+		{
+			_currentDoubleNosDuration += deltaTime;
+			if(_currentDoubleNosDuration >= TotalNosDuration)
+			{
+				_usingDoubleNOS = false;
+			}
+		}
+
 		if(OnUseNitrous!=null && _usingNOS == true)
 		{
 			// Reports the amount used so far this activation and the level it started from.
@@ -271,9 +280,9 @@ public class CarNOS : MonoBehaviour
 			}
 		}
 		
-		if(!_usingNOS)
+		if(!_usingNOS && !_usingDoubleNOS)
 		{
-			// Runs on every call without active NOS, including double-NOS-only frames, and clears
+			// Runs on every call without active NOS or double NOS, and clears
 			// the NOS torque.
 			_carTorque.UpgradeTorque(CarTorque.TORQUE_UPGRADE_TYPE.NOS, 0);
 		}
@@ -399,7 +408,7 @@ public class CarNOS : MonoBehaviour
 	{
 		get
 		{
-			// Throws KeyNotFoundException until UpgradeTorqueBoost has set this type; the same
+			// Adds 0 until UpgradeTorqueBoost has set this type; the same
 			// applies to the other boost getters.
 			return (_perfectShiftTorqueBoost + _torqueBoostUpgradeList[BOOST_TYPE.PERFECT_SHIFT]);
 		}
