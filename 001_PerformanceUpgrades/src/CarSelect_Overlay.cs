@@ -227,10 +227,11 @@ public class CarSelect_Overlay : Window
 
 	/// <summary>
 	/// If a spawn is still in progress, its blocker is released here so it does not outlive the
-	/// window. The pending assignment is dropped with it.
+	/// window. A pending assignment is committed first, without waiting for the delay.
 	/// </summary>
 	protected override void TeardownWindow()
 	{
+		CheckForPendingCarAssignment(ignoreDelay: true);
 		if (BusyBlockerManager.Instance.CheckBlocker(FastBlockerFlag.SpawnCar))
 		{
 			BusyBlockerManager.Instance.RemoveBlocker(FastBlockerFlag.SpawnCar);
