@@ -52,14 +52,13 @@ public class CarSelect_Screen : Window
 		else if (eventName == "CarSelect_NewSelection")
 		{
 			string currentCarId = (string)parameter;
-			// car is dereferenced here before the null check further down, so an unknown id does
-			// not reach that check.
+			// An unknown id or missing metadata leaves trade-up disabled.
 			OwnedCarsManager.CarRecord car = OwnedCarsManager.Instance.GetCar(currentCarId);
-			bool isSalvagable = car.IsSalvagable;
-			CarDB.CarMetaData carMetaData = CarDB.GetCarMetaData(car.recipe.hash);
+			bool isSalvagable = car != null && car.IsSalvagable;
+			CarDB.CarMetaData carMetaData = (car != null) ? CarDB.GetCarMetaData(car.recipe.hash) : null;
 			// Trade-up needs a scrappable car that is not already of type "performance", matched
 			// case-insensitively.
-			_tradeupButton.SetEnabled(isSalvagable && carMetaData.carType.ToLower() != "performance");
+			_tradeupButton.SetEnabled(isSalvagable && carMetaData != null && carMetaData.carType.ToLower() != "performance");
 			if (car != null)
 			{
 				if (car.IsSalvagable)
@@ -232,11 +231,12 @@ public class CarSelect_Screen : Window
 		if (!string.IsNullOrEmpty(err))
 		{
 			// On error the flag is reset only after the error window closes, and the reward popup
-			// below still opens.
+			// below is not opened.
 			WindowManager.Instance.ShowError(err, EB.SafeAction.Wrap<WindowManager.WindowInfo>(this, delegate
 			{
 				_salvageInProgress = false;
 			}));
+			return;
 		}
 		WindowManager.WindowInitInfo windowInitInfo = new WindowManager.WindowInitInfo();
 		List<List<RedeemerItem>> rewardsSets = new List<List<RedeemerItem>>
