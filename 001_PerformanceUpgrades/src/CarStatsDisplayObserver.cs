@@ -448,6 +448,10 @@ public class CarStatsDisplayObserver : MonoBehaviour
 		// The second check covers a specified car that became the active car.
 		if (CurrentVehicleInfoType == VehicleInfoType.ActiveCarId || ObservedCarId == carId)
 		{
+			if (CurrentVehicleInfoType == VehicleInfoType.ActiveCarId)
+			{
+				FetchCarUpgradeState();
+			}
 			UpdateData();
 		}
 	}
