@@ -288,7 +288,9 @@ public class CarThumbnailGenerator : MonoBehaviour
 		GameObject playerCar = GetActivePlayerCar();
 		// The player car is hidden so it does not appear in the shot; it is only turned back on at
 		// the end of the success path.
-		playerCar.SetActive(false);
+		if(playerCar != null) {
+			playerCar.SetActive(false);
+		}
 		
 		// Must be set before Spawn, since the spawner clears it through spawnComplete.
 		WaitingForOfflineCarSpawn = true;
@@ -395,7 +397,9 @@ public class CarThumbnailGenerator : MonoBehaviour
 		}
 		
 		// Turn the active player car back on.
-		playerCar.SetActive(true);
+		if(playerCar != null) {
+			playerCar.SetActive(true);
+		}
 		
 		if(onComplete != null) {
 			onComplete(result);
