@@ -205,6 +205,7 @@ public class CarTorque : MonoBehaviour {
 			if (carMetaData.redZone < carMetaData.maxRPM) {
 				_redZone = carMetaData.redZone;
 				_tuningMaxRPM = carMetaData.maxRPM;
+				_redZoneIncrease = 0.0f;
 			}
 			else {
 				// Don't update - IMPORTANT - ERROR - UPDATE your sparx -> Car NODE
@@ -350,18 +351,19 @@ public class CarTorque : MonoBehaviour {
 	}
 
 	public void UpgradeRedZone(float redZoneIncrease) {
-		// Replaces any earlier red zone increase rather than adding to it, but the max RPM and
-		// shift points below do add, so calling this twice moves them twice.
+		// Replaces any earlier red zone increase rather than adding to it; the max RPM and
+		// shift points below move only by the difference from the earlier increase.
+		float redZoneDelta = redZoneIncrease - _redZoneIncrease;
 		_redZoneIncrease = redZoneIncrease;
 
 		// Update max rpm's
-		_tuningMaxRPM += _redZoneIncrease;
+		_tuningMaxRPM += redZoneDelta;
 		// Recomputed after the max RPM changes, because the curve stretch moves the peak RPM.
 		_tuningMaxTorqueRPM = CalculateMaxTorqueRPM();
 
 		// Update perfect shift
 		for (int i = 0; i < _perfectShiftRPM.Length; ++i) {
-			_perfectShiftRPM[i] += redZoneIncrease;
+			_perfectShiftRPM[i] += redZoneDelta;
 		}
 	}
 	
