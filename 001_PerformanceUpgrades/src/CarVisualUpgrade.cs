@@ -32,18 +32,18 @@ public class CarVisualUpgrade : MonoBehaviour
     private float _styleBonus;
 
     /// <summary>
-    /// Starts as a fresh instance, so it is non-null until something assigns null to it.
+    /// Starts as null, so it stays null until the lookup in Awake assigns it.
     /// </summary>
-    private CarDB.VisualUpgradeMetaData _vuMetaData = new CarDB.VisualUpgradeMetaData();
+    private CarDB.VisualUpgradeMetaData _vuMetaData = null;
     private string _vuName = string.Empty;
 
     /// <summary>
-    /// The lookup below runs only outside play mode, and only when no metadata is held yet.
+    /// The lookup below runs only in play mode, and only when no metadata is held yet.
     /// </summary>
     private void Awake()
     {
-        // Only update in editor mode.
-        if (Application.isPlaying)
+        // Only update in play mode.
+        if (!Application.isPlaying)
         {
             return;
         }
