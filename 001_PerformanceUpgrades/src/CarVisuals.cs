@@ -496,7 +496,7 @@ public class CarVisuals : MonoBehaviour {
 			} else {
 				wheelData.wheelPivot.localEulerAngles = new Vector3(wheelData.wheelPivot.localEulerAngles.x, wheelData.carWheelCollider.transform.localEulerAngles.y + steerAngle, wheelData.carWheelCollider.transform.localEulerAngles.z);
 			}
-		} else if (_simulateSpeedWithNoRigidbody && RaceManager.Instance.RaceState != RaceManager.RACE_STATE.FINISHED) {
+		} else if (_simulateSpeedWithNoRigidbody && raycastHit.collider != null && RaceManager.Instance.RaceState != RaceManager.RACE_STATE.FINISHED) {
 			// Non rigidbody physics, tires are simulated placed at the exact position of the hit point
 			Vector3 finalCalculatedWheelPosition = new Vector3(wheelData.wheelPivot.transform.position.x, calculatedWheelPosition.y - WHEEL_GROUND_PENETRATION_DISTANCE, wheelData.wheelPivot.transform.position.z);
 			wheelData.wheelPivot.position = finalCalculatedWheelPosition;
