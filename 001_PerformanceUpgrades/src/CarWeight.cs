@@ -120,10 +120,10 @@ public class CarWeight : MonoBehaviour
         float wheelBaseGravity = (1.0f / (_cgToRearAxleDistance + _cgToFrontAxleDistance));
         // Static share plus load transfer of cgHeight / wheelbase * mass * acceleration.
         // Unclamped, front + rear always equals TotalWeightInKg. Example: cgToFront 0.4, cgToRear
-        // 0.6, mass 100, cgHeight 0.3, acceleration 1 gives front 40 - 30 = 10 and rear 60 + 30 =
-        // 90.
-        frontWeight = (_cgToFrontAxleDistance * wheelBaseGravity * TotalWeightInKg) - (_cgHeight * wheelBaseGravity * TotalWeightInKg * acceleration);
-        rearWeight = (_cgToRearAxleDistance * wheelBaseGravity * TotalWeightInKg) + (_cgHeight * wheelBaseGravity * TotalWeightInKg * acceleration);
+        // 0.6, mass 100, cgHeight 0.3, acceleration 1 gives front 60 - 30 = 30 and rear 40 + 30 =
+        // 70.
+        frontWeight = (_cgToRearAxleDistance * wheelBaseGravity * TotalWeightInKg) - (_cgHeight * wheelBaseGravity * TotalWeightInKg * acceleration);
+        rearWeight = (_cgToFrontAxleDistance * wheelBaseGravity * TotalWeightInKg) + (_cgHeight * wheelBaseGravity * TotalWeightInKg * acceleration);
 
         // Clamping breaks the front + rear == total rule, so ratios built from clamped values need
         // not sum to 1.
