@@ -36,6 +36,12 @@ namespace Chat
 		{
 			_itemData = itemData;
 
+			if(_containerWidget == null)
+			{
+				// Not awake yet; Awake applies the stored data.
+				return;
+			}
+
 			if(_itemData == null)
 			{
 				// Pooled rows get null on release, so the row is hidden rather than destroyed.
