@@ -34,6 +34,7 @@ namespace Chat
 
 		private GameObject _dotDivider = null;
 		bool _isEnabled = true;
+		int? _basePanelDepth = null;
 
 		void Awake()
 		{
@@ -161,9 +162,13 @@ namespace Chat
 			UIPanel parentPanel = EB.Util.FindComponentUpwards<UIPanel>(transform.parent.gameObject);
 			if(thisPanel != null && parentPanel != null)
 			{
-				// This adds rather than sets, so each call stacks depth again. For example, parent
-				// 10 and row 2 give 12 after one call and 22 after two.
-				thisPanel.depth += parentPanel.depth;
+				// The row's own depth is kept from the first call, so repeated calls do not stack.
+				// For example, parent 10 and row 2 give 12 after any number of calls.
+				if(_basePanelDepth == null)
+				{
+					_basePanelDepth = thisPanel.depth;
+				}
+				thisPanel.depth = _basePanelDepth.Value + parentPanel.depth;
 			}
 			
 			// if we have a logged in user, then we display it
