@@ -100,7 +100,7 @@ namespace Chat
 		{
 			if (_titleLabel != null)
 			{
-				_titleLabel.text = title;
+				_titleLabel.text = EB.Localizer.GetString(title);
 			}
 		}
 
@@ -124,8 +124,8 @@ namespace Chat
 			{
 				case PanelState.CONTACTS:
 					_friends.Initialize(_parent);
-					// Titles are passed as localization keys; SetTitle writes them to the label
-					// unchanged.
+					// Titles are passed as localization keys; SetTitle localizes them before
+					// writing them to the label.
 					SetTitle("ID_UI_CHAT_FRIENDS_TITLE");
 				break;
 				case PanelState.INVITES:
