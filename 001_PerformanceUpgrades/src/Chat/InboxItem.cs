@@ -36,6 +36,8 @@ namespace Chat
 		ItemData				_itemData;
 		GameObject				_dotDivider = null;
 		GameObject				_buttonTooltipAnchor = null;
+		bool					_basePanelDepthSet = false;
+		int						_basePanelDepth = 0;
 		
 		void Awake()
 		{
@@ -258,9 +260,14 @@ namespace Chat
 			UIPanel parentPanel = EB.Util.FindComponentUpwards<UIPanel>(gameObject.transform.parent.gameObject);
 			if (panel != null && parentPanel != null)
 			{
-				// This adds to the current depth, so it assumes SetData runs once per row
-				// instance; each rebind would add the parent depth again.
-				panel.depth += parentPanel.depth; // Add depth of our scroll panel (dynamic scroll view) so things are shown properly
+				// This adds the parent depth to the row panel's original depth, so rebinding a
+				// pooled row gives the same result.
+				if (!_basePanelDepthSet)
+				{
+					_basePanelDepth = panel.depth;
+					_basePanelDepthSet = true;
+				}
+				panel.depth = _basePanelDepth + parentPanel.depth; // Add depth of our scroll panel (dynamic scroll view) so things are shown properly
 			}
 		}
 		
