@@ -187,7 +187,7 @@ namespace Chat
 
 				// Accepting a crew invite while already in a crew asks for confirmation first;
 				// requests and other categories accept at once.
-				if (!_itemData.isRequest && EB.Sparx.Hub.Instance.AlliancesManager.DB.currentAlliance != null)
+				if (!_itemData.isRequest && EB.Sparx.Hub.Instance.AlliancesManager.DB != null && EB.Sparx.Hub.Instance.AlliancesManager.DB.currentAlliance != null)
 				{
 					if (	_itemData.data != null
 						 && _itemData.data.category == "alliance_join")
