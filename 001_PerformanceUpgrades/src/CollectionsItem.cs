@@ -155,6 +155,7 @@ public class CollectionsItem : UnityEngine.MonoBehaviour
 				if (!string.IsNullOrEmpty(error))
 				{
 					Generic_Popup.Open("ID_UI_ERROR_TITLE,OOPS!", error, false, new string[] { "ID_UI_OK" }, EB.SafeAction.Wrap(this, (int btnIdx) =>{}));
+					return;
 					
 				}
 				Profile.Instance.RemoveNewCar(itemData.carRecord.carId);
