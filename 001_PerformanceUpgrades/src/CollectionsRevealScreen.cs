@@ -324,12 +324,12 @@ public class CollectionsRevealScreen : Window
                 if(stickers.Count > 0)
                    set = stickers[0];
 
-                // If no set contains the sticker, set stays null here and is passed on as it is.
-                int seenStickers = StickerUtils.GetOwnedStickers(set).Count; 
-                int maxStickers = StickerUtils.GetStickers(set).Count;
+                // If no set contains the sticker, set stays null here and the counts stay at zero.
+                int seenStickers = set != null ? StickerUtils.GetOwnedStickers(set).Count : 0; 
+                int maxStickers = set != null ? StickerUtils.GetStickers(set).Count : 0;
 
                 var collectionLabel = Util.FindComponent<UILabel>(gameObject, "CollectionLabel");
-                if (collectionLabel != null)
+                if (collectionLabel != null && set != null)
                 {
                     collectionLabel.text = set.Title;
                 }
@@ -344,7 +344,7 @@ public class CollectionsRevealScreen : Window
                 if (revealType != null)
                 {
                     // An equal count means this sticker completed the set, for example 12/12.
-                    if (seenStickers == maxStickers)
+                    if (set != null && seenStickers == maxStickers)
                     {
                         revealType.text = "ID_UI_COLLECTIONS_BANNER_COMPLETED_SET";
                     }
