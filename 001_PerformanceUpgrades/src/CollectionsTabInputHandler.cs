@@ -156,6 +156,7 @@ public class CollectionsTabInputHandler : MonoBehaviour, ControllerInputHandler
 
             if (this == null)
             {
+                BusyBlockerManager.Instance.RemoveBlocker(FastBlockerFlag.Transitions);
                 yield break;
             }
         }
