@@ -1050,8 +1050,8 @@ public class CollisionControlledAiDriver : AiDriver
         }
         
         // Wheels are centred while airborne. _collisionController is only fetched for non-normal
-        // races, so this step needs it to exist.
-        if (_collisionController.Jumping)
+        // races, so this step skips the check when it is absent.
+        if (_collisionController != null && _collisionController.Jumping)
         {
             _steerAngle = 0f;
         }
