@@ -498,7 +498,7 @@ public class CollisionController : MonoBehaviour
 
         // In FixedUpdate, extra down force is added only during the collision window, after the
         // first second of the race, and when the car is not kinematic.
-        if (!_jumping && RaceManager.Instance.LocalPlayerController.TotalRaceTime > 1.0f && !RaceManager.Instance.PlayerFinishedRace &&
+        if (!_jumping && RaceManager.Instance.LocalPlayerController != null && RaceManager.Instance.LocalPlayerController.TotalRaceTime > 1.0f && !RaceManager.Instance.PlayerFinishedRace &&
             !GetComponent<Rigidbody>().isKinematic && _collidingWithOpponent)
         {
             AddDownForce();
