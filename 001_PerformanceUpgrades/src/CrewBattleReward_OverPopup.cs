@@ -74,7 +74,7 @@ public class CrewBattleReward_OverPopup : Window
 
 		// Get prize info for this CrewBattleCity
 		int bracketIndex = 0;
-		if (_initInfo.RankedRangesInfo != null)
+		if (_initInfo.RankedRangesInfo != null && _initInfo.RankedRangesInfo.RankedRanges != null)
 		{
 			Debug.Log("rankedRanges: " + _initInfo.RankedRangesInfo.Group + " and " + (_initInfo.RankedRangesInfo.RankedRanges != null ? _initInfo.RankedRangesInfo.RankedRanges.Count : -1));
 
