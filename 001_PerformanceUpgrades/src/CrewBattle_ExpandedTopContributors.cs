@@ -61,7 +61,7 @@ public class CrewBattle_ExpandedTopContributors : MonoBehaviour
 			foreach(EventsEvent.CompetitorContribution contrib in _contributersArray)
 			{
 				string name = string.Empty;
-				bool isLocalPlayer = false;
+				bool isLocalPlayer = contrib.id == Hub.Instance.LoginManager.LocalUserId;
 				bool found = false;
 				if(_alliance != null)
 				{
@@ -74,12 +74,6 @@ public class CrewBattle_ExpandedTopContributors : MonoBehaviour
 							name = member.name;
 							found = true;
 							break;
-						}
-						else if(contrib.id == Hub.Instance.LoginManager.LocalUserId)
-						{
-							name = member.name;
-							isLocalPlayer = true;
-							found = true;
 						}
 						else
 						{
