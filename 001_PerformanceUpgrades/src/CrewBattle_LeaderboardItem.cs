@@ -156,12 +156,13 @@ public class CrewBattle_LeaderboardItem : MonoBehaviour
 					if(data.rank <= FF7.CrewBattleEvent.CrewBattleMinRankForIncreaseBracket)
 					{
 						_bracketChangeArrow.SetActive(true);
+						_bracketChangeArrowSprite.flip = UISprite.Flip.Nothing;
 					}
 					else if(data.rank > FF7.CrewBattleEvent.CrewBattleMinRankForDecreaseBracket)
 					{	
 						_bracketChangeArrow.SetActive(true);
-						// The flip is set for demotion but never reset, so a reused row may keep a
-						// downward arrow after showing a promotion.
+						// The flip is set for demotion and cleared for promotion, so a reused row
+						// shows the arrow for its current rank.
 						_bracketChangeArrowSprite.flip = UISprite.Flip.Vertically;
 					}
 					else
