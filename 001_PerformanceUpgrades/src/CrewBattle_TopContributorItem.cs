@@ -60,7 +60,10 @@ public class CrewBattle_TopContributorItem : MonoBehaviour
 			return;
 		
 		// Labels are filled only when the id matches a current crew member; otherwise the reused
-		// row keeps its previous text.
+		// row is left blank.
+		_playerNameLabel.text = string.Empty;
+		_rankLabel.text = string.Empty;
+		_scoreLabel.text = string.Empty;
 		Alliance alliance = Hub.Instance.AlliancesManager.DB.currentAlliance;
 		if(alliance != null)
 		{
