@@ -510,7 +510,7 @@ public partial class DebugMenu : MonoBehaviour
 			GUI.color = Color.green;
 		}
 		yield return null;
-		GUILayout.Label("Completed Progression Unlock");
+		EB.Debug.Log("Completed Progression Unlock");
 		yield return null;
 	
 		//Race
@@ -541,7 +541,7 @@ public partial class DebugMenu : MonoBehaviour
 		
 		yield return null;
 		
-		GUILayout.Label("Completed Race Unlock");
+		EB.Debug.Log("Completed Race Unlock");
 		yield return null;
 		
 		//Step
@@ -627,7 +627,7 @@ public partial class DebugMenu : MonoBehaviour
 						redeemableData["nonce"] = stepNonces[stepIndex];
 						redeemableData["type"] = "step";
 						redeemableData["raceId"] = neededRaceId;
-						redeemableData["step"] = race[0].Id;
+						redeemableData["step"] = race[stepIndex].Id;
 						redeemableData["challenges"] = stepRewards[stepIndex];
 
 						if (bypassCBs)
@@ -639,7 +639,7 @@ public partial class DebugMenu : MonoBehaviour
 							EB.Coroutines.SafeExec(redeemCB);
 						}					
 						yield return null;
-						GUILayout.Label("Completing Step " + race[0].Id);
+						EB.Debug.Log("Completing Step " + race[stepIndex].Id);
 					}
 				}
 			}
@@ -647,7 +647,7 @@ public partial class DebugMenu : MonoBehaviour
 		
 		yield return null;
 		GUI.color = Color.green;
-		GUILayout.Label("Completed Step Unlock");
+		EB.Debug.Log("Completed Step Unlock");
 	}
 	
 	void Draw_CrewBattle()
@@ -748,7 +748,7 @@ public partial class DebugMenu : MonoBehaviour
 					// Looks up the contributor's name among the alliance members. If there is no
 					// match, the name stays empty, and if there are several matches, the last one
 					// wins.
-					for (int k = 0; k < currentAlliance.members.Count; k++)
+					for (int k = 0; currentAlliance != null && k < currentAlliance.members.Count; k++)
 					{
 						if (currentAlliance.members[k].uid == city.Report.Contributions[j].id)
 						{
