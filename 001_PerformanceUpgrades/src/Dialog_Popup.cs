@@ -587,7 +587,6 @@ public class Dialog_Popup : Window
 
 				WindowManager.Instance.Open(FastWindowLayer.Popup, _currentDialogItem.ShowPopup, null, EB.SafeAction.Wrap<WindowManager.WindowInfo>(this, delegate(WindowManager.WindowInfo obj)
 				{
-					_currentListItemIndex++;
 					popupShowing=false;
 				}), false);
 
