@@ -84,6 +84,7 @@ public class DragCameraController : MonoBehaviour
 		EB.Debug.Log("SETTING UP THE PLAYER");
 		_playerCar = newPlayerCar;
 		_playerCarEngine = _playerCar.GetComponentInChildren<CarEngine>();
+		_carFocus = _playerCar.transform;
 		// Requires a scene object named "DC" with a Camera on it, or the next line throws.
 		_directorGO = GameObject.Find("DC");
 		_directorCam = _directorGO.GetComponent<Camera>();
@@ -162,7 +163,7 @@ public class DragCameraController : MonoBehaviour
 		if(ignoreDirectors == false)
 		{
 			_lookAtCar = true;
-			// _carFocus is never assigned here. It must be set before this is called, or it
+			// _carFocus is assigned in SetupPlayer. That must run before this is called, or it
 			// throws.
 			_directorGO.transform.LookAt(_carFocus.position);
 		}
