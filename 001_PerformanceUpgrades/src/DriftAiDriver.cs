@@ -454,7 +454,7 @@ public class DriftAiDriver : AiDriver
 					// Front weight share is mapped to 0..1 between the two tuning points, then
 					// sensitivity is interpolated between its min and max.
 					float t = Mathf.Clamp01((this._carEngine.CarWeight.FrontWeightDistribution - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX) / (GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX));
-					this._weightSensitivityMult = GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MIN + t * (GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX - GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MIN);
+					this._weightSensitivityMult = GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX + t * (GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX);
 					EB.Debug.Log(string.Concat(new object[]
 					{
 						base.name,
@@ -1245,7 +1245,7 @@ public class DriftAiDriver : AiDriver
 			{
 				// With no touch and more than 0.25 off centre, the car drifts further out in the
 				// direction it is angled, at a minimum of a quarter speed.
-				float num4 = 0.25f + 0.75f * Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
+				float num4 = (0.25f + 0.75f * Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f)) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
 				if (this._driftAngle > 0f)
 				{
 					num2 += Time.deltaTime * num4;
