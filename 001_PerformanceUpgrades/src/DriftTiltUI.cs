@@ -102,6 +102,7 @@ public class DriftTiltUI : MonoBehaviour
 					((UISprite)blocks[middleBlock + i]).enabled = true;
 				
 				i++;
+				timer = 0;
 			}
 			yield return new WaitForEndOfFrame();
 		}
