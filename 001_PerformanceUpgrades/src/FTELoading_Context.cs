@@ -91,7 +91,7 @@ public class FTELoading_Context : LoadingScreen_Context
 
     private void HideInternal(bool destroy)
     {
-        base.Hide (true);
+        base.Hide (destroy);
         if (destroy)
         {
             if (_locations != null && _locations.Count > 0)
