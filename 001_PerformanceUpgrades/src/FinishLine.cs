@@ -100,9 +100,9 @@ public class FinishLine : StaggeredBehaviourUpdate {
 				EB.Sequence.Component.Activate(carLocator.GetComponentInChildren<CarEngine>().gameObject, "PlayerFinishedRace", typeof(SequenceEvent_GameEvent));
 			}
 			
-			// Any root that is neither player nor AI, or a repeat crossing, still marks the line
-			// as crossed here.
-			_finishLineCrossed = true;
+			// The line is marked as crossed only once the player or AI has crossed it.
+			if (_playerCrossedFinishLine || _opponentCrossedFinishLine)
+				_finishLineCrossed = true;
 		}
 	}
 	
