@@ -44,10 +44,10 @@ namespace Gacha
 				}
 			}
 			
-			// An empty prize list shows a mystery-car image chosen by screen resolution. Prizes
+			// An empty image list shows a mystery-car image chosen by screen resolution. Prizes
 			// whose cars are missing from the database are skipped, which can leave the list
 			// empty.
-			if (featuredPrizes.Count == 0) {
+			if (carImagePaths.Count == 0) {
 				carImagePaths.Add("Bundles/UITextures/Gacha/mystery_car_" + UIResolutionManager.Instance.CurrentResolution.ToString().ToUpper());
 			}
 			// The extra hold time only lengthens the first display; Update clears it after the
