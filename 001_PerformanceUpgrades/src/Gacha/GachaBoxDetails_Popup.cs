@@ -89,7 +89,7 @@ namespace Gacha
 		}
 
 		/// <summary>
-		/// The base WindowReady is held back until the scroll view has bound at least one item.
+		/// The base WindowReady is held back until the scroll view has bound at least one item, if there are any.
 		/// </summary>
 		protected override void WindowReady()
 		{
@@ -143,9 +143,9 @@ namespace Gacha
 
 		IEnumerator WaitForInitialization()
 		{
-			// If the box yields no items, HandleDataAssignment never runs and this loop never
-			// ends.
-			while (dataReady == false)
+			// If the box yields no items, HandleDataAssignment never runs, so the loop does not
+			// wait.
+			while (dataReady == false && allItemsData.Count > 0)
 			{
 				yield return null;
 			}
