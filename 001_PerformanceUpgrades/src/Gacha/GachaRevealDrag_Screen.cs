@@ -36,6 +36,8 @@ public class GachaRevealDrag_Screen : Window
 
 	private bool _revealing;
 
+	private bool _exited;
+
 	private UIPanel _bigCard;
 
 	private int _overCount;
@@ -70,10 +72,13 @@ public class GachaRevealDrag_Screen : Window
 		this.dragSelection.DropCallback += EB.SafeAction.Wrap<int>(this, new EB.Action<int>(this.OnSelection));
 		this.dragSelection.OverCallback += EB.SafeAction.Wrap<int, bool>(this, new EB.Action<int, bool>(this.OnRollOver));
 		// Runs before the texture and card setup, which read _initInfo.box without null checks, so
-		// an exit here does not stop those calls.
+		// an exit here skips those calls.
 		this.LoadPrizeCar();
-		this.SetupBoxTextures();
-		this.SetupCards();
+		if (!this._exited)
+		{
+			this.SetupBoxTextures();
+			this.SetupCards();
+		}
 		FullScreenBlocker.Hide(0.1f, null);
 	}
 
@@ -91,9 +96,10 @@ public class GachaRevealDrag_Screen : Window
 		{
 			typeof(SequenceEvent_GameEvent)
 		});
+		this._exited = true;
 		GachaReveal_Screen.InitInfo initData = new GachaReveal_Screen.InitInfo
 		{
-			gotNewSticker = this._initInfo.gotNewSticker
+			gotNewSticker = this._initInfo != null && this._initInfo.gotNewSticker
 		};
 		WindowManager.WindowInitInfo initData2 = new WindowManager.WindowInitInfo
 		{
