@@ -218,6 +218,7 @@ namespace Gacha
             }
 
             expiryTime = 0;
+            isClaimable = false;
             // HasSale reports the hc pricing's expiry, which wins over the box's EndTime; EndTime
             // is used only when that expiry is 0.
             bool hasSale = Util.HasSale(data.gachaBox, out expiryTime);
