@@ -292,9 +292,9 @@ namespace Gacha
 							{
 								dynamicScrollView.ScrollToIndex(i);
 								// After scrolling, the pooled views hold different data, so
-								// selection is re-run after a short delay, using the default item
+								// selection is re-run after a short delay, using the same item
 								// again.
-								StartCoroutine(delayedSetSelectItem(0.2f));
+								StartCoroutine(delayedSetSelectItem(0.2f, itemData));
 							}
 						}
 					}
@@ -304,10 +304,10 @@ namespace Gacha
 			UpdatePrices ();
 		}
 		
-		IEnumerator delayedSetSelectItem(float sec)
+		IEnumerator delayedSetSelectItem(float sec, GachaScrollItem.ItemData itemData)
 		{
 			yield return new WaitForSeconds(sec);
-			SetSelectedItem(GetDefaultItem(), false, false);
+			SetSelectedItem(itemData, false, true);
 		}
 
 		private IEnumerator WaitForInitialization()
@@ -535,9 +535,9 @@ namespace Gacha
 					// Use one of the tokens
 					string tokenImage = selectedItem.gachaBox.TokenImage;
 					
-					// All cost rows are hidden when using a token; the token label and image are
-					// still filled in.
-					tokenCostContainer.SetActive(false);
+					// Only the token cost row is shown when using a token; the token label and
+					// image are filled in.
+					tokenCostContainer.SetActive(true);
 					hardCurrencyCostContainer.SetActive(false);
 					softCurrencyCostContainer.SetActive(false);
 					
