@@ -327,7 +327,7 @@ public class GameplayCameraManager : MonoBehaviour
         transform.parent = null;
 
         // Keep our last position on the spline.
-        if (_currentCameraMode == CameraMode.DRAG)
+        if (_currentCameraMode == CameraMode.DRAG && _opponentAiDriver != null && _aiDriver != null)
         {
             // The player's z in the opponent's local space is positive when the player is ahead.
             // The clamp keeps the yaw formula below within its tuned range.
@@ -1317,7 +1317,7 @@ public class GameplayCameraManager : MonoBehaviour
     {
         RaycastHit hit;
 
-        if (Physics.Raycast(transform.position, Vector3.down, out hit, LayerMask.NameToLayer("ground")))
+        if (Physics.Raycast(transform.position, Vector3.down, out hit, Mathf.Infinity, 1 << LayerMask.NameToLayer("ground")))
         {
             // The floor is set 0.5 m above the hit point and enforced by the street update for one
             // second.
@@ -1524,10 +1524,11 @@ public class GameplayCameraManager : MonoBehaviour
         // SHIFTING_FOV_PUSH_DURATION long.
         while (timer < CameraTuning.Instance.SHIFTING_FOV_PUSH_DURATION * 0.5f && !_stopCoroutine)
         {
-            // Nitrous takes over the FOV. Leaving here keeps _pushingFOV set, so later shifts do
-            // not start another push.
+            // Nitrous takes over the FOV. Leaving here clears _pushingFOV, so default easing and
+            // later pushes can run again.
             if (_playerCarEngine.CarNOS.UsingNOS)
             {
+                _pushingFOV = false;
                 yield break;
             }
 
@@ -1543,6 +1544,7 @@ public class GameplayCameraManager : MonoBehaviour
         {
             if (_playerCarEngine.CarNOS.UsingNOS)
             {
+                _pushingFOV = false;
                 yield break;
             }
 
