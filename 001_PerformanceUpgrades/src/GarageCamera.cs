@@ -362,11 +362,12 @@ public class GarageCamera : MonoBehaviour
                         //If this was requested lookat a part, adjust the camera local rotation to look at it
                         if(_visualUpgradeLocations[i]._lookAtPart != LOOK_AT_PART.NONE && RaceManager.Instance.PlayerCarGameObject != null)
                         {
-                            Vector3 lookAtPosition = GetLookAtPartPosition(RaceManager.Instance.PlayerCarGameObject, _visualUpgradeLocations[i]._lookAtPart) + _visualUpgradeLocations[i]._lookAtWorldOffset;
+                            Vector3 lookAtPosition = GetLookAtPartPosition(RaceManager.Instance.PlayerCarGameObject, _visualUpgradeLocations[i]._lookAtPart);
                             // A zero vector is GetLookAtPartPosition's "not found" result, so a
                             // miss keeps the preset's rotation.
                             if(lookAtPosition != Vector3.zero)
                             {
+                                lookAtPosition += _visualUpgradeLocations[i]._lookAtWorldOffset;
                                 //Store the original state so we don't accidentally change callers.
                                 Vector3 originalRigEulerAngles = transform.eulerAngles;
                                 Vector3 originalRigPosition = transform.position;
