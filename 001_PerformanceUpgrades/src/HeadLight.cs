@@ -377,7 +377,7 @@ public class HeadLight : MonoBehaviour {
         //Plane size cannot change every frame. We need to skip the Resizing, but override the mesh
         _mesh.vertices = _Vertices;
 
-		// After a Clear the mesh has no uv or triangles, so they are restored here once new
+		// After a Clear the mesh has no uv, colors or triangles, so they are restored here once new
 		// vertices are set.
 		if (_RequiresRebuild)
 		{
@@ -398,6 +398,13 @@ public class HeadLight : MonoBehaviour {
 			
 			_mesh.uv = uv;
 			_mesh.triangles = triangles;
+			_mesh.colors = new Color[]
+			{
+				new Color(1f,0f,0f, 0f),
+				new Color(0f,1f,0f, 0f),
+				new Color(0f,0f,1f, 0f),
+				new Color(0f,0f,0f,1f),
+			};
 		}
 		else
 		{
