@@ -252,17 +252,15 @@ public partial class HudUI : Window
 
 		EB.UIUtils.SetLabelContents( playerCarCard, "CarLabel", carLabelStr , true );
 
-		// This lookup and the one above both use Profile.Instance.ActiveCarId, but this one has no
-		// null check on the record or on OwnedCarsManager.Instance, so the power index guard above
-		// does not protect it.
-		OwnedCarsManager.CarRecord carRecordData = OwnedCarsManager.Instance.GetCar( Profile.Instance.ActiveCarId );
-		CarDB.CarMetaData meta = CarDB.GetCarMetaData( carRecordData.recipe.hash ); 
+		// This lookup and the one above both use Profile.Instance.ActiveCarId. A missing
+		// OwnedCarsManager.Instance or record leaves meta null.
+		OwnedCarsManager.CarRecord carRecordData = OwnedCarsManager.Instance != null ? OwnedCarsManager.Instance.GetCar( Profile.Instance.ActiveCarId ) : null;
+		CarDB.CarMetaData meta = carRecordData != null ? CarDB.GetCarMetaData( carRecordData.recipe.hash ) : null;
 
 		//add the car class icon
 		UISprite playerClass 	= EB.Util.GetObjectExactMatch( _userTransitionGroup, "CarClassIcon").GetComponent<UISprite>();
-		// meta is read here before the null check further down, so that later check never guards
-		// this line.
-		string playerCarClass = CarDB.GetCarClassName(meta.CarClass);
+		// A null meta leaves the class name empty here.
+		string playerCarClass = meta != null ? CarDB.GetCarClassName(meta.CarClass) : string.Empty;
 		this._introUserSoundID = playerCarClass;
 		playerClass.spriteName = "Class" + playerCarClass;
 		AlignUIElements playerClassAlign = EB.Util.FindComponentUnder<AlignUIElements>(this.gameObject, "UserAlignGroup");
@@ -591,9 +589,9 @@ public partial class HudUI : Window
 				//add the car class icon
 				UISprite opponentClass 	= EB.Util.GetObjectExactMatch(_opponentTransitionGroup, "CarClassIcon").GetComponent<UISprite>();
 				// carMeta stays null when a drift race has no car key or no metadata for it, and
-				// when a non-drift race has no OpponentCarMetaData; this line reads carClass from
-				// it without a check.
-				string opponentCarClass = CarDB.GetCarClassName(carMeta.carClass);
+				// when a non-drift race has no OpponentCarMetaData; the class name is then left
+				// empty.
+				string opponentCarClass = carMeta != null ? CarDB.GetCarClassName(carMeta.carClass) : string.Empty;
 				this._introOpponentSoundID = opponentCarClass;
 				opponentClass.spriteName = "Class" + opponentCarClass;
 				AlignUIElements opponentClassAlign = EB.Util.FindComponentUnder<AlignUIElements>(this.gameObject, "OpponentAlignGroup");
@@ -631,9 +629,10 @@ public partial class HudUI : Window
 				{
 					if(RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP)
 					{
-						// This reads Opponent without a null check, even though the PVP branch
-						// above only logs a warning when Opponent is null.
-						carLabel +=	"[D7E300]\uE107" + RankedRacesManager.Instance.Opponent.carPI.ToString();
+						// The PVP branch above only logs a warning when Opponent is null, so the
+						// power index is added only when Opponent is present.
+						if(RankedRacesManager.Instance.Opponent != null)
+							carLabel +=	"[D7E300]\uE107" + RankedRacesManager.Instance.Opponent.carPI.ToString();
 					}
 					else if(RaceManager.Instance.RaceData != null) // Only show car power index in story, grind, ladder and daily because we can easily get opponent's PI in this modes
 						carLabel += "[D7E300]\uE107" + RaceManager.Instance.RaceData.OpponentPI;
@@ -648,7 +647,7 @@ public partial class HudUI : Window
 				EB.UIUtils.SetLabelContents( opponentCarCard, "CarLabel", carLabel , true );
 				
 				//update the anchors for opponent text boxes
-				UILabel[] uiOppAlignLabels = opponentCard.GetComponentsInChildren<UILabel>();
+				UILabel[] uiOppAlignLabels = opponentCard != null ? opponentCard.GetComponentsInChildren<UILabel>() : new UILabel[0];
 				for(int i = 0; i < uiOppAlignLabels.Length; ++i)
 				{
 					// The null test on the element comes after its gameObject has been read, so it
