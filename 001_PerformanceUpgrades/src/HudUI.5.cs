@@ -735,9 +735,9 @@ public partial class HudUI : Window
     {
         if (finishTransitions)
         {
-            _tachometer_IN.JumpToStart();
-            _nitrousBar_IN.JumpToStart();
-            _top_Info_IN.JumpToStart();
+            _tachometer_IN.JumpToEnd(false);
+            _nitrousBar_IN.JumpToEnd(false);
+            _top_Info_IN.JumpToEnd(false);
             _shifter_FADE_TO_FULL.JumpToEnd(false); // we don't want to execute the OnComplete method on the tween
             UpdateAllPanelsOneFrame();
         }
