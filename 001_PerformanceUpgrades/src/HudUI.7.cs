@@ -423,12 +423,13 @@ public partial class HudUI : Window
                     if (_driftFeedbackFillAmount > 1.0f)
                     {
                         // Display the feedback corresponding to the previous state (e.g. display 'GREAT' when we go from GREAT --> PERFECT)
-                        ShowDriftFeedbackAndAwardNOS(_driftQuality);
+                        if (_driftQuality != DRIFT_QUALITY.PERFECT_END)
+                            ShowDriftFeedbackAndAwardNOS(_driftQuality);
 
                         // Overflow carries its remainder into the next tier: GOOD to GREAT, then
                         // GREAT to PERFECT. PERFECT caps the fill at 1 and moves to PERFECT_END,
-                        // which stays full. Passing PERFECT_END to the feedback matches no case
-                        // there, so no further label or nitrous is given.
+                        // which stays full. PERFECT_END shows no feedback, so no further label
+                        // or nitrous is given.
                         switch (_driftQuality)
                         {
                             case DRIFT_QUALITY.GOOD:
