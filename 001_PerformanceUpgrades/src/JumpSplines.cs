@@ -67,13 +67,13 @@ public class JumpSplines : MonoBehaviour {
 	{
 		if (col.transform.root.CompareTag("Player"))
 		{
-			_affectingPlayer = true;
-			
 			CarEngine engine = col.GetComponent<CarEngine>();
 			
-			// _affectingPlayer is already true even when no CarEngine is found. The FixedUpdate
+			// _affectingPlayer is only set once a CarEngine is found. The FixedUpdate
 			// checks still require a driver before any movement happens.
 			if (engine == null) return;
+			
+			_affectingPlayer = true;
 			
 			_playerCarSpeed = engine.EngineSpeed;
 			
@@ -81,6 +81,7 @@ public class JumpSplines : MonoBehaviour {
 			// which chooses the fast path.
 			if (_playerCarSpeed * 3.6f > _minimumSpeedInKilometersPerHour)
 			{
+				_fixPlayerSpeed  = false;
 				_playerSpline 	         = _fastSpline;
 			}
 			else
@@ -123,8 +124,8 @@ public class JumpSplines : MonoBehaviour {
         if (RaceManager.Instance.RaceState != RaceManager.RACE_STATE.STARTED)
             return;
 		
-		// Creates empty slow and fast paths the first time the race is running. This replaces any
-		// paths assigned in the inspector.
+		// Creates empty slow and fast paths the first time the race is running. These are used only
+		// where no path was assigned in the inspector.
 		if (!_initialized)
 		{
 			GameObject slow = new GameObject("JumpSpline_Slow");
@@ -143,8 +144,8 @@ public class JumpSplines : MonoBehaviour {
 			Spline s1 = fast.AddComponent<Spline>();
 			s1._splineColor = Color.green;
 			
-			_slowSpline 	= s;
-			_fastSpline 	= s1;
+			if (_slowSpline == null) _slowSpline 	= s;
+			if (_fastSpline == null) _fastSpline 	= s1;
 			
 			_initialized = true;
 		}
