@@ -217,6 +217,10 @@ public class LaunchController : MonoBehaviour
 				}
 			}
 		}
+		else if (_opponentLaunchRPM > 0f)
+		{
+			_revRPMGasPedal = _opponentLaunchRPM;
+		}
 		
         // _range and _middleRPM are filled in here and not read anywhere in this file.
         _range = ((0.96f * _carEngine.CarTorque.PerfectShiftRPM(0)) - _carEngine.CarTorque.MinRPM);
@@ -375,6 +379,7 @@ public class LaunchController : MonoBehaviour
             }
             _carEngine.ForceToggleSkidding(false);
             _launchStatus = LAUNCH_STATUS.COMPLETE;
+            LaunchFinished();
 
             _carController.ForceLaunchSmokeOn = false;
             return true;
@@ -689,6 +694,7 @@ public class LaunchController : MonoBehaviour
                 {
                     EB.Debug.Log((_playerController.IsAI ? "AI" : "Player") + " - Launch Complete at time: " + Time.realtimeSinceStartup);
                     _launchStatus = LAUNCH_STATUS.COMPLETE;
+                    LaunchFinished();
                 }
             }
             break;
