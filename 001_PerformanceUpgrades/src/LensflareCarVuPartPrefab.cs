@@ -18,6 +18,10 @@ public class LensflareCarVuPartPrefab : CarVuPartPrefab
     {
         if (!string.IsNullOrEmpty(texturePath))
         {
+            if (texturePath != _headlightTexturePath && _loadedTexture != null)
+            {
+                Unload();
+            }
             _headlightTexturePath = texturePath;
         }
 
@@ -69,7 +73,7 @@ public class LensflareCarVuPartPrefab : CarVuPartPrefab
     /// </summary>
     public void Unload()
     {
-        if (!string.IsNullOrEmpty(_headlightTexturePath))
+        if (Application.isPlaying && TexturePoolManager.Instance != null && !string.IsNullOrEmpty(_headlightTexturePath))
         {
             TexturePoolManager.Instance.ReleaseTexture(_headlightTexturePath);
         }
