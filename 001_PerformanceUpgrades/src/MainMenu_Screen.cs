@@ -246,9 +246,10 @@ public class MainMenu_Screen : LevelCheckWindow
 	{
 		MotdFeaturedCar featuredCarDisplay = Util.FindComponentUnder<MotdFeaturedCar>(gameObject, "FeaturedCar");
 		MotdList motdList = Util.FindComponentUnder<MotdList>(gameObject, "MotdListContainer");
-		// RefreshData runs before the null check below, so a missing motdList fails here rather
-		// than being logged.
-		motdList.RefreshData();
+		// RefreshData runs only when motdList exists, so a missing motdList is logged by the
+		// check below.
+		if (motdList != null)
+			motdList.RefreshData();
 
 		UI.MOTDFeaturedCarData featuredCar = null;
 
