@@ -216,9 +216,9 @@ public class Options_Popup : Window
 					if( collider != null ) 
 					{
 						// This runs on every refresh, including each Update, while logged in, so
-						// one click can fire ShowLeaderboardUI many times. HandleDelayedOperation
+						// = replaces the handler rather than adding another. HandleDelayedOperation
 						// keeps only the first call pending.
-						UIEventListener.Get( collider.gameObject ).onClick += (GameObject go) => HandleDelayedOperation(SafeAction.Wrap(this, () => {
+						UIEventListener.Get( collider.gameObject ).onClick = (GameObject go) => HandleDelayedOperation(SafeAction.Wrap(this, () => {
 							platformManager.ShowLeaderboardUI(); 
 						}));
 					}
@@ -231,7 +231,7 @@ public class Options_Popup : Window
 					BoxCollider collider = Util.FindComponent<BoxCollider>( button );
 					if( collider != null ) 
 					{
-						UIEventListener.Get( collider.gameObject ).onClick += (GameObject go) => HandleDelayedOperation(SafeAction.Wrap(this, () => {
+						UIEventListener.Get( collider.gameObject ).onClick = (GameObject go) => HandleDelayedOperation(SafeAction.Wrap(this, () => {
 							platformManager.ShowAchievementsUI();
 						}));
 					}
