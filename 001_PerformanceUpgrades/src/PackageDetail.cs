@@ -247,6 +247,7 @@ public class PackageDetail : MonoBehaviour
         }
 
         mItem = data;
+        mHasTexture = false;
         bool hideQuantity = false;
         string label = EB.Localizer.Format("ID_UI_STORE_COUNT", mItem.Quantity);
         switch (data.Redeemer.Type)
@@ -422,6 +423,7 @@ public class PackageDetail : MonoBehaviour
 
         bool isCar = (mItem.Redeemer.Type == "car" || mItem.Redeemer.Type == "vucar");
         bool hasTexture = !string.IsNullOrEmpty(mItem.TexturePath);
+        mHasTexture = hasTexture && !isCar;
 
         // Cars use the scaling texture and everything else uses the plain one. Both objects are
         // toggled so a reused row never shows both.
