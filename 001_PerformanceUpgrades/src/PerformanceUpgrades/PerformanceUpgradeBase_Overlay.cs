@@ -146,7 +146,7 @@ namespace PerformanceUpgrades
 			int currentPi = CarRecord.pi;
 			_piOriginalValLabel.text = currentPi.ToString();
 			
-			if(initInfo.UpgradePartData != null && initInfo.UpgradePartData.PIIncrease > 0)
+			if(initInfo != null && initInfo.UpgradePartData != null && initInfo.UpgradePartData.PIIncrease > 0)
 			{
 				// The upgraded PI is hidden when the part sits at a stage boundary it cannot yet
 				// cross.
