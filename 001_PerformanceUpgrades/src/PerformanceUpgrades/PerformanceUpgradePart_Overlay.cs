@@ -327,13 +327,12 @@ namespace PerformanceUpgrades
 
             // Get car's meta data to display stats on.
             CarDB.CarMetaData metaData = null;
-            // Stat baselines come from the profile's active car, not from CarRecord; with no
-            // active car, metaData stays null.
-            if (Profile.Instance != null &&
-                Profile.Instance.ActiveCarRecord != null &&
-                Profile.Instance.ActiveCarRecord.recipe != null)
+            // Stat baselines come from the upgraded car's CarRecord; with no recipe, metaData
+            // stays null.
+            if (CarRecord != null &&
+                CarRecord.recipe != null)
             {
-                metaData = CarDB.GetCarMetaData(Profile.Instance.ActiveCarRecord.recipe.Name);
+                metaData = CarDB.GetCarMetaData(CarRecord.recipe.Name);
             }
 
             var upg_displayStats = initInfo.UpgradePartData.DisplayStats;
