@@ -194,11 +194,11 @@ namespace PerformanceUpgrades
         {
             EB.Debug.Log("{0} > SetupUpgradeStats > {1}", GetType().Name, initInfo.UpgradeCategory.ToString());
             CarDB.CarMetaData carMetaData = null;
-            // The stat baseline comes from the active car's metadata and not from this popup's
-            // CarMetaData. If there is no profile or no active car, null is passed instead.
-            if (Profile.Instance != null && Profile.Instance.ActiveCarRecord != null && Profile.Instance.ActiveCarRecord.recipe != null)
+            // The stat baseline comes from the metadata of the car being upgraded. If there is no
+            // car record or recipe, null is passed instead.
+            if (CarRecord != null && CarRecord.recipe != null)
             {
-                carMetaData = CarDB.GetCarMetaData(Profile.Instance.ActiveCarRecord.recipe.Name);
+                carMetaData = CarDB.GetCarMetaData(CarRecord.recipe.Name);
             }
             List<UpgradePartData.DisplayStat> displayStats = initInfo.UpgradePartData.DisplayStats;
             List<UpgradePartData.DisplayStatDelta> list = UpgradePartData.DisplayStat.CompareToExisting(carMetaData, initInfo.CarUpgradeState.UpgradeAttributeDataTotal, displayStats);
