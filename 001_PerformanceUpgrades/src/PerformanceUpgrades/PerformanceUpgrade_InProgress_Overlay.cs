@@ -86,9 +86,9 @@ namespace PerformanceUpgrades
 			popUpInitInfo.UpgradeCategory = initInfo.UpgradeCategory;
 			popUpInitInfo.CarUpgradeState = initInfo.CarUpgradeState;
 			popUpInitInfo.UpgradePartData = initInfo.UpgradePartData;
-			// The mechanic is looked up by the active car id, while GetActiveMechanic uses the car
-			// id in the upgrade state.
-			popUpInitInfo.Mechanic = PerformanceUpgradeManager.Instance.MechanicsManager.GetMechanicWorkingOn( Profile.Instance.ActiveCarId, MechanicsManager.MechanicInfo.TASK_TYPE.UPGRADE, initInfo.UpgradeCategory );
+			// The mechanic is looked up by the car id in the upgrade state, as GetActiveMechanic
+			// does.
+			popUpInitInfo.Mechanic = PerformanceUpgradeManager.Instance.MechanicsManager.GetMechanicWorkingOn( initInfo.CarUpgradeState.CarId, MechanicsManager.MechanicInfo.TASK_TYPE.UPGRADE, initInfo.UpgradeCategory );
 
 			WindowManager.WindowInitInfo info = new WindowManager.WindowInitInfo();
 			info.sourceName = this.windowInfo.name;
