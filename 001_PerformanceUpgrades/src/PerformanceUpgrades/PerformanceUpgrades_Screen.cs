@@ -200,7 +200,7 @@ namespace PerformanceUpgrades
 
 		protected override void OnIntroTransitionBegin()
 		{
-			base.OnOutroTransitionBegin();
+			base.OnIntroTransitionBegin();
 
 			// Broadcast that this screen is introing
 			WindowManager.Instance.BroadcastToWindows("PerformanceUpgrades_Screen_Intro");
@@ -774,7 +774,7 @@ namespace PerformanceUpgrades
 				var overlay = initInfo.data as PerformanceUpgradeBase_Overlay.InitInfo;
 				// The init data is cast to the base overlay InitInfo. If a popup-layer window from
 				// ShowStageItemsPopup is in _activeOverlay, the cast gives null.
-				if (part == null || (overlay.UpgradePartData != null && overlay.UpgradeCategory != part.displayedData.Category))
+				if (part == null || (overlay != null && overlay.UpgradePartData != null && overlay.UpgradeCategory != part.displayedData.Category))
 				{
 					var justOpened = false;
 					// Need to wait until the window has opened before closing it
