@@ -57,6 +57,7 @@ namespace PerformanceUpgrades
             barBackground.width = availableWidth;
 
             upgradePoints.Clear();
+            alignment.alignedObjects.Clear();
             upgradePointContainers = new List<EBGWidgetContainer>();
 
             for (int index = 0; index < maxProgress; ++index)
@@ -67,8 +68,8 @@ namespace PerformanceUpgrades
                 upgradePointContainers.Add(curContainer);
                 AlignUIElements.AlignedObject alignedObject = new AlignUIElements.AlignedObject();
                 alignedObject.widgetHolder = curContainer;
-                // Each pip is added to the alignment's list here; it is not cleared in this
-                // method, so calling Initialize again adds to it.
+                // Each pip is added to the alignment's list here; the list is cleared above, so
+                // calling Initialize again starts it afresh.
                 alignment.alignedObjects.Add(alignedObject);
             }
 
