@@ -25,8 +25,8 @@ namespace PerformanceUpgrades {
 		}
 
 		public void SetData(UpgradePartData.DisplayStat stat) {
-			// A plain stat is shown as a delta whose end value is passed as zero.
-			SetData(new UpgradePartData.DisplayStatDelta(stat.Name, stat.Value, 0));
+			// A plain stat is shown as a delta whose start and end values are the same.
+			SetData(new UpgradePartData.DisplayStatDelta(stat.Name, stat.Value, stat.Value));
 		}
 
 		public void SetData(UpgradePartData.DisplayStatDelta delta) {
