@@ -97,7 +97,7 @@ public class PlayerController : MonoBehaviour
                 MeshCollider meshC = gameObject.GetComponent<MeshCollider>();
                 if (meshC != null)
                 {
-                    _halfCarLength = meshC.bounds.extents.z * 0.5f;
+                    _halfCarLength = meshC.bounds.extents.z;
                 }
             }
                 
@@ -143,7 +143,7 @@ public class PlayerController : MonoBehaviour
             // than its base speed and finishes faster, by up to half the maximum difference either
             // way. Example: with a 20 km/h difference, speed goes from base minus 10 km/h to base
             // plus 10 km/h.
-            float percentageComplete = ChaseCarDistanceTravelled / ChaseCarDistanceToTravel;
+            float percentageComplete = ChaseCarDistanceToTravel > 0.0f ? ChaseCarDistanceTravelled / ChaseCarDistanceToTravel : 0.5f;
             float maxSpeedDifference = GameplayTuning.Instance.GETAWAY_MAX_SPEED_DIFFERENCE_KMH / METER_PER_SEC_TO_KMH;
             percentageComplete = Mathf.Sin((percentageComplete - 0.5f) * 3.1415927f);
             return _chaseCarSpeed + (percentageComplete * (maxSpeedDifference * 0.5f));
@@ -173,7 +173,7 @@ public class PlayerController : MonoBehaviour
         {
             case RaceDB.RACE_TYPE.STATHAM:
                 // From the last gate on there is no next leg, so the previous speed is kept.
-                if (_totalGatesPassed >= RaceManager.Instance.RaceData.ObjectiveList.Count - 1)
+                if (_totalGatesPassed >= RaceManager.Instance.RaceData.ObjectiveList.Count)
                 {
                     return;
                 }
