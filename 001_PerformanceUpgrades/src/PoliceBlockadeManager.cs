@@ -55,6 +55,9 @@ public class PoliceBlockadeManager : MonoBehaviour
 	{
 		_initialized = false;
 		_initializing = false;
+		_currentBlockadeIndex = 0;
+		_rewarded = false;
+		_collidedWithCar = false;
 	}
 	
 	IEnumerator InitializeAsync()
