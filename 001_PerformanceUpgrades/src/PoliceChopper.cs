@@ -198,6 +198,8 @@ public class PoliceChopper : MonoBehaviour
 		_empFired = false;
 		_empTimer = 0.0f;
 		_steeringLocked = false;
+		_targettingIndex = 0;
+		_currentLaserTargetOffset = Vector3.zero;
 		ShowHelicopter(true);
 	}
 	
@@ -354,6 +356,11 @@ public class PoliceChopper : MonoBehaviour
 					RaceManager.Instance.LocalAiDriver.SteeringLocked = false;
 					Debug.LogWarning("EMP DONE - STEERING UNLOCKED");
 				}
+			}
+			else
+			{
+				_lineRenderer.SetPosition(0, transform.position);
+				_lineRenderer.SetPosition(1, transform.position);
 			}
 		}
 		else
