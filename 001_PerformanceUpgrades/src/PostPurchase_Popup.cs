@@ -381,6 +381,7 @@ public class PostPurchase_Popup : Window
                 break;
             default:
                 EB.Debug.LogError("Unsupported redeemer item type! Was {0}", item.Type);
+                mRedeemerItems.Remove(item);
                 break;
         }
     }
