@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System;
 using System.Text;
+using System.Globalization;
 using System.Collections.Generic;
 
 public class RaceDB
@@ -793,9 +794,9 @@ public class RaceDB
                 }
 
                 float objectiveValue;
-                // float.TryParse uses the current culture, so the decimal separator the server
-                // sends must match it.
-                if (float.TryParse(objectives[index], out objectiveValue))
+                // float.TryParse uses the invariant culture, so the dot decimal separator the
+                // server sends parses the same on every device locale.
+                if (float.TryParse(objectives[index], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out objectiveValue))
                 {
                     objectiveList.Add(objectiveValue);
                 }
@@ -1439,8 +1440,8 @@ public class RaceDB
         string raceInfo = string.Empty;
         foreach (RACE_FIELD field in Enum.GetValues(typeof(RACE_FIELD)))
         {
-            // Throws when a field value is null, such as a missing dialogue.
-            raceInfo += field + ": " + raceData.GetValue(field).ToString() + "\n";
+            // A null field value, such as a missing dialogue, shows as empty.
+            raceInfo += field + ": " + raceData.GetValue(field) + "\n";
         }
 
         return raceInfo;
@@ -1472,8 +1473,8 @@ public class RaceDB
             raceDBInfo.Append("\n-------------------\n");
             foreach (RACE_FIELD field in Enum.GetValues(typeof(RACE_FIELD)))
             {
-                // Fields with a null value, such as missing dialogue, make ToString throw.
-                raceDBInfo.Append(field.ToString() + ": " + data.GetValue(field).ToString() + "\n");
+                // Fields with a null value, such as missing dialogue, show as empty.
+                raceDBInfo.Append(field.ToString() + ": " + data.GetValue(field) + "\n");
             }
 
             raceDBInfo.Append("\n\n\n");
