@@ -232,9 +232,9 @@ public class RaceSelect_CategoryBase : MonoBehaviour
 	{
 		bool condCorrect = true;
 		OwnedCarsManager.CarRecord car = OwnedCarsManager.Instance.GetCar(Profile.Instance.ActiveCarId);
-		// Reads condition without a null check, so an active car id with no record throws here; a
-		// condition of 0 or less blocks racing.
-		condCorrect &= (car.condition.currentCondition > 0);
+		// An active car id with no record blocks racing, as does a
+		// condition of 0 or less.
+		condCorrect &= (car != null && car.condition.currentCondition > 0);
 		return condCorrect;
 	}
 
