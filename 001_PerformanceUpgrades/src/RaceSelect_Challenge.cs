@@ -114,7 +114,7 @@ public class RaceSelect_Challenge : RaceSelect_Banner
 		{
 			int tokenCount = EB.Sparx.Hub.Instance.GachaManager.GetTokenCount(_selectedRaceData.GachaTokenReward);
 			// OnTransitionInComplete fires only after the progress refresh, and after a gacha spin
-			// if one is due; with no _prog it is never called.
+			// if one is due; with no _prog it is called at once.
 			if (_prog != null && _selectedRaceData != null)
 			{
 				_prog.Refresh(tokenCount, EB.SafeAction.Wrap(this, delegate() {
@@ -129,6 +129,10 @@ public class RaceSelect_Challenge : RaceSelect_Banner
 						OnTransitionInComplete();
 					}
 				}));
+			}
+			else
+			{
+				OnTransitionInComplete();
 			}
 		}
 		else
