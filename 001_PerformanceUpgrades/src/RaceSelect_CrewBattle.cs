@@ -285,7 +285,7 @@ public class RaceSelect_CrewBattle : RaceSelect_Banner
 				// The texture path gets a suffix for the current UI resolution. A missing
 				// UIResolutionManager uses the SD variant.
 				if(UIResolutionManager.Instance != null && UIResolutionManager.Instance.CurrentResolution == UIResolutionManager.Resolution.HD)
-					texturePath = bracketClientIcon + " _HD";
+					texturePath = bracketClientIcon + "_HD";
 				else
 					texturePath = bracketClientIcon + "_SD";
 				
@@ -581,6 +581,7 @@ public class RaceSelect_CrewBattle : RaceSelect_Banner
 			{
 				//we start looking after the tapped race, wrapping around (e.g. if race 1 is selected - then look at 2nd, then 0th)
 				int backwardsIndex = raceIndex + 1;
+				_selectedRaceContext = null;
 
 				// Searches for an active race, starting after the tapped one and wrapping around.
 				// With 3 races and raceIndex 1 it checks 2, then 0, and stops before coming back
