@@ -456,8 +456,8 @@ public class RaceSelect_StoryOld : RaceSelect_CategoryBase
     private void SetupExpanded()
     {
         List<string> raceIDs = RaceDB.GetNextAvailableRaceIDList();
-        // Every story race in the list rewrites the labels and _requiredPI and adds another click
-        // handler to the same button. The last story race's values are the ones shown.
+        // Every story race in the list rewrites the labels and _requiredPI and replaces the click
+        // handler of the same button. The last story race's values are the ones shown and raced.
         foreach (string rID in raceIDs)
         {
             RaceDB.RaceData raceData = RaceDB.GetRaceData(rID);
@@ -489,7 +489,7 @@ public class RaceSelect_StoryOld : RaceSelect_CategoryBase
 
                 go = EB.Util.GetObjectExactMatch(gameObject, "RaceContainer");
                 GameObject raceBtn = EB.Util.FindComponent<BoxCollider>(go).gameObject;
-                UIEventListener.Get(raceBtn).onClick += (GameObject _go) =>
+                UIEventListener.Get(raceBtn).onClick = (GameObject _go) =>
                 {
                     // The PI comparison reads the fields when the button is clicked, not when the
                     // handler is added.
@@ -554,6 +554,10 @@ public class RaceSelect_StoryOld : RaceSelect_CategoryBase
             if (_timelineObjects[_timelineIndex]._type != TimelineObjectType.Chapter)
             {
                 Debug.LogWarning("currently don't have a chapter selected");
+            }
+            else
+            {
+                bVal = true;
             }
         }
         else
