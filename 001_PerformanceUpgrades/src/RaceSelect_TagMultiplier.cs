@@ -110,7 +110,7 @@ public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
         string myRank = null;
         // A rank line is passed to the prize popup only when the player has scored. Otherwise null
         // is passed.
-        if (((EB.Sparx.EventsEvent.CompetitorRank)CurrentEvent.Report).Score > 0)
+        if (null != CurrentEvent.Report && ((EB.Sparx.EventsEvent.CompetitorRank)CurrentEvent.Report).Score > 0)
         {
             myRank = EB.Localizer.Format("ID_UI_TAG_MULTIPLIER_CURRENT_RANK",
                                          ((EB.Sparx.EventsEvent.CompetitorRank)CurrentEvent.Report).Rank);
@@ -486,8 +486,8 @@ public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
                     Debug.LogError("this will prevent the SecondaryReward Popup from appearing");
                 }
 
-                // Only successful claims raise this counter, so the popup and the reset to -1
-                // happen only when every claimable milestone succeeds.
+                // Only successful claims raise this counter, so the popup happens only when every
+                // claimable milestone succeeds.
                 if (numMilestonesAdded == milestonesThatCanBeClaimed.Count)
                 {
                     Debug.Log("last iteration: redeemers.Count: " + redeemers.Count);
@@ -518,6 +518,10 @@ public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
                         WindowManager.Instance.BroadcastToWindows("togglebadge", CurrentEvent.CompType);
                     }
 
+                    _milestonesToClaim = -1;
+                }
+                else if (0 == _milestonesToClaim)
+                {
                     _milestonesToClaim = -1;
                 }
             }
@@ -706,6 +710,9 @@ public class RaceSelect_TagMultiplier : RaceSelect_Event_Banner
                 {
                     dayString = EB.Localizer.Format("ID_UI_TAG_MULTIPLIER_EVENT_STARTS_IN_DAYS", days);
                 }
+
+                _eventStartInLabel.text = dayString;
+                _eventStartsInObj.SetActive(true);
             }
             else if (isComplete)
             {
