@@ -169,6 +169,9 @@ public class RankedRace_MilestoneItem : MonoBehaviour
     void SetState()
     {
         DisableStates();
+        _iconElite.SetActive(false);
+        _iconRank.SetActive(true);
+        _wonLabel.gameObject.SetActive(true);
 
         // Completed rows take priority, except the Elite row, which uses the striped branch below.
         if (itemData.complete && itemData.state != MilestoneState.ELITE)
