@@ -546,8 +546,8 @@ public class RankedRacesManager : EB.Sparx.SubSystem
             }
         }
 
-        // When both events exist the newer start wins, and ties go to ranked. An elite event alone
-        // is ignored, leaving the current event null.
+        // When both events exist the newer start wins, and ties go to ranked. A single event is
+        // used on its own.
         if (eliteUserEvent != null && rankedUserEvent != null)
         {
             if (eliteUserEvent.rankedStarted > rankedUserEvent.rankedStarted)
@@ -558,6 +558,10 @@ public class RankedRacesManager : EB.Sparx.SubSystem
             {
                 _currentUserRankedEvent = rankedUserEvent;
             }
+        }
+        else if (eliteUserEvent != null)
+        {
+            _currentUserRankedEvent = eliteUserEvent;
         }
         else if (rankedUserEvent != null)
         {
