@@ -17,8 +17,8 @@ public class ReturnToSpline : MonoBehaviour
 		
 		if (col.transform.root.CompareTag("Player") || col.transform.root.CompareTag("AI"))
 		{
-			// Assumes the collider's own object carries an AiDriver.
-			AiDriver driver = col.gameObject.GetComponent<AiDriver>();
+			// The AiDriver is on the car: the collider's object or its nearest parent that has one.
+			AiDriver driver = col.GetComponentInParent<AiDriver>();
 			driver.InitializeSpline(_splineToReturnTo, _laneToReturnTo);
 			driver.CurrentSplineTime = _splineToReturnTo.GetTimeAtPoint(transform.position, _laneToReturnTo);
 		}
