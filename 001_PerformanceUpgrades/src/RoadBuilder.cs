@@ -2004,7 +2004,7 @@ public class RoadBuilder : MonoBehaviour
 			_sidewalkUVsLeft.Add(new Vector2(SidewalkStart, (float)_v_index));
 		}
 		else
-			_sidewalkUVsLeft.Add(new Vector2((float)_v_index, SidewalkTextureUVOffsetLeft));
+			_sidewalkUVsLeft.Add(new Vector2(SidewalkTextureUVOffsetLeft, (float)_v_index));
         _sidewalkVerticesLeft.Add(ProperV3(leftPoint));
         _sidewalkVertexIndexLeft++;
 		if(ShareRoadMaterial)
@@ -2125,7 +2125,7 @@ public class RoadBuilder : MonoBehaviour
 				if(i%(WidthSegments+1)*2 == 0 && i != 0)
 					_totalRoadLength += Vector3.Magnitude(_roadVertices[i]-_roadVertices[i-(WidthSegments+1)*2]);
 			}
-			else if(i%WidthSegments+1 == 0 && i != 0)
+			else if(i%(WidthSegments+1) == 0 && i != 0)
 				_totalRoadLength += Vector3.Magnitude(_roadVertices[i]-_roadVertices[i-(WidthSegments+1)]);
 			_newUVs.Add(_totalRoadLength);
 		}
@@ -3053,7 +3053,7 @@ public class RoadBuilder : MonoBehaviour
 			// shorter than the scale, the repeat count is 0 and every V is 0. UV2 keeps the plain
 			// 0 to 1 fraction.
 			si.RoadUVs[j] = new Vector2(si.RoadUVs[j].x, _newUVs[j]/_totalRoadLength * (int)(_totalRoadLength/RoadTextureScalingV));
-			si.RoadUV2s[j] = new Vector2(si.RoadUVs[j].x, _newUVs[j]/_totalRoadLength);
+			si.RoadUV2s[j] = new Vector2(si.RoadUV2s[j].x, _newUVs[j]/_totalRoadLength);
 		}
 		for (int i = 0; i < si.RoadVertices.Count; i++)
 		{
