@@ -576,9 +576,8 @@ public class RoadNode : MonoBehaviour
 				}
 			}
 			
-			// The right-side gap uses the full rightLength, not the length with offsets removed as
-			// on the left.
-			gapSize = node.rightLength/(numChildren);
+			// The right-side gap uses the right length with offsets removed, as on the left.
+			gapSize = segmentLengthWithoutOffsetsRight/(numChildren);
 			if(!prop.SkipRightProps)
 			{
 				for(int i=1;i<numChildren;i++)
@@ -800,7 +799,7 @@ public class RoadNode : MonoBehaviour
 
 				if (assigned) continue;
 
-				if (prop.Prefab.name.Equals(childName)) {
+				if (prop.Prefab != null && prop.Prefab.name.Equals(childName)) {
 					GameObject duplicate = (GameObject)(GameObject.Instantiate(prop.Prefab.gameObject));
 					duplicate.transform.parent = props.transform;
 					duplicate.transform.eulerAngles = child.transform.eulerAngles;
@@ -827,7 +826,7 @@ public class RoadNode : MonoBehaviour
 
 				if (assigned) continue;
 
-				if (prop.Prefab.name.Equals(childName)) {
+				if (prop.Prefab != null && prop.Prefab.name.Equals(childName)) {
 					GameObject duplicate = (GameObject)(GameObject.Instantiate(prop.Prefab.gameObject));
 					duplicate.transform.parent = props.transform;
 					duplicate.transform.eulerAngles = child.transform.eulerAngles;
@@ -840,6 +839,7 @@ public class RoadNode : MonoBehaviour
 			// parent is destroyed.
 			if (!assigned) {
 				child.transform.parent = props.transform;
+				i--;
 			}
 		}
 		
