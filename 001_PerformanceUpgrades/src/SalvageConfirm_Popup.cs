@@ -203,9 +203,9 @@ public class SalvageConfirm_Popup : Window
             _inventoryCardItem.SetData(data);
             _inventoryCardItem.SetFocus(false);
 
-            // The picker starts at the full owned quantity, overriding the default of 1, so the
-            // add button is disabled at setup and only removal is offered at first.
-            _currentPartCount = _initInfo.partQuantity;
+            // The picker starts at one part, so the remove button is disabled at setup and only
+            // adding is offered at first.
+            _currentPartCount = 1;
             SetupPartInventory();
         }
     }
@@ -250,9 +250,9 @@ public class SalvageConfirm_Popup : Window
         if (_inventoryCountLabel != null)
         {
             _inventoryCountLabel.text = _currentPartCount.ToString();
-            // This assumes AddPartBtn was found whenever ItemCountLabel was; the label check does
-            // not guard _addButton.
-            _addButton.SetEnabled(false);
+            // This assumes RemovePartBtn was found whenever ItemCountLabel was; the label check does
+            // not guard _removeButton.
+            _removeButton.SetEnabled(false);
         }
     }
 
