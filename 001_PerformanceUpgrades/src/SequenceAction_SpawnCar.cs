@@ -490,7 +490,7 @@ public class SequenceAction_SpawnCar : EB.Sequence.Runtime.Action
 		if (_playerType == (int)PlayerType.AI)
 		{
 			RaceManager.Instance.IsOnlineOpponent = false;
-			if (raceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP || raceData.RaceCategory == RaceDB.RACE_CATEGORY.CREW_BATTLE)
+			if ((raceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP || raceData.RaceCategory == RaceDB.RACE_CATEGORY.CREW_BATTLE) && RankedRacesManager.Instance.Opponent != null)
 			{
 				EB.Debug.Log("SequenceAction_SpawnCar.GetPrefab(): " + (RankedRacesManager.Instance.Opponent == null ? "RankRacesManager Opponent is null" : RankedRacesManager.Instance.Opponent.carName));
 				CarDB.CarMetaData carMetaData = CarDB.GetCarMetaData(RankedRacesManager.Instance.Opponent.carName);
