@@ -39,6 +39,10 @@ public class ShiftButton : MonoBehaviour {
         if (!pressed)
         {
             _canShift = true;
+            if (_totalDelta != 0f && !isAnimating && ViewTarget != null) {
+                StartCoroutine(animate());
+            }
+            _totalDelta = 0f;
         }
 	}
 	
