@@ -95,7 +95,7 @@ public class State_Base : MonoBehaviour
     public virtual void Hide(EB.Action hideComplete = null)
     {
         // Hiding while ANIMATING skips the transition and deactivates right away; hideComplete is
-        // then never called.
+        // then called at once.
         if (visibilityState == VisibilityState.SHOWN)
         {
             this.stateTransition.PlayTransitionByName("OUT", SafeAction.Wrap(this, () =>
@@ -115,6 +115,10 @@ public class State_Base : MonoBehaviour
         {
             this.gameObject.SetActive(false);
             visibilityState = VisibilityState.HIDDEN;
+            if(hideComplete != null)
+            {
+                hideComplete();
+            }
         }
     }
 }
