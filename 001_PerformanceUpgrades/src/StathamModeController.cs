@@ -253,6 +253,7 @@ public class StathamModeController : MonoBehaviour
         // The next rocket aims at the lane the player is in now.
         _currentLane = _playerAiDriver.CurrentLane;
         _timer = 0.0f;
+        _currentTimeLimit = UnityEngine.Random.Range(GameplayTuning.Instance.STATHAM_MIN_TIME_BETWEEN_ROCKETS, GameplayTuning.Instance.STATHAM_MAX_TIME_BETWEEN_ROCKETS);
         // Restores the starting blink interval for the next targetting.
         blinkTimer = 0.4f;
     }
