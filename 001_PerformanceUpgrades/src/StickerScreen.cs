@@ -1217,13 +1217,22 @@ public class StickerScreen : Window
         StickerSetItem item = null;
         for (int i = 0; i < _allStickerSetItemsData.Count; i++)
         {
-            // Matched by Name; if several match the last wins, and if none match set stays null
-            // and the lookups below throw.
+            // Matched by Name; if several match the last wins, and if none match the first set
+            // is selected instead.
             if (_allStickerSetItemsData[i].StickerSet.gsStickerSet.Name == gameStoreStickerSet.Name)
             {
                 set = _allStickerSetItemsData[i];
                 index = i;
             }
+        }
+
+        if (null == set)
+        {
+            if (_allStickerSetItemsData.Count > 0 && _stickerSetItemCache.Count > 0)
+            {
+                OnStickerSetClicked(_stickerSetItemCache[0], _allStickerSetItemsData[0], true);
+            }
+            yield break;
         }
 
         Vector3 pos = _stickerSetScrollView.gameObject.transform.localPosition;
