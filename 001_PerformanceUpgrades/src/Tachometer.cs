@@ -291,12 +291,14 @@ using UnityEngine;
         }
 
         /// <summary>
-        /// Only marks the tachometer ready; it does not set _animateInTachometer, so the coroutines
-        /// waiting on that flag stay waiting.
+        /// Marks the tachometer ready and sets _animateInTachometer, releasing the coroutines
+        /// waiting on that flag.
         /// </summary>
         public void AnimateInTachometer(float speed = 1.0f)
         {
             Initialized = true;
+            _animationSpeed = speed;
+            _animateInTachometer = true;
         }
 
         IEnumerator SetUpTachometerAnimation()
