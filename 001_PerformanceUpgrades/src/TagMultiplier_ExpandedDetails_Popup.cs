@@ -145,26 +145,25 @@ public class TagMultiplier_ExpandedDetails_Popup : Window
 		}
 
 		CrewBattle_ExpandedTopContenders tcScript = Util.FindComponent<CrewBattle_ExpandedTopContenders>(gameObject);
-		if (tcScript != null)
+		if (tcScript != null && _initInfo.Event != null)
 		{
-			// From here on Event is dereferenced without a null check, so these steps require a
-			// non-null Event even though earlier steps allow for null.
+			// These steps read from Event, so they are skipped when there is no event.
 			tcScript.Init(_initInfo.Event.TopContenders.ToArray(), _initInfo.Event.Report, false, false);
 		}
 		CrewBattle_ExpandedTopFriendsSolo tfScript = Util.FindComponent<CrewBattle_ExpandedTopFriendsSolo>(gameObject);
-		if (tfScript != null)
+		if (tfScript != null && _initInfo.Event != null)
 		{
 			tfScript.Init(_initInfo.Event.TopContenders.ToArray(), _initInfo.Event.Report, false, false);
 		}
 		CrewBattle_TopCrews	tcCrewsScript = Util.FindComponent<CrewBattle_TopCrews>(gameObject);
 		// The top crews list is filled only for crew events; for solo events it stays empty and
 		// UpdateState keeps it hidden.
-		if (tcCrewsScript != null && _initInfo.Event.CompType == EventsEvent.CompetitionType.CREW)
+		if (tcCrewsScript != null && _initInfo.Event != null && _initInfo.Event.CompType == EventsEvent.CompetitionType.CREW)
 		{
 			tcCrewsScript.Init(_initInfo.Event.TopContenders.ToArray());
 		}
 		CrewBattle_ExpandedTopContributors tConScript	= Util.FindComponent<CrewBattle_ExpandedTopContributors>(gameObject);
-		if (tConScript != null)
+		if (tConScript != null && _initInfo.Event != null)
 		{
 			tConScript.Init(_initInfo.Event.Report.Contributions);
 		}
@@ -290,8 +289,8 @@ public class TagMultiplier_ExpandedDetails_Popup : Window
 		GameObject milestoneButtonOn= Util.GetObjectExactMatch(_milestoneButton, "GlassButtonOn");
 		GameObject friendButtonOn	= Util.GetObjectExactMatch(_friendButton, "GlassButtonOn");
 
-		// Dereferences Event, so calling this requires a non-null Event.
-		bool isCrew = (_initInfo.Event.CompType == EventsEvent.CompetitionType.CREW);
+		// With no event the views are treated as solo.
+		bool isCrew = (_initInfo.Event != null && _initInfo.Event.CompType == EventsEvent.CompetitionType.CREW);
 		switch(_initInfo.LeaderboardState)
 		{
 			case LeaderboardStates.LEADERBOARD:
