@@ -67,7 +67,10 @@ public class Toast : MonoBehaviour
         if (_showing != show)
         {
             _showing = show;
-            _guideDisplay.ShowBadge(show);
+            if (_guideDisplay != null)
+            {
+                _guideDisplay.ShowBadge(show);
+            }
             NGUITools.SetActive(gameObject, _showing);
         }
     }
