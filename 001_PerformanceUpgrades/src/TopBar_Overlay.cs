@@ -535,7 +535,7 @@ public class TopBar_Overlay : Window, Topbar_Toggles {
 				UpdateNotifications();
 				break;
 			case "ChatChannel":
-				if(parameter != null)
+				if(parameter != null && _chat != null)
 				{
 					// A null parameter leaves the current channel unchanged. A non-string
 					// parameter passes null to SetChannel.
@@ -543,7 +543,8 @@ public class TopBar_Overlay : Window, Topbar_Toggles {
 				}
 				break;
 			case "OnLeaveCrew":
-				_chat.SetChannel(EB.Sparx.Hub.Instance.ChatManager.DefaultRoomName);
+				if(_chat != null)
+					_chat.SetChannel(EB.Sparx.Hub.Instance.ChatManager.DefaultRoomName);
 				break;
 			case "OnAllianceStatusChanged":
 			case "UpdateCrewEmblem":
@@ -570,9 +571,8 @@ public class TopBar_Overlay : Window, Topbar_Toggles {
 		int numHelpNotifications = 0;
 		int friendRequests = 0;
 
-		// This read happens before the null check on MessageManager at line 560, so a null
-		// MessageManager fails here first.
-		int numMsgs = EB.Sparx.Hub.Instance.MessageManager.NumUnread;
+		// A null MessageManager counts as no unread messages.
+		int numMsgs = (EB.Sparx.Hub.Instance.MessageManager != null) ? EB.Sparx.Hub.Instance.MessageManager.NumUnread : 0;
 		
 		// Invites, help requests and friend requests are only counted when private chat is fully
 		// enabled. Otherwise they stay 0, and only unread messages reach the badge.
