@@ -83,7 +83,7 @@ public class Topbar_Chat : MonoBehaviour, EB.Sparx.ChatListener
             {
                 // Walks newest to oldest and skips muted users, so muted lines never use up a
                 // slot. With two labels it stops after two kept items.
-                for (int u = chatList.Count - 1; u >= 0; --u)
+                for (int u = chatList.Count - 1; u >= 0 && lastItems.Count < _lines.Count; --u)
                 {
                     ChatItem chatItem = chatList[u];
 
@@ -93,8 +93,8 @@ public class Topbar_Chat : MonoBehaviour, EB.Sparx.ChatListener
 
                     lastItems.Add(chatItem);
 
-                    // With no labels found, Count is 0, so the loop stops after adding the first
-                    // kept item. That item is then written to _lines[0], which does not exist.
+                    // With no labels found, Count is 0, so the loop keeps no items and nothing is
+                    // written to a label.
                     if (lastItems.Count >= _lines.Count)
                         break;
                 }
