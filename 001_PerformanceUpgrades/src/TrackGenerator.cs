@@ -79,7 +79,7 @@ public class TrackGenerator : MonoBehaviour
 		PlayerLocator = GameObject.Find("LOCATOR_PLAYER");
 		OpponentLocator = GameObject.Find("OPPONENT_LOCATOR");
 
-		if(_trackPieces[0].name.Contains("garage") || RaceData == null)
+		if((_trackPieces != null && _trackPieces.Count > 0 && _trackPieces[0].name.Contains("garage")) || RaceData == null)
 			return;
 
 		if(Spline != null)
@@ -328,10 +328,11 @@ public class TrackGenerator : MonoBehaviour
 	{
 		// Waits until the variant pieces are known. This assumes _trackVariantPieces is already
 		// non-null; while it is empty the coroutine yields every frame.
+		_gates = new List<Gate>();
 		while(_trackVariantPieces.Length == 0)
 			yield return null;
 		
-		RaceManager.Instance.GateList = new List<Gate>();
+		RaceManager.Instance.GateList = _gates;
 
 		for(int i =0; i < _trackVariantPieces.Length; i++)
 		{
@@ -364,7 +365,8 @@ public class TrackGenerator : MonoBehaviour
 		if(_trafficManager == null)
 			return;
 			
-		SetSplineLaneTime[] setSplineArr = GameObject.Find("z_track_variant").GetComponentsInChildren<SetSplineLaneTime>();
+		GameObject z_track_variant = GameObject.Find("z_track_variant");
+		SetSplineLaneTime[] setSplineArr = z_track_variant != null ? z_track_variant.GetComponentsInChildren<SetSplineLaneTime>() : new SetSplineLaneTime[0];
 
 		foreach(SetSplineLaneTime setSplineLane in setSplineArr)
 		{
