@@ -249,10 +249,6 @@ public class TrafficManager : MonoBehaviour
                 return;
             }
 
-            // numCars is read with the level before it is reassigned below, so the count comes
-            // from the previous traffic level.
-            int numCars = GameplayTuning.Instance.TRAFFIC_PARAMETERS[((int)_trafficLevel)].NUMBER_OF_TRAFFIC_CARS;
-
             if (regenerateCars)
             {
                 for (int i = 0; i < _aiTrafficVehicles.Count; i++)
@@ -271,6 +267,8 @@ public class TrafficManager : MonoBehaviour
             {
                 _trafficLevel = RaceManager.Instance.RaceData.TrafficLevel;
             }
+
+            int numCars = GameplayTuning.Instance.TRAFFIC_PARAMETERS[((int)_trafficLevel)].NUMBER_OF_TRAFFIC_CARS;
 
             _laneNumbers = new int[numCars];
             // The array allocated on the line above is replaced at once; its length is that of the
@@ -295,6 +293,8 @@ public class TrafficManager : MonoBehaviour
                 for (int i = 0; i < numCars; i++)
                 {
                     AiTrafficVehicle spawned = SetupTrafficCar(i, _trafficVehiclePrefabList, _aiTrafficVehicles, ref time);
+                    if (_aiTrafficVehicles.Count <= i)
+                        _aiTrafficVehicles.Add(spawned);
                     // Reused cars may still be in a crashed state from the previous run, so it is
                     // cleared before they drive.
                     spawned.UnCrash();
@@ -497,7 +497,7 @@ public class TrafficManager : MonoBehaviour
                 _furthestTrafficVehicle = spawned;
                 // On later runs SetupTrafficCar returns cars already in _trafficCars, so adding
                 // them again would duplicate them.
-                if (_initialized == false)
+                if (_trafficCars.Count <= i)
                     _trafficCars.Add(spawned);
             }
             _aiTrafficVehicles = _trafficCars;
