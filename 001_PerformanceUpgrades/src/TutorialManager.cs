@@ -951,6 +951,11 @@ public partial class TutorialManager : MonoBehaviour
 
                     if(existingTutorialGroup == null)
                     {
+                        foreach (Tutorial tutorial in tutorialGroup.Tutorials)
+                        {
+                            tutorial.TutorialType = tutorialType;
+                        }
+
                         currentTutorialGroupList.Add(tutorialGroup);
                         continue;
                     }
