@@ -149,8 +149,8 @@ public class Tutorial_Overlay : Window
 
         // Set up close button if necessary
         GameObject closeButton = Util.GetObjectExactMatch(gameObject, "CloseButton");
-        // The click releases the pooled textures before closing. Closing through other paths does
-        // not run this release.
+        // The click releases the pooled textures before closing. Other closing paths release them
+        // at teardown.
         if (info.useCloseButton)
         {
             closeButton.SetActive(true);
@@ -161,6 +161,7 @@ public class Tutorial_Overlay : Window
                 {
                     TexturePoolManager.Instance.ReleaseTexture(texName);
                 }
+                _loadedTextures.Clear();
 
                 CloseWindow();
             };
@@ -336,6 +337,12 @@ public class Tutorial_Overlay : Window
         {
             _labelContainer.onChange -= OnLabelDimensionsChanged;
         }
+
+        foreach (string texName in _loadedTextures)
+        {
+            TexturePoolManager.Instance.ReleaseTexture(texName);
+        }
+        _loadedTextures.Clear();
     }
 
     protected override void OnIntroTransitionComplete()
