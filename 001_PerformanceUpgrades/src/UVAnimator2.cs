@@ -47,11 +47,11 @@ public class UVAnimator2 : MonoBehaviour
 	{
 		_tilingU = 1.0f / (float)NumTilesU;
 		_tilingV = 1.0f / (float)NumTilesV;
-		distanceToTravel = _tilingV;
+		distanceToTravel = horizontal ? _tilingU : _tilingV;
 	}
 
 	/// <summary>
-	/// The target is one tile height (1/NumTilesV) above or below the start.
+	/// The target is one tile (1/NumTilesU when horizontal, else 1/NumTilesV) above or below the start.
 	/// </summary>
 	void UpdateTarget()
 	{
