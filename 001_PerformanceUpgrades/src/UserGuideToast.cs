@@ -63,6 +63,7 @@ public class UserGuideToast : Toast
             FastRecommendationData fastRecommendation = _currentRecommendation.RecommendationData as FastRecommendationData;
 
             _guideDisplay.TitleLabel.text = fastRecommendation.TitleString;
+            _raceEndTime = 0;
 
             switch (fastRecommendation.RaceCategory)
             {
