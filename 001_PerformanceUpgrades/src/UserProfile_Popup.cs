@@ -85,9 +85,12 @@ public class UserProfile_Popup : Window
 			};
 		}
 		Debug.LogWarning("Setting name to " + Setup.Instance.GetLocalUserNameShort());
-		// The label is always filled with the local player's name here, even when another player's
-		// profile is shown.
-		this._playerName.text = Setup.Instance.GetLocalUserName();
+		// The label is filled with the local player's name only when the local player's profile
+		// is shown.
+		if (EB.Sparx.Hub.Instance.LoginManager.LocalUserId == this._id)
+		{
+			this._playerName.text = Setup.Instance.GetLocalUserName();
+		}
 		// Subscribed here and removed in TeardownWindow; keep the pair together or a closed popup
 		// keeps getting refresh calls.
 		EB.Options.SettingsChanged += RefreshProfile;
