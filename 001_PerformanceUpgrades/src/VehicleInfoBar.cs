@@ -574,7 +574,7 @@ public class VehicleInfoBar : MonoBehaviour
         }
         SetupArtForCarType(carType);
 
-        if (_showCarThumbnail)
+        if (_showCarThumbnail && _carThumbnail != null && CurrentVehicleInfoType != VehicleInfoType.CarAttribName)
         {
             CarThumbnailManager.Instance.AssignCustomOrStockThumbnail(_carThumbnail, ObservedCarId);
         }
@@ -895,6 +895,7 @@ public class VehicleInfoBar : MonoBehaviour
             if (updatedState.CarId == ObservedCarId)
             {
                 UpdateData();
+                CompleteUpdateData(updatedState);
                 return;
             }
         }
