@@ -107,6 +107,10 @@ public class VehicleInfoObserver : MonoBehaviour
         {
             _showCarThumbnail = value;
 
+            // Before Start has cached the thumbnail, the value is stored and applied there.
+            if (!_referencesCached)
+                return;
+
             // Turning the thumbnail on at runtime assigns it straight away; UpdateData reassigns
             // it whenever the observed car's data is refreshed.
             if (_showCarThumbnail)
@@ -395,6 +399,10 @@ public class VehicleInfoObserver : MonoBehaviour
         // References must be cached before UpdateData, which returns early until _referencesCached
         // is set.
         CacheReferences();
+        if (_showCarThumbnail)
+        {
+            NGUITools.SetActive(_carThumbnail.gameObject, true);
+        }
         UpdateData();
 
         // A fresh card starts with no delta, so both delta badges are hidden immediately instead
