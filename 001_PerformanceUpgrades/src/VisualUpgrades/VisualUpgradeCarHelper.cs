@@ -39,7 +39,7 @@ namespace VisualUpgrades
 			CacheUpgrades();
 			ResetState();
 
-			if(Profile.Instance != null)
+			if(Profile.Instance != null && Profile.Instance.ActiveCarRecord != null)
 			{
 				ReportRecipe("ActiveCarRecord Recipe", Profile.Instance.ActiveCarRecord.recipe);
 			}
@@ -215,10 +215,10 @@ namespace VisualUpgrades
 				{
 					string vuPrefix = GetRimPrefixFromName(metaData.visualUpgradeName);
 
-					// Prefers the same rim style at the current size, so the stored hash keeps the
-					// existing diameter while the wheel is resized separately. When nothing
-					// matches, the requested hash is stored as given.
-					if(vuPrefix == newRimPrefix && GetRimSize(metaData) == existingRimSize)
+					// Prefers the same rim style at the requested size, so the stored hash matches
+					// the diameter the wheel is resized to. When nothing matches, the requested
+					// hash is stored as given.
+					if(vuPrefix == newRimPrefix && GetRimSize(metaData) == newRimSize)
 					{
 						compatibleMetaData = metaData;
 						break;
