@@ -773,7 +773,7 @@ namespace VisualUpgrades
 
 		private void Update()
 		{
-			if (_mustRefreshCart)
+			if (_mustRefreshCart && _dependenciesReady)
 			{
 				_mustRefreshCart = false;
 				RepopulateScrollView();
