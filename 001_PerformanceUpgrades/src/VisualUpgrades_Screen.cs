@@ -1358,9 +1358,9 @@ public class VisualUpgrades_Screen : Window
 
     void GetRimSizeItems(ScreenVUCategory.SCREEN_CATEGORY category, ref List<VisualUpgradeItem.ItemData> items)
     {
-        // Uses the screen's current category, not the parameter, to choose front or rear. With
-        // RIM_FRONT_SIZE, frontTire is false and the rear rim is read.
-        bool frontTire = (_currentCategory == ScreenVUCategory.SCREEN_CATEGORY.RIM_FRONT);
+        // Uses the category parameter to choose front or rear. With RIM_FRONT_SIZE, frontTire is
+        // true and the front rim is read.
+        bool frontTire = (category == ScreenVUCategory.SCREEN_CATEGORY.RIM_FRONT_SIZE);
 
         CarDB.VisualUpgradeMetaData activeRimVUMetaData = GetActiveVisualUpgradeMetaData (frontTire ? ScreenVUCategory.SCREEN_CATEGORY.RIM_FRONT : ScreenVUCategory.SCREEN_CATEGORY.RIM_REAR);
         ScreenVUCategory.SCREEN_CATEGORY otherTireCategory = frontTire ? ScreenVUCategory.SCREEN_CATEGORY.TIRE_REAR : ScreenVUCategory.SCREEN_CATEGORY.TIRE_FRONT;
@@ -2337,7 +2337,7 @@ public class VisualUpgrades_Screen : Window
         if (spoilerMetaData != null)
         {
             var hashes = spoilerMetaData.visualUpgradeMaterialHashList;
-            if (hashes.Count > 0)
+            if (hashes != null && hashes.Count > 0)
                 defaultMaterialHash = hashes[0];
 
             _visualUpgradeCarHelper.ChangeVisualUpgrade (CarDB.VISUAL_UPGRADE_CATEGORY.SPOILER_MATERIAL, defaultMaterialHash);
