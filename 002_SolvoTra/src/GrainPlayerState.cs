@@ -216,6 +216,7 @@ namespace SolvoTra
                     Next = PatternGenerator.ReadNextOffset(mpControlData);
                     break;
                 case 3:
+                    Next = 0;
                     break;
             }
 
