@@ -28,6 +28,11 @@ namespace SolvoTra
         float CurrentVolume;
 
         /// <summary>
+        /// Whether playback restarts from the beginning at the end of the data.
+        /// </summary>
+        bool Loop;
+
+        /// <summary>
         /// The state enum.
         /// </summary>
         private enum eSamplePlayerState
@@ -60,6 +65,7 @@ namespace SolvoTra
         {
             pSampleFile = file;
             this.UpdateParams = updateParams;
+            Loop = loop;
 
             CurrentVolume = updateParams.Volume;
             CurrentSample = 0;
@@ -147,9 +153,20 @@ namespace SolvoTra
             if (EndSample > MaxSampleIndex)
             {
                 // The read stops at MaxSampleIndex, which keeps the +1 neighbour read in
-                // PostProcess in range. The next call restarts from sample 0.
+                // PostProcess in range. When looping, the next call restarts from sample 0.
                 Entry.EndSample = MaxSampleIndex;
-                CurrentSample = 0.0f; // reset ot the start
+                if (Loop)
+                {
+                    CurrentSample = 0.0f; // reset ot the start
+                }
+                else
+                {
+                    if (CurrentSample >= MaxSampleIndex)
+                    {
+                        State = eSamplePlayerState.Finished;
+                    }
+                    CurrentSample = MaxSampleIndex;
+                }
                 // we read in a smaller amount than was supposed to based on the pitch. 
                 Entry.NumberToRead = (int)((Entry.EndSample - Entry.StartSample) / UpdateParams.Pitch);
                 bufferSize -= Entry.NumberToRead;
