@@ -158,6 +158,7 @@ using System;
                         {
                             // This is cleared before handing over, so a stray Update before the
                             // next Init throws instead of replaying the shift.
+                            mpSim.mSimulationOutputData.DisableSmoothness = false;
                             meShiftingState = eShiftingState.eShiftingStateNone;
                             mpSim.ChangeState(mpSim.mStates.mDrivingState);
                             return;
