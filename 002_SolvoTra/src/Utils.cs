@@ -16,7 +16,12 @@ namespace SolvoTra
         public static float Rand()
         {
             // NextDouble is in [0,1) and never returns 1, so (int)(n × Rand()) gives 0 to n − 1.
-            return (float)_random.NextDouble();
+            float lValue;
+            do
+            {
+                lValue = (float)_random.NextDouble();
+            } while (lValue >= 1f);
+            return lValue;
         }
 
         /// <summary>
