@@ -923,13 +923,14 @@ public class SalvageCars_Screen : CustomTransitionWindow
 
 	private void OnCarsSalvage(string err, List<RedeemerItem> redeemers)
 	{
-		// On error, the error window's close callback closes the screen. Execution still continues
-		// below with the redeemers that were passed in.
+		// On error, the error window's close callback closes the screen, and the reward popup
+		// below is not opened.
 		if(!string.IsNullOrEmpty(err))
 		{
 			WindowManager.Instance.ShowError(err, SafeAction.Wrap<WindowManager.WindowInfo>(this, (info) => {
 				CloseWindow();
 			}));
+			return;
 		}
 
 		// RedeemerItem is used as a dictionary key, so duplicates merge only as far as its Equals
