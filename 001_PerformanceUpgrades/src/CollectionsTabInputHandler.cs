@@ -93,6 +93,7 @@ public class CollectionsTabInputHandler : MonoBehaviour, ControllerInputHandler
 
             if (this == null)
             {
+                BusyBlockerManager.Instance.RemoveBlocker(FastBlockerFlag.Transitions);
                 yield break;
             }
         }
