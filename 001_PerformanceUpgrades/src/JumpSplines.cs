@@ -96,11 +96,11 @@ public class JumpSplines : MonoBehaviour {
 		}
 		else if (col.transform.root.CompareTag("AI"))
 		{
-			_affectingOpponent = true;
-			
 			CarEngine engine = col.GetComponent<CarEngine>();
 			
 			if (engine == null) return;
+			
+			_affectingOpponent = true;
 			
 			_opponentCarSpeed = engine.EngineSpeed;
 			
