@@ -571,9 +571,10 @@ public partial class HudUI : Window
         _opponentCarNameLabel                    = EB.Util.FindComponent<UILabel>      (EB.Util.GetObjectExactMatch(_opponentCarIcon.container                  , "Player_Label"));
 
 		// In PVP and crew battle races the name shown is the short name of the ranked opponent.
-		// Other races use the opponent name stored in the race data.
+		// Other races, and those without a ranked opponent, use the opponent name stored in the
+		// race data.
 		string name = 
-			(RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP || RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.CREW_BATTLE)
+			(RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP || RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.CREW_BATTLE) && RankedRacesManager.Instance.Opponent != null
 			? EB.Sparx.Hub.Instance.LoginManager.GetShortName(RankedRacesManager.Instance.Opponent.name) 
 			: RaceManager.Instance.RaceData.OpponentName;
 
