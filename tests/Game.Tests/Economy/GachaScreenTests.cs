@@ -75,6 +75,21 @@ namespace EconomyTests
         }
 
         [Fact]
+        public void ABoxWhoseKeyIsHeldCostsOneKey()
+        {
+            using (Session game = Session.StartGame())
+            {
+                string error = "none yet";
+                game.Hub.GameStoreManager.BuyItem(new EB.Sparx.GameStoreBuyOrder(game.Hub.GameStoreManager.GetItem("gacha_token_basic").Pricings[0]), (err, items) => error = err);
+                Session.RunUntil(() => error != "none yet");
+                State_BoxSelection boxes = OpenFromMainMenu();
+                Pick(boxes, "basic_box");
+                Assert.Equal("1", Cost(boxes, "TokenCostContainer"));
+                Assert.Null(Cost(boxes, "HardCurrencyCostContainer"));
+            }
+        }
+
+        [Fact]
         public void AfterADrawOfStickersOnlyBackLeavesTheBoxes()
         {
             using (Session game = Session.StartGame())
