@@ -120,11 +120,10 @@ namespace PerformanceUpgrades
 
             // Get car's meta data to display stats on.
             CarDB.CarMetaData metaData = null;
-            if (Profile.Instance != null &&
-                Profile.Instance.ActiveCarRecord != null &&
-                Profile.Instance.ActiveCarRecord.recipe != null)
+            if (CarRecord != null &&
+                CarRecord.recipe != null)
             {
-                metaData = CarDB.GetCarMetaData(Profile.Instance.ActiveCarRecord.recipe.Name);
+                metaData = CarDB.GetCarMetaData(CarRecord.recipe.Name);
             }
 
             var upg_displayStats = initInfo.UpgradePartData.DisplayStats;
