@@ -355,14 +355,12 @@ namespace PerformanceUpgrades
 		{
 			EB.Debug.Log( "{0} > SetupUpgradeStats > {1}", GetType().Name, initInfo.UpgradeCategory.ToString() );
 
-			// Stats compare against the player's active car, which may differ from the car being
-			// upgraded; null metadata is passed on as is.
+			// Stats compare against the car being upgraded; null metadata is passed on as is.
 			CarDB.CarMetaData currentCarMetadata = null;
-			if( Profile.Instance != null
-				&& Profile.Instance.ActiveCarRecord != null
-				&& Profile.Instance.ActiveCarRecord.recipe != null )
+			if( CarRecord != null
+				&& CarRecord.recipe != null )
 			{
-				currentCarMetadata = CarDB.GetCarMetaData( Profile.Instance.ActiveCarRecord.recipe.Name );
+				currentCarMetadata = CarDB.GetCarMetaData( CarRecord.recipe.Name );
 			}
 
 			List<UpgradePartData.DisplayStat> allDisplayStats = initInfo.UpgradePartData.DisplayStats;
