@@ -325,11 +325,11 @@ namespace PerformanceUpgrades
 
             CarDB.CarMetaData playerCarMetaData = null;
 
-            // Stats are compared against the player's active car metadata when a profile and
+            // Stats are compared against the upgraded car's metadata when its record and
             // recipe exist. Otherwise null is passed to CompareToExisting.
-            if (Profile.Instance != null && Profile.Instance.ActiveCarRecord != null && Profile.Instance.ActiveCarRecord.recipe != null)
+            if (CarRecord != null && CarRecord.recipe != null)
             {
-                playerCarMetaData = CarDB.GetCarMetaData(Profile.Instance.ActiveCarRecord.recipe.Name);
+                playerCarMetaData = CarDB.GetCarMetaData(CarRecord.recipe.Name);
             }
 
             var rawDisplayStats = initInfo.UpgradePartData.DisplayStats;
