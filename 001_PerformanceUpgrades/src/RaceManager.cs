@@ -1387,11 +1387,9 @@ public class RaceManager : MonoBehaviour {
 
                             if (playerCollider != null && opponentCollider != null)
                             {
-                                // Bounds extents are already half the size, so the extra 0.5 gives
-                                // a quarter of the collider length. Both cars use the same factor,
-                                // so the comparison stays symmetric.
-                                float playerHalfLength = playerCollider.bounds.extents.z * 0.5f;
-                                float opponentHalfLength = opponentCollider.bounds.extents.z * 0.5f;
+                                // Bounds extents are already half the size.
+                                float playerHalfLength = playerCollider.bounds.extents.z;
+                                float opponentHalfLength = opponentCollider.bounds.extents.z;
                                 opponentDistance = _finishLine.transform.parent.InverseTransformPoint( playerCollider.transform.position + playerCollider.transform.forward * playerHalfLength).z;
                                 opponentColliderDistance = _finishLine.transform.parent.InverseTransformPoint(opponentCollider.transform.position + opponentCollider.transform.forward * opponentHalfLength).z;
 
