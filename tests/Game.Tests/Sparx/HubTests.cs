@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text.Json.Nodes;
 using EB.Sparx;
@@ -97,6 +98,24 @@ namespace SparxTests
             {
                 Assert.Equal(SubSystemState.Connected, session.Hub.GetManager<RaceDBManager>().State);
                 Assert.Equal(new[] { "story_1_1", "grind_1", "cb_tokyo_1", "cb_tokyo_2", "cb_tokyo_3", "cb_rio_1", "cb_rio_2", "ranked_1" }.OrderBy(id => id), RaceDB.GetNextAvailableRaceIDList().OrderBy(id => id));
+            }
+        }
+
+        [Fact]
+        public void ASeededObjectiveWithADotDecimalParsesOnADeviceWithCommaDecimals()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (new Session(typeof(RaceDBManager)))
+                {
+                    Assert.Equal(new[] { 14.5f }, RaceDB.GetRaceData("story_1_1").ObjectiveList);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
         }
 
