@@ -89,6 +89,20 @@ namespace RaceTests
         }
 
         [Fact]
+        public void TheHudsStartButtonFadesTheSmallTachometerIn()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                session.Load("story_1_1");
+                Tachometer tachometer = EB.Util.FindComponent<Tachometer>(WindowManager.Instance.GetWindow(FastWindowLayer.Screen, "HudUI").window.gameObject);
+
+                RaceSession.Click("HudUI", "Start_Button");
+                RaceSession.Run(1f);
+                Assert.Equal(1f, tachometer._tachBG.alpha);
+            }
+        }
+
+        [Fact]
         public void QuittingFromThePauseMenuReportsALossAndGoesBackToTheGarage()
         {
             using (RaceSession session = new RaceSession())
