@@ -221,7 +221,7 @@ public class RankedRaceDriver : MonoBehaviour
 
 	private void InitializeRankedMatchBehavior()
 	{
-		_data = RankedRacesManager.Instance.Opponent.times;
+		_data = RankedRacesManager.Instance.OpponentTimes;
 
 		if (_data == null)
 		{
