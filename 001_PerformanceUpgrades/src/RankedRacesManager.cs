@@ -125,8 +125,8 @@ public class RankedRacesManager : EB.Sparx.SubSystem
             _raceDataCurve = new AnimationCurve();
             float prevData = -1;
             float prevTime = 0;
-            // Throws if no opponent is loaded, because only times is null-checked, not Opponent.
-            if (Opponent.times != null)
+            // With no opponent loaded, or no times, the curve stays empty.
+            if (OpponentTimes != null)
             {
                 for (int i = 0; i < Opponent.times.Count; i++)
                 {
