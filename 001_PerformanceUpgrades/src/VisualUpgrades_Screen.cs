@@ -2487,7 +2487,7 @@ public class VisualUpgrades_Screen : Window
                 {
                     // The first entry in a spoiler's or rim's material list is its default
                     // material, and it counts as owned whenever that part is active.
-                    if (activeSpoilerVU.visualUpgradeMaterialHashList.Count > 0 && activeSpoilerVU.visualUpgradeMaterialHashList[0] == vuHash)
+                    if (activeSpoilerVU.visualUpgradeMaterialHashList != null && activeSpoilerVU.visualUpgradeMaterialHashList.Count > 0 && activeSpoilerVU.visualUpgradeMaterialHashList[0] == vuHash)
                         isOwned = true;                    
                 }
             }
