@@ -710,7 +710,7 @@ public class DriftAiDriver : AiDriver
 
 	private void InitializeRankedRace()
 	{
-		this._data = RankedRacesManager.Instance.Opponent.times;
+		this._data = RankedRacesManager.Instance.OpponentTimes;
 		this._rankedRaceAnimationCurve = RankedRacesManager.Instance.RankedRaceDataCurve;
 		if (this._data == null)
 		{
