@@ -125,8 +125,8 @@ public class RankedRacesManager : EB.Sparx.SubSystem
             _raceDataCurve = new AnimationCurve();
             float prevData = -1;
             float prevTime = 0;
-            // Throws if no opponent is loaded, because only times is null-checked, not Opponent.
-            if (Opponent.times != null)
+            // With no opponent loaded, or no times, the curve stays empty.
+            if (OpponentTimes != null)
             {
                 for (int i = 0; i < Opponent.times.Count; i++)
                 {
@@ -546,8 +546,8 @@ public class RankedRacesManager : EB.Sparx.SubSystem
             }
         }
 
-        // When both events exist the newer start wins, and ties go to ranked. An elite event alone
-        // is ignored, leaving the current event null.
+        // When both events exist the newer start wins, and ties go to ranked. A single event is
+        // used on its own.
         if (eliteUserEvent != null && rankedUserEvent != null)
         {
             if (eliteUserEvent.rankedStarted > rankedUserEvent.rankedStarted)
@@ -558,6 +558,10 @@ public class RankedRacesManager : EB.Sparx.SubSystem
             {
                 _currentUserRankedEvent = rankedUserEvent;
             }
+        }
+        else if (eliteUserEvent != null)
+        {
+            _currentUserRankedEvent = eliteUserEvent;
         }
         else if (rankedUserEvent != null)
         {
