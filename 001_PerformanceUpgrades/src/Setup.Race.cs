@@ -10,9 +10,6 @@ using UnityEngine;
 /// </summary>
 public partial class Setup
 {
-    // The reason the pause menu's restart and the results' retry show the loading screen with before a reload.
-    const string RaceLoadingReason = LoadingSceneReason;
-
     /// <summary>
     /// The race level and its car locators (top-level objects, as in the race scene) while a race
     /// is loaded. The cars are spawned under the locators and go with them.
@@ -46,7 +43,7 @@ public partial class Setup
         IsInFE = false;
         UnloadRaceLevel();
         WindowManager.Instance.CloseAll();
-        LoadingScreenManager.Instance.ShowLoadingScreen(RaceLoadingReason, LoadingScreenManager.LoadingContext.RACE);
+        LoadingScreenManager.Instance.ShowLoadingScreen(LoadingSceneReason, LoadingScreenManager.LoadingContext.RACE);
         // The level left behind goes at the end of this frame, before the new one wakes and looks up its spline.
         yield return null;
 
@@ -92,7 +89,7 @@ public partial class Setup
             track._trafficManager.InitializeTraffic(false, true);
         }
 
-        LoadingScreenManager.Instance.HideLoadingScreen(RaceLoadingReason);
+        LoadingScreenManager.Instance.HideLoadingScreen(LoadingSceneReason);
         WindowManager.Instance.Open(FastWindowLayer.Screen, "HudUI");
     }
 
@@ -216,7 +213,7 @@ public partial class Setup
 
     static void LogShift(CarEngine engine)
     {
-        EB.Debug.Log("Race: " + engine.transform.root.name + " shifts up to gear " + engine.Gear + " at " + Mathf.RoundToInt(engine.EngineSpeed * 3.6f) + " km/h, " + Mathf.RoundToInt(engine.RPM) + " rpm, " + Mathf.RoundToInt(Vector3.Distance(engine.transform.root.position, engine.transform.position)) + " m from the start");
+        EB.Debug.Log("Race: " + engine.transform.root.name + " shifts up to gear " + engine.Gear + " at " + Mathf.RoundToInt(engine.EngineSpeed * PlayerController.METER_PER_SEC_TO_KMH) + " km/h, " + Mathf.RoundToInt(engine.RPM) + " rpm, " + Mathf.RoundToInt(Vector3.Distance(engine.transform.root.position, engine.transform.position)) + " m from the start");
     }
 
     void OnResultsReported(GameObject target, object data)
@@ -250,7 +247,7 @@ public partial class Setup
     // A car crossed the finish line; target is its engine object.
     void OnCarFinishedRace(GameObject target, object data)
     {
-        EB.Debug.Log("Race: " + target.transform.root.name + " crosses the finish line at " + Mathf.RoundToInt(target.GetComponent<CarEngine>().EngineSpeed * 3.6f) + " km/h");
+        EB.Debug.Log("Race: " + target.transform.root.name + " crosses the finish line at " + Mathf.RoundToInt(target.GetComponent<CarEngine>().EngineSpeed * PlayerController.METER_PER_SEC_TO_KMH) + " km/h");
         RaceManager.Instance.EndRace(target);
     }
 
