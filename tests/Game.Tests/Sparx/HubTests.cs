@@ -72,7 +72,7 @@ namespace SparxTests
             Assert.True(_hub.LoginManager.LocalUserId.Value > 0);
             Assert.Same(_hub, Hub.Instance);
             // Story races open one at a time; the others are always open.
-            Assert.Equal(new[] { "story_1_1", "grind_1", "cb_tokyo_1", "cb_tokyo_2", "cb_tokyo_3", "cb_rio_1", "cb_rio_2", "ranked_1" }, ((IEnumerable)_hub.GetManager<RacesProbe>().Races).Cast<Hashtable>().Select(r => (string)r["ri"]));
+            Assert.Equal(new[] { "story_1_1", "grind_1", "cb_tokyo_1", "cb_tokyo_2", "cb_tokyo_3", "cb_rio_1", "cb_rio_2", "ranked_1" }, _hub.GetManager<RacesProbe>().Races.Cast<Hashtable>().Select(r => (string)r["ri"]));
             Assert.Single(EB.Dot.Array("tutorialData", _hub.GetManager<TutorialProbe>().Data, null));
 
             // The first commit's API class, over the hub's end point: the rows, then none once the hash is known.
