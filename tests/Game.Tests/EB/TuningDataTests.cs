@@ -3,7 +3,7 @@ using Xunit;
 
 namespace EBTests
 {
-    /// <summary>The server's tuning records, read through EB.JSON and EB.Serialization by the first commit's API classes.</summary>
+    /// <summary>The server's tuning records, read through EB.JSON and EB.Serialization by the game's API classes.</summary>
     public class TuningDataTests
     {
         [Fact]

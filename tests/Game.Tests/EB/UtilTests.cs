@@ -5,7 +5,7 @@ using Xunit;
 
 namespace EBTests
 {
-    /// <summary>EB.Util's finders and EB.Sequence's listeners, through the first commit's widgets.</summary>
+    /// <summary>EB.Util's finders and EB.Sequence's listeners, through the game's widgets.</summary>
     [Collection("FrameLoop")]
     public class UtilTests : IDisposable
     {

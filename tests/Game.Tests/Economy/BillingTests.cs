@@ -6,7 +6,7 @@ using Xunit;
 
 namespace EconomyTests
 {
-    /// <summary>A real-money pack bought from the first commit's PackagePurchaseBar, where a test has the billing stand-in pay (unpaid: CurrencyStoreTests).</summary>
+    /// <summary>A real-money pack bought from the game's PackagePurchaseBar, where a test has the billing stand-in pay (unpaid: CurrencyStoreTests).</summary>
     [Collection("FrameLoop")]
     public class BillingTests : EconomyFixture
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace PlayTests
 {
-    /// <summary>The cars of a race driven by the first commit's drivetrain on the engine stand-in's flat ground.</summary>
+    /// <summary>The cars of a race driven by the game's drivetrain on the engine stand-in's flat ground.</summary>
     [Collection("FrameLoop")]
     public class DrivingTests
     {

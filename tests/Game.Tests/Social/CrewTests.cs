@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SocialTests
 {
-    /// <summary>The crew screens of the first commit: a members row's edit buttons and the create screen's cost check.</summary>
+    /// <summary>The game's crew screens: a members row's edit buttons and the create screen's cost check.</summary>
     [Collection("FrameLoop")]
     public class CrewTests
     {

@@ -15,7 +15,7 @@ namespace SparxTests
     [Collection("FrameLoop")]
     public class HubTests : IDisposable
     {
-        // Probes that record what a subsystem sees; the first commit's RaceDBManager is driven below too.
+        // Probes that record what a subsystem sees; the game's RaceDBManager is driven below too.
         public class RacesProbe : SubSystem
         {
             public ArrayList Races;
@@ -75,7 +75,7 @@ namespace SparxTests
             Assert.Equal(new[] { "story_1_1", "grind_1", "cb_tokyo_1", "cb_tokyo_2", "cb_tokyo_3", "cb_rio_1", "cb_rio_2", "ranked_1" }, _hub.GetManager<RacesProbe>().Races.Cast<Hashtable>().Select(r => (string)r["ri"]));
             Assert.Single(EB.Dot.Array("tutorialData", _hub.GetManager<TutorialProbe>().Data, null));
 
-            // The first commit's API class, over the hub's end point: the rows, then none once the hash is known.
+            // The game's API class, over the hub's end point: the rows, then none once the hash is known.
             Hashtable tuning = null;
             new CarTuningSparxAPI(_hub.ApiEndPoint).FetchCarTuningDB(string.Empty, t => tuning = t);
             Session.RunUntil(() => tuning != null);
@@ -92,7 +92,7 @@ namespace SparxTests
         }
 
         [Fact]
-        public void TheFirstCommitsRaceDBManagerConnectsWithTheSeededRaces()
+        public void TheGamesRaceDBManagerConnectsWithTheSeededRaces()
         {
             using (Session session = new Session(typeof(RaceDBManager)))
             {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace UITests
 {
-    /// <summary>Windows of the first commit opened, closed and backed out of through the WindowManager, frame by frame.</summary>
+    /// <summary>The game's windows opened, closed and backed out of through the WindowManager, frame by frame.</summary>
     [Collection("FrameLoop")]
     public class WindowManagerTests : IDisposable
     {
