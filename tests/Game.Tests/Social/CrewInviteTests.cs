@@ -4,7 +4,7 @@ using SocialTests;
 using SystemsTests;
 using Xunit;
 
-namespace SmallGapsTests
+namespace SocialTests
 {
     [Collection("FrameLoop")]
     public class CrewInviteTests

@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-namespace JoinTests
+namespace UITests
 {
     /// <summary>A third of the windows never call base.SetupWindow; they still open and work.</summary>
     [Collection("FrameLoop")]

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-namespace JoinTests
+namespace UITests
 {
     /// <summary>A window whose code plays its own In transition, built from a view that names it.</summary>
     [Collection("FrameLoop")]
