@@ -1,69 +1,159 @@
 namespace SolvoTra
 {
     /// <summary>
-    /// Tuning for the shift, pop and clutch states; durations share deltaTime's units.
+    /// Transmission and Gear-Clutch state are states of the simulation and form central control of the hsm. 
     /// </summary>
-    public class EngineSimulationControlData
+    public class States
     {
-        public float UpShiftWobblePitchAmp;
-        public float UpShiftWobbleVolAmp;
-        public float UpShiftDuration = 0.2f;
-        public float UpShiftAttackDuration = 0.05f;
-        public float UpShiftAttackVolumeSpike = 1.5f;
-        public float UpShiftAttackRPM = 0.25f;
-        public float UpShiftAttackThrottleTime = 0.02f;
-        public bool UpShiftWobbleEnabled = true;
-        public float UpShiftWobblePitchFreq = 8f;
-        public float UpShiftWobbleVolFreq = 12f;
-        public float UpShiftWobbleDuration = 0.3f;
-        public float DownShiftDuration = 0.3f;
-        public float PopDuration = 0.7f;
-        public float ClutchRPMSpike = 0.6f;
-        public float ClutchRPMSpikeDuration = 0.5f;
-        public float ClutchRPMMergeTime = 0.6f;
-    }
-
-    public struct SimulationOutputData
-    {
-        public float Rpm;
-        public float Load;
-        public float VolumeScale;
-        public bool DisableSmoothness;
-        public float VisualRPM;
+        /// <summary>
+        /// The m driving state.
+        /// </summary>
+        public DrivingState mDrivingState;
 
         /// <summary>
-        /// VolumeScale is set to 1 because a zeroed struct would mute the output.
+        /// The m shifting state.
         /// </summary>
-        public static SimulationOutputData Default
+        public ShiftingState mShiftingState;
+
+        /// <summary>
+        /// The m gear clutch state.
+        /// </summary>
+        public FirstGearClutch mGearClutchState;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="SolvoTra.States"/> class.
+        /// </summary>
+        /// <param name="sim">Sim.</param>
+        public States(EngineSimulator sim)
         {
-            get
-            {
-                SimulationOutputData data = new SimulationOutputData();
-                data.VolumeScale = 1f;
-                return data;
-            }
+            // Each simulator owns one instance of every state. The states keep a back reference to
+            // it, so their tweens persist between uses.
+            mDrivingState = new DrivingState(sim);
+            mShiftingState = new ShiftingState(sim);
+            mGearClutchState = new FirstGearClutch(sim);
         }
     }
 
-    public struct EngineSimulationUpdateParams
+    /// <summary>
+    /// Engine simulation. 
+    /// </summary>
+    public class EngineSimulator
     {
-        public float Volume;
-        public float Rpm;
-        public float Throttle;
-        public int Gear;
-        public float Velocity;
+        /// <summary>
+        /// The m next update parameters.
+        /// </summary>
+        public EngineSimulationUpdateParams mNextUpdateParams;
+        
+        /// <summary>
+        /// The m update parameters.
+        /// </summary>
+        public EngineSimulationUpdateParams mUpdateParams;
+        
+        /// <summary>
+        /// The m previous update parameters.
+        /// </summary>
+        public EngineSimulationUpdateParams mPreviousUpdateParams;
 
         /// <summary>
-        /// Gear starts at 1 rather than the struct's zero.
+        /// The m states.
         /// </summary>
-        public static EngineSimulationUpdateParams Default
+        public States mStates;
+        
+        /// <summary>
+        /// meta info on if the pop should be playing.
+        /// </summary>
+        public bool PopShouldBePlaying;
+
+        /// <summary>
+        /// The m simulation output data.
+        /// </summary>
+        public SimulationOutputData mSimulationOutputData = SimulationOutputData.Default;
+
+        /// <summary>
+        /// The m engine simulation control data.
+        /// </summary>
+        public readonly EngineSimulationControlData mEngineSimulationControlData;
+        
+        float mElapsedTime;
+
+        public readonly SolvoTra.IO.AccelDecelModelFileHeader File;
+
+        IState pCurrentState;
+
+        public EngineSimulator(SolvoTra.IO.AccelDecelModelFileHeader file)
         {
-            get
+            this.File = file;
+            this.mEngineSimulationControlData = file.mEngineSimulationControlData;
+            this.mNextUpdateParams = new EngineSimulationUpdateParams();
+            this.mUpdateParams = new EngineSimulationUpdateParams();
+            this.mPreviousUpdateParams = new EngineSimulationUpdateParams();
+
+            // Reset builds fresh state objects, which drops any shift or clutch in progress, and
+            // starts in driving.
+            Reset();
+        }
+
+        /// <summary>
+        /// Changes the state.
+        /// </summary>
+        /// <param name="state">State.</param>
+        public void ChangeState(IState state)
+        {
+            pCurrentState = state;
+        }
+
+        /// <summary>
+        /// Reset this instance.
+        /// </summary>
+        void Reset()
+        {
+            mStates = new States(this);
+            PopShouldBePlaying = false;
+            mElapsedTime = 0.0f;
+            this.ChangeState(this.mStates.mDrivingState);
+        }
+
+        /// <summary>
+        /// Updates the parameters.
+        /// </summary>
+        /// <returns>The parameters.</returns>
+        /// <param name="updateParams">Update parameters.</param>
+        /// <param name="deltaTime">Delta time.</param>
+        public AccelDecelModelUpdateParams Update(EngineSimulationUpdateParams updateParams, float deltaTime)
+        {
+            mNextUpdateParams = updateParams;
+            mElapsedTime += deltaTime;
+
+            // The previous params take last frame's value before the current ones are replaced, so
+            // states can compare frames.
+            mPreviousUpdateParams = mUpdateParams;
+            mUpdateParams = mNextUpdateParams;
+
+            // VisualRPM defaults to the RPM from the end of the last update. It is set before the
+            // state runs so that a state writing its own value wins.
+            mSimulationOutputData.VisualRPM = mSimulationOutputData.Rpm;
+
+            // With no current state, the outputs keep their previous values and only the audio
+            // params are rebuilt.
+            if (pCurrentState != null)
             {
-                EngineSimulationUpdateParams updateParams = new EngineSimulationUpdateParams();
-                updateParams.Gear = 1;
-                return updateParams;
+                pCurrentState.Update(mUpdateParams, deltaTime);
             }
+
+            AccelDecelModelUpdateParams UpdateParams = AccelDecelModelUpdateParams.Default;
+            // Volume is the default volume × the state's VolumeScale × the caller's volume.
+            UpdateParams.Volume *= mSimulationOutputData.VolumeScale;
+            UpdateParams.Volume *= mUpdateParams.Volume;
+            UpdateParams.Load = mSimulationOutputData.Load;
+            UpdateParams.DisableSmoothness = mSimulationOutputData.DisableSmoothness;
+
+            float Min = File.AccelRamp.MinFrequency;
+            float Max = File.AccelRamp.MaxFrequency;
+            // Normalised RPM maps linearly onto the ramp's frequency range. For example, Min 30,
+            // Max 130 and Rpm 0.5 give 80. RPM outside 0–1 extrapolates past the range.
+            UpdateParams.Frequency = (Max - Min) * mSimulationOutputData.Rpm + Min;
+
+            return UpdateParams;
         }
     }
 }
