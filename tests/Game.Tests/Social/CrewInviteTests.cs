@@ -1,6 +1,5 @@
 using System.Text.Json.Nodes;
 using EB.Sparx;
-using SocialTests;
 using SystemsTests;
 using Xunit;
 
