@@ -611,11 +611,11 @@ public class DriftAiDriver : AiDriver
 			this.UpdatePlayerDriftLikeACar();
 		}
 		float engineSpeed = this._carEngine.EngineSpeed;
-		float num = engineSpeed * Time.deltaTime;
+		float frameDistance = engineSpeed * Time.deltaTime;
 		// Nitrous raises the speed cap by 30 km/h.
-		float d = (!this._carEngine.CarNOS.UsingNOS) ? this._currentMaxSpeed : (this._currentMaxSpeed + 30f);
+		float speedCap = (!this._carEngine.CarNOS.UsingNOS) ? this._currentMaxSpeed : (this._currentMaxSpeed + 30f);
 		// Engine speed is in m/s; times 3.6 gives km/h for comparison with the cap.
-		if (engineSpeed * 3.6f > d)
+		if (engineSpeed * 3.6f > speedCap)
 		{
 			this._carEngine.Brake(this.BrakeAmount, CarEngine.BRAKE_TYPE.ALL, true);
 		}
@@ -623,28 +623,28 @@ public class DriftAiDriver : AiDriver
 		{
 			this._carEngine.Brake(0f, CarEngine.BRAKE_TYPE.ALL, true);
 		}
-		float num2 = 0f;
+		float travelled = 0f;
 		if (!RaceManager.Instance.RaceNotStarted && this._aiSpline.SplineLength > 0f)
 		{
 			// Ranked races ignore the traction modifier so the car advances by raw engine
 			// distance.
-			float num3 = num * ((!this._useRankedRaceDriverSpeed) ? this._carEngine.SimulateTractionModifier : 1f);
-			if (num3 > 0f)
+			float tractionDistance = frameDistance * ((!this._useRankedRaceDriverSpeed) ? this._carEngine.SimulateTractionModifier : 1f);
+			if (tractionDistance > 0f)
 			{
 				// One correction pass: spline time is not linear in distance, so the first guess
 				// is rescaled by how far it actually moved. Example: asked for 2 m, guess lands 4
 				// m away, so the step is halved.
-				float num4 = this._aiSpline.DistanceToTime(num3);
-				float num5 = this._currentSplineTime + num4;
-				Vector3 position2 = base.transform.position;
-				Vector3 position3 = this._aiSpline.GetPosition(num5);
-				num2 = (position3 - position2).magnitude;
-				float d2 = num2 / num3;
-				num5 = this._currentSplineTime + num4 / d2;
-				position3 = this._aiSpline.GetPosition(num5);
-				num2 = (position3 - position2).magnitude;
-				this._cumulativeDistance += num2;
-				this._currentSplineTime = num5;
+				float timeStep = this._aiSpline.DistanceToTime(tractionDistance);
+				float nextSplineTime = this._currentSplineTime + timeStep;
+				Vector3 currentPosition = base.transform.position;
+				Vector3 nextPosition = this._aiSpline.GetPosition(nextSplineTime);
+				travelled = (nextPosition - currentPosition).magnitude;
+				float overshootRatio = travelled / tractionDistance;
+				nextSplineTime = this._currentSplineTime + timeStep / overshootRatio;
+				nextPosition = this._aiSpline.GetPosition(nextSplineTime);
+				travelled = (nextPosition - currentPosition).magnitude;
+				this._cumulativeDistance += travelled;
+				this._currentSplineTime = nextSplineTime;
 			}
 			this._actualSplineTime = this._currentSplineTime;
 		}
@@ -663,16 +663,16 @@ public class DriftAiDriver : AiDriver
 			// sampled.
 			return;
 		}
-		Vector3 position4 = this._aiSpline.GetPosition(this._currentSplineTime);
+		Vector3 splinePosition = this._aiSpline.GetPosition(this._currentSplineTime);
 		Vector3 forward = this._aiSpline.GetForward(this._currentSplineTime);
 		if (this._driftCarPositioningState == DriftAiDriver.DriftCarPositioningState.SUSPENSION_UPDATING)
 		{
 			// Only records the height difference between the body and the spline; the car is not
 			// moved on this frame.
-			this._suspensionOffset = new Vector3(0f, base.transform.position.y - position4.y, 0f);
+			this._suspensionOffset = new Vector3(0f, base.transform.position.y - splinePosition.y, 0f);
 			return;
 		}
-		base.transform.position = position4;
+		base.transform.position = splinePosition;
 		// Eases the heading toward the spline forward at rate 8 per second instead of snapping, so
 		// corners don't jerk the body.
 		base.transform.forward = Vector3.Lerp(base.transform.forward, forward, Time.deltaTime * 8f);
@@ -686,8 +686,8 @@ public class DriftAiDriver : AiDriver
 		this._driftPivot.localRotation = Quaternion.Euler(0f, this._driftAngle, 0f);
 		// Body roll follows the drift angle: half the clamp angle gives a roll of 1, limited by
 		// the car's upgraded roll limit either way.
-		float num6 = Mathf.Clamp(2f * this._driftAngle / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, -this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle, this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle);
-		this._carEngine.RollExaggerationAmount = num6;
+		float rollAmount = Mathf.Clamp(2f * this._driftAngle / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, -this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle, this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle);
+		this._carEngine.RollExaggerationAmount = rollAmount;
 		// Front wheels counter-steer to three quarters of the drift angle, eased at rate 4 so they
 		// don't flick.
 		float angle = Mathf.Lerp(this._lastWheelAngle, -this._driftAngle * 0.75f, Time.deltaTime * 4f);
@@ -703,7 +703,7 @@ public class DriftAiDriver : AiDriver
 			this._driftCarPositioningState = DriftAiDriver.DriftCarPositioningState.ANCHOR_UPDATED;
 		}
 		this.UpdateDriftAudio();
-		this._actualSplineTimePosition = position4;
+		this._actualSplineTimePosition = splinePosition;
 		this._actualSplineTimeForward = forward;
 		this._lastPosition = base.transform.position;
 	}
