@@ -686,8 +686,7 @@ public class DriftAiDriver : AiDriver
 		this._driftPivot.localRotation = Quaternion.Euler(0f, this._driftAngle, 0f);
 		// Body roll follows the drift angle: half the clamp angle gives a roll of 1, limited by
 		// the car's upgraded roll limit either way.
-		float rollAmount = Mathf.Clamp(2f * this._driftAngle / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, -this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle, this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle);
-		this._carEngine.RollExaggerationAmount = rollAmount;
+		this._carEngine.RollExaggerationAmount = Mathf.Clamp(2f * this._driftAngle / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, -this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle, this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle);
 		// Front wheels counter-steer to three quarters of the drift angle, eased at rate 4 so they
 		// don't flick.
 		float angle = Mathf.Lerp(this._lastWheelAngle, -this._driftAngle * 0.75f, Time.deltaTime * 4f);
