@@ -730,21 +730,21 @@ public class DriftAiDriver : AiDriver
 		}
 		if (!RaceManager.Instance.RaceNotStarted)
 		{
-			float num = 0f;
+			float frameDistance = 0f;
 			if ((RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP || RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.CREW_BATTLE) && this._data != null)
 			{
 				// While the recorded run's curve still has keys, the target follows it directly;
 				// after the last key it keeps the last derived rate.
 				if (this._playerController.TotalRaceTimeFromUpdate < this._rankedRaceAnimationCurve.keys[this._rankedRaceAnimationCurve.keys.Length - 1].time)
 				{
-					float num2 = this._rankedRaceAnimationCurve.Evaluate(this._playerController.TotalRaceTimeFromUpdate);
+					float curveTargetTime = this._rankedRaceAnimationCurve.Evaluate(this._playerController.TotalRaceTimeFromUpdate);
 					// Half a car length in spline time is added so the target is measured at the
 					// car's centre rather than its nose.
-					num2 += this._halfCarOffset;
+					curveTargetTime += this._halfCarOffset;
 					// The rate is kept so that, past the curve's end, the pacer continues at its
 					// final speed.
-					this._splineTimeIncrementPerSecond = (num2 - this._currentTargetTime) / Time.deltaTime;
-					this._currentTargetTime = num2;
+					this._splineTimeIncrementPerSecond = (curveTargetTime - this._currentTargetTime) / Time.deltaTime;
+					this._currentTargetTime = curveTargetTime;
 				}
 				else
 				{
@@ -761,22 +761,22 @@ public class DriftAiDriver : AiDriver
 			{
 				// Without a recorded run the pacer moves at main lane length over the target time.
 				// Example: 3000 m in 150 s gives 20 m/s.
-				num = this._targetAverageSpeed * Time.deltaTime;
-				if (num > 0f)
+				frameDistance = this._targetAverageSpeed * Time.deltaTime;
+				if (frameDistance > 0f)
 				{
-					float num3 = this._aiSpline.DistanceToTime(num);
-					float num4 = this._currentTargetTime + num3;
-					Vector3 position = this._aiSpline.GetPosition(this._currentTargetTime);
-					Vector3 position2 = this._aiSpline.GetPosition(num4);
-					float magnitude = (position2 - position).magnitude;
-					float d = magnitude / num;
-					num4 = this._currentTargetTime + num3 / d;
+					float timeStep = this._aiSpline.DistanceToTime(frameDistance);
+					float nextTargetTime = this._currentTargetTime + timeStep;
+					Vector3 currentPosition = this._aiSpline.GetPosition(this._currentTargetTime);
+					Vector3 nextPosition = this._aiSpline.GetPosition(nextTargetTime);
+					float travelled = (nextPosition - currentPosition).magnitude;
+					float overshootRatio = travelled / frameDistance;
+					nextTargetTime = this._currentTargetTime + timeStep / overshootRatio;
 					// Clamped so the target never leaves the 0 to 1 spline range.
-					this._currentTargetTime = Mathf.Clamp01(num4);
+					this._currentTargetTime = Mathf.Clamp01(nextTargetTime);
 					this._currentTargetPosition = this._aiSpline.GetPosition(this._currentTargetTime);
 					this._currentTargetForward = this._aiSpline.GetForward(this._currentTargetTime);
 				}
-				this._targetCumulativeDistance += num;
+				this._targetCumulativeDistance += frameDistance;
 			}
 			if (this._currentTargetTime > RaceManager.Instance.FinishSplineTime && !this._opponentHasFinished)
 			{
