@@ -813,13 +813,13 @@ public class DriftAiDriver : AiDriver
 		{
 			return;
 		}
-		float b = 1f;
+		float skidVolume = 1f;
 		if (this._isAI)
 		{
-			float magnitude = (base.transform.position - RaceManager.Instance.CameraManager.transform.position).magnitude;
+			float cameraDistance = (base.transform.position - RaceManager.Instance.CameraManager.transform.position).magnitude;
 			// AI skid volume is full within 10 m of the camera and fades linearly to silent at 100
 			// m. Example: 55 m gives 0.5.
-			b = Mathf.Clamp01(1f - (magnitude - this.distanceForMaximumAIDriftVolume) / (this.distanceForMinimumAIDriftVolume - this.distanceForMaximumAIDriftVolume));
+			skidVolume = Mathf.Clamp01(1f - (cameraDistance - this.distanceForMaximumAIDriftVolume) / (this.distanceForMinimumAIDriftVolume - this.distanceForMaximumAIDriftVolume));
 		}
 		switch (this._currentDriftAngleStatus)
 		{
@@ -827,10 +827,10 @@ public class DriftAiDriver : AiDriver
 			switch (this._currentDriftState)
 			{
 			case DriftAiDriver.DRIFT_STATE.PERFECT:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftPerfect, b, true);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftPerfect, skidVolume, true);
 				break;
 			case DriftAiDriver.DRIFT_STATE.CROOKED:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBad, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBad, skidVolume, false);
 				break;
 			}
 			break;
@@ -839,16 +839,16 @@ public class DriftAiDriver : AiDriver
 			switch (this._currentDriftState)
 			{
 			case DriftAiDriver.DRIFT_STATE.PERFECT:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftPerfect, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftPerfect, skidVolume, false);
 				break;
 			case DriftAiDriver.DRIFT_STATE.OVERSTEER_SAFE:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftGood, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftGood, skidVolume, false);
 				break;
 			case DriftAiDriver.DRIFT_STATE.OVERSTEER:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBad, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBad, skidVolume, false);
 				break;
 			case DriftAiDriver.DRIFT_STATE.UNDERSTEER_SAFE:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBarely, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBarely, skidVolume, false);
 				break;
 			case DriftAiDriver.DRIFT_STATE.UNDERSTEER:
 				// A spin-out only triggers once the player has touched during both the approach
