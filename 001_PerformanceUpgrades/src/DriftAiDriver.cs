@@ -896,17 +896,17 @@ public class DriftAiDriver : AiDriver
 		{
 			this._carEngine.CarGear.Gear = 1;
 		}
-		float num = this._carEngine.PerfectShiftRPM;
+		float shiftRpm = this._carEngine.PerfectShiftRPM;
 		// Cars without a perfect shift RPM fall back to the red-zone RPM.
-		if (num == 0f)
+		if (shiftRpm == 0f)
 		{
-			num = (float)this._carEngine.RPMRedZone;
+			shiftRpm = (float)this._carEngine.RPMRedZone;
 		}
 		// Shifts down only when both the target and actual drift angles exceed the threshold, so a
 		// brief twitch does not drop a gear.
 		if (Mathf.Abs(this._targetDriftAngle) > Tuning.Instance.ShiftDownDriftAngleThreshold && Mathf.Abs(this._driftAngle) > Tuning.Instance.ShiftDownDriftAngleThreshold)
 		{
-			if (this._carEngine.RPM < Tuning.Instance.ShiftDownPerfectShiftRpmPercThreshold * num)
+			if (this._carEngine.RPM < Tuning.Instance.ShiftDownPerfectShiftRpmPercThreshold * shiftRpm)
 			{
 				this._carEngine.ShiftDown();
 			}
@@ -920,26 +920,26 @@ public class DriftAiDriver : AiDriver
 				switch (this._difficulty)
 				{
 				case UserSettings.DIFFICULTY.NOVICE:
-					if ((float)this._carEngine.RPM >= num - Tuning.Instance.DifficultyNoviceShiftRPM)
+					if ((float)this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyNoviceShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.EASY:
-					if ((float)this._carEngine.RPM >= num - Tuning.Instance.DifficultyEasyShiftRPM)
+					if ((float)this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyEasyShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.MEDIUM:
-					if ((float)this._carEngine.RPM >= num - Tuning.Instance.DifficultyMediumShiftRPM)
+					if ((float)this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyMediumShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.HARD:
 				case UserSettings.DIFFICULTY.EXPERT:
-					if ((float)this._carEngine.RPM >= num - Tuning.Instance.DifficultyHardShiftRPM)
+					if ((float)this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyHardShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
@@ -947,14 +947,14 @@ public class DriftAiDriver : AiDriver
 				}
 				break;
 			case RaceDB.RACE_TYPE.STREET:
-				if ((float)this._carEngine.RPM >= num)
+				if ((float)this._carEngine.RPM >= shiftRpm)
 				{
 					this._carEngine.ShiftUp();
 				}
 				break;
 			}
 		}
-		else if ((float)this._carEngine.RPM >= num)
+		else if ((float)this._carEngine.RPM >= shiftRpm)
 		{
 			this._carEngine.ShiftUp();
 		}
