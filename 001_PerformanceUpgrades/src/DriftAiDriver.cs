@@ -900,7 +900,7 @@ public class DriftAiDriver : AiDriver
 		// Cars without a perfect shift RPM fall back to the red-zone RPM.
 		if (shiftRpm == 0f)
 		{
-			shiftRpm = (float)this._carEngine.RPMRedZone;
+			shiftRpm = this._carEngine.RPMRedZone;
 		}
 		// Shifts down only when both the target and actual drift angles exceed the threshold, so a
 		// brief twitch does not drop a gear.
@@ -920,26 +920,26 @@ public class DriftAiDriver : AiDriver
 				switch (this._difficulty)
 				{
 				case UserSettings.DIFFICULTY.NOVICE:
-					if ((float)this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyNoviceShiftRPM)
+					if (this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyNoviceShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.EASY:
-					if ((float)this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyEasyShiftRPM)
+					if (this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyEasyShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.MEDIUM:
-					if ((float)this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyMediumShiftRPM)
+					if (this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyMediumShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.HARD:
 				case UserSettings.DIFFICULTY.EXPERT:
-					if ((float)this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyHardShiftRPM)
+					if (this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyHardShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
@@ -947,14 +947,14 @@ public class DriftAiDriver : AiDriver
 				}
 				break;
 			case RaceDB.RACE_TYPE.STREET:
-				if ((float)this._carEngine.RPM >= shiftRpm)
+				if (this._carEngine.RPM >= shiftRpm)
 				{
 					this._carEngine.ShiftUp();
 				}
 				break;
 			}
 		}
-		else if ((float)this._carEngine.RPM >= shiftRpm)
+		else if (this._carEngine.RPM >= shiftRpm)
 		{
 			this._carEngine.ShiftUp();
 		}
