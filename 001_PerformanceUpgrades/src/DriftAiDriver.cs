@@ -966,8 +966,7 @@ public class DriftAiDriver : AiDriver
 		{
 			// Brake strength grows with the overshoot: 0.5 at the cap, plus 0.05 per km/h above
 			// it, so 10 km/h over gives 1.0.
-			float num = (this._carEngine.EngineSpeed * 3.6f - this._currentMaxSpeed) / 10f * 0.5f + 0.5f;
-			return num;
+			return (this._carEngine.EngineSpeed * 3.6f - this._currentMaxSpeed) / 10f * 0.5f + 0.5f;
 		}
 	}
 
