@@ -1083,53 +1083,53 @@ public class DriftAiDriver : AiDriver
 			}
 			break;
 		}
-		float num = 0f;
+		float targetAngle = 0f;
 		switch (this._currentDriftAngleStatus)
 		{
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY:
 			// On a straight, a wheel angle of ±90 maps to the full clamp angle, inverted.
-			num = -this.SteeringWheelAngle / 90f * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
+			targetAngle = -this.SteeringWheelAngle / 90f * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
 			break;
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.LEFT:
 			// In corners the helper shifts the neutral wheel position, so the full clamp angle is
 			// reached with less wheel turn.
-			num = (-this.SteeringWheelAngle + GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) / (90f - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
+			targetAngle = (-this.SteeringWheelAngle + GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) / (90f - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
 			break;
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.RIGHT:
-			num = (-this.SteeringWheelAngle - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) / (90f - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
+			targetAngle = (-this.SteeringWheelAngle - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) / (90f - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
 			break;
 		}
 		// In corners the steering target is pulled partway toward the desired angle by the
 		// magnetism factor.
 		if (this._currentDriftAngleStatus != DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY && this._desiredAngle != 0f)
 		{
-			num = Mathf.Lerp(num, this._desiredAngle, GameplayTuning.Instance.DRIFT_DESIRED_ANGLE_MAGNETISM);
+			targetAngle = Mathf.Lerp(targetAngle, this._desiredAngle, GameplayTuning.Instance.DRIFT_DESIRED_ANGLE_MAGNETISM);
 		}
 		// Turn speed is proportional to the remaining gap, so the approach slows as the angle
 		// closes in.
-		float num2 = Mathf.Abs((this.DriftAngle - num) * GameplayTuning.Instance.DRIFT_STEER_SENSITIVITY * this._weightSensitivityMult);
-		if (TouchController.Instance.CurrentlyTouching && num != 0f)
+		float steerSpeed = Mathf.Abs((this.DriftAngle - targetAngle) * GameplayTuning.Instance.DRIFT_STEER_SENSITIVITY * this._weightSensitivityMult);
+		if (TouchController.Instance.CurrentlyTouching && targetAngle != 0f)
 		{
-			float num3 = 1f + GameplayTuning.Instance.DRIFT_CAR_ANGLE_HELPER;
-			float num4 = 1f - GameplayTuning.Instance.DRIFT_CAR_ANGLE_HELPER;
-			float num5 = num4;
+			float fastMultiplier = 1f + GameplayTuning.Instance.DRIFT_CAR_ANGLE_HELPER;
+			float slowMultiplier = 1f - GameplayTuning.Instance.DRIFT_CAR_ANGLE_HELPER;
+			float rateMultiplier = slowMultiplier;
 			if (this._currentDriftAngleStatus != DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY)
 			{
-				num5 = 1f;
+				rateMultiplier = 1f;
 			}
 			// Moving away from the desired angle turns faster by the helper; on straights the base
 			// rate is slower by the same helper.
-			if ((this._driftAngle < num && this._driftAngle < this._desiredAngle) || (this._driftAngle > num && this._driftAngle > this._desiredAngle))
+			if ((this._driftAngle < targetAngle && this._driftAngle < this._desiredAngle) || (this._driftAngle > targetAngle && this._driftAngle > this._desiredAngle))
 			{
-				num5 = num3;
+				rateMultiplier = fastMultiplier;
 			}
-			if (this.DriftAngle < num)
+			if (this.DriftAngle < targetAngle)
 			{
-				this.DriftAngle += num2 * Time.deltaTime * num5;
+				this.DriftAngle += steerSpeed * Time.deltaTime * rateMultiplier;
 			}
-			else if (this.DriftAngle > num)
+			else if (this.DriftAngle > targetAngle)
 			{
-				this.DriftAngle -= num2 * Time.deltaTime * num5;
+				this.DriftAngle -= steerSpeed * Time.deltaTime * rateMultiplier;
 			}
 		}
 		else
@@ -1141,9 +1141,9 @@ public class DriftAiDriver : AiDriver
 				// toward the line; farther out aims steeper but eases slower.
 				if (this._absXOffset > 0.8f)
 				{
-					float num6 = (1f - Mathf.Clamp01(this._absXOffset / this.MaxOffset)) * 0.5f + 0.5f;
-					float num7 = -this._xOffsetDirection * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE * 0.5f * (this._absXOffset / this.MaxOffset);
-					this.DriftAngle = Mathf.Lerp(this.DriftAngle, num7, Time.deltaTime * num6 * 3f);
+					float returnRate = (1f - Mathf.Clamp01(this._absXOffset / this.MaxOffset)) * 0.5f + 0.5f;
+					float returnAngle = -this._xOffsetDirection * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE * 0.5f * (this._absXOffset / this.MaxOffset);
+					this.DriftAngle = Mathf.Lerp(this.DriftAngle, returnAngle, Time.deltaTime * returnRate * 3f);
 				}
 				else
 				{
