@@ -1169,29 +1169,29 @@ public class DriftAiDriver : AiDriver
 
 	private void ClampAngles()
 	{
-		float num = 1f;
-		float num2 = (!this._onRamp) ? GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET : GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET_RAMP;
+		float edgeMargin = 1f;
+		float offsetLimit = (!this._onRamp) ? GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET : GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET_RAMP;
 		// The last metre before the edge narrows the allowed angle linearly, so at the edge the
 		// car can no longer angle outward.
-		float num3 = num2 - num;
-		float num4 = GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
+		float narrowingStart = offsetLimit - edgeMargin;
+		float fullClampAngle = GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
 		switch (this._currentDriftAngleStatus)
 		{
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY:
-			if (this.XOffset < -num3)
+			if (this.XOffset < -narrowingStart)
 			{
-				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, (1f - (this._absXOffset - num3) / num) * -GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
-				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, num4, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, (1f - (this._absXOffset - narrowingStart) / edgeMargin) * -GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, fullClampAngle, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
 			}
-			else if (this.XOffset > num3)
+			else if (this.XOffset > narrowingStart)
 			{
-				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, -num4, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
-				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, (1f - (this._absXOffset - num3) / num) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, -fullClampAngle, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, (1f - (this._absXOffset - narrowingStart) / edgeMargin) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
 			}
 			else
 			{
-				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, -num4, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
-				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, num4, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, -fullClampAngle, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, fullClampAngle, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
 			}
 			break;
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.LEFT:
