@@ -1221,7 +1221,7 @@ public class DriftAiDriver : AiDriver
 
 	private void UpdateXOffsetLikeACar()
 	{
-		float num2 = 0f;
+		float offsetChange = 0f;
 		switch (this._currentDriftAngleStatus)
 		{
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY:
@@ -1229,33 +1229,33 @@ public class DriftAiDriver : AiDriver
 			{
 				// Sideways speed scales with how far the angle is from target, reaching full speed
 				// at a 15-degree gap.
-				float num3 = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
+				float straightSpeed = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
 				if (this._driftAngle <= this._targetDriftAngle)
 				{
-					num2 -= Time.deltaTime * num3;
+					offsetChange -= Time.deltaTime * straightSpeed;
 				}
 				else
 				{
-					num2 += Time.deltaTime * num3;
+					offsetChange += Time.deltaTime * straightSpeed;
 				}
 			}
 			else if (this._absXOffset > 0.25f)
 			{
 				// With no touch and more than 0.25 off centre, the car drifts further out in the
 				// direction it is angled, at a minimum of a quarter speed.
-				float num4 = (0.25f + 0.75f * Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f)) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
+				float driftOutSpeed = (0.25f + 0.75f * Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f)) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
 				if (this._driftAngle > 0f)
 				{
-					num2 += Time.deltaTime * num4;
+					offsetChange += Time.deltaTime * driftOutSpeed;
 				}
 				else
 				{
-					num2 -= Time.deltaTime * num4;
+					offsetChange -= Time.deltaTime * driftOutSpeed;
 				}
 			}
 			else
 			{
-				num2 = 0f;
+				offsetChange = 0f;
 			}
 			break;
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.LEFT:
@@ -1263,13 +1263,13 @@ public class DriftAiDriver : AiDriver
 			// outside of a left turn.
 			if (this._driftCornerNoInputYet)
 			{
-				num2 += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
+				offsetChange += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
 			}
 			else
 			{
-				float num6 = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
-				float num7 = 1f + GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
-				float num8 = 1f - GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
+				float cornerSpeed = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
+				float fastMultiplier = 1f + GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
+				float slowMultiplier = 1f - GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
 				switch (this._currentDriftState)
 				{
 				case DriftAiDriver.DRIFT_STATE.PERFECT:
@@ -1277,11 +1277,11 @@ public class DriftAiDriver : AiDriver
 					// speed.
 					if (this.XOffset < -0.5f * GameplayTuning.Instance.DRIFT_X_OFFSET_FOR_PERFECT)
 					{
-						num2 += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
+						offsetChange += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
 					}
 					else if (this.XOffset > 0.5f * GameplayTuning.Instance.DRIFT_X_OFFSET_FOR_PERFECT)
 					{
-						num2 += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
+						offsetChange += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
 					}
 					break;
 				case DriftAiDriver.DRIFT_STATE.OVERSTEER_SAFE:
@@ -1290,22 +1290,22 @@ public class DriftAiDriver : AiDriver
 					// slower otherwise, by the helper fraction.
 					if (this.XOffset <= 0f)
 					{
-						num2 -= Time.deltaTime * num6 * num8;
+						offsetChange -= Time.deltaTime * cornerSpeed * slowMultiplier;
 					}
 					else if (this.XOffset > 0f)
 					{
-						num2 -= Time.deltaTime * num6 * num7;
+						offsetChange -= Time.deltaTime * cornerSpeed * fastMultiplier;
 					}
 					break;
 				case DriftAiDriver.DRIFT_STATE.UNDERSTEER:
 				case DriftAiDriver.DRIFT_STATE.UNDERSTEER_SAFE:
 					if (this.XOffset < 0f)
 					{
-						num2 += Time.deltaTime * num6 * num7;
+						offsetChange += Time.deltaTime * cornerSpeed * fastMultiplier;
 					}
 					else if (this.XOffset >= 0f)
 					{
-						num2 += Time.deltaTime * num6 * num8;
+						offsetChange += Time.deltaTime * cornerSpeed * slowMultiplier;
 					}
 					break;
 				}
@@ -1314,45 +1314,45 @@ public class DriftAiDriver : AiDriver
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.RIGHT:
 			if (this._driftCornerNoInputYet)
 			{
-				num2 += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
+				offsetChange += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
 			}
 			else
 			{
-				float num10 = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
-				float num11 = 1f + GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
-				float num12 = 1f - GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
+				float cornerSpeed = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
+				float fastMultiplier = 1f + GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
+				float slowMultiplier = 1f - GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
 				switch (this._currentDriftState)
 				{
 				case DriftAiDriver.DRIFT_STATE.PERFECT:
 					if (this.XOffset < -0.5f * GameplayTuning.Instance.DRIFT_X_OFFSET_FOR_PERFECT)
 					{
-						num2 += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
+						offsetChange += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
 					}
 					else if (this.XOffset > 0.5f * GameplayTuning.Instance.DRIFT_X_OFFSET_FOR_PERFECT)
 					{
-						num2 += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
+						offsetChange += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
 					}
 					break;
 				case DriftAiDriver.DRIFT_STATE.OVERSTEER_SAFE:
 				case DriftAiDriver.DRIFT_STATE.OVERSTEER:
 					if (this.XOffset < 0f)
 					{
-						num2 += Time.deltaTime * num10 * num11;
+						offsetChange += Time.deltaTime * cornerSpeed * fastMultiplier;
 					}
 					else if (this.XOffset >= 0f)
 					{
-						num2 += Time.deltaTime * num10 * num12;
+						offsetChange += Time.deltaTime * cornerSpeed * slowMultiplier;
 					}
 					break;
 				case DriftAiDriver.DRIFT_STATE.UNDERSTEER:
 				case DriftAiDriver.DRIFT_STATE.UNDERSTEER_SAFE:
 					if (this.XOffset <= 0f)
 					{
-						num2 -= Time.deltaTime * num10 * num12;
+						offsetChange -= Time.deltaTime * cornerSpeed * slowMultiplier;
 					}
 					else if (this.XOffset > 0f)
 					{
-						num2 -= Time.deltaTime * num10 * num11;
+						offsetChange -= Time.deltaTime * cornerSpeed * fastMultiplier;
 					}
 					break;
 				}
@@ -1360,7 +1360,7 @@ public class DriftAiDriver : AiDriver
 			break;
 		}
 		// The offset change is smoothed at rate 10 so direction flips don't jerk the car.
-		this._lastOffsetChange = Mathf.Lerp(this._lastOffsetChange, num2, Time.deltaTime * 10f);
+		this._lastOffsetChange = Mathf.Lerp(this._lastOffsetChange, offsetChange, Time.deltaTime * 10f);
 		this.XOffset += this._lastOffsetChange;
 	}
 
