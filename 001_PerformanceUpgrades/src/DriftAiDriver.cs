@@ -1367,10 +1367,10 @@ public class DriftAiDriver : AiDriver
 	private void SetMaxSpeedAndFeedbackTimer()
 	{
 		float maxSpeed_Straightaway = this.MaxSpeed_Straightaway;
-		float num = Mathf.Abs(this._driftAngle);
-		float num2 = 1f - Mathf.Clamp01(num / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE);
+		float absDriftAngle = Mathf.Abs(this._driftAngle);
+		float angleQuality = 1f - Mathf.Clamp01(absDriftAngle / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE);
 		// Offset quality is 1 within 0.5 of the line and falls to 0 at the maximum offset.
-		float num3 = 1f - Mathf.Clamp01((this._absXOffset - 0.5f) / (GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET - 0.5f));
+		float offsetQuality = 1f - Mathf.Clamp01((this._absXOffset - 0.5f) / (GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET - 0.5f));
 		switch (this._currentDriftAngleStatus)
 		{
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY:
@@ -1381,11 +1381,11 @@ public class DriftAiDriver : AiDriver
 		{
 			// Quality averages angle and offset quality; it only updates in corners, so straights
 			// keep the last corner's value.
-			this._currentQuality = (num2 + num3) * 0.5f;
+			this._currentQuality = (angleQuality + offsetQuality) * 0.5f;
 			// Speed scales from the minimum multiplier at quality 0 to the full drift speed at
 			// quality 1.
-			float t3 = this._currentQuality * (1f - GameplayTuning.Instance.DRIFT_MIN_SPEED_MULTIPLIER) + GameplayTuning.Instance.DRIFT_MIN_SPEED_MULTIPLIER;
-			this._currentMaxSpeed = this.MaxSpeed_Drift * t3;
+			float speedMultiplier = this._currentQuality * (1f - GameplayTuning.Instance.DRIFT_MIN_SPEED_MULTIPLIER) + GameplayTuning.Instance.DRIFT_MIN_SPEED_MULTIPLIER;
+			this._currentMaxSpeed = this.MaxSpeed_Drift * speedMultiplier;
 			break;
 		}
 		}
