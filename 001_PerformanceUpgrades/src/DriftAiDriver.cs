@@ -1546,8 +1546,8 @@ public class DriftAiDriver : AiDriver
 				// Top speed rises with torque and approaches the base speed asymptotically.
 				// Example: torque equal to the tuning torque gives about 63% of the base speed.
 				// Cached; a zero result would be recomputed.
-				float num = Mathf.Exp(-this._carEngine.CarTorque.MaxTorqueInFtLb / GameplayTuning.Instance.DRIFT_TORQUE_FOR_BASE_SPEED);
-				this._maxSpeedStraightaway = (1f - num) * GameplayTuning.Instance.DRIFT_BASE_SPEED;
+				float torqueFalloff = Mathf.Exp(-this._carEngine.CarTorque.MaxTorqueInFtLb / GameplayTuning.Instance.DRIFT_TORQUE_FOR_BASE_SPEED);
+				this._maxSpeedStraightaway = (1f - torqueFalloff) * GameplayTuning.Instance.DRIFT_BASE_SPEED;
 				EB.Debug.Log(string.Concat(new object[]
 				{
 					base.name,
