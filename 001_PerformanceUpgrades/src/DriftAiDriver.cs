@@ -1582,12 +1582,12 @@ public class DriftAiDriver : AiDriver
 		this._driftPivot.localPosition = new Vector3(0f, this._driftPivot.localPosition.y, this._driftPivot.localPosition.z);
 		if (this._spinOutTimer < GameplayTuning.Instance.DRIFT_SPIN_OUT_DURATION)
 		{
-			float num = EZAnimation.sinusOut(this._spinOutTimer, 0f, 1f, GameplayTuning.Instance.DRIFT_SPIN_OUT_DURATION);
-			this._currentMaxSpeed = Mathf.Lerp(this._startingSpinOutSpeed, (this.MaxSpeed_Straightaway + GameplayTuning.Instance.DRIFT_BASE_SPEED_INCREASE) * GameplayTuning.Instance.DRIFT_SPEED_AT_END_OF_SPIN_OUT, num);
+			float spinProgress = EZAnimation.sinusOut(this._spinOutTimer, 0f, 1f, GameplayTuning.Instance.DRIFT_SPIN_OUT_DURATION);
+			this._currentMaxSpeed = Mathf.Lerp(this._startingSpinOutSpeed, (this.MaxSpeed_Straightaway + GameplayTuning.Instance.DRIFT_BASE_SPEED_INCREASE) * GameplayTuning.Instance.DRIFT_SPEED_AT_END_OF_SPIN_OUT, spinProgress);
 			// The car turns one full turn in the spin direction and ends aligned with the target
 			// angle, easing out with a sine curve.
-			this.DriftAngle = Mathf.Lerp(this._startingSpinOutDirection, (float)this._spinOutDirection * 360f + this.TargetDriftAngle, num);
-			this._spinOutWheelAngle = Mathf.Lerp(this._startingSpinOutWheelAngle, 0f, num);
+			this.DriftAngle = Mathf.Lerp(this._startingSpinOutDirection, (float)this._spinOutDirection * 360f + this.TargetDriftAngle, spinProgress);
+			this._spinOutWheelAngle = Mathf.Lerp(this._startingSpinOutWheelAngle, 0f, spinProgress);
 		}
 		else
 		{
