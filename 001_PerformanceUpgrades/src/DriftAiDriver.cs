@@ -453,8 +453,8 @@ public class DriftAiDriver : AiDriver
 					}
 					// Front weight share is mapped to 0..1 between the two tuning points, then
 					// sensitivity is interpolated between its min and max.
-					float t = Mathf.Clamp01((this._carEngine.CarWeight.FrontWeightDistribution - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX) / (GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX));
-					this._weightSensitivityMult = GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX + t * (GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX);
+					float weightFactor = Mathf.Clamp01((this._carEngine.CarWeight.FrontWeightDistribution - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX) / (GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX));
+					this._weightSensitivityMult = GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX + weightFactor * (GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX);
 					EB.Debug.Log(string.Concat(new object[]
 					{
 						base.name,
