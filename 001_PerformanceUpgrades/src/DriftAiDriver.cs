@@ -453,8 +453,8 @@ public class DriftAiDriver : AiDriver
 					}
 					// Front weight share is mapped to 0..1 between the two tuning points, then
 					// sensitivity is interpolated between its min and max.
-					float t = Mathf.Clamp01((this._carEngine.CarWeight.FrontWeightDistribution - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX) / (GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX));
-					this._weightSensitivityMult = GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX + t * (GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX);
+					float weightFactor = Mathf.Clamp01((this._carEngine.CarWeight.FrontWeightDistribution - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX) / (GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_DIST_FOR_MAX));
+					this._weightSensitivityMult = GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX + weightFactor * (GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MIN - GameplayTuning.Instance.DRIFT_WEIGHT_SENSITIVITY_MULTIPLIER_MAX);
 					EB.Debug.Log(string.Concat(new object[]
 					{
 						base.name,
@@ -611,11 +611,11 @@ public class DriftAiDriver : AiDriver
 			this.UpdatePlayerDriftLikeACar();
 		}
 		float engineSpeed = this._carEngine.EngineSpeed;
-		float num = engineSpeed * Time.deltaTime;
+		float frameDistance = engineSpeed * Time.deltaTime;
 		// Nitrous raises the speed cap by 30 km/h.
-		float d = (!this._carEngine.CarNOS.UsingNOS) ? this._currentMaxSpeed : (this._currentMaxSpeed + 30f);
+		float speedCap = (!this._carEngine.CarNOS.UsingNOS) ? this._currentMaxSpeed : (this._currentMaxSpeed + 30f);
 		// Engine speed is in m/s; times 3.6 gives km/h for comparison with the cap.
-		if (engineSpeed * 3.6f > d)
+		if (engineSpeed * 3.6f > speedCap)
 		{
 			this._carEngine.Brake(this.BrakeAmount, CarEngine.BRAKE_TYPE.ALL, true);
 		}
@@ -623,28 +623,28 @@ public class DriftAiDriver : AiDriver
 		{
 			this._carEngine.Brake(0f, CarEngine.BRAKE_TYPE.ALL, true);
 		}
-		float num2 = 0f;
+		float travelled = 0f;
 		if (!RaceManager.Instance.RaceNotStarted && this._aiSpline.SplineLength > 0f)
 		{
 			// Ranked races ignore the traction modifier so the car advances by raw engine
 			// distance.
-			float num3 = num * ((!this._useRankedRaceDriverSpeed) ? this._carEngine.SimulateTractionModifier : 1f);
-			if (num3 > 0f)
+			float tractionDistance = frameDistance * ((!this._useRankedRaceDriverSpeed) ? this._carEngine.SimulateTractionModifier : 1f);
+			if (tractionDistance > 0f)
 			{
 				// One correction pass: spline time is not linear in distance, so the first guess
 				// is rescaled by how far it actually moved. Example: asked for 2 m, guess lands 4
 				// m away, so the step is halved.
-				float num4 = this._aiSpline.DistanceToTime(num3);
-				float num5 = this._currentSplineTime + num4;
-				Vector3 position2 = base.transform.position;
-				Vector3 position3 = this._aiSpline.GetPosition(num5);
-				num2 = (position3 - position2).magnitude;
-				float d2 = num2 / num3;
-				num5 = this._currentSplineTime + num4 / d2;
-				position3 = this._aiSpline.GetPosition(num5);
-				num2 = (position3 - position2).magnitude;
-				this._cumulativeDistance += num2;
-				this._currentSplineTime = num5;
+				float timeStep = this._aiSpline.DistanceToTime(tractionDistance);
+				float nextSplineTime = this._currentSplineTime + timeStep;
+				Vector3 currentPosition = base.transform.position;
+				Vector3 nextPosition = this._aiSpline.GetPosition(nextSplineTime);
+				travelled = (nextPosition - currentPosition).magnitude;
+				float overshootRatio = travelled / tractionDistance;
+				nextSplineTime = this._currentSplineTime + timeStep / overshootRatio;
+				nextPosition = this._aiSpline.GetPosition(nextSplineTime);
+				travelled = (nextPosition - currentPosition).magnitude;
+				this._cumulativeDistance += travelled;
+				this._currentSplineTime = nextSplineTime;
 			}
 			this._actualSplineTime = this._currentSplineTime;
 		}
@@ -663,16 +663,16 @@ public class DriftAiDriver : AiDriver
 			// sampled.
 			return;
 		}
-		Vector3 position4 = this._aiSpline.GetPosition(this._currentSplineTime);
+		Vector3 splinePosition = this._aiSpline.GetPosition(this._currentSplineTime);
 		Vector3 forward = this._aiSpline.GetForward(this._currentSplineTime);
 		if (this._driftCarPositioningState == DriftAiDriver.DriftCarPositioningState.SUSPENSION_UPDATING)
 		{
 			// Only records the height difference between the body and the spline; the car is not
 			// moved on this frame.
-			this._suspensionOffset = new Vector3(0f, base.transform.position.y - position4.y, 0f);
+			this._suspensionOffset = new Vector3(0f, base.transform.position.y - splinePosition.y, 0f);
 			return;
 		}
-		base.transform.position = position4;
+		base.transform.position = splinePosition;
 		// Eases the heading toward the spline forward at rate 8 per second instead of snapping, so
 		// corners don't jerk the body.
 		base.transform.forward = Vector3.Lerp(base.transform.forward, forward, Time.deltaTime * 8f);
@@ -686,8 +686,7 @@ public class DriftAiDriver : AiDriver
 		this._driftPivot.localRotation = Quaternion.Euler(0f, this._driftAngle, 0f);
 		// Body roll follows the drift angle: half the clamp angle gives a roll of 1, limited by
 		// the car's upgraded roll limit either way.
-		float num6 = Mathf.Clamp(2f * this._driftAngle / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, -this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle, this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle);
-		this._carEngine.RollExaggerationAmount = num6;
+		this._carEngine.RollExaggerationAmount = Mathf.Clamp(2f * this._driftAngle / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, -this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle, this._carEngine.CarWeight.UpgradedMaxRollWeightShiftAngle);
 		// Front wheels counter-steer to three quarters of the drift angle, eased at rate 4 so they
 		// don't flick.
 		float angle = Mathf.Lerp(this._lastWheelAngle, -this._driftAngle * 0.75f, Time.deltaTime * 4f);
@@ -703,7 +702,7 @@ public class DriftAiDriver : AiDriver
 			this._driftCarPositioningState = DriftAiDriver.DriftCarPositioningState.ANCHOR_UPDATED;
 		}
 		this.UpdateDriftAudio();
-		this._actualSplineTimePosition = position4;
+		this._actualSplineTimePosition = splinePosition;
 		this._actualSplineTimeForward = forward;
 		this._lastPosition = base.transform.position;
 	}
@@ -731,21 +730,21 @@ public class DriftAiDriver : AiDriver
 		}
 		if (!RaceManager.Instance.RaceNotStarted)
 		{
-			float num = 0f;
+			float frameDistance = 0f;
 			if ((RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.PVP || RaceManager.Instance.RaceData.RaceCategory == RaceDB.RACE_CATEGORY.CREW_BATTLE) && this._data != null)
 			{
 				// While the recorded run's curve still has keys, the target follows it directly;
 				// after the last key it keeps the last derived rate.
 				if (this._playerController.TotalRaceTimeFromUpdate < this._rankedRaceAnimationCurve.keys[this._rankedRaceAnimationCurve.keys.Length - 1].time)
 				{
-					float num2 = this._rankedRaceAnimationCurve.Evaluate(this._playerController.TotalRaceTimeFromUpdate);
+					float curveTargetTime = this._rankedRaceAnimationCurve.Evaluate(this._playerController.TotalRaceTimeFromUpdate);
 					// Half a car length in spline time is added so the target is measured at the
 					// car's centre rather than its nose.
-					num2 += this._halfCarOffset;
+					curveTargetTime += this._halfCarOffset;
 					// The rate is kept so that, past the curve's end, the pacer continues at its
 					// final speed.
-					this._splineTimeIncrementPerSecond = (num2 - this._currentTargetTime) / Time.deltaTime;
-					this._currentTargetTime = num2;
+					this._splineTimeIncrementPerSecond = (curveTargetTime - this._currentTargetTime) / Time.deltaTime;
+					this._currentTargetTime = curveTargetTime;
 				}
 				else
 				{
@@ -762,22 +761,22 @@ public class DriftAiDriver : AiDriver
 			{
 				// Without a recorded run the pacer moves at main lane length over the target time.
 				// Example: 3000 m in 150 s gives 20 m/s.
-				num = this._targetAverageSpeed * Time.deltaTime;
-				if (num > 0f)
+				frameDistance = this._targetAverageSpeed * Time.deltaTime;
+				if (frameDistance > 0f)
 				{
-					float num3 = this._aiSpline.DistanceToTime(num);
-					float num4 = this._currentTargetTime + num3;
-					Vector3 position = this._aiSpline.GetPosition(this._currentTargetTime);
-					Vector3 position2 = this._aiSpline.GetPosition(num4);
-					float magnitude = (position2 - position).magnitude;
-					float d = magnitude / num;
-					num4 = this._currentTargetTime + num3 / d;
+					float timeStep = this._aiSpline.DistanceToTime(frameDistance);
+					float nextTargetTime = this._currentTargetTime + timeStep;
+					Vector3 currentPosition = this._aiSpline.GetPosition(this._currentTargetTime);
+					Vector3 nextPosition = this._aiSpline.GetPosition(nextTargetTime);
+					float travelled = (nextPosition - currentPosition).magnitude;
+					float overshootRatio = travelled / frameDistance;
+					nextTargetTime = this._currentTargetTime + timeStep / overshootRatio;
 					// Clamped so the target never leaves the 0 to 1 spline range.
-					this._currentTargetTime = Mathf.Clamp01(num4);
+					this._currentTargetTime = Mathf.Clamp01(nextTargetTime);
 					this._currentTargetPosition = this._aiSpline.GetPosition(this._currentTargetTime);
 					this._currentTargetForward = this._aiSpline.GetForward(this._currentTargetTime);
 				}
-				this._targetCumulativeDistance += num;
+				this._targetCumulativeDistance += frameDistance;
 			}
 			if (this._currentTargetTime > RaceManager.Instance.FinishSplineTime && !this._opponentHasFinished)
 			{
@@ -814,13 +813,13 @@ public class DriftAiDriver : AiDriver
 		{
 			return;
 		}
-		float b = 1f;
+		float skidVolume = 1f;
 		if (this._isAI)
 		{
-			float magnitude = (base.transform.position - RaceManager.Instance.CameraManager.transform.position).magnitude;
+			float cameraDistance = (base.transform.position - RaceManager.Instance.CameraManager.transform.position).magnitude;
 			// AI skid volume is full within 10 m of the camera and fades linearly to silent at 100
 			// m. Example: 55 m gives 0.5.
-			b = Mathf.Clamp01(1f - (magnitude - this.distanceForMaximumAIDriftVolume) / (this.distanceForMinimumAIDriftVolume - this.distanceForMaximumAIDriftVolume));
+			skidVolume = Mathf.Clamp01(1f - (cameraDistance - this.distanceForMaximumAIDriftVolume) / (this.distanceForMinimumAIDriftVolume - this.distanceForMaximumAIDriftVolume));
 		}
 		switch (this._currentDriftAngleStatus)
 		{
@@ -828,10 +827,10 @@ public class DriftAiDriver : AiDriver
 			switch (this._currentDriftState)
 			{
 			case DriftAiDriver.DRIFT_STATE.PERFECT:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftPerfect, b, true);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftPerfect, skidVolume, true);
 				break;
 			case DriftAiDriver.DRIFT_STATE.CROOKED:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBad, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBad, skidVolume, false);
 				break;
 			}
 			break;
@@ -840,16 +839,16 @@ public class DriftAiDriver : AiDriver
 			switch (this._currentDriftState)
 			{
 			case DriftAiDriver.DRIFT_STATE.PERFECT:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftPerfect, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftPerfect, skidVolume, false);
 				break;
 			case DriftAiDriver.DRIFT_STATE.OVERSTEER_SAFE:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftGood, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftGood, skidVolume, false);
 				break;
 			case DriftAiDriver.DRIFT_STATE.OVERSTEER:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBad, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBad, skidVolume, false);
 				break;
 			case DriftAiDriver.DRIFT_STATE.UNDERSTEER_SAFE:
-				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBarely, b, false);
+				this._carEngine.CarAudio.SetDriftSkidType(CarAudio.LoopingAudioType.kDriftBarely, skidVolume, false);
 				break;
 			case DriftAiDriver.DRIFT_STATE.UNDERSTEER:
 				// A spin-out only triggers once the player has touched during both the approach
@@ -897,17 +896,17 @@ public class DriftAiDriver : AiDriver
 		{
 			this._carEngine.CarGear.Gear = 1;
 		}
-		float num = this._carEngine.PerfectShiftRPM;
+		float shiftRpm = this._carEngine.PerfectShiftRPM;
 		// Cars without a perfect shift RPM fall back to the red-zone RPM.
-		if (num == 0f)
+		if (shiftRpm == 0f)
 		{
-			num = (float)this._carEngine.RPMRedZone;
+			shiftRpm = this._carEngine.RPMRedZone;
 		}
 		// Shifts down only when both the target and actual drift angles exceed the threshold, so a
 		// brief twitch does not drop a gear.
 		if (Mathf.Abs(this._targetDriftAngle) > Tuning.Instance.ShiftDownDriftAngleThreshold && Mathf.Abs(this._driftAngle) > Tuning.Instance.ShiftDownDriftAngleThreshold)
 		{
-			if (this._carEngine.RPM < Tuning.Instance.ShiftDownPerfectShiftRpmPercThreshold * num)
+			if (this._carEngine.RPM < Tuning.Instance.ShiftDownPerfectShiftRpmPercThreshold * shiftRpm)
 			{
 				this._carEngine.ShiftDown();
 			}
@@ -921,26 +920,26 @@ public class DriftAiDriver : AiDriver
 				switch (this._difficulty)
 				{
 				case UserSettings.DIFFICULTY.NOVICE:
-					if ((float)this._carEngine.RPM >= num - Tuning.Instance.DifficultyNoviceShiftRPM)
+					if (this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyNoviceShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.EASY:
-					if ((float)this._carEngine.RPM >= num - Tuning.Instance.DifficultyEasyShiftRPM)
+					if (this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyEasyShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.MEDIUM:
-					if ((float)this._carEngine.RPM >= num - Tuning.Instance.DifficultyMediumShiftRPM)
+					if (this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyMediumShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
 					break;
 				case UserSettings.DIFFICULTY.HARD:
 				case UserSettings.DIFFICULTY.EXPERT:
-					if ((float)this._carEngine.RPM >= num - Tuning.Instance.DifficultyHardShiftRPM)
+					if (this._carEngine.RPM >= shiftRpm - Tuning.Instance.DifficultyHardShiftRPM)
 					{
 						this._carEngine.ShiftUp();
 					}
@@ -948,14 +947,14 @@ public class DriftAiDriver : AiDriver
 				}
 				break;
 			case RaceDB.RACE_TYPE.STREET:
-				if ((float)this._carEngine.RPM >= num)
+				if (this._carEngine.RPM >= shiftRpm)
 				{
 					this._carEngine.ShiftUp();
 				}
 				break;
 			}
 		}
-		else if ((float)this._carEngine.RPM >= num)
+		else if (this._carEngine.RPM >= shiftRpm)
 		{
 			this._carEngine.ShiftUp();
 		}
@@ -967,8 +966,7 @@ public class DriftAiDriver : AiDriver
 		{
 			// Brake strength grows with the overshoot: 0.5 at the cap, plus 0.05 per km/h above
 			// it, so 10 km/h over gives 1.0.
-			float num = (this._carEngine.EngineSpeed * 3.6f - this._currentMaxSpeed) / 10f * 0.5f + 0.5f;
-			return num;
+			return (this._carEngine.EngineSpeed * 3.6f - this._currentMaxSpeed) / 10f * 0.5f + 0.5f;
 		}
 	}
 
@@ -1085,53 +1083,53 @@ public class DriftAiDriver : AiDriver
 			}
 			break;
 		}
-		float num = 0f;
+		float targetAngle = 0f;
 		switch (this._currentDriftAngleStatus)
 		{
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY:
 			// On a straight, a wheel angle of ±90 maps to the full clamp angle, inverted.
-			num = -this.SteeringWheelAngle / 90f * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
+			targetAngle = -this.SteeringWheelAngle / 90f * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
 			break;
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.LEFT:
 			// In corners the helper shifts the neutral wheel position, so the full clamp angle is
 			// reached with less wheel turn.
-			num = (-this.SteeringWheelAngle + GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) / (90f - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
+			targetAngle = (-this.SteeringWheelAngle + GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) / (90f - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
 			break;
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.RIGHT:
-			num = (-this.SteeringWheelAngle - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) / (90f - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
+			targetAngle = (-this.SteeringWheelAngle - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) / (90f - GameplayTuning.Instance.DRIFT_APPROACH_ANGLE_HELPER) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
 			break;
 		}
 		// In corners the steering target is pulled partway toward the desired angle by the
 		// magnetism factor.
 		if (this._currentDriftAngleStatus != DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY && this._desiredAngle != 0f)
 		{
-			num = Mathf.Lerp(num, this._desiredAngle, GameplayTuning.Instance.DRIFT_DESIRED_ANGLE_MAGNETISM);
+			targetAngle = Mathf.Lerp(targetAngle, this._desiredAngle, GameplayTuning.Instance.DRIFT_DESIRED_ANGLE_MAGNETISM);
 		}
 		// Turn speed is proportional to the remaining gap, so the approach slows as the angle
 		// closes in.
-		float num2 = Mathf.Abs((this.DriftAngle - num) * GameplayTuning.Instance.DRIFT_STEER_SENSITIVITY * this._weightSensitivityMult);
-		if (TouchController.Instance.CurrentlyTouching && num != 0f)
+		float steerSpeed = Mathf.Abs((this.DriftAngle - targetAngle) * GameplayTuning.Instance.DRIFT_STEER_SENSITIVITY * this._weightSensitivityMult);
+		if (TouchController.Instance.CurrentlyTouching && targetAngle != 0f)
 		{
-			float num3 = 1f + GameplayTuning.Instance.DRIFT_CAR_ANGLE_HELPER;
-			float num4 = 1f - GameplayTuning.Instance.DRIFT_CAR_ANGLE_HELPER;
-			float num5 = num4;
+			float fastMultiplier = 1f + GameplayTuning.Instance.DRIFT_CAR_ANGLE_HELPER;
+			float slowMultiplier = 1f - GameplayTuning.Instance.DRIFT_CAR_ANGLE_HELPER;
+			float rateMultiplier = slowMultiplier;
 			if (this._currentDriftAngleStatus != DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY)
 			{
-				num5 = 1f;
+				rateMultiplier = 1f;
 			}
 			// Moving away from the desired angle turns faster by the helper; on straights the base
 			// rate is slower by the same helper.
-			if ((this._driftAngle < num && this._driftAngle < this._desiredAngle) || (this._driftAngle > num && this._driftAngle > this._desiredAngle))
+			if ((this._driftAngle < targetAngle && this._driftAngle < this._desiredAngle) || (this._driftAngle > targetAngle && this._driftAngle > this._desiredAngle))
 			{
-				num5 = num3;
+				rateMultiplier = fastMultiplier;
 			}
-			if (this.DriftAngle < num)
+			if (this.DriftAngle < targetAngle)
 			{
-				this.DriftAngle += num2 * Time.deltaTime * num5;
+				this.DriftAngle += steerSpeed * Time.deltaTime * rateMultiplier;
 			}
-			else if (this.DriftAngle > num)
+			else if (this.DriftAngle > targetAngle)
 			{
-				this.DriftAngle -= num2 * Time.deltaTime * num5;
+				this.DriftAngle -= steerSpeed * Time.deltaTime * rateMultiplier;
 			}
 		}
 		else
@@ -1143,9 +1141,9 @@ public class DriftAiDriver : AiDriver
 				// toward the line; farther out aims steeper but eases slower.
 				if (this._absXOffset > 0.8f)
 				{
-					float num6 = (1f - Mathf.Clamp01(this._absXOffset / this.MaxOffset)) * 0.5f + 0.5f;
-					float num7 = -this._xOffsetDirection * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE * 0.5f * (this._absXOffset / this.MaxOffset);
-					this.DriftAngle = Mathf.Lerp(this.DriftAngle, num7, Time.deltaTime * num6 * 3f);
+					float returnRate = (1f - Mathf.Clamp01(this._absXOffset / this.MaxOffset)) * 0.5f + 0.5f;
+					float returnAngle = -this._xOffsetDirection * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE * 0.5f * (this._absXOffset / this.MaxOffset);
+					this.DriftAngle = Mathf.Lerp(this.DriftAngle, returnAngle, Time.deltaTime * returnRate * 3f);
 				}
 				else
 				{
@@ -1171,29 +1169,29 @@ public class DriftAiDriver : AiDriver
 
 	private void ClampAngles()
 	{
-		float num = 1f;
-		float num2 = (!this._onRamp) ? GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET : GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET_RAMP;
+		float edgeMargin = 1f;
+		float offsetLimit = (!this._onRamp) ? GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET : GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET_RAMP;
 		// The last metre before the edge narrows the allowed angle linearly, so at the edge the
 		// car can no longer angle outward.
-		float num3 = num2 - num;
-		float num4 = GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
+		float narrowingStart = offsetLimit - edgeMargin;
+		float fullClampAngle = GameplayTuning.Instance.DRIFT_CLAMP_ANGLE;
 		switch (this._currentDriftAngleStatus)
 		{
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY:
-			if (this.XOffset < -num3)
+			if (this.XOffset < -narrowingStart)
 			{
-				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, (1f - (this._absXOffset - num3) / num) * -GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
-				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, num4, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, (1f - (this._absXOffset - narrowingStart) / edgeMargin) * -GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, fullClampAngle, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
 			}
-			else if (this.XOffset > num3)
+			else if (this.XOffset > narrowingStart)
 			{
-				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, -num4, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
-				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, (1f - (this._absXOffset - num3) / num) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, -fullClampAngle, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, (1f - (this._absXOffset - narrowingStart) / edgeMargin) * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
 			}
 			else
 			{
-				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, -num4, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
-				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, num4, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetLeftClampAngle = Mathf.Lerp(this._targetLeftClampAngle, -fullClampAngle, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
+				this._targetRightClampAngle = Mathf.Lerp(this._targetRightClampAngle, fullClampAngle, Time.deltaTime * GameplayTuning.Instance.DRIFT_CLAMP_ANGLE_SPEED);
 			}
 			break;
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.LEFT:
@@ -1223,7 +1221,7 @@ public class DriftAiDriver : AiDriver
 
 	private void UpdateXOffsetLikeACar()
 	{
-		float num2 = 0f;
+		float offsetChange = 0f;
 		switch (this._currentDriftAngleStatus)
 		{
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY:
@@ -1231,33 +1229,33 @@ public class DriftAiDriver : AiDriver
 			{
 				// Sideways speed scales with how far the angle is from target, reaching full speed
 				// at a 15-degree gap.
-				float num3 = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
+				float straightSpeed = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
 				if (this._driftAngle <= this._targetDriftAngle)
 				{
-					num2 -= Time.deltaTime * num3;
+					offsetChange -= Time.deltaTime * straightSpeed;
 				}
 				else
 				{
-					num2 += Time.deltaTime * num3;
+					offsetChange += Time.deltaTime * straightSpeed;
 				}
 			}
 			else if (this._absXOffset > 0.25f)
 			{
 				// With no touch and more than 0.25 off centre, the car drifts further out in the
 				// direction it is angled, at a minimum of a quarter speed.
-				float num4 = (0.25f + 0.75f * Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f)) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
+				float driftOutSpeed = (0.25f + 0.75f * Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f)) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED_STRAIGHTAWAY;
 				if (this._driftAngle > 0f)
 				{
-					num2 += Time.deltaTime * num4;
+					offsetChange += Time.deltaTime * driftOutSpeed;
 				}
 				else
 				{
-					num2 -= Time.deltaTime * num4;
+					offsetChange -= Time.deltaTime * driftOutSpeed;
 				}
 			}
 			else
 			{
-				num2 = 0f;
+				offsetChange = 0f;
 			}
 			break;
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.LEFT:
@@ -1265,13 +1263,13 @@ public class DriftAiDriver : AiDriver
 			// outside of a left turn.
 			if (this._driftCornerNoInputYet)
 			{
-				num2 += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
+				offsetChange += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
 			}
 			else
 			{
-				float num6 = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
-				float num7 = 1f + GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
-				float num8 = 1f - GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
+				float cornerSpeed = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
+				float fastMultiplier = 1f + GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
+				float slowMultiplier = 1f - GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
 				switch (this._currentDriftState)
 				{
 				case DriftAiDriver.DRIFT_STATE.PERFECT:
@@ -1279,11 +1277,11 @@ public class DriftAiDriver : AiDriver
 					// speed.
 					if (this.XOffset < -0.5f * GameplayTuning.Instance.DRIFT_X_OFFSET_FOR_PERFECT)
 					{
-						num2 += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
+						offsetChange += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
 					}
 					else if (this.XOffset > 0.5f * GameplayTuning.Instance.DRIFT_X_OFFSET_FOR_PERFECT)
 					{
-						num2 += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
+						offsetChange += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
 					}
 					break;
 				case DriftAiDriver.DRIFT_STATE.OVERSTEER_SAFE:
@@ -1292,22 +1290,22 @@ public class DriftAiDriver : AiDriver
 					// slower otherwise, by the helper fraction.
 					if (this.XOffset <= 0f)
 					{
-						num2 -= Time.deltaTime * num6 * num8;
+						offsetChange -= Time.deltaTime * cornerSpeed * slowMultiplier;
 					}
 					else if (this.XOffset > 0f)
 					{
-						num2 -= Time.deltaTime * num6 * num7;
+						offsetChange -= Time.deltaTime * cornerSpeed * fastMultiplier;
 					}
 					break;
 				case DriftAiDriver.DRIFT_STATE.UNDERSTEER:
 				case DriftAiDriver.DRIFT_STATE.UNDERSTEER_SAFE:
 					if (this.XOffset < 0f)
 					{
-						num2 += Time.deltaTime * num6 * num7;
+						offsetChange += Time.deltaTime * cornerSpeed * fastMultiplier;
 					}
 					else if (this.XOffset >= 0f)
 					{
-						num2 += Time.deltaTime * num6 * num8;
+						offsetChange += Time.deltaTime * cornerSpeed * slowMultiplier;
 					}
 					break;
 				}
@@ -1316,45 +1314,45 @@ public class DriftAiDriver : AiDriver
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.RIGHT:
 			if (this._driftCornerNoInputYet)
 			{
-				num2 += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
+				offsetChange += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
 			}
 			else
 			{
-				float num10 = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
-				float num11 = 1f + GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
-				float num12 = 1f - GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
+				float cornerSpeed = Mathf.Clamp01(Mathf.Abs(this._driftAngle - this._targetDriftAngle) / 15f) * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED;
+				float fastMultiplier = 1f + GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
+				float slowMultiplier = 1f - GameplayTuning.Instance.DRIFT_X_OFFSET_HELPER;
 				switch (this._currentDriftState)
 				{
 				case DriftAiDriver.DRIFT_STATE.PERFECT:
 					if (this.XOffset < -0.5f * GameplayTuning.Instance.DRIFT_X_OFFSET_FOR_PERFECT)
 					{
-						num2 += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
+						offsetChange += Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
 					}
 					else if (this.XOffset > 0.5f * GameplayTuning.Instance.DRIFT_X_OFFSET_FOR_PERFECT)
 					{
-						num2 += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
+						offsetChange += -Time.deltaTime * GameplayTuning.Instance.DRIFT_X_OFFSET_SPEED * 0.3f;
 					}
 					break;
 				case DriftAiDriver.DRIFT_STATE.OVERSTEER_SAFE:
 				case DriftAiDriver.DRIFT_STATE.OVERSTEER:
 					if (this.XOffset < 0f)
 					{
-						num2 += Time.deltaTime * num10 * num11;
+						offsetChange += Time.deltaTime * cornerSpeed * fastMultiplier;
 					}
 					else if (this.XOffset >= 0f)
 					{
-						num2 += Time.deltaTime * num10 * num12;
+						offsetChange += Time.deltaTime * cornerSpeed * slowMultiplier;
 					}
 					break;
 				case DriftAiDriver.DRIFT_STATE.UNDERSTEER:
 				case DriftAiDriver.DRIFT_STATE.UNDERSTEER_SAFE:
 					if (this.XOffset <= 0f)
 					{
-						num2 -= Time.deltaTime * num10 * num12;
+						offsetChange -= Time.deltaTime * cornerSpeed * slowMultiplier;
 					}
 					else if (this.XOffset > 0f)
 					{
-						num2 -= Time.deltaTime * num10 * num11;
+						offsetChange -= Time.deltaTime * cornerSpeed * fastMultiplier;
 					}
 					break;
 				}
@@ -1362,17 +1360,17 @@ public class DriftAiDriver : AiDriver
 			break;
 		}
 		// The offset change is smoothed at rate 10 so direction flips don't jerk the car.
-		this._lastOffsetChange = Mathf.Lerp(this._lastOffsetChange, num2, Time.deltaTime * 10f);
+		this._lastOffsetChange = Mathf.Lerp(this._lastOffsetChange, offsetChange, Time.deltaTime * 10f);
 		this.XOffset += this._lastOffsetChange;
 	}
 
 	private void SetMaxSpeedAndFeedbackTimer()
 	{
 		float maxSpeed_Straightaway = this.MaxSpeed_Straightaway;
-		float num = Mathf.Abs(this._driftAngle);
-		float num2 = 1f - Mathf.Clamp01(num / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE);
+		float absDriftAngle = Mathf.Abs(this._driftAngle);
+		float angleQuality = 1f - Mathf.Clamp01(absDriftAngle / GameplayTuning.Instance.DRIFT_CLAMP_ANGLE);
 		// Offset quality is 1 within 0.5 of the line and falls to 0 at the maximum offset.
-		float num3 = 1f - Mathf.Clamp01((this._absXOffset - 0.5f) / (GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET - 0.5f));
+		float offsetQuality = 1f - Mathf.Clamp01((this._absXOffset - 0.5f) / (GameplayTuning.Instance.DRIFT_MAXIMUM_X_OFFSET - 0.5f));
 		switch (this._currentDriftAngleStatus)
 		{
 		case DriftAiDriver.DRIFT_ANGLE_STATUS.STRAIGHTAWAY:
@@ -1383,11 +1381,11 @@ public class DriftAiDriver : AiDriver
 		{
 			// Quality averages angle and offset quality; it only updates in corners, so straights
 			// keep the last corner's value.
-			this._currentQuality = (num2 + num3) * 0.5f;
+			this._currentQuality = (angleQuality + offsetQuality) * 0.5f;
 			// Speed scales from the minimum multiplier at quality 0 to the full drift speed at
 			// quality 1.
-			float t3 = this._currentQuality * (1f - GameplayTuning.Instance.DRIFT_MIN_SPEED_MULTIPLIER) + GameplayTuning.Instance.DRIFT_MIN_SPEED_MULTIPLIER;
-			this._currentMaxSpeed = this.MaxSpeed_Drift * t3;
+			float speedMultiplier = this._currentQuality * (1f - GameplayTuning.Instance.DRIFT_MIN_SPEED_MULTIPLIER) + GameplayTuning.Instance.DRIFT_MIN_SPEED_MULTIPLIER;
+			this._currentMaxSpeed = this.MaxSpeed_Drift * speedMultiplier;
 			break;
 		}
 		}
@@ -1548,8 +1546,8 @@ public class DriftAiDriver : AiDriver
 				// Top speed rises with torque and approaches the base speed asymptotically.
 				// Example: torque equal to the tuning torque gives about 63% of the base speed.
 				// Cached; a zero result would be recomputed.
-				float num = Mathf.Exp(-this._carEngine.CarTorque.MaxTorqueInFtLb / GameplayTuning.Instance.DRIFT_TORQUE_FOR_BASE_SPEED);
-				this._maxSpeedStraightaway = (1f - num) * GameplayTuning.Instance.DRIFT_BASE_SPEED;
+				float torqueFalloff = Mathf.Exp(-this._carEngine.CarTorque.MaxTorqueInFtLb / GameplayTuning.Instance.DRIFT_TORQUE_FOR_BASE_SPEED);
+				this._maxSpeedStraightaway = (1f - torqueFalloff) * GameplayTuning.Instance.DRIFT_BASE_SPEED;
 				EB.Debug.Log(string.Concat(new object[]
 				{
 					base.name,
@@ -1584,12 +1582,12 @@ public class DriftAiDriver : AiDriver
 		this._driftPivot.localPosition = new Vector3(0f, this._driftPivot.localPosition.y, this._driftPivot.localPosition.z);
 		if (this._spinOutTimer < GameplayTuning.Instance.DRIFT_SPIN_OUT_DURATION)
 		{
-			float num = EZAnimation.sinusOut(this._spinOutTimer, 0f, 1f, GameplayTuning.Instance.DRIFT_SPIN_OUT_DURATION);
-			this._currentMaxSpeed = Mathf.Lerp(this._startingSpinOutSpeed, (this.MaxSpeed_Straightaway + GameplayTuning.Instance.DRIFT_BASE_SPEED_INCREASE) * GameplayTuning.Instance.DRIFT_SPEED_AT_END_OF_SPIN_OUT, num);
+			float spinProgress = EZAnimation.sinusOut(this._spinOutTimer, 0f, 1f, GameplayTuning.Instance.DRIFT_SPIN_OUT_DURATION);
+			this._currentMaxSpeed = Mathf.Lerp(this._startingSpinOutSpeed, (this.MaxSpeed_Straightaway + GameplayTuning.Instance.DRIFT_BASE_SPEED_INCREASE) * GameplayTuning.Instance.DRIFT_SPEED_AT_END_OF_SPIN_OUT, spinProgress);
 			// The car turns one full turn in the spin direction and ends aligned with the target
 			// angle, easing out with a sine curve.
-			this.DriftAngle = Mathf.Lerp(this._startingSpinOutDirection, (float)this._spinOutDirection * 360f + this.TargetDriftAngle, num);
-			this._spinOutWheelAngle = Mathf.Lerp(this._startingSpinOutWheelAngle, 0f, num);
+			this.DriftAngle = Mathf.Lerp(this._startingSpinOutDirection, (float)this._spinOutDirection * 360f + this.TargetDriftAngle, spinProgress);
+			this._spinOutWheelAngle = Mathf.Lerp(this._startingSpinOutWheelAngle, 0f, spinProgress);
 		}
 		else
 		{
