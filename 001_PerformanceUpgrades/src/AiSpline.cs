@@ -970,13 +970,7 @@ public class AiSpline : MonoBehaviour
             _cubicBezNodes.Add(node);
             counter++;
         }
-        for (int j = 0; j < Lanes.Length; j++)
-        {
-            if (Lanes[j] != null && Lanes[j].Spline != null)
-            {
-                Lanes[j].Spline.sections = new List<CubicBez>();
-            }
-        }
+        RepopulateSplineList();
         CreateSplines();
     }
 
