@@ -52,8 +52,8 @@ public class PlayEngineAudio : MatineeEvent
 
 			EngineAudioSimulator engineAudioSim = engineAudioGO.GetComponent<EngineAudioSimulator>();
 			
-			// Only simulators with _autoPlay off are given a camera and started here, and the
-			// camera is set before Play.
+			// Only simulators with _autoPlay off are given a camera and started here. Its Start has
+			// not run yet, so it is set to play from Start, once it has found the car Play needs.
 			if(engineAudioSim != null && engineAudioSim._autoPlay == false)
 			{
 				Camera cam = track.parentContainer.CurrentStage.GetComponentInChildren<Camera>();
@@ -61,7 +61,7 @@ public class PlayEngineAudio : MatineeEvent
 				{
 					engineAudioSim.SetCamera(cam);
 				}
-				engineAudioSim.Play();
+				engineAudioSim._autoPlay = true;
 			}			
 		}
 	}

@@ -76,5 +76,28 @@ namespace PlayTests
             Assert.Null(model._accelDecelModelFileHeader);
             Assert.All(Render(model, 0.8f), v => Assert.Equal(0f, v));
         }
+
+        [Fact]
+        public void AMatineeEngineAudioEventReplaysItsRevOnThePlayersCar()
+        {
+            Directory.CreateDirectory(Path.Combine(_root, "Prefab_EngineAudio"));
+            System.IO.File.WriteAllText(Path.Combine(_root, "Prefab_EngineAudio", "rev.txt"), "rev : EngineAudioSimulator(_rpmCurve=0:0.2;1:0.9)\n");
+            new GameObject("Tuning").AddComponent<Tuning>();
+            var car = new GameObject("car_0");
+            var engine = car.AddComponent<CarEngine>();
+            var model = car.AddComponent<RevEngineModel>();
+            new GameObject("AnimNode").transform.parent = car.transform;
+            var stage = new GameObject("Stage");
+            new GameObject("Camera").AddComponent<Camera>().transform.parent = stage.transform;
+            var container = new EB.Editor.MatineeContainer { CurrentStage = stage };
+
+            new PlayEngineAudio { Path = "rev", track = new EB.Editor.MatineeTrack { parentContainer = container } }.StartEvent();
+            FrameLoop.Step(Dt);
+
+            // The simulator under the stage has taken the car's engine sound over and sets the curve's RPM.
+            Assert.True(stage.GetComponentInChildren<EngineAudioSimulator>().IsPlaying);
+            Assert.False(engine.UpdatingEngineSound);
+            Assert.Equal(0.2f, model.RPM, 3);
+        }
     }
 }
