@@ -201,7 +201,7 @@ public class CarTorque : MonoBehaviour {
 			_maxSpeed = carMetaData.maxSpeed;
 
 			// The red zone and max RPM are only taken together; if redZone is not below maxRPM,
-			// both keep their previous values.
+			// the red zone is left as it is and the serialized max RPM is used.
 			if (carMetaData.redZone < carMetaData.maxRPM) {
 				_redZone = carMetaData.redZone;
 				_tuningMaxRPM = carMetaData.maxRPM;
@@ -210,6 +210,7 @@ public class CarTorque : MonoBehaviour {
 			else {
 				// Don't update - IMPORTANT - ERROR - UPDATE your sparx -> Car NODE
 				EB.Debug.LogError("RedZone and maxRPM cannot be updated by sparx data - redZone has to be smaller than maxRPM - redZone: " + carMetaData.redZone + " maxRPM: " + carMetaData.maxRPM);
+				_tuningMaxRPM = _maxRPM;
 			}
 
 			_perfectShiftRPM = new float[carMetaData.perfectShiftRPMList.Count];

@@ -9,6 +9,21 @@ namespace PlayTests
     public class DrivingTests
     {
         [Fact]
+        public void ACarWhoseDataPutsTheRedZoneAtMaxRpmKeepsItsCurvesRpmRangeAndTheDatasTorque()
+        {
+            FrameLoop.Reset();
+            GameObject car = (GameObject)Object.Instantiate(Resources.Load("cars/car_attribute_vireo_gt"));
+            CarTorque torque = car.GetComponentInChildren<CarTorque>();
+
+            torque.Initialize(new CarDB.CarMetaData { redZone = 7500f, maxRPM = 7500f, maxTorque = 400f });
+
+            // The red zone and max RPM of the data are refused; the prefab's max RPM stays.
+            Assert.Equal(7200f, torque.MaxRPM);
+            Assert.Equal(400f, torque.MaxTorqueInFtLb, 1);
+            FrameLoop.Reset();
+        }
+
+        [Fact]
         public void AfterTheStartTheThrottleDrivesThePlayersCarUpItsLaneAndTheShifterPutsItInSecondGear()
         {
             using (RaceSession session = new RaceSession())
