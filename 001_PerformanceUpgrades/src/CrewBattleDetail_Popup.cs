@@ -63,9 +63,9 @@ public class CrewBattleDetail_Popup : Window
         GameObject minPiReqGO = EB.Util.GetObjectExactMatch(gameObject, "PI_Req");
         if(minPiReqGO != null)
         {	
-            // The minimum-PI value here is read from ClassReq, the same field used for the class
-            // sprite. A value of zero or below hides the PI requirement row.
-            _requiredPI = rc._raceMetaData.ClassReq;
+            // The minimum PI is the race's own PI requirement. A value of zero or below hides the PI
+            // requirement row.
+            _requiredPI = rc._raceData.PIRequirement;
             if(_requiredPI <= 0)
                 minPiReqGO.SetActive(false);
             else

@@ -41,6 +41,9 @@ namespace FeatureTests
             GameObject details = Open(FastWindowLayer.Popup, "CrewBattleDetail_Popup");
             Assert.Equal("cb_tokyo_2", ((CrewBattleDetail_Popup.InitInfo)Window(FastWindowLayer.Popup, "CrewBattleDetail_Popup").initData)._raceContext._raceData.RaceID);
             Assert.Equal(EB.Localizer.Format(RaceDB.GetRaceData("cb_tokyo_2").RaceTypeLabel), EB.UIUtils.GetLabelContents(details, "RaceTitleLabel"));
+            // The race takes class 2 cars but asks for no PI, so the popup shows no minimum PI.
+            Assert.Equal(0, RaceDB.GetRaceData("cb_tokyo_2").PIRequirement);
+            Assert.False(EB.Util.GetObjectExactMatch(details, "PI_Req").activeSelf);
         }
     }
 }
