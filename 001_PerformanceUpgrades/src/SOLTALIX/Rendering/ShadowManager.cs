@@ -552,25 +552,28 @@ namespace SOLTALIX.Rendering
 				_ShadowMap.DeInit();
 			}
 			// Textures are released at the end of the frame so any render already queued this
-			// frame can still read them.
+			// frame can still read them. The fields are cleared now, so textures a following Init
+			// makes are not the ones released.
+			RenderTexture scratchTexture = _ScratchTexture;
+			RenderTexture[] shadowTextures = _ShadowTextures;
+			_ScratchTexture = null;
+			_ShadowTextures = null;
 			EB.Coroutines.EndOfFrame(EB.SafeAction.Wrap(this, new EB.Action(() =>
 			{
-				if(_ScratchTexture != null)
+				if(scratchTexture != null)
 				{
-					_ScratchTexture.Release();
-					_ScratchTexture = null;
+					scratchTexture.Release();
 				}
-				if(_ShadowTextures != null)
+				if(shadowTextures != null)
 				{
-					for(int i = 0; i < _ShadowTextures.Length; ++i)
+					for(int i = 0; i < shadowTextures.Length; ++i)
 					{
-						if(_ShadowTextures[i] != null)
+						if(shadowTextures[i] != null)
 						{
-							_ShadowTextures[i].Release();
-							_ShadowTextures[i] = null;
+							shadowTextures[i].Release();
+							shadowTextures[i] = null;
 						}
 					}
-					_ShadowTextures = null;
 				}
 			})));
 		}
