@@ -43,12 +43,12 @@ public class MoviePlayer : MonoBehaviour
     /// <param name="onComplete">On complete.</param>
     public void Play(string name, EB.Action onComplete)
     {
-        // DoPlay runs synchronously up to its first yield, so onComplete has already fired and
-        // IsPlaying been cleared before this point; IsPlaying therefore stays true afterward.
+        // DoPlay runs synchronously up to its first yield, so IsPlaying is set before it starts
+        // and DoPlay clears it when playback completes.
         enabled = true;
+        IsPlaying = true;
         // The wrapper lets DoPlay call onComplete without a null check.
         StartCoroutine(DoPlay(name, ()=>{if(onComplete != null){onComplete();}}));
-        IsPlaying = true;
     }
     
     IEnumerator DoPlay(string name, EB.Action onComplete)
