@@ -171,34 +171,32 @@ public class BreakableObject : MonoBehaviour
 	IEnumerator BreakOnAwake()
 	{
 		yield return new WaitForSeconds(_breakOnAwakeDelay);
-		// A null car makes Break return at once, so this delayed call does nothing.
+		// No car: the object breaks with no car to push back or play the sound for.
 		Break(null);
 	}
 	
 	private void Break(GameObject carObject)
 	{
-		if(carObject == null)
+		if(carObject != null)
 		{
-			return;
+            // Cars on the ghost layer pass through without breaking the object.
+            if (carObject.layer == ghostLayer)
+            {
+                return;
+            }
+
+			Rigidbody carRigidBody = carObject.GetComponent<Rigidbody>();
+
+			// The impulse scales with mass, so every car loses the same velocity: stopping force 100
+			// takes 100 units of speed off along its forward direction.
+			Vector3 massForce = -carObject.transform.forward * _stoppingForce * carRigidBody.mass;
+			carRigidBody.AddForce(massForce, ForceMode.Impulse);
 		}
-
-        // Cars on the ghost layer pass through without breaking the object.
-        if (carObject.layer == ghostLayer)
-        {
-            return;
-        }
-
-		Rigidbody carRigidBody = carObject.GetComponent<Rigidbody>();
-		
-		// The impulse scales with mass, so every car loses the same velocity: stopping force 100
-		// takes 100 units of speed off along its forward direction.
-		Vector3 massForce = -carObject.transform.forward * _stoppingForce * carRigidBody.mass;
-		carRigidBody.AddForce(massForce, ForceMode.Impulse);
 		
 		
 		
 		// The break sound plays only for the player's car.
-		bool doPlayAudio = carObject.transform.root.CompareTag("Player");
+		bool doPlayAudio = carObject != null && carObject.transform.root.CompareTag("Player");
 		
 		_hasBroken = true;
         GetComponent<Collider>().enabled = false;
