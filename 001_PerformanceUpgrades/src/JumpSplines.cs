@@ -170,7 +170,7 @@ public class JumpSplines : MonoBehaviour {
 			// path, keeping its heading but rescaling its velocity.
 			if (_fixPlayerSpeed && _playerCarSpeed < _minimumSpeedToMakeJumpInKilometersPerHour / 3.6f)
 			{
-				_playerCarSpeed = Mathf.Lerp(_playerCarSpeed, _minimumSpeedInKilometersPerHour / 3.6f, Mathf.Clamp01(_playerProgress / 0.5f));
+				_playerCarSpeed = Mathf.Lerp(_playerCarSpeed, _minimumSpeedToMakeJumpInKilometersPerHour / 3.6f, Mathf.Clamp01(_playerProgress / 0.5f));
 				Vector3 velocity = RaceManager.Instance.PlayerCarGameObject.GetComponent<Rigidbody>().velocity;
 				RaceManager.Instance.PlayerCarGameObject.GetComponent<Rigidbody>().velocity = velocity.normalized * _playerCarSpeed;
 			}
@@ -225,7 +225,7 @@ public class JumpSplines : MonoBehaviour {
 			// speeding up stops at halfway.
 			if (_fixOpponentSpeed && _opponentCarSpeed < _minimumSpeedToMakeJumpInKilometersPerHour / 3.6f && _opponentProgress < 0.5f)
 			{
-				_opponentCarSpeed = Mathf.Lerp(_opponentCarSpeed, _minimumSpeedInKilometersPerHour / 3.6f, Mathf.Clamp01(_opponentProgress / 0.5f));
+				_opponentCarSpeed = Mathf.Lerp(_opponentCarSpeed, _minimumSpeedToMakeJumpInKilometersPerHour / 3.6f, Mathf.Clamp01(_opponentProgress / 0.5f));
 				Vector3 velocity = RaceManager.Instance.OpponentCarGameObject.GetComponent<Rigidbody>().velocity;
 				RaceManager.Instance.OpponentCarGameObject.GetComponent<Rigidbody>().velocity = velocity.normalized * _opponentCarSpeed;
 			}

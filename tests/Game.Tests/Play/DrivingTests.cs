@@ -73,5 +73,61 @@ namespace PlayTests
                 Assert.True(car.position.z > 40f);
             }
         }
+
+        [Fact]
+        public void ASlowCarEnteringAJumpIsSpedUpToTheJumpSpeedOnItsSlowPath()
+        {
+            using (RaceSession session = new RaceSession())
+            {
+                session.Win("story_1_1");
+                session.Load("story_1_2");
+                session.Start();
+                Transform car = RaceManager.Instance.PlayerCarGameObject.transform;
+                RaceSession.Run(2f);
+                Vector3 start = car.position;
+
+                // A jump whose trigger is on the car (at about 18 km/h, under the 50 km/h of the fast path) and whose slow
+                // path runs 40 m straight up the road.
+                var path = new GameObject("JumpSpline_Slow").AddComponent<Spline>();
+                path._cubicBezSpline = new CBSpline();
+                path._nodes = new[] { new GameObject("Node").AddComponent<SplineNode>(), new GameObject("Node").AddComponent<SplineNode>() };
+                path._nodes[0].transform.position = start;
+                path._nodes[1].transform.position = start + new Vector3(0f, 0f, 40f);
+                path.RefreshSpline();
+                var jump = new GameObject("Jump").AddComponent<JumpSplines>();
+                jump._slowSpline = path;
+                jump.transform.position = start;
+                jump.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+
+                // Past the path's half the car goes at least the 80 km/h that makes the jump.
+                RaceSession.RunUntil(() => car.position.z > start.z + 30f);
+                float speed = car.GetComponent<Rigidbody>().velocity.magnitude;
+                Assert.True(speed > 80f / 3.6f - 0.5f, "speed " + speed);
+            }
+        }
+
+        [Fact]
+        public void AnObjectSetToBreakOnAwakeBreaksAfterItsDelayWithNoCarToHitIt()
+        {
+            FrameLoop.Reset();
+            try
+            {
+                var whole = new GameObject("Whole").AddComponent<MeshRenderer>();
+                var breakable = new GameObject("Barrier").AddComponent<BreakableObject>();
+                breakable.gameObject.AddComponent<BoxCollider>();
+                breakable._breakOnAwake = true;
+                breakable._breakOnAwakeDelay = 0.5f;
+                breakable._renderersToTurnOff = new Renderer[] { whole };
+
+                FrameLoop.Run(40, 0.02f);
+
+                Assert.False(whole.enabled);
+                Assert.False(breakable.GetComponent<Collider>().enabled);
+            }
+            finally
+            {
+                FrameLoop.Reset();
+            }
+        }
     }
 }
