@@ -34,7 +34,8 @@ namespace RaceTests
                 Assert.Equal(1f, Time.timeScale);
 
                 // Restarted from a pause by the back button, the race comes up again on its new level (its loading
-                // screen gone) and reaches GO.
+                // screen gone) and reaches GO. Back is taken once nothing blocks it, as on the device.
+                RaceSession.RunUntil(() => WindowManager.Instance.CanPressBackButton());
                 WindowManager.Instance.HandleBackButton();
                 RaceSession.RunUntil(() => RaceSession.IsOpen("PauseUI"));
                 TrackGenerator firstLevel = TrackGenerator.Instance;
